@@ -1,0 +1,50 @@
+using Azure.ResourceManager.Automation;
+
+using Evmeto.RunbookStudio.Models.Automation;
+using Evmeto.RunbookStudio.Shared.Extensions;
+
+namespace Evmeto.RunbookStudio.Cloud;
+
+public static class AutomationConnectionTypeDataExtension
+{
+    /// <summary>
+    /// The creation time is set only here; updates never change it.
+    /// </summary>
+    public static AutomationConnectionType CreateEntity(this Azure.ResourceManager.Automation.AutomationConnectionTypeData source)
+    {
+        var retVal = new AutomationConnectionType(source.Name)
+        {
+            ResourceId = source.Id.ToString(),
+            CloudCreatedOn = source.CreatedOn?.TrimMilliseconds()
+        };
+
+        // Shares the update path so new and refreshed entities get identical field and status
+        // values.
+        source.UpdateEntity(retVal);
+
+        return retVal;
+    }
+
+    public static void UpdateEntity(this Azure.ResourceManager.Automation.AutomationConnectionTypeData source, AutomationConnectionType entity)
+    {
+        entity.ResourceId = source.Id.ToString();
+        entity.IsGlobal = source.IsGlobal ?? false;
+        // Unlike connections, connection types are marked UpToDate straight away.
+        entity.SyncStatus = SyncStatus.UpToDate;
+        entity.Description = source.Description ?? string.Empty;
+        entity.CloudLastModifiedOn = source.GetLastModifiedOn();
+
+        // Definitions are rebuilt from scratch, so ones removed in the cloud disappear locally.
+        entity.FieldDefinitions.Clear();
+
+        foreach ((var key, var definition) in source.FieldDefinitions)
+        {
+            entity.FieldDefinitions.Add(new AutomationConnectionFieldDefinition(key)
+            {
+                IsEncrypted = definition.IsEncrypted ?? false,
+                IsOptional = definition.IsOptional ?? false,
+                TypeName = definition.FieldDefinitionType
+            });
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Azure.ResourceManager.Resources;
+using Evmeto.RunbookStudio.Models.Automation;
+
+namespace Evmeto.RunbookStudio.Cloud;
+
+/// <summary>
+///     Represents the extensions for the <see cref="SubscriptionData" /> class.
+/// </summary>
+public static class SubscriptionDataExtensions
+{
+    /// <summary>
+    ///     Updates the properties of a subscription with the data from the source data.
+    /// </summary>
+    /// <param name="data"> The source data used to update the subscription. </param>
+    /// <param name="subscription"> The subscription to be updated. </param>
+    public static void UpdateEntity(this SubscriptionData data, Subscription subscription)
+    {
+        // Same state mapping as on creation: a null or unrecognised state becomes Unspecified.
+        var state = Enum.TryParse<SubscriptionState>(data.State?.ToString(), out var stateValue)
+                        ? stateValue
+                        : SubscriptionState.Unspecified;
+
+        subscription.State = state;
+        subscription.Name = data.DisplayName;
+        // A missing tenant id is stored as Guid.Empty.
+        subscription.TenantId = data.TenantId ?? Guid.Empty;
+        subscription.SyncStatus = SyncStatus.Synchronized;
+        // This only ever turns IsDisabled on. Once true it stays true, and a Disabled state also
+        // sets it.
+        subscription.IsDisabled = subscription.IsDisabled || state == SubscriptionState.Disabled;
+    }
+}
