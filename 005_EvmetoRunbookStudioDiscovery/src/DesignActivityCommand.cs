@@ -1,6 +1,7 @@
 using Evmeto.IntegrationModule.Discovery;
 using Evmeto.RunbookStudio.Discovery.Core;
 using Evmeto.RunbookStudio.Shared.Discovery;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using Evmeto.IntegrationModule.Discovery;
 using Evmeto.RunbookStudio.Discovery.Core;
 using Evmeto.RunbookStudio.Shared.Models;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

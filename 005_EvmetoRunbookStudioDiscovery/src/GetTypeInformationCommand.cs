@@ -98,8 +98,8 @@ namespace Evmeto.RunbookStudio.Discovery
         private BasicTypeInfo DefaultTypeInformation()
         {
             var name = TypeName
-                       .Split(".".ToCharArray(), 1, StringSplitOptions.RemoveEmptyEntries)
-                       .FirstOrDefault();
+                       .Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
+                       .LastOrDefault();
 
             return new BasicTypeInfo
             {
@@ -150,7 +150,7 @@ namespace Evmeto.RunbookStudio.Discovery
             if (!string.IsNullOrWhiteSpace(path))
             {
                 return path
-                       .Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
+                       .Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
                        .Distinct()
                        .Where(Directory.Exists);
             }

@@ -60,6 +60,7 @@ public sealed class LicenseService : ReactiveObject, ILicenseService
 
         // The system id is read from the file service on first use only.
         _systemId = new Lazy<Guid>(fileService.GetSystemId);
+        _fingerprint = new Lazy<string>(() => SystemId.ToString("D"));
 
         CancellationTokenSource cancellationSource = new();
         // The first hourly check starts here with a token from a local source.

@@ -429,7 +429,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
 
             public IActivityFilterBuilder WithOperators(FilterOperator value)
             {
-                _filter.Relations = value;
+                _filter.Relations = (Relations)value;
                 return this;
             }
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Evmeto.IntegrationModule.Discovery;
 using Evmeto.RunbookStudio.Shared.Models;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 
 namespace Evmeto.RunbookStudio.Discovery.Core
 {

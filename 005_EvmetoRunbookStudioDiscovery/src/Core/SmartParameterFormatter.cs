@@ -6,6 +6,7 @@ using System.Linq;
 using System.Management.Automation;
 using Evmeto.IntegrationModule.Discovery;
 using Evmeto.RunbookStudio.Shared.Models;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 
 namespace Evmeto.RunbookStudio.Discovery.Core
 {

@@ -19,6 +19,14 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
     public static class TypeExtensions
     {
         /// <title>IsConstantValueDataSourceSupported </title>
+        /// <summary>
+        /// The member's attribute of the given type, or null where it has none.
+        /// </summary>
+        public static T GetAttribute<T>(this MemberInfo member, bool inherit = true) where T : Attribute
+        {
+            return (T)Attribute.GetCustomAttribute(member, typeof(T), inherit);
+        }
+
         /// <summary>Determines whether the specified type is eligible to specify at the power shell type level</summary>
         /// <remarks>
         /// The method considers a type eligible on the basis of

@@ -1,4 +1,5 @@
 using System;
+using Evmeto.RunbookStudio.Shared.Extensions;
 using Newtonsoft.Json;
 
 namespace Evmeto.RunbookStudio.Shared.Models
@@ -47,6 +48,11 @@ namespace Evmeto.RunbookStudio.Shared.Models
             }
 
             return visitor.Visit(this);
+        }
+
+        public IGraphicalCondition DeepCopy()
+        {
+            return new GraphicalComparisonCondition(LeftOperand.Copy(), Operator, RightOperand.Copy());
         }
 
         public override string ToString()

@@ -56,5 +56,10 @@ namespace Evmeto.RunbookStudio.Shared.Models
 
             return visitor.Visit(this);
         }
+
+        public IGraphicalCondition DeepCopy()
+        {
+            return new GraphicalConditionGroup(LogicalOperator, Conditions.Select(x => x.DeepCopy()));
+        }
     }
 }

@@ -6,5 +6,10 @@ namespace Evmeto.RunbookStudio.Shared.Models
     public interface IGraphicalCondition
     {
         T Accept<T>(IGraphicalConditionVisitor<T> visitor);
+
+        /// <summary>
+        /// A copy that shares no condition or data source with this one.
+        /// </summary>
+        IGraphicalCondition DeepCopy();
     }
 }

@@ -1,0 +1,7 @@
+namespace Evmeto.IntegrationModule.Discovery
+{
+    public interface ICommandActivityBuilder
+    {
+        ICommandParameterBuilder SetParameter(string name);
+    }
+}

@@ -1,0 +1,18 @@
+// Stands in for the Ensure.That package: the static EnsureArg checks.
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+
+namespace EnsureThat;
+
+public static class EnsureArg
+{
+    [return: NotNull]
+    public static T IsNotNull<T>([NotNull] T value, [CallerArgumentExpression(nameof(value))] string? paramName = null)
+        => Ensure.Any.IsNotNull(value, paramName);
+
+    public static string IsNotNullOrEmpty([NotNull] string? value, [CallerArgumentExpression(nameof(value))] string? paramName = null)
+        => Ensure.String.IsNotNullOrEmpty(value, paramName);
+
+    public static string IsNotNullOrWhiteSpace([NotNull] string? value, [CallerArgumentExpression(nameof(value))] string? paramName = null)
+        => Ensure.String.IsNotEmptyOrWhiteSpace(value, paramName);
+}

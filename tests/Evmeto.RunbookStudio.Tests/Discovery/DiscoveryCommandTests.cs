@@ -1,0 +1,190 @@
+using System.IO;
+using System.Reflection;
+using Evmeto.IntegrationModule.Discovery;
+using Evmeto.RunbookStudio.Discovery;
+using Evmeto.RunbookStudio.Discovery.Core;
+using Evmeto.RunbookStudio.Shared.Discovery;
+using Evmeto.RunbookStudio.Shared.Models;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Evmeto.RunbookStudio.Tests.Discovery;
+
+/// <summary>
+/// The Discovery program's commands, run on the PowerShell SDK as its message loop runs them.
+/// One class, so that the PSModulePath changes below never overlap another PowerShell test.
+/// </summary>
+public class DiscoveryCommandTests
+{
+    private static readonly JsonSerializerSettings TypedSettings = new()
+    {
+        TypeNameHandling = TypeNameHandling.Auto,
+    };
+
+    [Fact]
+    public void ListModules_GivesTheAssetModuleAndTheInstalledModules()
+    {
+        var response = new GetModulesCommand().Run();
+
+        Assert.True(response.Success, response.Error);
+        var modules = PowerShellModuleSerializer.DeserializeObjects(response.Data).ToList();
+        var assets = modules.First();
+        Assert.Equal("Orchestrator.AssetManagement.Cmdlets", assets.Name);
+        Assert.Contains("Get-AutomationVariable", assets.Commands);
+        Assert.Contains(modules, x => x.Name == "Microsoft.PowerShell.Utility");
+    }
+
+    [Fact]
+    public void GetCommand_DescribesGetDateWithItsParameterSets()
+    {
+        var response = new GetCommandCommand(new DiscoveryCache())
+        {
+            ModuleName = "Microsoft.PowerShell.Utility",
+            CommandName = "Get-Date",
+        }.Run();
+
+        Assert.True(response.Success, response.Error);
+        var command = PowerShellCommandSerializer.Deserialize(response.Data);
+        Assert.Equal("Get-Date", command.Name);
+        Assert.Contains(command.ParameterSets, x => x.Name == "DateAndFormat");
+        Assert.Single(command.ParameterSets, x => x.IsDefault);
+    }
+
+    [Fact]
+    public void GetCommand_UnknownCmdletIsAnErrorResponse()
+    {
+        var response = new GetCommandCommand(new DiscoveryCache())
+        {
+            ModuleName = "Microsoft.PowerShell.Utility",
+            CommandName = "Get-NoSuchThing",
+        }.Run();
+
+        Assert.False(response.Success);
+        Assert.Contains("Get-NoSuchThing", response.Error);
+    }
+
+    [Fact]
+    public void Design_GatewayDeclaresParametersFiltersAndOutputs()
+    {
+        var response = new DesignActivityCommand(new DiscoveryCache())
+        {
+            ModulePath = typeof(DateGateway).Assembly.Location,
+            DiscoveryClassName = typeof(DateGateway).FullName,
+            ActivityName = "Get-Date",
+            Configuration = new Dictionary<string, string> { ["Server"] = "srv01" },
+        }.Run();
+
+        Assert.True(response.Success, response.Error);
+        var design = JsonConvert.DeserializeObject<SmartDesign>(response.Data)!;
+        var server = design.Parameters.Single(x => x.Id == "Server");
+        Assert.Equal("srv01", server.DefaultValue);
+        Assert.True(server.IsCascading);
+        var filter = design.Filters.Single();
+        Assert.Equal(Relations.EqualTo | Relations.Contains, filter.Relations);
+        Assert.Equal(typeof(string).FullName, filter.TypeName);
+        Assert.Equal(typeof(DateTime).FullName, design.Outputs.Single().TypeName);
+    }
+
+    [Fact]
+    public void Design_UnknownGatewayClassIsAnErrorResponse()
+    {
+        var response = new DesignActivityCommand(new DiscoveryCache())
+        {
+            ModulePath = typeof(DateGateway).Assembly.Location,
+            DiscoveryClassName = "No.Such.Gateway",
+            ActivityName = "Get-Date",
+        }.Run();
+
+        Assert.False(response.Success);
+        Assert.Contains("Get-Date", response.Error);
+    }
+
+    [Fact]
+    public void Finalize_GatewayTurnsTheSmartActivityIntoGetDate()
+    {
+        var activity = new SmartActivity(new SmartActivityType("Microsoft.PowerShell.Utility", "Get-Date"));
+        activity.Parameters["Pattern"] = new ConstantValueDataSource("yyyy", "System.String");
+
+        var response = new FinalizeActivityCommand(new DiscoveryCache())
+        {
+            ModulePath = typeof(DateGateway).Assembly.Location,
+            DiscoveryClassName = typeof(DateGateway).FullName,
+            ActivityDefinition = activity,
+            Configuration = new Dictionary<string, string>(),
+        }.Run();
+
+        Assert.True(response.Success, response.Error);
+        var command = JsonConvert.DeserializeObject<CommandActivity>(response.Data, TypedSettings)!;
+        Assert.Equal("DateAndFormat", command.ParameterSet);
+        var format = Assert.IsType<ConstantValueDataSource>(command.Parameters["Format"]);
+        Assert.Equal("yyyy", format.Value);
+        Assert.False(command.Parameters.ContainsKey("Date"));
+    }
+
+    [Fact]
+    public void GetTypeInfo_FindsATypeInAModuleFolderOnThePathList()
+    {
+        var moduleFolder = Directory.CreateTempSubdirectory().FullName;
+        var assembly = typeof(JsonConvert).Assembly.Location;
+        File.Copy(assembly, Path.Combine(moduleFolder, Path.GetFileName(assembly)));
+        var saved = Environment.GetEnvironmentVariable("PSModulePath");
+        try
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", "/no/such/folder" + Path.PathSeparator + moduleFolder);
+
+            var response = new GetTypeInformationCommand("Newtonsoft.Json.Linq.JProperty", new DiscoveryCache()).Run();
+
+            Assert.True(response.Success, response.Error);
+            var info = JsonConvert.DeserializeObject<BasicTypeInfo>(response.Data)!;
+            Assert.Equal("JProperty", info.Name);
+            Assert.Contains(info.Properties, x => x.Name == "Value");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", saved);
+            Directory.Delete(moduleFolder, true);
+        }
+    }
+
+    [Fact]
+    public void GetTypeInfo_UnknownTypeFallsBackToItsShortName()
+    {
+        var response = new GetTypeInformationCommand("Contoso.Widgets.Gadget`1", new DiscoveryCache()).Run();
+
+        Assert.True(response.Success, response.Error);
+        var info = JsonConvert.DeserializeObject<BasicTypeInfo>(response.Data)!;
+        Assert.Equal("Gadget`1", info.Name);
+        Assert.Equal("Contoso.Widgets.Gadget", info.FullName);
+        Assert.Empty(info.Properties);
+    }
+
+    [Fact]
+    public void UnknownCommandName_GivesAnErrorResponse()
+    {
+        var dispatch = typeof(Program).GetMethod("DispatchCommand", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        var response = (DiscoveryResponse)dispatch.Invoke(null, [new DiscoveryRequest("no-such-command"), new DiscoveryCache()])!;
+
+        Assert.False(response.Success);
+        Assert.Equal("Unknown command: no-such-command", response.Error);
+    }
+}
+
+/// <summary>
+/// A smart module's discovery class, loaded by the Discovery program from this assembly.
+/// </summary>
+public class DateGateway : IDiscoveryGateway
+{
+    public void DesignActivity(IDesignContext context)
+    {
+        context.AddDiscovery("Server");
+        context.AddParameter("Pattern").WithDisplayName("Pattern");
+        context.AddFilter("Kind").WithDataType(typeof(int)).WithOptions("a", "b").WithOperators(FilterOperator.EqualTo | FilterOperator.Contains);
+        context.AddOutput("Now").WithDataType(typeof(DateTime));
+    }
+
+    public void FinalizeActivity(IFinalizeContext context)
+    {
+        context.UseParameterSet("DateAndFormat").SetParameter("Format").ToParameter("Pattern");
+    }
+}
