@@ -23,6 +23,11 @@ namespace Evmeto.RunbookStudio.Models.Team
         [Description("Bitbucket")]
         Bitbucket,
         [Description("Bitbucket Server")]
-        BitbucketServer
+        BitbucketServer,
+        /// <summary>
+        /// Any other Git server.
+        /// </summary>
+        [Description("Git")]
+        Generic
     }
 }

@@ -2,6 +2,7 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Evmeto.RunbookStudio.Shared.Extensions;
 using Microsoft.Xaml.Behaviors;
 
 namespace Evmeto.RunbookStudio.Behaviors;

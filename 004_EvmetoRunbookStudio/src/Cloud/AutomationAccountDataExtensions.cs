@@ -35,7 +35,7 @@ public static class AutomationAccountDataExtensions
         entity.Location = source.Location;
         // Updated accounts are marked Cloud, while updated subscriptions are marked Synchronized.
         // Name, resource group and creation time keep their first stored values.
-        entity.SyncStatus = SyncStatus.Cloud;
+        entity.SyncStatus = SyncStatus.Synchronized;
 
         // Uses the same TrimMilliseconds step as CreateEntity so both paths store the time alike;
         // a null time stays null.

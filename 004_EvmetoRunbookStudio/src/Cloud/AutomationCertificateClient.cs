@@ -30,7 +30,7 @@ public sealed class AutomationCertificateClient :
     protected override async Task<AutomationCertificate> CreateRemoteAsync(AutomationCertificate entity)
     {
         var content = entity.GetCreateOrUpdateContent();
-        var response = await _collection.CreateOrUpdateAsync(Azure.WaitUntil.Completed, entity.Name, content)
+        var response = await _collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.Name, content)
             .ConfigureAwait(false);
 
         // only update entity after successful creation
@@ -60,7 +60,7 @@ public sealed class AutomationCertificateClient :
         var item = await _collection.GetAsync(entity.Name).ConfigureAwait(false);
         // Returns once deletion has started, not when it finishes, so the certificate may still be
         // listed remotely for a short time.
-        await item.Value.DeleteAsync(Azure.WaitUntil.Started).ConfigureAwait(false);
+        await item.Value.DeleteAsync(global::Azure.WaitUntil.Started).ConfigureAwait(false);
     }
 
     protected override async Task<List<AutomationCertificate>> GetLocalItemsAsync(CancellationToken cancellationToken)

@@ -32,7 +32,7 @@ public static class AutomationCertificateDataExtensions
         // point means the sync succeeded.
         entity.StatusMessage = string.Empty;
         entity.ResourceId = source.Id.ToString() ?? string.Empty;
-        entity.SyncStatus = SyncStatus.Idle;
+        entity.SyncStatus = SyncStatus.Synchronized;
         entity.Description = source.Description ?? string.Empty;
         entity.CloudCreatedOn = source.CreatedOn?.TrimMilliseconds();
         // Local change time is the sync time, not the cloud time, and is cut to whole seconds like

@@ -15,14 +15,14 @@ namespace Evmeto.RunbookStudio.Cloud;
 /// </summary>
 public static class AutomationConnectionDataExtensions
 {
-    public static AutomationConnection CreateEntity(this Azure.ResourceManager.Automation.AutomationConnectionData source)
+    public static AutomationConnection CreateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionData source)
     {
         var retVal = new AutomationConnection(source.Name)
         {
             ResourceId = source.Id.ToString(),
             ConnectionTypeName = source.ConnectionTypeName,
             StatusMessage = string.Empty,
-            SyncStatus = SyncStatus.NotStarted,
+            SyncStatus = SyncStatus.Pending,
             Description = source.Description ?? string.Empty,
             LastModifiedOn = DateTimeOffset.UtcNow.TrimMilliseconds(),
             CloudCreatedOn = source.CreatedOn?.TrimMilliseconds(),
@@ -37,15 +37,15 @@ public static class AutomationConnectionDataExtensions
     }
 
     /// <summary>
-    /// With shallow set, metadata is refreshed but existing field values are kept untouched.
+    /// With preserveVariableValues set, metadata is refreshed but existing field values are kept untouched.
     /// </summary>
-    public static void UpdateEntity(this Azure.ResourceManager.Automation.AutomationConnectionData source, AutomationConnection entity, bool shallow = false)
+    public static void UpdateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionData source, AutomationConnection entity, bool preserveVariableValues = false)
     {
         // Every update clears the status message and marks the record NotStarted, so it needs
         // syncing again.
         entity.StatusMessage = string.Empty;
         entity.ResourceId = source.Id.ToString();
-        entity.SyncStatus = SyncStatus.NotStarted;
+        entity.SyncStatus = SyncStatus.Pending;
         entity.Description = source.Description ?? string.Empty;
         // Times are trimmed to whole seconds, so a value read back compares equal to a freshly
         // trimmed one.
@@ -53,7 +53,7 @@ public static class AutomationConnectionDataExtensions
         entity.CloudCreatedOn = source.CreatedOn?.TrimMilliseconds();
         entity.CloudLastModifiedOn = source.LastModifiedOn?.TrimMilliseconds();
 
-        if (shallow)
+        if (preserveVariableValues)
         {
             return;
         }

@@ -10,7 +10,7 @@ public static class AutomationConnectionTypeDataExtension
     /// <summary>
     /// The creation time is set only here; updates never change it.
     /// </summary>
-    public static AutomationConnectionType CreateEntity(this Azure.ResourceManager.Automation.AutomationConnectionTypeData source)
+    public static AutomationConnectionType CreateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionTypeData source)
     {
         var retVal = new AutomationConnectionType(source.Name)
         {
@@ -25,12 +25,12 @@ public static class AutomationConnectionTypeDataExtension
         return retVal;
     }
 
-    public static void UpdateEntity(this Azure.ResourceManager.Automation.AutomationConnectionTypeData source, AutomationConnectionType entity)
+    public static void UpdateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionTypeData source, AutomationConnectionType entity)
     {
         entity.ResourceId = source.Id.ToString();
         entity.IsGlobal = source.IsGlobal ?? false;
         // Unlike connections, connection types are marked UpToDate straight away.
-        entity.SyncStatus = SyncStatus.UpToDate;
+        entity.SyncStatus = SyncStatus.Synchronized;
         entity.Description = source.Description ?? string.Empty;
         entity.CloudLastModifiedOn = source.GetLastModifiedOn();
 

@@ -54,7 +54,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             var credentialData = entity.GetCreateOrUpdateContent();
 
-            var operation = await _collection.CreateOrUpdateAsync(Azure.WaitUntil.Completed, entity.Name, credentialData).ConfigureAwait(false);
+            var operation = await _collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.Name, credentialData).ConfigureAwait(false);
 
             var resource = operation.Value;
 
@@ -85,7 +85,7 @@ namespace Evmeto.RunbookStudio.Cloud
 
             // Returns once the delete has started, so the remote credential may still exist
             // briefly after this call.
-            await credential.Value.DeleteAsync(Azure.WaitUntil.Started).ConfigureAwait(false);
+            await credential.Value.DeleteAsync(global::Azure.WaitUntil.Started).ConfigureAwait(false);
         }
 
         #endregion DELETE methods
@@ -108,7 +108,7 @@ namespace Evmeto.RunbookStudio.Cloud
         #endregion GET methods
 
         #region PULL methods
-        protected override async Task<Azure.ResourceManager.Automation.AutomationCredentialData> GetResourceDataAsync(string name)
+        protected override async Task<global::Azure.ResourceManager.Automation.AutomationCredentialData> GetResourceDataAsync(string name)
         {
             var automationCredential = await _collection.GetAsync(name).ConfigureAwait(false);
 

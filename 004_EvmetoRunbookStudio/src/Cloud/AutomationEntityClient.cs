@@ -25,7 +25,7 @@ namespace Evmeto.RunbookStudio.Cloud
     /// </summary>
     public abstract class AutomationEntityClient<TEntity, TResourceData>(
         AutomationDbContext dbContext,
-        AutomationAccount account) : IAutomationEntityClient<TEntity>
+        AutomationAccount account) : IAutomationEntityClient<TEntity>, IAutomationEntityClient
         where TEntity : AutomationEntity
         where TResourceData : ResourceData
     {
@@ -250,12 +250,12 @@ namespace Evmeto.RunbookStudio.Cloud
             {
                 switch (local.SyncStatus)
                 {
-                    case SyncStatus.New:
+                    case SyncStatus.CreatedOnPrem:
                         {
                             await CreateAsync(local).ConfigureAwait(false);
                             break;
                         }
-                    case SyncStatus.Updated:
+                    case SyncStatus.ModifiedOnPrem:
                         {
                             // An updated item that is missing remotely is created again instead of
                             // being updated, because there is nothing to update.
@@ -271,7 +271,7 @@ namespace Evmeto.RunbookStudio.Cloud
                             }
                             break;
                         }
-                    case SyncStatus.Deleted:
+                    case SyncStatus.DeletedOnPrem:
                         {
                             // A pending delete whose remote item is already gone only needs the
                             // local row removed.
@@ -289,8 +289,8 @@ namespace Evmeto.RunbookStudio.Cloud
                             break;
                         }
                     case SyncStatus.Synchronized:
-                    case SyncStatus.Conflict:
-                    case SyncStatus.Error:
+                    case SyncStatus.UpdateConflict:
+                    case SyncStatus.UploadError:
                         {
                             // A settled, conflicted or failed item that is missing remotely is
                             // taken to have been deleted in the cloud, so the local row is
@@ -328,15 +328,15 @@ namespace Evmeto.RunbookStudio.Cloud
                     {
                         // A local delete that meets a remote change is not pushed. It is only
                         // marked PendingRemoteDelete, so a later pass can decide.
-                        case SyncStatus.Deleted:
-                            entity.SyncStatus = SyncStatus.PendingRemoteDelete;
+                        case SyncStatus.DeletedOnPrem:
+                            entity.SyncStatus = SyncStatus.DeletedOnPremConflict;
                             break;
                         // A local edit or creation that meets a remote change is marked
                         // PendingRemoteUpdate. The cloud timestamps are recorded, and the local
                         // content is kept.
-                        case SyncStatus.New:
-                        case SyncStatus.Updated:
-                            entity.SyncStatus = SyncStatus.PendingRemoteUpdate;
+                        case SyncStatus.CreatedOnPrem:
+                        case SyncStatus.ModifiedOnPrem:
+                            entity.SyncStatus = SyncStatus.UpdateConflict;
                             entity.CloudCreatedOn = resourceData.GetCreatedOn();
                             entity.CloudLastModifiedOn = resourceData.GetLastModifiedOn();
                             break;

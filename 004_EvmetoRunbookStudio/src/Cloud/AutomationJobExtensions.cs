@@ -38,7 +38,7 @@ internal static class AutomationJobExtensions
     /// <summary>
     /// Maps an <see cref="AutomationJobStream"/> to a local copy.
     /// </summary>
-    public static Models.Automation.AutomationJobStream MapData(this Azure.ResourceManager.Automation.Models.AutomationJobStream source)
+    public static Models.Automation.AutomationJobStream MapData(this global::Azure.ResourceManager.Automation.Models.AutomationJobStream source)
     {
         Ensure.Any.IsNotNull(source, nameof(source));
 

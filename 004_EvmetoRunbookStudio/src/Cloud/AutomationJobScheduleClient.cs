@@ -77,7 +77,7 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
     {
         var content = entity.GetCreateOrUpdateContent();
 
-        var operation = await _collection.CreateOrUpdateAsync(Azure.WaitUntil.Completed, entity.JobScheduleId, content)
+        var operation = await _collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.JobScheduleId, content)
             .ConfigureAwait(false);
         var response = operation.Value;
 
@@ -111,7 +111,7 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
 
         // Returns once deletion has started, so the remote job schedule may still exist when this
         // method ends.
-        await resource.DeleteAsync(Azure.WaitUntil.Started)
+        await resource.DeleteAsync(global::Azure.WaitUntil.Started)
             .ConfigureAwait(false);
     }
 
@@ -134,9 +134,23 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
     }
 
     /// <inheritdoc />
-    protected override Task<AutomationJobSchedule> UpdateRemoteAsync(AutomationJobSchedule entity)
+    protected override async Task<AutomationJobSchedule> UpdateRemoteAsync(AutomationJobSchedule entity)
     {
-        throw new System.NotSupportedException();
+        var content = entity.GetCreateOrUpdateContent();
+
+        // A job schedule cannot be patched in Azure, so it is deleted and created again under the
+        // same JobScheduleId.
+        var existing = await _collection.GetAsync(entity.JobScheduleId).ConfigureAwait(false);
+        await existing.Value.DeleteAsync(global::Azure.WaitUntil.Completed).ConfigureAwait(false);
+
+        var operation = await _collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.JobScheduleId, content)
+            .ConfigureAwait(false);
+
+        var local = await GetJobScheduleAsync(entity.Id).ConfigureAwait(false);
+        DbContext.Entry(local).CurrentValues.SetValues(entity);
+        operation.Value.Data.UpdateEntity(local);
+
+        return local;
     }
 
     private int GetScheduleId(string scheduleName)
@@ -150,8 +164,15 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
     }
 
     /// <inheritdoc /> 
-    protected override Task<AutomationJobScheduleData> GetResourceDataAsync(string name)
+    protected override async Task<AutomationJobScheduleData> GetResourceDataAsync(string name)
     {
-        throw new System.NotSupportedException();
+        // A job schedule is named after its schedule locally, while Azure knows it only by its
+        // JobScheduleId, so the remote list is searched by schedule name.
+        var remote = await _collection.GetAllAsync()
+            .Select(x => x.Data)
+            .FirstOrDefaultAsync(d => d.ScheduleName == name)
+            .ConfigureAwait(false);
+
+        return remote ?? throw new RunbookStudioException($"Job schedule for schedule {name} not found.");
     }
 }

@@ -56,7 +56,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
             var response = await collection.GetAsync(entity.Name).ConfigureAwait(false);
             // Deletion is only started in the cloud, not awaited to completion, before the local
             // row is removed.
-            await response.Value.DeleteAsync(Azure.WaitUntil.Started).ConfigureAwait(false);
+            await response.Value.DeleteAsync(global::Azure.WaitUntil.Started).ConfigureAwait(false);
 
             // The row is reloaded by Id so the tracked instance is the one removed; an unknown Id
             // throws and is wrapped like a cloud failure.
@@ -79,7 +79,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
             var response = await collection.GetAsync(entity.Name).ConfigureAwait(false);
             // Publishing waits for completion, then the runbook is read again so the local copy
             // reflects the published state and content.
-            await response.Value.PublishAsync(Azure.WaitUntil.Completed).ConfigureAwait(false);
+            await response.Value.PublishAsync(global::Azure.WaitUntil.Completed).ConfigureAwait(false);
 
             response = await collection.GetAsync(entity.Name).ConfigureAwait(false);
             var localEntity = await GetRunbookAsync(entity.Id).ConfigureAwait(false);
@@ -186,7 +186,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
     {
         var parameters = entity.GetCreateOrUpdateContent();
 
-        var operation = await collection.CreateOrUpdateAsync(Azure.WaitUntil.Completed, entity.Name, parameters).ConfigureAwait(false);
+        var operation = await collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.Name, parameters).ConfigureAwait(false);
 
         var resource = operation.Value;
         resource.Data.UpdateEntity(entity);
@@ -199,7 +199,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
         }
 
         var draftStream = entity.Draft.Content.GenerateStream();
-        await resource.ReplaceContentRunbookDraftAsync(Azure.WaitUntil.Completed, draftStream).ConfigureAwait(false);
+        await resource.ReplaceContentRunbookDraftAsync(global::Azure.WaitUntil.Completed, draftStream).ConfigureAwait(false);
 
         var newDraft =  await resource.GetRunbookDraftAsync().ConfigureAwait(false);
         newDraft.Value.UpdateEntity(entity.Draft);
@@ -233,7 +233,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
             localEntity.State = AutomationRunbookState.Edit;
 
             var draftStream = runbook.Draft.Content.GenerateStream();
-            await resource.ReplaceContentRunbookDraftAsync(Azure.WaitUntil.Completed, draftStream).ConfigureAwait(false);
+            await resource.ReplaceContentRunbookDraftAsync(global::Azure.WaitUntil.Completed, draftStream).ConfigureAwait(false);
 
             var draft = (await resource.GetRunbookDraftAsync().ConfigureAwait(false)).Value;
 
@@ -341,11 +341,11 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
     {
         switch (entity.SyncStatus)
         {
-            case SyncStatus.Upload:
+            case SyncStatus.ModifiedOnPrem:
                 await UpdateAsync(entity).ConfigureAwait(false);
                 break;
 
-            case SyncStatus.Delete:
+            case SyncStatus.DeletedOnPrem:
                 await DeleteAsync(entity).ConfigureAwait(false);
                 break;
         }
@@ -355,7 +355,7 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
     {
         // A local delete that meets a remote change is recorded as a conflict instead of
         // overwriting or deleting, and nothing is saved here.
-        if (entity.SyncStatus == SyncStatus.Delete)
+        if (entity.SyncStatus == SyncStatus.DeletedOnPrem)
         {
             resource.Data.DeleteConflict(entity);
             return;

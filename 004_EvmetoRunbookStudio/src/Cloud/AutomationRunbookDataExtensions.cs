@@ -28,7 +28,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             // The conflict keeps the cloud author and modification time but leaves the local
             // description, parameters and tags untouched.
-            entity.SyncStatus = Models.Automation.SyncStatus.ConflictRemoteDeleted;
+            entity.SyncStatus = Models.Automation.SyncStatus.DeletedOnPremConflict;
             entity.LastModifiedBy = source.LastModifiedBy ?? string.Empty;
             entity.CloudLastModifiedOn = source.LastModifiedOn?.TrimMilliseconds();
         }
@@ -37,7 +37,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             // Only status and modification metadata change, so local content stays as it was until
             // the conflict is resolved.
-            entity.SyncStatus = Models.Automation.SyncStatus.ConflictRemoteUpdated;
+            entity.SyncStatus = Models.Automation.SyncStatus.UpdateConflict;
             entity.LastModifiedBy = source.LastModifiedBy ?? string.Empty;
             entity.CloudLastModifiedOn = source.LastModifiedOn?.TrimMilliseconds();
         }

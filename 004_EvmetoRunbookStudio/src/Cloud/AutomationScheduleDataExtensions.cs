@@ -28,7 +28,7 @@ public static class AutomationScheduleDataExtensions
         entity.Interval = source.Interval?.ToInt();
         entity.Frequency = ConvertToLocal(source.Frequency);
         // Any record written from cloud data is marked as matching the service.
-        entity.SyncStatus = SyncStatus.NoneRequired;
+        entity.SyncStatus = SyncStatus.Synchronized;
         entity.CloudCreatedOn = source.CreatedOn?.TrimMilliseconds();
         entity.CloudLastModifiedOn = source.LastModifiedOn?.TrimMilliseconds();
 
@@ -69,19 +69,19 @@ public static class AutomationScheduleDataExtensions
         ScheduleFrequency ConvertToLocal(AutomationScheduleFrequency? frequency)
         {
             if (frequency == AutomationScheduleFrequency.Minute)
-                return ScheduleFrequency.Minutes;
+                return ScheduleFrequency.Minute;
 
             if (frequency == AutomationScheduleFrequency.Hour)
-                return ScheduleFrequency.Hours;
+                return ScheduleFrequency.Hour;
 
             if (frequency == AutomationScheduleFrequency.Day)
-                return ScheduleFrequency.Days;
+                return ScheduleFrequency.Day;
 
             if (frequency == AutomationScheduleFrequency.Week)
-                return ScheduleFrequency.Weeks;
+                return ScheduleFrequency.Week;
 
             if (frequency == AutomationScheduleFrequency.Month)
-                return ScheduleFrequency.Months;
+                return ScheduleFrequency.Month;
 
             // Null and any unlisted frequency fall back to OneTime.
             return ScheduleFrequency.OneTime;

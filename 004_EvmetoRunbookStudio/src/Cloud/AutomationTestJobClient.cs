@@ -51,7 +51,7 @@ public sealed class AutomationTestJobClient : IAutomationTestJobClient
 
         // Creating the pageable sends no request yet; pages are fetched inside the loop, which is
         // why the try block starts there.
-        AsyncPageable<Azure.ResourceManager.Automation.Models.AutomationJobStream> jobStreamsResponse = _resource.GetTestJobStreamsAsync();
+        AsyncPageable<global::Azure.ResourceManager.Automation.Models.AutomationJobStream> jobStreamsResponse = _resource.GetTestJobStreamsAsync();
 
         try
         {

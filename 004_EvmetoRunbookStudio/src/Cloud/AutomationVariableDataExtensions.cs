@@ -35,7 +35,7 @@ public static class AutomationVariableDataExtensions
     public static void UpdateEntity(this AutomationVariableData source, AutomationVariable entity, bool shallow = false)
     {
         entity.StatusMessage = string.Empty;
-        entity.SyncStatus = SyncStatus.Ok;
+        entity.SyncStatus = SyncStatus.Synchronized;
         entity.Description = source.Description ?? string.Empty;
         // LastModifiedOn is the local clock, not the cloud's; CloudLastModifiedOn carries the
         // cloud time.

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Azure;
+using Azure.ResourceManager;
 using Azure.ResourceManager.Automation;
 using Azure.ResourceManager.Automation.Models;
 
@@ -118,7 +119,7 @@ public sealed class AutomationWebhookClient :
             = await (GetResourceAsync(entity.Name), GetWebhookAsync(entity.Id))
                 .ConfigureAwait(false);
 
-        Azure.Response<AutomationWebhookResource> updatedResource = await existing
+        global::Azure.Response<AutomationWebhookResource> updatedResource = await existing
             .UpdateAsync(patch)
             .ConfigureAwait(false);
 

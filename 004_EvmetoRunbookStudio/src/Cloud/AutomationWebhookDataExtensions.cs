@@ -34,7 +34,7 @@ public static class AutomationWebhookDataExtensions
         entity.ExpiresOn = source.ExpireOn;
         entity.RunOn = source.RunOn ?? string.Empty;
         entity.StatusMessage = string.Empty;
-        entity.SyncStatus = SyncStatus.Ok;
+        entity.SyncStatus = SyncStatus.Synchronized;
         entity.ResourceId = source.Id.ToString();
         entity.RunbookName = source.RunbookName;
         // A missing IsEnabled is stored as false.

@@ -42,7 +42,7 @@ public sealed class HybridWorkerClient :
         {
             ResourceId = resourceData.Id.ToString(),
             CredentialName = resourceData.CredentialName ?? string.Empty,
-            SyncStatus = SyncStatus.Ok,
+            SyncStatus = SyncStatus.Synchronized,
             AccountId = _account.Id
         };
 

@@ -1,10 +1,10 @@
 namespace Evmeto.RunbookStudio.Cloud;
 
 using System.Globalization;
-using Azure.Core;
-using Azure.ResourceManager.Automation;
-using Azure.ResourceManager.Automation.Models;
-using Azure.ResourceManager.Resources;
+using global::Azure.Core;
+using global::Azure.ResourceManager.Automation;
+using global::Azure.ResourceManager.Automation.Models;
+using global::Azure.ResourceManager.Resources;
 using EnsureThat;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Shared.Exceptions;
@@ -22,13 +22,13 @@ internal static class LocalCopyExtensions
         // advanced schedule.
         switch (source.ScheduleType)
         {
-            case ScheduleType.Weekly:
+            case ScheduleType.WeekDays:
                 advancedSchedule.WeekDays.AddRange(source.WeekDays);
                 break;
-            case ScheduleType.Monthly:
+            case ScheduleType.MonthDays:
                 advancedSchedule.MonthDays.AddRange(source.MonthDays);
                 break;
-            case ScheduleType.MonthlyOccurrence:
+            case ScheduleType.MonthlyOccurrences:
                 advancedSchedule.MonthlyOccurrences.AddRange(source.MonthlyOccurrences.Select(x =>
                     new AutomationAdvancedScheduleMonthlyOccurrence()
                     {
@@ -120,7 +120,7 @@ internal static class LocalCopyExtensions
             "New" => AutomationRunbookState.New,
             "Edit" => AutomationRunbookState.Edit,
             "Published" => AutomationRunbookState.Published,
-            _ => AutomationRunbookState.Other,
+            _ => AutomationRunbookState.Unknown,
         };
     }
 
@@ -129,7 +129,7 @@ internal static class LocalCopyExtensions
         // Unrecognised cloud runbook kinds map to None instead of throwing.
         return runbook.RunbookType.ToString() switch
         {
-            "Script" => Shared.Models.AutomationRunbookType.PowerShellScript,
+            "Script" => Shared.Models.AutomationRunbookType.Script,
             "Graph" => Shared.Models.AutomationRunbookType.Graph,
             "PowerShellWorkflow" => Shared.Models.AutomationRunbookType.PowerShellWorkflow,
             "PowerShell" => Shared.Models.AutomationRunbookType.PowerShell,
@@ -139,7 +139,7 @@ internal static class LocalCopyExtensions
             "GraphPowerShell" => Shared.Models.AutomationRunbookType.GraphPowerShell,
             "Python2" => Shared.Models.AutomationRunbookType.Python2,
             "Python3" => Shared.Models.AutomationRunbookType.Python3,
-            _ => Shared.Models.AutomationRunbookType.None,
+            _ => Shared.Models.AutomationRunbookType.Unknown,
         };
     }
 
@@ -417,7 +417,7 @@ internal static class LocalCopyExtensions
         return result;
     }
 
-    public static Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationAccount automationAccount)
+    public static global::Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationAccount automationAccount)
     {
         Ensure.Any.IsNotNull(automationAccount);
 
@@ -428,14 +428,14 @@ internal static class LocalCopyExtensions
     }
 
     // Note that this creates an identifier without checking that the object actually exists.
-    public static Azure.Core.ResourceIdentifier GetResourceIdentifier(this Subscription source)
+    public static global::Azure.Core.ResourceIdentifier GetResourceIdentifier(this Subscription source)
     {
         Ensure.Any.IsNotNull(source, nameof(source));
         return SubscriptionResource.CreateResourceIdentifier(source.ResourceId);
     }
 
     // Note that this creates an identifier without checking that the object actually exists.
-    public static Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationRunbookJob source)
+    public static global::Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationRunbookJob source)
     {
         Ensure.Any.IsNotNull(source, nameof(source));
         return AutomationJobResource.CreateResourceIdentifier(
@@ -445,7 +445,7 @@ internal static class LocalCopyExtensions
             source.JobName);
     }
 
-    public static Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationAccount automationAccount, AutomationRunbook runbook)
+    public static global::Azure.Core.ResourceIdentifier GetResourceIdentifier(this AutomationAccount automationAccount, AutomationRunbook runbook)
     {
         Ensure.Any.IsNotNull(automationAccount, nameof(automationAccount));
         Ensure.Any.IsNotNull(runbook, nameof(runbook));

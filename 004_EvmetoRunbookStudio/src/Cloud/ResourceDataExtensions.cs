@@ -190,7 +190,7 @@ internal static class ResourceDataExtensions
     /// <summary>
     /// When no factory is given, a RunbookStudioException is thrown if the response has no value.
     /// </summary>
-    public static T ValueOrThrow<T>(this Azure.Response<T> source, Func<Exception>? factory = null)
+    public static T ValueOrThrow<T>(this global::Azure.Response<T> source, Func<Exception>? factory = null)
     {
         if(!source.HasValue)
         {
@@ -204,7 +204,7 @@ internal static class ResourceDataExtensions
     /// <summary>
     /// Unlike the Response overload, this one needs an explicit exception factory.
     /// </summary>
-    public static T ValueOrThrow<T>(this Azure.ResourceManager.ArmOperation<T> source, Func<Exception> factory)
+    public static T ValueOrThrow<T>(this global::Azure.ResourceManager.ArmOperation<T> source, Func<Exception> factory)
     {
         if (!source.HasValue)
         {

@@ -18,7 +18,7 @@ public static class SubscriptionDataExtensions
         // Same state mapping as on creation: a null or unrecognised state becomes Unspecified.
         var state = Enum.TryParse<SubscriptionState>(data.State?.ToString(), out var stateValue)
                         ? stateValue
-                        : SubscriptionState.Unspecified;
+                        : SubscriptionState.Unknown;
 
         subscription.State = state;
         subscription.Name = data.DisplayName;

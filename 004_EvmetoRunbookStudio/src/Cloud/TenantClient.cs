@@ -122,7 +122,7 @@ public sealed class TenantClient : IEnableLogger
         // The state is parsed by name; a null or unrecognised state becomes Unspecified.
         var state = Enum.TryParse<SubscriptionState>(data.State?.ToString(), out var stateValue)
                         ? stateValue
-                        : SubscriptionState.Unspecified;
+                        : SubscriptionState.Unknown;
 
         // New subscriptions always start disabled.
         var subscription = new Subscription(data.SubscriptionId, data.DisplayName)

@@ -1,6 +1,7 @@
 namespace Evmeto.RunbookStudio.Controls
 {
     using FluentValidation.Results;
+    using ValidationResult = FluentValidation.Results.ValidationResult;
     using Evmeto.RunbookStudio.ViewModels;
     using System.Windows;
     using System.Windows.Controls;

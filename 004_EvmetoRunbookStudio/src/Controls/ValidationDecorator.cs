@@ -1,4 +1,5 @@
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using Evmeto.RunbookStudio.ViewModels;
 using System.ComponentModel;
 using System.Windows;

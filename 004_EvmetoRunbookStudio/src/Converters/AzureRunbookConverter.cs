@@ -20,6 +20,7 @@ using AzureInvokeRunbookActivityType = Evmeto.Azure.GraphRunbook.Model.InvokeRun
 using AzureJunctionActivity = Evmeto.Azure.GraphRunbook.Model.JunctionActivity;
 using Link = Evmeto.Azure.GraphRunbook.Model.Link;
 using AzureWorkflowScriptActivity = Evmeto.Azure.GraphRunbook.Model.WorkflowScriptActivity;
+using IActivityVisitor = Evmeto.Azure.GraphRunbook.Model.ExecutableView.IActivityVisitor;
 
 namespace Evmeto.RunbookStudio.Converters
 {
@@ -242,6 +243,22 @@ namespace Evmeto.RunbookStudio.Converters
 			}
 
 			return TimeSpan.FromSeconds(0);
+		}
+
+		private void ConvertParameters()
+		{
+			foreach (var parameter in _sourceRunbook.Parameters)
+			{
+				Runbook.AddOrUpdate(parameter.ToRunbookParameter());
+			}
+		}
+
+		private void ConvertLinks()
+		{
+			foreach (Link link in _sourceRunbook.Links)
+			{
+				Runbook.AddOrUpdate(ConvertLink(link));
+			}
 		}
 
 		private void ConvertOutputTypes()

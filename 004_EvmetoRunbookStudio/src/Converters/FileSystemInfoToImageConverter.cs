@@ -31,9 +31,9 @@ namespace Evmeto.RunbookStudio.Converters
             return from switch
             {
                 AutomationRunbookType.GraphPowerShell => new Uri(GraphPowerShellImagePath, UriKind.Relative),
-                AutomationRunbookType.PowerShell or AutomationRunbookType.PowerShell72 or AutomationRunbookType.PowerShell51 => new Uri(PowerShellImagePath,UriKind.Relative),
+                AutomationRunbookType.PowerShell or AutomationRunbookType.PowerShell72 or AutomationRunbookType.PowerShell7 => new Uri(PowerShellImagePath,UriKind.Relative),
                 AutomationRunbookType.Script or AutomationRunbookType.GraphPowerShellWorkflow=> new Uri(GraphPowerShellWorkflowImagePath, UriKind.Relative),
-                AutomationRunbookType.PowerShellWorkflow or AutomationRunbookType.GraphicalWorkflow => new Uri(PowerShellWorkflowImagePath, UriKind.Relative),
+                AutomationRunbookType.PowerShellWorkflow or AutomationRunbookType.Graph => new Uri(PowerShellWorkflowImagePath, UriKind.Relative),
                 AutomationRunbookType.Python2 or AutomationRunbookType.Python3 => new Uri(PythonImagePath, UriKind.Relative),
                 _ => null,
             };

@@ -22,27 +22,27 @@ namespace Evmeto.RunbookStudio.Converters
             // TypeChanged stands alone, with OrangeRed.
             switch (from)
             {
-                case GitFileStatus.IndexDeleted:
-                case GitFileStatus.WorkDirNew:
+                case GitFileStatus.DeletedFromIndex:
+                case GitFileStatus.NewInWorkdir:
                     result = Brushes.Green;
                     return true;
 
-                case GitFileStatus.IndexModified:
-                case GitFileStatus.WorkDirDeleted:
+                case GitFileStatus.ModifiedInIndex:
+                case GitFileStatus.DeletedFromWorkdir:
                     result = Brushes.Red;
                     return true;
 
-                case GitFileStatus.IndexNew:
-                case GitFileStatus.WorkDirModified:
+                case GitFileStatus.NewInIndex:
+                case GitFileStatus.ModifiedInWorkdir:
                     result = Brushes.Orange;
                     return true;
 
-                case GitFileStatus.IndexRenamed:
-                case GitFileStatus.WorkDirRenamed:
+                case GitFileStatus.RenamedInIndex:
+                case GitFileStatus.RenamedInWorkdir:
                     result = Brushes.DodgerBlue;
                     return true;
 
-                case GitFileStatus.WorkDirTypeChanged:
+                case GitFileStatus.TypeChangeInWorkdir:
                     result = Brushes.OrangeRed;
                     return true;
 

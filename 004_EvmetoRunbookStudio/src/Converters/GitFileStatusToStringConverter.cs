@@ -37,27 +37,27 @@ namespace Evmeto.RunbookStudio.Converters
         {
             switch (from)
             {
-                case GitFileStatus.IndexDeleted:
-                case GitFileStatus.WorkDirNew:
+                case GitFileStatus.DeletedFromIndex:
+                case GitFileStatus.NewInWorkdir:
                     result = "&#xE109;";
                     return true;
 
-                case GitFileStatus.IndexModified:
-                case GitFileStatus.WorkDirDeleted:
+                case GitFileStatus.ModifiedInIndex:
+                case GitFileStatus.DeletedFromWorkdir:
                     result = "&#xE108;";
                     return true;
 
-                case GitFileStatus.IndexNew:
-                case GitFileStatus.WorkDirModified:
+                case GitFileStatus.NewInIndex:
+                case GitFileStatus.ModifiedInWorkdir:
                     result = "&#xE104;";
                     return true;
 
-                case GitFileStatus.IndexRenamed:
-                case GitFileStatus.WorkDirRenamed:
+                case GitFileStatus.RenamedInIndex:
+                case GitFileStatus.RenamedInWorkdir:
                     result = "&#xE111;";
                     return true;
 
-                case GitFileStatus.WorkDirTypeChanged:
+                case GitFileStatus.TypeChangeInWorkdir:
                     result = "&#xE171;";
                     return true;
 

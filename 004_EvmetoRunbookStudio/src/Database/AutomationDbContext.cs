@@ -1,3 +1,4 @@
+using System.IO;
 using Evmeto.RunbookStudio.Database.Configuration;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;

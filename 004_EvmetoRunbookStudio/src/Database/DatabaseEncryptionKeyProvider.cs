@@ -1,3 +1,4 @@
+using System.IO;
 using System.Security.Cryptography;
 
 namespace Evmeto.RunbookStudio.Database;

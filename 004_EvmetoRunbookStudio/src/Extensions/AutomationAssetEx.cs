@@ -85,17 +85,17 @@ public static class AutomationAssetEx
 
         if (resourceStatusGrouping.Any(x => x.Key.IsError()))
         {
-            return SyncStatus.Error;
+            return SyncStatus.UploadError;
         }
 
         if (resourceStatusGrouping.Any(x => x.Key.IsConflict()))
         {
-            return SyncStatus.Conflict;
+            return SyncStatus.UpdateConflict;
         }
 
         if (resourceStatusGrouping.Any(x => x.Key.IsChangedOnPrem()))
         {
-            return SyncStatus.ChangedOnPrem;
+            return SyncStatus.ModifiedOnPrem;
         }
 
         return SyncStatus.Synchronized;

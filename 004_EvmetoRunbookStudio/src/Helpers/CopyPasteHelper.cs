@@ -24,7 +24,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
     }
 
     private readonly Dictionary<string, string> _activityMap = [];
-    private readonly SourceList<RunbookElement> _elements = [];
+    private readonly SourceList<RunbookElement> _elements = new();
 
     public IObservableList<RunbookElement> Elements { get; }
 

@@ -73,7 +73,7 @@ internal class GraphicalRunbookIconFinder(IDiscoveryService discoveryService, IF
 
         return ((IRunbookElementViewModel)activity).Runbook.RunbookType switch
         {
-            Shared.Models.AutomationRunbookType.GraphicalPowerShellWorkflow or Shared.Models.AutomationRunbookType.EchoWorkflow or Shared.Models.AutomationRunbookType.Workflow => new Uri(Icons.PowerShellWorkflow.Icon32, UriKind.Relative),
+            Shared.Models.AutomationRunbookType.GraphPowerShellWorkflow or Shared.Models.AutomationRunbookType.Graph or Shared.Models.AutomationRunbookType.PowerShellWorkflow => new Uri(Icons.PowerShellWorkflow.Icon32, UriKind.Relative),
             _ => new Uri(Icons.PowerShell.Icon32, UriKind.Relative),
         };
     }

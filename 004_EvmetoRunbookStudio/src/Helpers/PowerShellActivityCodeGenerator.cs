@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Models;
-using ICodeGenerator = Evmeto.RunbookStudio.ViewModels.Runbook.ICodeGenerator;
+using ICodeGenerator = Evmeto.RunbookStudio.Helpers.ICodeGenerator;
 
 namespace Evmeto.RunbookStudio.Helpers;
 

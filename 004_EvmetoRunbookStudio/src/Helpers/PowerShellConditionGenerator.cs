@@ -93,7 +93,7 @@ internal sealed class PowerShellConditionGenerator
             {
                 RetryDataType.NumberOfAttempts => "$RetryData.NumberOfAttempts",
                 RetryDataType.TotalDuration => "$RetryData.TotalDuration",
-                RetryDataType.ActivityOutput => "$RetryData.Output.Count",
+                RetryDataType.OutputCount => "$RetryData.Output.Count",
                 _ => string.Empty
             };
         }
@@ -162,9 +162,9 @@ internal sealed class PowerShellConditionGenerator
         {
             switch (@operator)
             {
-                case ConditionOperator.Equals:
+                case ConditionOperator.EqualTo:
                     return "-eq";
-                case ConditionOperator.NotEquals:
+                case ConditionOperator.NotEqualTo:
                     return "-ne";
                 case ConditionOperator.GreaterThan:
                     return "-gt";
@@ -174,13 +174,13 @@ internal sealed class PowerShellConditionGenerator
                     return "-lt";
                 case ConditionOperator.LessThanOrEqual:
                     return "-le";
-                case ConditionOperator.LikeWildcard:
+                case ConditionOperator.Like:
                     return "-like";
-                case ConditionOperator.NotLikeWildcard:
+                case ConditionOperator.NotLike:
                     return "-notlike";
-                case ConditionOperator.LikeRegularExpression:
+                case ConditionOperator.Match:
                     return "-match";
-                case ConditionOperator.NotLikeRegularExpression:
+                case ConditionOperator.NotMatch:
                     return "-notmatch";
                 default:
                     // An unmapped operator fails loudly instead of emitting an invalid expression.

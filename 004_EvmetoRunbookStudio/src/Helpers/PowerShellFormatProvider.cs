@@ -112,40 +112,40 @@ public class PowerShellFormatProvider : IFormatProvider
                 case @"System.Boolean":
                     // bool.TryParse accepts only "True" or "False" in any case, with surrounding
                     // whitespace.
-                    return TryParse(arg, out var resultBool) ? (resultBool ? TrueString : FalseString) : arg;
+                    return TryParse(arg, out bool resultBool) ? (resultBool ? TrueString : FalseString) : arg;
 
                 case @"System.Single":
-                    return TryParse(arg, out var resultFloat) ? $"{resultFloat:R}" : arg;
+                    return TryParse(arg, out float resultFloat) ? $"{resultFloat:R}" : arg;
 
                 case @"System.Double":
-                    return TryParse(arg, out var resultDouble) ? $"{resultDouble:R}" : arg;
+                    return TryParse(arg, out double resultDouble) ? $"{resultDouble:R}" : arg;
 
                 case @"System.Decimal":
-                    return TryParse(arg, out var resultDecimal) ? $"{resultDecimal:G}D" : arg;
+                    return TryParse(arg, out decimal resultDecimal) ? $"{resultDecimal:G}D" : arg;
 
                 case @"System.Byte":
-                    return TryParse(arg, out var resultByte) ? $"{resultByte:G}" : arg;
+                    return TryParse(arg, out byte resultByte) ? $"{resultByte:G}" : arg;
 
                 case @"System.SByte":
-                    return TryParse(arg, out var resultSbyte) ? $"{resultSbyte:G}" : arg;
+                    return TryParse(arg, out sbyte resultSbyte) ? $"{resultSbyte:G}" : arg;
 
                 case @"System.Int16":
-                    return TryParse(arg, out var resultShort) ? $"{resultShort:G}" : arg;
+                    return TryParse(arg, out short resultShort) ? $"{resultShort:G}" : arg;
 
                 case @"System.Int32":
-                    return TryParse(arg, out var resultInt) ? $"{resultInt:G}" : arg;
+                    return TryParse(arg, out int resultInt) ? $"{resultInt:G}" : arg;
 
                 case @"System.Int64":
-                    return TryParse(arg, out var resultLong) ? $"{resultLong:G}L" : arg;
+                    return TryParse(arg, out long resultLong) ? $"{resultLong:G}L" : arg;
 
                 case @"System.UInt16":
-                    return TryParse(arg, out var resultUshort) ? $"{resultUshort:G}" : arg;
+                    return TryParse(arg, out ushort resultUshort) ? $"{resultUshort:G}" : arg;
 
                 case @"System.UInt32":
-                    return TryParse(arg, out var resultUint) ? $"{resultUint:G}" : arg;
+                    return TryParse(arg, out uint resultUint) ? $"{resultUint:G}" : arg;
 
                 case @"System.UInt64":
-                    return TryParse(arg, out var resultUlong) ? $"{resultUlong:G}" : arg;
+                    return TryParse(arg, out ulong resultUlong) ? $"{resultUlong:G}" : arg;
 
                 default:
                     return arg.ToSingleQuotedString();

@@ -70,7 +70,7 @@ public sealed class RunbookCommentBuilder
                     GetGraphicalRunbookComment(),
                 AutomationRunbookType.PowerShellWorkflow or AutomationRunbookType.PowerShell or AutomationRunbookType.Script or AutomationRunbookType.PowerShell72 =>
                     GetPowerShellComment(),
-                AutomationRunbookType.PythonThree or AutomationRunbookType.PythonTwo =>
+                AutomationRunbookType.Python3 or AutomationRunbookType.Python2 =>
                     GetPythonComment(),
                 _ => string.Empty,
             };

@@ -110,17 +110,17 @@ public sealed class AzureRunbookSerializer : RunbookSerializerBase
         // Unknown; non-graphical types throw.
         return runbookType switch
         {
-            AutomationRunbookType.SmartRunbook => RunbookType.Graph,
-            AutomationRunbookType.WorkflowBasedRunbook => RunbookType.Graph,
-            AutomationRunbookType.GraphicalRunbook => RunbookType.Graph,
-            AutomationRunbookType.GraphicalToolsRunbook => RunbookType.Unknown,
+            AutomationRunbookType.GraphPowerShell => RunbookType.Graph,
+            AutomationRunbookType.GraphPowerShellWorkflow => RunbookType.Graph,
+            AutomationRunbookType.Graph => RunbookType.Graph,
+            AutomationRunbookType.Unknown => RunbookType.Unknown,
             _ => throw new InvalidOperationException("Expected a graphical runbook type.")
         };
     }
 
     private static AutomationRunbookType GetOnPremRunbookType(RunbookType? value)
     {
-        if (value == null) return AutomationRunbookType.GraphicalRunbook;
+        if (value == null) return AutomationRunbookType.Graph;
 
         // Mapping goes by enum member name, so both enums must keep matching names for shared
         // types.

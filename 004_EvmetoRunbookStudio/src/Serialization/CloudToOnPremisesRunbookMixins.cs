@@ -22,14 +22,14 @@ public static class CloudToOnPremisesRunbookMixins
     public static LinkType Convert(this Azure.GraphRunbook.Model.ExecutableView.LinkType source)
     {
         // Every link type other than Control becomes Data.
-        return source == Azure.GraphRunbook.Model.ExecutableView.LinkType.Control ? LinkType.Control : LinkType.Data;
+        return source == Azure.GraphRunbook.Model.ExecutableView.LinkType.Control ? LinkType.Sequence : LinkType.Pipeline;
     }
 
     public static LinkStreamType Convert(this Azure.GraphRunbook.Model.ExecutableView.LinkStreamType value)
     {
         // Every stream other than Success maps to Error.
         return value == Azure.GraphRunbook.Model.ExecutableView.LinkStreamType.Success
-            ? LinkStreamType.Success
+            ? LinkStreamType.Output
             : LinkStreamType.Error;
     }
 
@@ -100,7 +100,7 @@ public static class CloudToOnPremisesRunbookMixins
         EnsureArg.IsNotNull(source);
 
         // Unlike Convert, the default value keeps its original object type here.
-        return new RunbookParameter(null)
+        return new RunbookParameter((string?)null)
         {
             Name = source.Name.ToString(),
             DefaultValue = source.DefaultValue,

@@ -65,7 +65,7 @@ public class GraphicalRunbookConverter : JsonConverter
             // failing.
             runbook.LogActivityTrace = Enum.TryParse<LogActivityTrace>((string?)logActivityTrace, out var result)
                 ? result
-                : LogActivityTrace.DefaultActivityTrace;
+                : LogActivityTrace.None;
         }
 
         // Files without a RunbookType are treated as workflow-based, while an unreadable value
@@ -74,11 +74,11 @@ public class GraphicalRunbookConverter : JsonConverter
         {
             runbook.RunbookType = Enum.TryParse<AutomationRunbookType>((string?)runbookType, out var result)
                 ? result
-                : AutomationRunbookType.GraphicalRunbook;
+                : AutomationRunbookType.Graph;
         }
         else
         {
-            runbook.RunbookType = AutomationRunbookType.WorkflowBasedRunbook;
+            runbook.RunbookType = AutomationRunbookType.GraphPowerShellWorkflow;
         }
 
         // Parameters, activities, links and outputs are added in this order so links are added

@@ -14,6 +14,7 @@ using ActivityLink = Evmeto.RunbookStudio.Shared.Models.ActivityLink;
 using LinkStreamType = Evmeto.Azure.GraphRunbook.Model.ExecutableView.LinkStreamType;
 using LinkType = Evmeto.Azure.GraphRunbook.Model.ExecutableView.LinkType;
 using Parameter = Evmeto.Azure.GraphRunbook.Model.Parameter;
+using WorkflowScriptActivity = Evmeto.Azure.GraphRunbook.Model.WorkflowScriptActivity;
 using Point = System.Windows.Point;
 using Resources = Evmeto.RunbookStudio.Resources;
 
@@ -123,8 +124,8 @@ public class OnPremRunbookConverter
     {
         return source switch
         {
-            Shared.Models.LinkType.Always => LinkType.Standard,
-            Shared.Models.LinkType.IfLinkConditionIsTrue => LinkType.IfOutcomeIsTrue,
+            Shared.Models.LinkType.Sequence => LinkType.Standard,
+            Shared.Models.LinkType.Pipeline => LinkType.IfOutcomeIsTrue,
             _ => LinkType.Standard,
         };
     }
@@ -134,7 +135,7 @@ public class OnPremRunbookConverter
         // Any stream other than Standard maps to the error stream.
         return value switch
         {
-            Shared.Models.LinkStreamType.Standard => LinkStreamType.Standard,
+            Shared.Models.LinkStreamType.Output => LinkStreamType.Standard,
             _ => LinkStreamType.Error,
         };
     }

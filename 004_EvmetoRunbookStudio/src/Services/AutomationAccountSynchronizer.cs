@@ -65,7 +65,7 @@ internal sealed class AutomationAccountSynchronizer : Splat.IEnableLogger {
     /// not a valid ARM resource identifier.
     /// </summary>
     private AutomationAccountResource GetAutomationAccountResource(AutomationAccount account) {
-        var id = Azure.Core.ResourceIdentifier.Parse(account.ResourceId);
+        var id = global::Azure.Core.ResourceIdentifier.Parse(account.ResourceId);
         return _armClient.GetAutomationAccountResource(id);
     }
 

@@ -33,7 +33,7 @@ public sealed class AutomationCertificateService : AutomationEntityService<Autom
         // A record marked DeletedLocally does not block reuse of its name. This lets a user
         // recreate a certificate that is pending deletion.
         return cert == null ||
-               cert.SyncStatus == SyncStatus.DeletedLocally;
+               cert.SyncStatus == SyncStatus.DeletedOnPrem;
     }
 
     /// <summary>

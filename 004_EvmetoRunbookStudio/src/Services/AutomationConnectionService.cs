@@ -54,7 +54,7 @@ public sealed class AutomationConnectionService(
         // counts as free.
         var connection = FindByName(account, name);
         return connection == null ||
-               connection.SyncStatus == SyncStatus.DeletedLocally;
+               connection.SyncStatus == SyncStatus.DeletedOnPrem;
     }
 
     /// <summary>

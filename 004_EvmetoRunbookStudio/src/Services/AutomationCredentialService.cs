@@ -33,7 +33,7 @@ public sealed class AutomationCredentialService : AutomationEntityService<Automa
         // A credential marked DeletedLocally frees its name for reuse before remote deletion
         // completes.
         return credential == null ||
-               credential.SyncStatus == SyncStatus.DeletedLocally;
+               credential.SyncStatus == SyncStatus.DeletedOnPrem;
     }
 
     /// <summary>

@@ -62,7 +62,7 @@ namespace Evmeto.RunbookStudio.Services
         public bool IsScheduleNameUnique(AutomationAccount account, string name)
         {
             AutomationSchedule schedule = FindScheduleByName(account, name);
-            return schedule == null || schedule.SyncStatus == SyncStatus.Deleted;
+            return schedule == null || schedule.SyncStatus == SyncStatus.DeletedOnPrem;
         }
     }
 }

@@ -183,7 +183,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
         _cancellationDisposable.Disposable = _cancellationTokenSource;
 
         _cancellationToken = _cancellationTokenSource.Token;
-        Status = JobStatus.Queued;
+        Status = JobStatus.New;
 
         var job = await _client.StartJobAsync(parameterValues, runOn, _cancellationToken)
             .ConfigureAwait(false);
@@ -278,7 +278,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
             var stream = new AutomationJobStream(Guid.NewGuid().ToString("P"))
             {
                 StreamText = "There is no previous test. Click 'Start' to begin the test run.",
-                StreamType = JobStreamType.Summary,
+                StreamType = JobStreamType.Output,
                 CreateTime = DateTimeOffset.Now,
             };
             _streams.AddOrUpdate(stream);

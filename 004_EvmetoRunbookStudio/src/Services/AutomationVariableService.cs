@@ -54,7 +54,7 @@ public sealed class AutomationVariableService : AutomationEntityService<Automati
         var variable = FindVariableByName(account, name);
         // A name held only by a variable marked deleted counts as free, so it can be reused before
         // the sync removes it.
-        return variable == null || variable.SyncStatus == SyncStatus.Deleted;
+        return variable == null || variable.SyncStatus == SyncStatus.DeletedOnPrem;
     }
 
     public IObservable<IChangeSet<AutomationVariable, string>> Connect(AutomationAccount account)

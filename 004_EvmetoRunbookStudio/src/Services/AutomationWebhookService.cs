@@ -56,7 +56,7 @@ public sealed class AutomationWebhookService : AutomationEntityService<Automatio
         var hosts = new List<string> { "Azure" };
         hosts.AddRange(hostNames);
 
-        return new RoList<string>(hosts);
+        return new ReadOnlyCollection<string>(hosts);
     }
 
     /// <inheritdoc />
@@ -65,7 +65,7 @@ public sealed class AutomationWebhookService : AutomationEntityService<Automatio
         // Uniqueness is checked across the whole account, not just this runbook, and a webhook
         // marked deleted leaves its name free.
         var webhook = FindWebhookByName(runbook.Account, name);
-        return webhook == null || webhook.SyncStatus == SyncStatus.Deleted;
+        return webhook == null || webhook.SyncStatus == SyncStatus.DeletedOnPrem;
     }
 
     /// <inheritdoc />

@@ -30,7 +30,7 @@ namespace Evmeto.RunbookStudio.Services
 
         public IReadOnlyList<AzureEntity> ToList()
         {
-            return _sourceCache.Items;
+            return _sourceCache.Items.ToArray();
         }
 
         public IReadOnlyList<T> ToList<T>() where T : AzureEntity

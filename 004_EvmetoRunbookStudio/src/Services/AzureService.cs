@@ -9,7 +9,6 @@ using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Automation;
-using Evmeto.RunbookStudio.Shared.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using FluentResults;
 using ReactiveUI;
@@ -668,7 +667,7 @@ public sealed class AzureService : ServiceBase, IAzureService
         // Assigning to the SerialDisposable disposes any previous sync stream, so reconnecting
         // never leaves two timers running against the same database.
         _synchronizingStream.Disposable =
-            observable.TakeUntil(_cancelAutomationRefresh.Token)
+            observable.TakeUntil(Observable.Create<Unit>(o => _cancelAutomationRefresh.Token.Register(() => o.OnNext(Unit.Default))))
                 .SubscribeOn(RxSchedulers.TaskpoolScheduler)
                 .Subscribe();
 

@@ -62,7 +62,7 @@ public sealed class ConnectedState : IAzureConnectionState
         var existingResource = ( TEntity )await dbContext
                                            .FindByResourceIdAsync( resourceId );
 
-        if (existingResource?.SyncStatus == SyncStatus.DeletedFromCloud)
+        if (existingResource?.SyncStatus == SyncStatus.DeletedInCloudConflict)
         {
             dbContext.Remove( existingResource );
             await dbContext.SaveChangesAsync();

@@ -15,7 +15,6 @@ using Evmeto.RunbookStudio.Interfaces.Services;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Models.Licensing;
-using Evmeto.RunbookStudio.Models.Sass;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Shared.Exceptions;

@@ -45,7 +45,7 @@ public sealed class DisconnectedState : IAzureConnectionState
             var local = await context.FindAsync(entity.GetType(), new object[] { entity.Id }, cancellationToken) as AutomationEntity ?? throw new InvalidOperationException("Entity not found");
 
             // delete objects that don't yet exist on Azure
-            if (entity.SyncStatus is SyncStatus.New or SyncStatus.DownloadedRemovedOnPremises)
+            if (entity.SyncStatus is SyncStatus.CreatedOnPrem or SyncStatus.DeletedOnPrem)
             {
                 context.Remove(local);
             }
@@ -87,18 +87,18 @@ public sealed class DisconnectedState : IAzureConnectionState
 
         // Re-creating a resource deleted offline reuses the tombstoned row instead of adding a
         // duplicate with the same ResourceId; it becomes New again.
-        if (current is not null && current.SyncStatus == SyncStatus.RemovedOnPremises)
+        if (current is not null && current.SyncStatus == SyncStatus.DeletedOnPrem)
         {
             // Copying the Id first keeps SetValues from overwriting the key of the tracked row.
             entity.Id = current.Id;
             context.Entry(current).CurrentValues.SetValues(entity);
             current.LastModifiedOn = DateTimeOffset.UtcNow.TrimMilliseconds();
-            current.SyncStatus = SyncStatus.New;
+            current.SyncStatus = SyncStatus.CreatedOnPrem;
         }
         else
         {
             entity.LastModifiedOn = DateTimeOffset.UtcNow.TrimMilliseconds();
-            entity.SyncStatus = SyncStatus.New;
+            entity.SyncStatus = SyncStatus.CreatedOnPrem;
             context.Add(entity);
         }
 
@@ -146,7 +146,7 @@ public sealed class DisconnectedState : IAzureConnectionState
         var current = await context.Set<TEntity>().FirstAsync(e => e.Id == entity.Id);
         // Local time here, UTC on create; both drop milliseconds.
         entity.LastModifiedOn = DateTimeOffset.Now.TrimMilliseconds();
-        entity.SyncStatus = SyncStatus.Modified;
+        entity.SyncStatus = SyncStatus.ModifiedOnPrem;
         // The caller's values replace the stored row, including the Modified status just set.
         context.Entry(current).CurrentValues.SetValues(entity);
 

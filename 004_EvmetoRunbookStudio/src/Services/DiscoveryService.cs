@@ -18,7 +18,6 @@ using Evmeto.RunbookStudio.Shared.Discovery;
 using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
-using Evmeto.RunbookStudio.Shared.Utilities;
 using Newtonsoft.Json;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 

@@ -24,7 +24,6 @@ using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Helpers;
 using Evmeto.RunbookStudio.Shared.Models;
-using Evmeto.RunbookStudio.Shared.Validators;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using Evmeto.RunbookStudio.VersionControl;

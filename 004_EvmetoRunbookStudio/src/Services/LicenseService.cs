@@ -144,7 +144,7 @@ public sealed class LicenseService : ReactiveObject, ILicenseService
 
             // Validate a copy in a fresh temp folder so the validator sees only this file and not
             // the licences already installed.
-            _fileService.CopyFile(licenseFile, tempLicenseFile, overwrite: false);
+            _fileService.CopyFile(licenseFile, tempLicenseFile, overWrite: false);
 
             (RunbookStudioLicense licenseData, AppLicenseStatus status) = ValidateAppLicense(tempDir);
 
@@ -152,7 +152,7 @@ public sealed class LicenseService : ReactiveObject, ILicenseService
             var destinationFile = Path.Combine(LicenseFolder, licenseFileName);
             // Reached only if ValidateAppLicense did not throw. The install copies from the
             // original path and replaces any file of the same name.
-            _fileService.CopyFile(licenseFile, destinationFile, overwrite: true);
+            _fileService.CopyFile(licenseFile, destinationFile, overWrite: true);
             _appLicense = licenseData;
             AppLicenseStatus = status;
         }
@@ -185,7 +185,7 @@ public sealed class LicenseService : ReactiveObject, ILicenseService
             // One licence file can hold several modules, so after the copy the whole list is
             // rebuilt from every file in the folder.
             var destinationFile = Path.Combine(LicenseFolder, Path.GetFileName(licenseFile));
-            _fileService.CopyFile(licenseFile, destinationFile, overwrite: true);
+            _fileService.CopyFile(licenseFile, destinationFile, overWrite: true);
 
             // Validate the module licenses
             ValidateModuleLicensesImpl();

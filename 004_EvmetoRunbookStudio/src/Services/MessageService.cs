@@ -276,7 +276,8 @@ namespace Evmeto.RunbookStudio.Services
             }
             catch (InvalidOperationException runbookStudioException)
             {
-                ShowError(runbookStudioException.Message);
+                // The plain WPF box, because ShowError would come back here.
+                MessageBox.Show(runbookStudioException.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return null;
             }
         }

@@ -1,3 +1,4 @@
+using System.IO;
 using DynamicData;
 using DynamicData.Kernel;
 

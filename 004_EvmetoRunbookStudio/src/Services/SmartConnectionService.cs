@@ -249,7 +249,7 @@ namespace Evmeto.RunbookStudio.Services
                             // is added, so the overwrite is applied as a single save.
                             context.SmartConnections.Remove(existing);
                             break;
-                        case DuplicateHandling.Rename:
+                        case DuplicateHandling.NewName:
                             connection.Name = GetUniqueName(connection.Name, connection.TenantName);
                             break;
                     }

@@ -93,7 +93,7 @@ public sealed partial class TenantService : ServiceBase, ITenantService
 
             // The first tenant ever stored becomes active; later additions leave the selection
             // unchanged.
-            if (_cache.Items.Count == 1)
+            if (_cache.Count == 1)
             {
                 ActiveTenant = tenant;
             }
@@ -154,7 +154,7 @@ public sealed partial class TenantService : ServiceBase, ITenantService
         _cache.AddOrUpdate(tenants);
 
         // With an empty database the active tenant becomes null.
-        var defaultSelection = _cache.Count == 0 ? null : _cache.Items[0];
+        var defaultSelection = _cache.Count == 0 ? null : _cache.Items.First();
 
         if (string.IsNullOrEmpty(tenantName))
         {

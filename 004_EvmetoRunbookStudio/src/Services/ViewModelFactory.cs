@@ -1441,7 +1441,7 @@ public sealed class ViewModelFactory : IViewModelFactory
         {
             // These two types open in the graphical designer. Every other supported type gets a
             // scripted view model.
-            case AutomationRunbookType.Workflow:
+            case AutomationRunbookType.GraphPowerShell:
             case AutomationRunbookType.GraphPowerShellWorkflow:
                 // The null is cast to string so the compiler picks the string-argument constructor
                 // overload.
@@ -1452,10 +1452,10 @@ public sealed class ViewModelFactory : IViewModelFactory
                 };
                 return GraphicalRunbookViewModel(graphicalRunbook);
             case AutomationRunbookType.Script:
-            case AutomationRunbookType.GraphPowerShell:
+            case AutomationRunbookType.Python3:
             case AutomationRunbookType.PowerShellWorkflow:
             case AutomationRunbookType.PowerShell:
-            case AutomationRunbookType.GraphicalPowerShell:
+            case AutomationRunbookType.Python2:
                 var scriptedRunbook = new ScriptedRunbook((string) null)
                 {
                     Name = name,

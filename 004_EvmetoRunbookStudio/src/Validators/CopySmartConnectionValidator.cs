@@ -3,6 +3,7 @@ using Evmeto.RunbookStudio.Resources;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Validators.Runbook;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Evmeto.RunbookStudio.ViewModels;
 
 namespace Evmeto.RunbookStudio.Validators
 {

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using System.Windows.Media.Imaging;
 using EnsureThat;
@@ -97,7 +98,7 @@ public class AddRunbookViewModel : SaveDialogWindowBase
             },
             new()
             {
-                RunbookType = AutomationRunbookType.PowerShell5,
+                RunbookType = AutomationRunbookType.PowerShell72,
                 Name = "PowerShell",
                 DefaultExtension = ".ps1",
                 Description = CommonStrings.PowerShellRunbookDescription,
@@ -271,8 +272,8 @@ public class AddRunbookViewModel : SaveDialogWindowBase
         {
             AutomationRunbookType.GraphPowerShell => CreateGraphicalRunbook(),
             AutomationRunbookType.GraphPowerShellWorkflow => CreateGraphicalRunbook(),
-            AutomationRunbookType.GraphicalWorkflow => CreateGraphicalRunbook(),
-            AutomationRunbookType.PowerShell5 => CreateScriptedRunbook(),
+            AutomationRunbookType.Graph => CreateGraphicalRunbook(),
+            AutomationRunbookType.PowerShell72 => CreateScriptedRunbook(),
             AutomationRunbookType.Python2 => CreateScriptedRunbook(),
             AutomationRunbookType.PowerShell => CreatePowerShellWorkflowRunbook(),
             _ => throw new InvalidRunbookException("Unknown runbook type selected")

@@ -18,7 +18,6 @@ using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Extensions;
-using Evmeto.RunbookStudio.ViewModels.Events;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using Evmeto.RunbookStudio.Validators;
 using ReactiveUI;

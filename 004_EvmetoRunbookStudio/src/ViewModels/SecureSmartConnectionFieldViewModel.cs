@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using System.Security;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Shared.Extensions;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels;

@@ -6,6 +6,7 @@ using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels
@@ -28,7 +29,7 @@ namespace Evmeto.RunbookStudio.ViewModels
                 .Skip(1)
                 .Select(property => property == null
                     ? Optional.None<OutputPathInfo>()
-                    : Optional.Create(new OutputPathInfo(property.DisplayName, property.TypeName)))
+                    : Optional.Some(new OutputPathInfo(property.DisplayName, property.TypeName)))
                 .BindTo(this, x => x.Result);
         }
 

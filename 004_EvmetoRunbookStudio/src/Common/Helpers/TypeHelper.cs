@@ -38,7 +38,7 @@ public static class TypeHelper
     /// Unknown or empty names become object. The PowerShell checks ignore case, but Type.GetType
     /// below is case-sensitive.
     /// </summary>
-    public static Type GetUnderlyingTypeFromName(string typeName)
+    public static Type GetUnderlyingTypeFromName(this string typeName)
     {
         if (string.IsNullOrEmpty(typeName))
         {

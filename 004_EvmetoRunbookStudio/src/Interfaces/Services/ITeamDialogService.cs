@@ -12,7 +12,6 @@ namespace Evmeto.RunbookStudio.Interfaces.Services
         /// An empty Optional means nothing was returned, for example when the dialog is cancelled.
         /// </summary>
         Optional<GitTag> ShowAddAnnotatedTagDialog(GitBranch branch);
-        Optional<GitBranch> ShowAddBranchDialog();
         /// <summary>
         /// Pass null to add a profile, or an existing one to update it.
         /// </summary>

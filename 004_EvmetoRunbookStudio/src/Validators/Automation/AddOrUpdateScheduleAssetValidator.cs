@@ -73,13 +73,13 @@ public class AddOrUpdateScheduleAssetValidator : AbstractValidator<AddAutomation
         // selected.
         RuleFor(x => x).Must(x => x.MonthlySchedule.MonthDays.Length > 0 || x.MonthlySchedule.LastDayOfMonth)
             .When(x => x.Frequency == ScheduleFrequency.Month
-                       && x.MonthlySchedule.ScheduleType == ScheduleType.DaysOfMonth)
+                       && x.MonthlySchedule.ScheduleType == ScheduleType.MonthDays)
             .WithMessage("You must select one or more calendar days.")
             .WithName("MonthlySchedule");
 
         RuleFor(x => x).Must(x => x.MonthlySchedule.Occurrence.HasValue)
             .When(x => x.Frequency == ScheduleFrequency.Month
-                       && x.MonthlySchedule.ScheduleType == ScheduleType.DayOfWeek)
+                       && x.MonthlySchedule.ScheduleType == ScheduleType.MonthlyOccurrences)
             .WithMessage("You must specify an occurrence.")
             .WithName("Occurrence");
 

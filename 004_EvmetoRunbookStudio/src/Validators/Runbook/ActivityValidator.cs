@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using FluentValidation;
 using Evmeto.RunbookStudio.Shared.Models;
+using Activity = Evmeto.RunbookStudio.Shared.Models.Activity;
 
 namespace Evmeto.RunbookStudio.Validators.Runbook;
 

@@ -53,7 +53,7 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
         {
             // Counts only OutputPipeline links, so any number of other incoming link types is
             // accepted.
-            if (activity.IncomingLinks.Count(x => x.LinkType == LinkType.OutputPipeline) > 1)
+            if (activity.IncomingLinks.Count(x => x.LinkType == LinkType.Pipeline) > 1)
             {
                 validationContext.AddError("Junction should have zero or one incoming pipeline link(s).", activity);
             }
@@ -64,8 +64,8 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
         {
             // With an incoming pipeline link, outgoing pipeline links are allowed and nothing more
             // is checked.
-            if (activity.IncomingLinks.Any(x => x.LinkType == LinkType.OutputPipeline)) return;
-            if (activity.OutgoingLinks.Any(x => x.LinkType == LinkType.OutputPipeline))
+            if (activity.IncomingLinks.Any(x => x.LinkType == LinkType.Pipeline)) return;
+            if (activity.OutgoingLinks.Any(x => x.LinkType == LinkType.Pipeline))
             {
                 validationContext.AddWarning(
                     "Junction without incoming pipeline link should not have outgoing pipeline link.", activity);

@@ -279,8 +279,7 @@ public sealed class GitChangeService : ReactiveObject, IGitChangeService, IDispo
                                 switch (entry.Status)
                                 {
                                     case GitFileStatus.Ignored:
-                                    case GitFileStatus.Clean:
-                                    case GitFileStatus.Unchanged:
+                                    case GitFileStatus.Unaltered:
                                         
                                         updater.Remove(entry);
                                         break;

@@ -624,7 +624,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 {
                     // A hard reset restores tracked files and the index to HEAD but leaves
                     // untracked files.
-                    repo.Reset(ResetMode.Hard);
+                    repo.Reset(ResetMode.Hard.ToGit(), repo.Head.Tip);
                     // The untracked files are then deleted, so the working tree ends up matching
                     // HEAD exactly.
                     repo.RemoveUntrackedFiles();
@@ -941,7 +941,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 using (var repo = CreateRepository(repository.Path))
                 {
-                    repo.Reset(ResetMode.Hard);
+                    repo.Reset(ResetMode.Hard.ToGit(), repo.Head.Tip);
                 }
             }
             catch (LibGit2SharpException exc)

@@ -81,7 +81,7 @@ public sealed class GitFileService : GitUpdateServiceBase<GitFileSystemInfo>, IG
             var current = stack.Pop();
 
             // Only hidden SHOULD exclude, so as contents are ignored, not just the folder being hidden
-            var dirs = current.GetDirectories(includeHidden: false).Where(x => !x.IsHidden());
+            var dirs = current.GetDirectories().Where(x => !x.IsHidden());
             foreach (var dir in dirs)
             {
                 info.Add(new GitFileSystemInfo(dir));

@@ -48,7 +48,7 @@ public sealed class GitProfilesService : ReactiveObject, IGitProfileService
         return _cache.Connect(predicate);
     }
 
-    public IReadOnlyList<GitProfile> Current => _cache.Items;
+    public IReadOnlyList<GitProfile> Current => _cache.Items.ToArray();
 
     public void AddOrUpdate(GitProfile profile)
     {

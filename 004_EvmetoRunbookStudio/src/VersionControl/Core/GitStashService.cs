@@ -149,7 +149,7 @@ public sealed class GitStashService : GitUpdateServiceBase<GitStash>, IGitStashS
     {
         switch (status)
         {
-            case GitApplyStashStatus.Ok:
+            case GitApplyStashStatus.Applied:
                 break;
             case GitApplyStashStatus.Conflicts:
                 throw new ApplyStashException("Conflicts prevent the stash from being applied.");

@@ -72,7 +72,7 @@ public sealed class AppLicenseInformationViewModel : RunbookStudioView
         {
             // A cancelled dialog yields no path, so FirstOrDefault gives null and the method
             // returns without touching the licence service.
-            var licenseFilePath = _dialogService.ShowOpenFileDialog(isMultiselect: false, filter: RunbookStudioFileFilter).FirstOrDefault();
+            var licenseFilePath = _dialogService.ShowOpenFileDialog(multiSelect: false, filter: RunbookStudioFileFilter).FirstOrDefault();
             if (string.IsNullOrEmpty(licenseFilePath))
             {
                 return;

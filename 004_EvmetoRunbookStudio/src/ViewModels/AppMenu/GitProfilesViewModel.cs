@@ -9,7 +9,6 @@ using DynamicData;
 using DynamicData.Binding;
 using EnsureThat;
 using Evmeto.RunbookStudio.Models.Team;
-using Evmeto.RunbookStudio.ScriptLanguage.Extensions;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using ReactiveUI;

@@ -28,7 +28,7 @@ public sealed class RecentFileGroupViewModel : ReactiveObject, IDisposable
 
         // The display name comes from the enum's description, and the numeric enum value sets the
         // order of the groups.
-        Name = group.GroupKey.GetEnumDescription();
+        Name = group.GroupKey.GetDescription();
         Order = (int)group.GroupKey;
 
         // A view model is created for each file after ObserveOn, so creation runs on the UI

@@ -25,13 +25,13 @@ using Evmeto.RunbookStudio.ViewModels.Runbook;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.VersionControl;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 
 // ReSharper disable once CheckNamespace
 namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 {
-    public sealed class ShellViewModel : RunbookStudioScreen, IShellViewModel
+    public sealed partial class ShellViewModel : RunbookStudioScreen, IShellViewModel
     {
         private readonly CompositeDisposable _cleanUp = new CompositeDisposable();
 
@@ -56,12 +56,12 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
         private readonly IViewModelFactory _viewModelFactory;
 
-        [Reactive] public GitBranch ActiveBranch { get; set; }
-        [Reactive] public GitProfile ActiveProfile { get; set; }
-        [Reactive] public GitRepository ActiveRepository { get; set; }
+        [Reactive] public partial GitBranch ActiveBranch { get; set; }
+        [Reactive] public partial GitProfile ActiveProfile { get; set; }
+        [Reactive] public partial GitRepository ActiveRepository { get; set; }
 
-        [Reactive] public double PropertiesPanelWidth { get; set; }
-        [Reactive] public double ResourcesPanelWidth { get; set; }
+        [Reactive] public partial double PropertiesPanelWidth { get; set; }
+        [Reactive] public partial double ResourcesPanelWidth { get; set; }
 
 
         public ShellViewModel(
@@ -77,17 +77,17 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             IViewModelFactory viewModelFactory)
             : base(messageService)
         {
-            UserOptions = userOptions.AssertNotNull(nameof(userOptions));
-            AzureService = azureService.AssertNotNull(nameof(azureService));
-            DialogService = dialogService.AssertNotNull(nameof(dialogService));
-            FileService = fileService.AssertNotNull(nameof(fileService));
-            LicenseService = licenseService.AssertNotNull(nameof(licenseService));
-            DocumentManager = documentManager.AssertNotNull(nameof(documentManager));
-            TeamService = teamService.AssertNotNull(nameof(teamService));
-            viewModelFactory.AssertNotNull(nameof(viewModelFactory));
+            UserOptions = EnsureArg.IsNotNull(userOptions);
+            AzureService = EnsureArg.IsNotNull(azureService);
+            DialogService = EnsureArg.IsNotNull(dialogService);
+            FileService = EnsureArg.IsNotNull(fileService);
+            LicenseService = EnsureArg.IsNotNull(licenseService);
+            DocumentManager = EnsureArg.IsNotNull(documentManager);
+            TeamService = EnsureArg.IsNotNull(teamService);
+            EnsureArg.IsNotNull(viewModelFactory);
 
-            _messageService = messageService.AssertNotNull();
-            _viewModelFactory = viewModelFactory.AssertNotNull();
+            _messageService = EnsureArg.IsNotNull(messageService);
+            _viewModelFactory = EnsureArg.IsNotNull(viewModelFactory);
 
             StatusBar = viewModelFactory.StatusBarViewModel();
 
@@ -185,7 +185,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
             // Only files whose status is not Unchanged are counted. HasChanges is true when at
             // least one such file exists.
-            _hasChanges = TeamService.Changes.Connect(x => x.Status != FileStatus.Unchanged)
+            _hasChanges = TeamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered)
                                      .ForAggregation()
                                      .Count()
                                      .Select(x => x != 0)
@@ -275,7 +275,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
             NewPowerShellRunbook = ReactiveCommand.Create(DocumentManager.NewPowerShellRunbook);
 
-            NewPython2Runbook = ReactiveCommand.Create(DocumentManager.NewPython2Runbook);
+            NewPython2Runbook = ReactiveCommand.Create(() => DocumentManager.NewRunbook(Shared.Models.AutomationRunbookType.Python3));
 
             //
             // Commands requiring an open document
@@ -385,7 +385,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
         public IDialogService DialogService { get; }
         public ReactiveCommand<Unit, Unit> DisconnectAzure { get; }
 
-        [Reactive] public override string DisplayName { get; set; } = string.Empty;
+        [Reactive] public override partial string DisplayName { get; set; } = string.Empty;
         public IDocumentManager DocumentManager { get; }
         public ReactiveCommand<Unit, Unit> Exit { get; }
         public IFileService FileService { get; }
@@ -393,7 +393,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
         public ReactiveCommand<Unit, Unit> InitRepository { get; }
 
-        [Reactive] public bool IsGraphical { get; set; }
+        [Reactive] public partial bool IsGraphical { get; set; }
         public bool IsSignedIn => _signedIn.Value;
 
         public bool IsVersionControlEnabled => _isVersionControlEnabled.Value;
@@ -424,7 +424,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
         public int RemoteCount => _remoteCount.Value;
 
-        [Reactive] public IRunbookStudioScreen RightSidePane { get; set; }
+        [Reactive] public partial IRunbookStudioScreen RightSidePane { get; set; }
 
         public ReactiveCommand<Unit, Unit> Save { get; }
         public ReactiveCommand<Unit, Unit> SaveAll { get; }
@@ -466,9 +466,9 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             }
         }
 
-        [Reactive] public string BusyStatus { get; set; } = string.Empty;
+        [Reactive] public partial string BusyStatus { get; set; } = string.Empty;
         public ReadOnlyObservableCollection<IDocumentViewModel> Documents => _documents;
-        [Reactive] public bool IsBusy { get; set; }
+        [Reactive] public partial bool IsBusy { get; set; }
 
         public void ActivateMergeConflictPane() => LeftSidePane.ShowMergeConflictsPane();
         public void ActivateFileChangesPane() => LeftSidePane.ShowFileChangesPane();
@@ -809,7 +809,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             var profileSelected = this.WhenAnyValue(x => x.ActiveProfile).SelectNotNull();
             // This is a separate count of changed files from the one behind HasChanges, with the
             // same filter.
-            var hasChanges = TeamService.Changes.Connect(x => x.Status != FileStatus.Unchanged)
+            var hasChanges = TeamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered)
                                         .ForAggregation()
                                         .Count()
                                         .SelectNotZero();

@@ -183,7 +183,7 @@ public sealed class ToolboxViewModel : GroupViewModel
 
         if (UseRegularExpressions)
         {
-            options |= TextSearchOptions.UseRegularExpressions;
+            options |= TextSearchOptions.UseRegex;
         }
 
         return options;

@@ -144,17 +144,17 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             switch (Frequency)
             {
                 case ScheduleFrequency.Month:
-                    if (MonthlySchedule.ScheduleType == ScheduleType.Day)
+                    if (MonthlySchedule.ScheduleType == ScheduleType.MonthlyOccurrences)
                     {
-                        Schedule.ScheduleType = ScheduleType.Day;
+                        Schedule.ScheduleType = ScheduleType.MonthlyOccurrences;
 
                         var monthlyOccurrence = new MonthlyOccurrence(MonthlySchedule.Day, MonthlySchedule.Occurrence);
 
                         Schedule.MonthlyOccurrences.Add(monthlyOccurrence);
                     }
-                    else if (MonthlySchedule.ScheduleType == ScheduleType.OnDate)
+                    else if (MonthlySchedule.ScheduleType == ScheduleType.MonthDays)
                     {
-                        Schedule.ScheduleType = ScheduleType.OnDate;
+                        Schedule.ScheduleType = ScheduleType.MonthDays;
 
                         // -1 is added before the chosen days to stand for the last day of the
                         // month.
@@ -169,7 +169,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                     break;
 
                 case ScheduleFrequency.Week:
-                    Schedule.ScheduleType = ScheduleType.Week;
+                    Schedule.ScheduleType = ScheduleType.WeekDays;
                     Schedule.WeekDays = WeeklySchedule.GetDaysOfWeek();
                     break;
             }

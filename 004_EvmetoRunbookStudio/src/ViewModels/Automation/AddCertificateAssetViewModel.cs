@@ -7,6 +7,7 @@ using Evmeto.RunbookStudio.Validators.Automation;
 using EnsureThat;
 using FluentValidation.Results;
 using ReactiveUI;
+using System.IO;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Security;

@@ -11,6 +11,7 @@ using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Validators.Automation;
 
 using ReactiveUI;
+using System.Reactive.Linq;
 
 using Ng = EnsureThat;
 
@@ -28,6 +29,40 @@ public class AddOrUpdateJobScheduleViewModel : RunbookJobViewModelBase
     private readonly List<string> _hosts;
     private string? _runOn;
     private AutomationSchedule? _selectedSchedule;
+
+    public AddOrUpdateJobScheduleViewModel(AutomationRunbook runbook,
+                                           IAutomationJobScheduleService jobScheduleService,
+                                           IAutomationScheduleService scheduleService,
+                                           IMessageService messageService,
+                                           AutomationJobSchedule? jobSchedule = null)
+        : base(runbook.Parameters, messageService, jobSchedule?.Parameters)
+    {
+        Runbook = Ng.EnsureArg.IsNotNull(runbook);
+        _jobScheduleService = Ng.EnsureArg.IsNotNull(jobScheduleService);
+        Ng.EnsureArg.IsNotNull(scheduleService);
+        _cleanup = new CompositeDisposable();
+        _hosts = [];
+
+        // The schedule list follows the runbook's job schedules, so a schedule taken by another
+        // job schedule of this runbook drops out.
+        var scheduleFilter = _jobScheduleService.Connect(runbook)
+            .QueryWhenChanged(query => BuildScheduleFilter(query.Items.ToList()));
+
+        scheduleService.Connect(s => s.AccountId == runbook.AccountId && s.IsAvailable())
+            .Filter(scheduleFilter)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Bind(out _schedules)
+            .Subscribe()
+            .DisposeWith(_cleanup);
+
+        if (jobSchedule is not null)
+        {
+            Id = jobSchedule.Id;
+            JobScheduleId = jobSchedule.JobScheduleId;
+            RunOn = jobSchedule.RunOn;
+            SelectedSchedule = jobSchedule.Schedule;
+        }
+    }
 
     protected AutomationRunbook Runbook { get; }
 

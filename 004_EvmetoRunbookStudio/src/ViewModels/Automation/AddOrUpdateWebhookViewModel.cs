@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Helpers;
-using Evmeto.RunbookStudio.Localization;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Extensions;

@@ -7,8 +7,6 @@ using DynamicData.Binding;
 using FluentResults;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Helpers;
-using Evmeto.RunbookStudio.Localization;
-using Evmeto.RunbookStudio.Messages;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Extensions;
@@ -86,7 +84,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // Connect(true) also emits the current items. AutoRefresh re-runs the filter when a
             // child's IsVisible changes, so search results update live.
-            var filteredCache = _sourceCache.Connect(true)
+            var filteredCache = _sourceCache.Connect(suppressEmptyChangeSets: true)
                                             .AutoRefresh(x => x.IsVisible)
                                             .Filter(x => x.IsVisible)
                                             .AsObservableCache();

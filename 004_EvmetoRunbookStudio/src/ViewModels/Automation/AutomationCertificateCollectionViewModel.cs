@@ -149,7 +149,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             copy.Id = existing.Id;
             copy.CloudCreatedOn = existing.CloudCreatedOn;
             copy.CloudLastModifiedOn = existing.CloudLastModifiedOn;
-            copy.SyncStatus = SyncStatus.NotChanged;
+            copy.SyncStatus = SyncStatus.Synchronized;
         }
 
         private void OnCreate()

@@ -47,7 +47,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             _isConnected = connectionService
                 .ConnectionStateChanged
-                .ToProperty(this, x => x.IsConnected, false);
+                .ToProperty(this, x => x.IsConnected, initialValue: false);
 
             Create = ReactiveCommand.Create(OnCreate);
 
@@ -143,7 +143,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             copy.Id = existing.Id;
             copy.CloudCreatedOn = existing.CloudCreatedOn;
             copy.CloudLastModifiedOn = existing.CloudLastModifiedOn;
-            copy.SyncStatus = SyncStatus.ChangesMade;
+            copy.SyncStatus = SyncStatus.ModifiedOnPrem;
         }
 
         private void OnCreate()

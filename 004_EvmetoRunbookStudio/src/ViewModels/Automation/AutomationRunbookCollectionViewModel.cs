@@ -164,6 +164,6 @@ public class AutomationRunbookCollectionViewModel : ResourceViewModel, IEnableDr
         copy.Id = existing.Id;
         copy.CloudCreatedOn = existing.CloudCreatedOn;
         copy.CloudLastModifiedOn = existing.CloudLastModifiedOn;
-        copy.SyncStatus = SyncStatus.Unchanged;
+        copy.SyncStatus = SyncStatus.Synchronized;
     }
 }

@@ -7,17 +7,13 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using EnsureThat;
-using Evmeto.RunbookStudio.Compiler;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Helpers;
-using Evmeto.RunbookStudio.Messages;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Models.Extensions;
-using Evmeto.RunbookStudio.Pages.Azure;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
-using Evmeto.RunbookStudio.ViewModels.Messages;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 
@@ -69,7 +65,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // only be added while the active document is a runbook whose workflow support matches
             // this runbook's, so a workflow runbook cannot be dropped into a non-workflow one, or
             // the reverse.
-            var hasDraftDocumentObservable = RunbookType == AutomationRunbookType.DesiredStateConfiguration
+            var hasDraftDocumentObservable = RunbookType == AutomationRunbookType.Script
                 ? Observable.Return(false)
                 : this.WhenAnyValue(x => x._documentManager.ActiveDocument)
                 .Select(x => (x as IRunbookViewModel)?.RunbookType.SupportsWorkflow() == RunbookType.SupportsWorkflow());

@@ -156,7 +156,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
       private async Task OnDisable()
       {
          // Only the enabled flag is sent; false disables the schedule.
-         ShowErrorsIfAny(await _scheduleService.UpdateAsync(Schedule, new(false)));
+         ShowErrorsIfAny(await _scheduleService.UpdateAsync(Schedule, new { IsEnabled = false }));
       }
 
       private async Task OnDownloadAsync()
@@ -166,7 +166,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
       private async Task OnEnable()
       {
-         ShowErrorsIfAny(await _scheduleService.UpdateAsync(Schedule, new(true)));
+         ShowErrorsIfAny(await _scheduleService.UpdateAsync(Schedule, new { IsEnabled = true }));
       }
 
       private void OnUpdate()

@@ -12,7 +12,6 @@ using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.Shared.Diagnostics;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using ReactiveUI;
 
@@ -78,7 +77,7 @@ public class AutomationVariableCollectionViewModel : ResourceViewModel, IEnableD
                 {
                     // A search with zero matches hides and collapses the node; one or more matches
                     // shows and expands it.
-                    IsExpanded = IsVisible = x.Second;
+                    IsExpanded = IsVisible = x.Item2;
                 }
                 else
                 {
@@ -152,7 +151,7 @@ public class AutomationVariableCollectionViewModel : ResourceViewModel, IEnableD
         copy.Id = existing.Id;
         copy.CloudCreatedOn = existing.CloudCreatedOn;
         copy.CloudLastModifiedOn = existing.CloudLastModifiedOn;
-        copy.SyncStatus = SyncStatus.Merged;
+        copy.SyncStatus = SyncStatus.ModifiedOnPrem;
     }
 
     private void OnCreate()

@@ -4,6 +4,9 @@ using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Services;
 using System.Reactive;
 using System.Reactive.Disposables;
+using EnsureThat;
+using DynamicData.Binding;
+using System.Reactive.Linq;
 using Subscription = Evmeto.RunbookStudio.Models.Automation.Subscription;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
@@ -159,12 +162,12 @@ public sealed class CloudViewModel : GroupViewModel
 
         if (MatchWholeWord)
         {
-            options |= TextSearchOptions.WholeWordMatch;
+            options |= TextSearchOptions.MatchWholeWord;
         }
 
         if (UseRegularExpressions)
         {
-            options |= TextSearchOptions.RegularExpression;
+            options |= TextSearchOptions.UseRegex;
         }
 
         return options;

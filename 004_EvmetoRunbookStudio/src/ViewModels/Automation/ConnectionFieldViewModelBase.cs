@@ -1,6 +1,7 @@
 using FluentValidation.Results;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Shared.Extensions;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
 

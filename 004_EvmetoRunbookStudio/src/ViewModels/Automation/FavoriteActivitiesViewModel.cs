@@ -2,6 +2,8 @@ using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Services;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
+using EnsureThat;
+using System.Reactive.Linq;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
 

@@ -7,6 +7,7 @@ using Evmeto.RunbookStudio.Services;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Input;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
 

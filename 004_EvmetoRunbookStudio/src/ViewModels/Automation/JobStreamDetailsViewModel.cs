@@ -1,5 +1,6 @@
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
 

@@ -21,7 +21,7 @@ public class MonthlyScheduleViewModel : ReactiveObject
 
     public MonthlyScheduleViewModel(AutomationSchedule schedule = null)
     {
-        ScheduleType = schedule?.ScheduleType ?? ScheduleType.Monthly;
+        ScheduleType = schedule?.ScheduleType ?? ScheduleType.MonthDays;
         // Copies the schedule's days so edits here do not change the source schedule's list.
         MonthDays = schedule?.MonthDays.ToArray() ?? [];
         // A value of -1 in the month days marks the last day of the month.

@@ -22,12 +22,12 @@ public static class ResourceViewModelMixins
         // empty input gives Unchanged.
         List<IGrouping<SyncStatus, ResourceViewModel>> statuses = resources.ToList().GroupBy(x => x.SyncStatus).ToList();
         if (statuses.Any(x => x.Key.IsError()))
-            return SyncStatus.Error;
+            return SyncStatus.UploadError;
         if (statuses.Any(x => x.Key.IsConflict()))
-            return SyncStatus.Conflict;
+            return SyncStatus.UpdateConflict;
         if (statuses.Any(x => x.Key.IsChangedOnPrem()))
-            return SyncStatus.ChangedOnPremises;
+            return SyncStatus.ModifiedOnPrem;
 
-        return SyncStatus.Unchanged;
+        return SyncStatus.Synchronized;
     }
 }

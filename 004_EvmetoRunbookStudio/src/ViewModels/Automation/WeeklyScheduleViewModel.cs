@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using EnsureThat;
 using FluentValidation;
 using FluentValidation.Results;
-using Evmeto.RunbookStudio.Common.Utility;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Models.Automation;
 using ReactiveUI;

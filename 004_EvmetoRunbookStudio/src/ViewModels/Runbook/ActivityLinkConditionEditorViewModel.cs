@@ -248,7 +248,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             public IEnumerable<DataSourceType> GetDataSources()
             {
-                yield return DataSourceType.Null;
+                yield return DataSourceType.NotConfigured;
                 yield return DataSourceType.ActivityOutput;
 
                 // Runbook parameters are offered only when the runbook declares at least one.
@@ -257,7 +257,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     yield return DataSourceType.RunbookParameter;
                 }
 
-                yield return DataSourceType.Variable;
+                yield return DataSourceType.VariableAsset;
             }
         }
 
@@ -341,26 +341,26 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             public IEnumerable<DataSourceType> GetDataSources()
             {
-                yield return DataSourceType.Null;
+                yield return DataSourceType.NotConfigured;
                 yield return DataSourceType.ActivityOutput;
 
                 // Constants are offered only for types that support constant values.
                 if (this._dataType.IsConstantValueDataSourceSupported())
                 {
-                    yield return DataSourceType.Constant;
+                    yield return DataSourceType.ConstantValue;
                 }
 
                 // The empty string choice appears only when the left operand is a string.
                 if (this._dataType == typeof(string))
                 {
-                    yield return DataSourceType.EmptyString;
+                    yield return DataSourceType.EmptyStringConstantValue;
                 }
 
                 // A null constant is offered only for reference types, since value types cannot
                 // hold null.
                 if (!this._dataType.IsValueType)
                 {
-                    yield return DataSourceType.ConstantNull;
+                    yield return DataSourceType.NullConstantValue;
                 }
 
                 if (this._activityLink.Runbook.Parameters.Count != 0)
@@ -369,7 +369,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 }
 
                 yield return DataSourceType.PowerShellExpression;
-                yield return DataSourceType.Variable;
+                yield return DataSourceType.VariableAsset;
             }
         }
     }

@@ -67,7 +67,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // Each WhenAnyValue emits its current value at once, so these bindings write the
             // values just copied from the parent back to it when the panel is built.
             this.WhenAnyValue(x => x.LinkType).BindTo(parent, x => x.LinkType);
-            this.WhenAnyValue(x => x.IsErrorLink).Select(x => x ? LinkStreamType.Error : LinkStreamType.Success).BindTo(parent, x => x.LinkStreamType);
+            this.WhenAnyValue(x => x.IsErrorLink).Select(x => x ? LinkStreamType.Error : LinkStreamType.Output).BindTo(parent, x => x.LinkStreamType);
             this.WhenAnyValue(x => x.Label).BindTo(parent, x => x.Label);
             this.WhenAnyValue(x => x.StrokeColor).BindTo(parent, x => x.StrokeColor);
             // Colour flows both ways: a change made on the link itself is copied back here, and

@@ -67,7 +67,7 @@ public sealed class ActivityLinkViewModel : RunbookElementViewModelBase, IActivi
 
             // Only Streamline is kept as a distinct style; any other stored style opens as Routed,
             // and Routed is saved back as LinkStyle.Default.
-            ConnectionType = model.LinkStyle == LinkStyle.Streamline
+            ConnectionType = model.LinkStyle == LinkStyle.Straight
                                  ? DiagramConnectionType.Streamline
                                  : DiagramConnectionType.Routed;
 
@@ -111,7 +111,7 @@ public sealed class ActivityLinkViewModel : RunbookElementViewModelBase, IActivi
 
         this.WhenAnyValue(x => x.ConnectionType)
             .Skip(1)
-            .Select(x => x == DiagramConnectionType.Streamline ? LinkStyle.Streamline : LinkStyle.Default)
+            .Select(x => x == DiagramConnectionType.Streamline ? LinkStyle.Straight : LinkStyle.RightAngle)
             .BindTo(Model, x => x.LinkStyle);
 
         // Not skipped, so IsConditionEnabled also takes its first value from the loaded condition.

@@ -9,7 +9,6 @@ using FluentValidation.Results;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Models;
-using Evmeto.RunbookStudio.Shared.Models.PowerShell;
 using Evmeto.RunbookStudio.Validators.Runbook;
 using ReactiveUI;
 

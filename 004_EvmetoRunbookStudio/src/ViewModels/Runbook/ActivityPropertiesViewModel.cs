@@ -11,7 +11,6 @@ using ReactiveUI;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Images;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.ViewModels.SmartActivity;
 
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook

@@ -4,7 +4,6 @@ using System.Windows;
 using ReactiveUI;
 
 using Evmeto.RunbookStudio.Helpers;
-using Evmeto.RunbookStudio.Models.Runbook;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Models;
 
@@ -105,7 +104,7 @@ public abstract class ActivityViewModelBase : RunbookElementViewModelBase, IActi
 
     public virtual LinkType GetDefaultLinkType()
     {
-        return LinkType.None;
+        return LinkType.Sequence;
     }
 
     public IEnumerable<IActivityLinkViewModel> GetIncomingLinks()

@@ -70,7 +70,7 @@ public sealed class BrowserSmartPropertyViewModel : SmartPropertyViewModelBase
         // Single selection, so only the first path matters; a cancelled dialog yields none and
         // leaves Value unchanged.
         string? file = _dialogService
-            .ShowOpenFileDialog(null, isMultiselect: false, Filter, Value?.ToString())
+            .ShowOpenFileDialog(null, multiSelect: false, Filter, Value?.ToString())
             .FirstOrDefault();
 
         if (file.IsNotNullOrEmpty())

@@ -60,7 +60,7 @@ public sealed class CodeActivityViewModel : LoopableActivityViewModelBase, ICode
     public override LinkType GetDefaultLinkType()
     {
         bool returnsAnything = !string.IsNullOrEmpty(OutputTypeName);
-        return returnsAnything ? LinkType.OnSuccess : LinkType.Always;
+        return returnsAnything ? LinkType.Pipeline : LinkType.Sequence;
     }
 
     public override string Name { get; }

@@ -88,8 +88,8 @@ public sealed class CommandActivityViewModel : ParameterizedActivityViewModelBas
         // Commands that declare output types default to an output link; those with none fall back
         // to a success link.
         return Model.ActivityType.OutputTypes.Any()
-            ? LinkType.Output
-            : LinkType.Success;
+            ? LinkType.Pipeline
+            : LinkType.Sequence;
     }
 
     public override async Task<Unit> DoRefresh()

@@ -135,10 +135,10 @@ public sealed class ComparisonConditionViewModel
     {
         // The view model operator is set before the list is refiltered, so Equals stays selected
         // while the operator list changes.
-        ConditionOperator = ConditionOperator.Equals;
+        ConditionOperator = ConditionOperator.EqualTo;
         Model.LeftOperand = dataSource;
         Model.RightOperand = NullDataSource.Instance;
-        Model.Operator = ConditionOperator.Equals;
+        Model.Operator = ConditionOperator.EqualTo;
 
         // this triggers the operators to be re-filtered
         _operators.Edit(updater =>

@@ -5,6 +5,9 @@ using Evmeto.RunbookStudio.Images;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Models;
+using DynamicData.Binding;
+using System.Reactive.Linq;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook;
 
@@ -23,11 +26,11 @@ public class DiscoveryViewModel : GroupViewModel
     public DiscoveryViewModel(ISmartActivityViewModel parent, ISmartConnectionService connections, IDialogService dialogService, IMessageService messageService, IViewModelFactory viewModelFactory)
         : base(messageService, "Discovery")
     {
-        _dialogService = dialogService.EnsureNotNull();
-        connections.EnsureNotNull();
-        viewModelFactory.EnsureNotNull();
+        _dialogService = EnsureArg.IsNotNull(dialogService);
+        EnsureArg.IsNotNull(connections);
+        EnsureArg.IsNotNull(viewModelFactory);
 
-        parent.EnsureNotNull();
+        EnsureArg.IsNotNull(parent);
 
         Icon = Glyphs.DiscoveryLarge;
         Connection = parent.ConnectionName;

@@ -6,6 +6,8 @@ using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
 using FluentValidation.Results;	
+using System.Reactive.Linq;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook;
 
@@ -27,10 +29,10 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
     {
         // Deep copy so edits made before cancelling never touch the original; MakeGroup makes the
         // root a group so conditions can be combined under it.
-        _condition = condition.EnsureNotNull().DeepCopy().MakeGroup();
-        messageService.EnsureNotNull();
-        activity.EnsureNotNull();
-        viewModelFactory.EnsureNotNull();
+        _condition = EnsureArg.IsNotNull(condition).DeepCopy().MakeGroup();
+        EnsureArg.IsNotNull(messageService);
+        EnsureArg.IsNotNull(activity);
+        EnsureArg.IsNotNull(viewModelFactory);
 
         var factory = new ConditionFactory(activity.Model, viewModelFactory);
         RetryCondition = viewModelFactory.CreateConditionViewModel(_condition, factory);
@@ -97,8 +99,8 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
 
         public ConditionFactory(Activity activity, IViewModelFactory viewModelFactory)
         {
-            _viewModelFactory = viewModelFactory.EnsureNotNull();
-            _activity = activity.EnsureNotNull();
+            _viewModelFactory = EnsureArg.IsNotNull(viewModelFactory);
+            _activity = EnsureArg.IsNotNull(activity);
         }
 
         public IConditionViewModel CreateConditionViewModel(IConditionGroupViewModel containingGroup, IGraphicalCondition condition)
@@ -140,7 +142,7 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
 
         public LeftOperandFactory(IViewModelFactory viewModelFactory)
         {
-            _viewModelFactory = viewModelFactory.EnsureNotNull();
+            _viewModelFactory = EnsureArg.IsNotNull(viewModelFactory);
         }
 
         /// <summary>
@@ -187,7 +189,7 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
         public IEnumerable<DataSourceType> GetDataSources()
         {
             yield return DataSourceType.ActivityOutput;
-            yield return DataSourceType.Activity;
+            yield return DataSourceType.RetryData;
 
             // Constant, empty-string and null choices are offered only where the left type can
             // hold them: for example, an int left side gets no null choice and a string side gets
@@ -214,7 +216,7 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
             }
 
             yield return DataSourceType.PowerShellExpression;
-            yield return DataSourceType.AutomationVariableAsset;
+            yield return DataSourceType.VariableAsset;
         }
 
         public IDataSourceViewModel CreateDataSourceViewModel(IDataSource dataSource)

@@ -12,11 +12,12 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using Ensure.That;
+using EnsureThat;
 using FluentValidation.Results;
 using Infragistics.Controls.Menus;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Helpers;
+using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
@@ -29,6 +30,7 @@ using DynamicData.Alias;
 using DynamicData.Binding;
 using DynamicData.Kernel;
 using ReactiveUI;
+using DynamicData.Aggregation;
 using CommandActivity = Evmeto.RunbookStudio.Shared.Models.CommandActivity;
 using JunctionActivity = Evmeto.RunbookStudio.Shared.Models.JunctionActivity;
 using WorkflowScriptActivity = Evmeto.RunbookStudio.Shared.Models.WorkflowScriptActivity;
@@ -161,7 +163,7 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
         Activities
             .ToObservableChangeSet()
             .AutoRefreshOnObservable(x => x.Refresh)
-            .Select(_ => WhenAnyActivityRefreshed())
+            .Select((IChangeSet<IActivityViewModel> _) => WhenAnyActivityRefreshed())
             .Switch()
             .Subscribe(_ => OnValidate())
             .DisposeWith(_cleanUp);

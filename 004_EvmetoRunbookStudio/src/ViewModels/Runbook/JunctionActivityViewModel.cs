@@ -41,8 +41,8 @@ public class JunctionActivityViewModel : ActivityViewModelBase
     /// </summary>
     public override LinkType GetDefaultLinkType()
     {
-        return GetIncomingLinks().Any(link => link.LinkType == LinkType.Succeeded)
-            ? LinkType.Succeeded
-            : LinkType.Completed;
+        return GetIncomingLinks().Any(link => link.LinkType == LinkType.Pipeline)
+            ? LinkType.Pipeline
+            : LinkType.Sequence;
     }
 }

@@ -140,7 +140,7 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
     {
         // Setting Empty rebuilds the designer, and that new designer's data source is written back
         // to the parent.
-        DataSourceType = DataSourceType.Empty;
+        DataSourceType = DataSourceType.NotConfigured;
     }
 
     /// <inheritdoc />
@@ -231,7 +231,7 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
         // type name; every other kind goes to the shared helper with no initial value.
         return dataSourceType switch
         {
-            DataSourceType.Constant => new ConstantValueDataSource(GetDefaultConstantValue()) { TypeName = this.ParameterType.FullName },
+            DataSourceType.ConstantValue => new ConstantValueDataSource(GetDefaultConstantValue()) { TypeName = this.ParameterType.FullName },
             _ => DataSourceTypeHelpers.CreateDataSource(dataSourceType, null),
         };
     }
@@ -303,7 +303,7 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
     /// </summary>
     private IEnumerable<DataSourceType> ListDataSources()
     {
-        yield return DataSourceType.Empty;
+        yield return DataSourceType.NotConfigured;
 
         if (_parent.Parents.Any())
         {
@@ -314,22 +314,22 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
         // assigned to them.
         if (ParameterType == typeof(PSCredential) || ParameterType == typeof(object))
         {
-            yield return DataSourceType.PowerShellGlobalVariable;
+            yield return DataSourceType.CredentialAsset;
         }
 
         if (ParameterType == typeof(X509Certificate2) || ParameterType == typeof(object))
         {
-            yield return DataSourceType.AutomationCertificate;
+            yield return DataSourceType.CertificateAsset;
         }
 
         if (ParameterType == typeof(Hashtable) || ParameterType == typeof(object))
         {
-            yield return DataSourceType.Variable;
+            yield return DataSourceType.ConnectionAsset;
         }
 
         if (IsConstantValueSupported())
         {
-            yield return DataSourceType.Constant;
+            yield return DataSourceType.ConstantValue;
         }
 
         if (ParameterType == typeof(string))
@@ -337,23 +337,23 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
             // Strings can be empty unless 'Mandatory' is set and the flags allow for empty strings (and null).
             if (!Parameter.IsRequired || Parameter.AllowEmptyString)
             {
-                yield return DataSourceType.EmptyString;
+                yield return DataSourceType.EmptyStringConstantValue;
             }
         }
 
         if (IsNullConstantValueSupported())
         {
-            yield return DataSourceType.NullConstant;
+            yield return DataSourceType.NullConstantValue;
         }
 
         // Offered only when the runbook declares at least one parameter.
         if (this._parent.Runbook.Parameters.Count > 0)
         {
-            yield return DataSourceType.ShadowRunbookParameter;
+            yield return DataSourceType.RunbookParameter;
         }
 
         yield return DataSourceType.PowerShellExpression;
-        yield return DataSourceType.MapCollection;
+        yield return DataSourceType.ActivityOutput;
     }
 
     private void UpdateValidation(ValidationResult validationResult)

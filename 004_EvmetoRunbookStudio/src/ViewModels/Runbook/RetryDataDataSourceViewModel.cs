@@ -34,9 +34,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // current source.
             this.DataSource = retryType switch
             {
-                RetryDataType.Count => new RetryDataDataSource(RetryDataType.Count, typeof(Int32).FullName!),
-                RetryDataType.Delay => new RetryDataDataSource(RetryDataType.Delay, typeof(TimeSpan).FullName!),
-                RetryDataType.RetryCount => new RetryDataDataSource(RetryDataType.RetryCount, typeof(Int32).FullName!),
+                RetryDataType.OutputCount => new RetryDataDataSource(RetryDataType.OutputCount, typeof(Int32).FullName!),
+                RetryDataType.TotalDuration => new RetryDataDataSource(RetryDataType.TotalDuration, typeof(TimeSpan).FullName!),
+                RetryDataType.NumberOfAttempts => new RetryDataDataSource(RetryDataType.NumberOfAttempts, typeof(Int32).FullName!),
                 _ => DataSource
             };
         }

@@ -48,8 +48,8 @@ public sealed class RunbookActivityViewModel : ParameterizedActivityViewModelBas
     public override LinkType GetDefaultLinkType()
     {
         return Model.ActivityType.OutputTypes.Count == 0
-            ? LinkType.Completed
-            : LinkType.Succeeded;
+            ? LinkType.Sequence
+            : LinkType.Pipeline;
     }
 
     protected override void Dispose(bool isDisposing)

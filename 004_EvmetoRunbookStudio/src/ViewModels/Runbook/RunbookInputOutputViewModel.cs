@@ -165,7 +165,7 @@ public class RunbookInputOutputViewModel : GroupViewModel
     {
         // A new output always starts as "System.String". Adding two outputs in a row gives
         // duplicates until they are renamed or cleaned up.
-        var newOutput = new RunbookOutput(null)
+        var newOutput = new RunbookOutput((string)null)
         {
             TypeName = "System.String"
         };

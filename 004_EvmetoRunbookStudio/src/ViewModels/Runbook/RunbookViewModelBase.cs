@@ -15,7 +15,6 @@ using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Extensions;
-using Evmeto.RunbookStudio.Shared.IO;
 using Evmeto.RunbookStudio.Shared.Models;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;

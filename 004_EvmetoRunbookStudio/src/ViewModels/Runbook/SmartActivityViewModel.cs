@@ -7,7 +7,6 @@ using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
-using Evmeto.RunbookStudio.ViewModels.Runbook.Documents;
 
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -322,8 +321,8 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
         // Activities with no outputs and no output types default to links that always follow;
         // others default to following on success.
         return Model.Design.Outputs.Count == 0 && Model.Design.OutputTypes.Count == 0
-            ? LinkType.AlwaysFollow
-            : LinkType.OnSuccess;
+            ? LinkType.Sequence
+            : LinkType.Pipeline;
     }
 
     protected override void Dispose(bool isDisposing)

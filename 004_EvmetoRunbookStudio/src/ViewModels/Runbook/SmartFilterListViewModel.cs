@@ -103,7 +103,7 @@ public class SmartFilterListViewModel : GroupViewModel
 			.Select(x => x is not null);
 
 		// SelectedItem is non-null whenever canExecute allows the call.
-		Remove = ReactiveCommand.Create(() => parent.DeleteFilter(SelectedItem!.Value),
+		Remove = ReactiveCommand.Create(() => { parent.DeleteFilter(SelectedItem!.Value); },
 			canExecute: hasSelected);
 	}
 

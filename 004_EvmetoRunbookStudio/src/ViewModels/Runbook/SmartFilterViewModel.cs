@@ -248,10 +248,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 return dataSourceType switch
                 {
                     Shared.Models.DataSourceType.ConstantValue => type.IsConstantValueDataSourceSupported(),
-                    Shared.Models.DataSourceType.LocalProperty => !_parent.IsRoot,
-                    Shared.Models.DataSourceType.RunbookProperty => type == typeof(string),
+                    Shared.Models.DataSourceType.ActivityOutput => !_parent.IsRoot,
+                    Shared.Models.DataSourceType.EmptyStringConstantValue => type == typeof(string),
                     Shared.Models.DataSourceType.RunbookParameter => _parent.Runbook.Parameters.Count != 0,
-                    Shared.Models.DataSourceType.ActivityProperty or Shared.Models.DataSourceType.IntermediateVariable or Shared.Models.DataSourceType.VisualStudioOnlineVariable => true,
+                    Shared.Models.DataSourceType.NotConfigured or Shared.Models.DataSourceType.PowerShellExpression or Shared.Models.DataSourceType.VariableAsset => true,
                     _ => false
                 };
             };

@@ -1,8 +1,6 @@
 using System.Reactive;
 using System.Reactive.Linq;
-using Evmeto.RunbookStudio.Contracts;
 using Evmeto.RunbookStudio.Helpers;
-using Evmeto.RunbookStudio.Shared.Contracts;
 using Evmeto.RunbookStudio.Shared.Models;
 using ReactiveUI;
 using EnsureThat;

@@ -1,7 +1,5 @@
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.Shared.ActivityDependencies;
-using Evmeto.RunbookStudio.Shared.Contracts;
 using Evmeto.RunbookStudio.Shared.Models;
 using ReactiveUI;
 using EnsureThat;

@@ -1,4 +1,3 @@
-using Evmeto.RunbookStudio.Contracts;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Models;
 using DynamicData.Kernel;

@@ -31,7 +31,7 @@ public sealed class ActiveRepositoryViewModel : GroupViewModel
         IViewModelFactory viewModelFactory)
         : base(
             messageService, 
-            nameof(Repository))
+            "Repository")
     {
         Ensure.Any.IsNotNull(viewModelFactory, nameof(viewModelFactory));
 
@@ -92,7 +92,7 @@ public sealed class ActiveRepositoryViewModel : GroupViewModel
         // Both bindings write DisplayName; for a non-null repository they produce the same text,
         // e.g. "Repository (main-repo)".
         activeRepository
-            .Select(x => x == null ? nameof(Repository) : $"Repository ({x.Name})")
+            .Select(x => x == null ? "Repository" : $"Repository ({x.Name})")
             .BindTo(this, x => x.DisplayName)
             .DisposeWith(_cleanUp);
     }

@@ -9,6 +9,7 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using FluentValidation;
 using FluentValidation.Results;
+using Evmeto.RunbookStudio.VersionControl;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -22,6 +23,36 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private readonly ReadOnlyObservableCollection<GitRemoteRepository> _repositories;
         private readonly CompositeDisposable _cleanUp;
         private              GitRemoteRepository _repository;
+
+        public CloneFromAzureViewModel(IDialogService dialogService,
+                                       IFileService fileService,
+                                       IMessageService messageService,
+                                       ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            _cleanUp = new CompositeDisposable();
+
+            // The provider's repositories are fetched once when the dialog opens; a failed fetch
+            // is shown and leaves the list empty.
+            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.AzureDevOps))
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet()
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+
+            // The selected repository's address is what gets cloned.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(_cleanUp);
+        }
 
         public System.Collections.Generic.IEnumerable<GitRemoteRepository> Repositories => _repositories;
 

@@ -10,6 +10,7 @@ using Evmeto.RunbookStudio.Shared.Helpers;
 using System.Reactive.Disposables;
 using FluentValidation;
 using FluentValidation.Results;
+using Evmeto.RunbookStudio.VersionControl;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -23,6 +24,36 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private readonly ReadOnlyObservableCollection<GitRemoteRepository> _repositories;
         private readonly CompositeDisposable _cleanUp;
         private GitRemoteRepository _repository;
+
+        public CloneFromBitbucketViewModel(IDialogService dialogService,
+                                           IFileService fileService,
+                                           IMessageService messageService,
+                                           ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            _cleanUp = new CompositeDisposable();
+
+            // The provider's repositories are fetched once when the dialog opens; a failed fetch
+            // is shown and leaves the list empty.
+            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.Bitbucket))
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet()
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+
+            // The selected repository's address is what gets cloned.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(_cleanUp);
+        }
 
         public System.Collections.Generic.IEnumerable<GitRemoteRepository> Repositories => _repositories;
 

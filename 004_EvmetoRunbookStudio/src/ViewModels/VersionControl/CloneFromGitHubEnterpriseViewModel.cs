@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
+using System.Reactive.Linq;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -27,6 +28,51 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private GitHubOrganization _organization;
         private GitRemoteRepository _repository;
+
+        public CloneFromGitHubEnterpriseViewModel(IDialogService dialogService,
+                                                  IFileService fileService,
+                                                  IMessageService messageService,
+                                                  ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            _cleanUp = new CompositeDisposable();
+
+            // Organizations and repositories are fetched once when the dialog opens; a failed
+            // fetch is shown and leaves its list empty.
+            Observable.FromAsync(() => teamService.GetGitHubOrganizations())
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitHubOrganization>>(Array.Empty<GitHubOrganization>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet()
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _organizations)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+
+            // Only the chosen organization's repositories are listed.
+            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.GitHubEnterprise))
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet()
+                .Filter(this.WhenAnyValue(x => x.Organization).Select(BuildRepositoryFilter))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+
+            // The selected repository's address is what gets cloned.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(_cleanUp);
+        }
 
         public GitHubOrganization Organization
         {

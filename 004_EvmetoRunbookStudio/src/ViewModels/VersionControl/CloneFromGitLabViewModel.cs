@@ -11,6 +11,7 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using ReactiveUI;
+using System.Reactive.Linq;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -25,6 +26,36 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private static readonly CloneFromGitLabValidator Validator = new();
 
         private GitRemoteRepository _repository;
+
+        public CloneFromGitLabViewModel(IDialogService dialogService,
+                                        IFileService fileService,
+                                        IMessageService messageService,
+                                        ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            _cleanUp = new CompositeDisposable();
+
+            // The provider's repositories are fetched once when the dialog opens; a failed fetch
+            // is shown and leaves the list empty.
+            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.GitLab))
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet()
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+
+            // The selected repository's address is what gets cloned.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(_cleanUp);
+        }
 
         public IEnumerable<GitRemoteRepository> Repositories => _repositories;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Evmeto.RunbookStudio.VersionControl.AzureDevOps;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 

@@ -8,7 +8,6 @@ using FluentValidation.Results;
 using LibGit2Sharp;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.Services.Extensions;
 using Evmeto.RunbookStudio.Shared.Extensions;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;

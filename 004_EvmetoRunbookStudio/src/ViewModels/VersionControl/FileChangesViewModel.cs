@@ -71,7 +71,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Publish shares one upstream subscription between the file list and the count;
             // nothing flows until Connect is called below, so every consumer must be attached
             // first.
-            var changes = _teamService.Changes.Connect(x => x.Status != GitFileStatus.Unmodified).Publish();
+            var changes = _teamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered).Publish();
             // Conflicted files are filtered out of the list but still counted in ChangeCount, so
             // the list can hold fewer items than the count shows.
             changes.Filter(x => !x.IsConflict()).Transform(viewModelFactory.FileChangeViewModel)

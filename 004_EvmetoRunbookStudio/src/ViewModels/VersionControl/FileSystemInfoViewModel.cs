@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using DynamicData;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.VersionControl;

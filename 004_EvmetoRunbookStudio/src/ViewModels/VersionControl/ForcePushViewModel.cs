@@ -1,5 +1,5 @@
 using System.Reactive.Linq;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;

@@ -6,7 +6,6 @@ using EnsureThat;
 using Infragistics.Controls.Menus;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Extensions;
-using Evmeto.RunbookStudio.Models.Project;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;

@@ -5,7 +5,7 @@ using System.Reactive.Subjects;
 using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;

@@ -189,7 +189,7 @@ public sealed class GitRemoteBranchViewModel : TreeNodeViewModel
             // Head is read before merging so the conflict message names the branch merged into.
             GitBranch head = _teamService.Branches.Head;
 
-            if (_teamService.Merge(_gitBranch) is MergeStatus.Conflicts)
+            if (_teamService.Merge(_gitBranch) is GitMergeStatus.Conflicts)
             {
                 ShowWarning($"There were conflicts merging {Name} into {head} that must be resolved manually.");
             }

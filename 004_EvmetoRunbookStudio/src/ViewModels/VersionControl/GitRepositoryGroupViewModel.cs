@@ -6,6 +6,8 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
+using EnsureThat;
+using DynamicData.Binding;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 /// <summary>

@@ -8,6 +8,8 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
+using EnsureThat;
+using DynamicData.Binding;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 /// <summary>

@@ -4,6 +4,7 @@ using Evmeto.RunbookStudio.VersionControl;
 using System.IO;
 using System.Reactive;
 using System.Reactive.Linq;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 /// <summary>

@@ -12,6 +12,7 @@ using ReactiveUI;
 using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
+using Evmeto.RunbookStudio.Models.Team;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 
@@ -71,7 +72,7 @@ public sealed class GitStashesViewModel : TreeNodeViewModel, IDisposable
         // True while at least one tracked file has a status other than None; an empty change set
         // gives false.
         _hasChanges = teamService.Changes
-            .Connect(x => x.Status != GitFileStates.None)
+            .Connect(x => x.Status != GitFileStatus.Unaltered)
             .ForAggregation()
             .Count()
             .Select(x => x != 0)
@@ -104,7 +105,7 @@ public sealed class GitStashesViewModel : TreeNodeViewModel, IDisposable
         // Same filter as HasChanges, so the command is enabled exactly when there is something to
         // stash.
         var canExecuteObservable = _teamService.Changes
-            .Connect(x => x.Status != GitFileStates.None)
+            .Connect(x => x.Status != GitFileStatus.Unaltered)
             .ForAggregation()
             .Count()
             .Select(x => x != 0)

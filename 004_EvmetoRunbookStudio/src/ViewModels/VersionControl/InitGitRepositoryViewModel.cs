@@ -42,9 +42,9 @@ public sealed class InitGitRepositoryViewModel : SaveDialogWindowBase
                                       ITeamService teamService)
         : base(messageService)
     {
-        _fileService = fileService.IsNotNull();
-        _teamService = teamService.IsNotNull();
-        _= dialogService.IsNotNull();
+        _fileService = EnsureArg.IsNotNull(fileService);
+        _teamService = EnsureArg.IsNotNull(teamService);
+        _= EnsureArg.IsNotNull(dialogService);
 
         // Each change to the profile list reselects the service's active profile, so the picker
         // follows the service after the list is rebound.

@@ -58,7 +58,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // FileStatus follows IsResolved: Unmodified once resolved, Conflicted otherwise, so
             // the list entry changes state without a separate update.
             this.WhenAnyValue(x => x.IsResolved)
-                .Select(resolved => resolved ? GitFileStatus.Unmodified : GitFileStatus.Conflicted)
+                .Select(resolved => resolved ? GitFileStatus.Unaltered : GitFileStatus.Conflicted)
                 .BindTo(this, x => x.FileStatus);
 
             // Existence is checked once here and wrapped in Observable.Return, so

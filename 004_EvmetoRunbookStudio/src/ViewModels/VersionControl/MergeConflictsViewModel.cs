@@ -36,9 +36,9 @@ public sealed class MergeConflictsViewModel : GroupViewModel
                                    IViewModelFactory viewModelFactory)
         : base(messageService)
     {
-        _teamService = teamService.IsNotNull();
-        _licenseService = licenseService.IsNotNull();
-        _= viewModelFactory.IsNotNull();
+        _teamService = EnsureArg.IsNotNull(teamService);
+        _licenseService = EnsureArg.IsNotNull(licenseService);
+        _= EnsureArg.IsNotNull(viewModelFactory);
 
         Icon = Glyphs.WarningLarge;
 

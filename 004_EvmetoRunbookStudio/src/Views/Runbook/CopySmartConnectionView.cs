@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Evmeto.RunbookStudio.Controls;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Evmeto.RunbookStudio.ViewModels;
 
 using ReactiveUI;
 

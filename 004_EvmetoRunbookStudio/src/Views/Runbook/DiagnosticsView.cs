@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Evmeto.RunbookStudio.ViewModels;
 
 using ReactiveUI;
 

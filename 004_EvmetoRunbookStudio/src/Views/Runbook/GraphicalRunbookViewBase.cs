@@ -1,7 +1,6 @@
 using System.Windows;
 
 using Evmeto.RunbookStudio.Extensions;
-using Evmeto.RunbookStudio.Models.CustomActivities;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 
 using ReactiveUI;

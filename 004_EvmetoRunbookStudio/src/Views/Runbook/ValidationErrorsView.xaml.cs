@@ -1,5 +1,4 @@
 using System.Windows;
-using Evmeto.RunbookStudio.Utilities;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 

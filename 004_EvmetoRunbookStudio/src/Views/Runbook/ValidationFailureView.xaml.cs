@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using FluentValidation;
-using Evmeto.RunbookStudio.Utilities;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Evmeto.RunbookStudio.Commands;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.Extensions;
 using ReactiveUI;

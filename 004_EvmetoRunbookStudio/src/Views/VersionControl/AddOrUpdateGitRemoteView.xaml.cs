@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Evmeto.RunbookStudio.Commands;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.Extensions;
 using ReactiveUI;

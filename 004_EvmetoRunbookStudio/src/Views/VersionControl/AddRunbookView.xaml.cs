@@ -1,8 +1,8 @@
 using System.Reactive.Disposables.Fluent;
 using System.Windows;
-using Evmeto.RunbookStudio.Commands;
 using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
+using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.Extensions;
 using ReactiveUI;
 

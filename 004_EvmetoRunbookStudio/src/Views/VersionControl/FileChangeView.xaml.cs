@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Evmeto.RunbookStudio.Converters;
 using Evmeto.RunbookStudio.Models.Team;
-using Evmeto.RunbookStudio.Models.Runbooks;
 using Evmeto.RunbookStudio.Shared.Helpers;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 

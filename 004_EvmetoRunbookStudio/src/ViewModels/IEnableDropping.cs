@@ -1,0 +1,9 @@
+namespace Evmeto.RunbookStudio.ViewModels
+{
+    /// <summary>
+    /// Marks a resource collection that accepts dropped items.
+    /// </summary>
+    public interface IEnableDropping
+    {
+    }
+}

@@ -1,0 +1,239 @@
+// Stand-in for the control library's XamDataTree on WPF's TreeView: nodes (XamDataTreeNode, a
+// TreeViewItem) carry their data item; NodeLayouts give a data type's node template and child collection
+// property; the tree keeps the active node and selected data items and raises the selection events.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace Infragistics.Controls.Menus
+{
+    public class XamDataTree : TreeView
+    {
+        public static readonly DependencyProperty SelectedDataItemsProperty =
+            DependencyProperty.Register("SelectedDataItems", typeof(object[]), typeof(XamDataTree),
+                new PropertyMetadata(null, OnSelectedDataItemsChanged));
+
+        public static readonly DependencyProperty ActiveNodeProperty =
+            DependencyProperty.Register(nameof(ActiveNode), typeof(XamDataTreeNode), typeof(XamDataTree),
+                new PropertyMetadata(null, OnActiveNodeChanged));
+
+        public ObservableCollection<NodeLayout> GlobalNodeLayouts { get; } = new ObservableCollection<NodeLayout>();
+
+        /// <summary>The node that has the focus of the tree; selecting a node makes it active.</summary>
+        public XamDataTreeNode? ActiveNode
+        {
+            get => (XamDataTreeNode?)GetValue(ActiveNodeProperty);
+            set => SetValue(ActiveNodeProperty, value);
+        }
+
+        /// <summary>The data item of the active node.</summary>
+        public object? ActiveDataItem => ActiveNode?.Data;
+
+        public event EventHandler<NodeSelectionEventArgs>? SelectedNodesCollectionChanged;
+
+        public event EventHandler<ActiveNodeChangedEventArgs>? ActiveNodeChanged;
+
+        /// <summary>Raised when a node in edit mode loses the keyboard focus.</summary>
+        public event EventHandler<NodeEventArgs>? NodeExitedEditMode;
+
+        public void ScrollNodeIntoView(XamDataTreeNode node)
+        {
+            node?.BringIntoView();
+        }
+
+        /// <summary>
+        /// Makes the node active and focuses it; the node's template does the editing, and edit mode ends
+        /// when the keyboard focus leaves the node.
+        /// </summary>
+        public void EnterEditMode(XamDataTreeNode? node)
+        {
+            if (node == null)
+                return;
+
+            ActiveNode = node;
+            node.IsInEditMode = true;
+            node.Focus();
+        }
+
+        internal void OnNodeExitedEditMode(XamDataTreeNode node)
+        {
+            NodeExitedEditMode?.Invoke(this, new NodeEventArgs(node));
+        }
+
+        protected override DependencyObject GetContainerForItemOverride() => new XamDataTreeNode();
+
+        protected override bool IsItemItsOwnContainerOverride(object item) => item is XamDataTreeNode;
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            ((XamDataTreeNode)element).Prepare(this, item);
+        }
+
+        internal NodeLayout? FindLayout(object? item)
+        {
+            if (item == null)
+                return null;
+
+            string typeName = item.GetType().Name;
+            return GlobalNodeLayouts.FirstOrDefault(layout => string.Equals(layout.TargetTypeName, typeName, StringComparison.Ordinal));
+        }
+
+        internal void OnNodeSelected(XamDataTreeNode node)
+        {
+            ActiveNode = node;
+            SelectedNodesCollectionChanged?.Invoke(this, new NodeSelectionEventArgs(new[] { node }));
+        }
+
+        private static void OnActiveNodeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var tree = (XamDataTree)d;
+            tree.ActiveNodeChanged?.Invoke(tree, new ActiveNodeChangedEventArgs((XamDataTreeNode?)e.NewValue));
+        }
+
+        private static void OnSelectedDataItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var tree = (XamDataTree)d;
+            var items = e.NewValue as object[];
+            if (items == null || items.Length == 0)
+            {
+                if (tree.ActiveNode != null)
+                    tree.ActiveNode.IsSelected = false;
+                return;
+            }
+
+            XamDataTreeNode? node = FindNode(tree, items[0]);
+            if (node != null)
+                node.IsSelected = true;
+        }
+
+        private static XamDataTreeNode? FindNode(ItemsControl parent, object data)
+        {
+            foreach (object item in parent.Items)
+            {
+                if (parent.ItemContainerGenerator.ContainerFromItem(item) is not XamDataTreeNode node)
+                    continue;
+                if (Equals(node.Data, data))
+                    return node;
+                XamDataTreeNode? child = FindNode(node, data);
+                if (child != null)
+                    return child;
+            }
+
+            return null;
+        }
+    }
+
+    public class XamDataTreeNode : TreeViewItem
+    {
+        private XamDataTree? _tree;
+
+        /// <summary>The data item this node shows.</summary>
+        public object? Data { get; private set; }
+
+        internal bool IsInEditMode { get; set; }
+
+        protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnIsKeyboardFocusWithinChanged(e);
+            if (!(bool)e.NewValue && IsInEditMode)
+            {
+                IsInEditMode = false;
+                _tree?.OnNodeExitedEditMode(this);
+            }
+        }
+
+        internal void Prepare(XamDataTree tree, object item)
+        {
+            _tree = tree;
+            Data = item;
+            NodeLayout? layout = tree.FindLayout(item);
+            if (layout == null)
+                return;
+
+            // The layout's template binds against the node (e.g. {Binding Data}), its Key names the
+            // data item's child collection.
+            Header = new NodeTemplateContext(this);
+            if (layout.ItemTemplate != null)
+                HeaderTemplate = layout.ItemTemplate;
+            if (!string.IsNullOrEmpty(layout.Key))
+                SetBinding(ItemsSourceProperty, new Binding(layout.Key) { Source = item });
+        }
+
+        protected override DependencyObject GetContainerForItemOverride() => new XamDataTreeNode();
+
+        protected override bool IsItemItsOwnContainerOverride(object item) => item is XamDataTreeNode;
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            if (_tree != null)
+                ((XamDataTreeNode)element).Prepare(_tree, item);
+        }
+
+        protected override void OnSelected(RoutedEventArgs e)
+        {
+            base.OnSelected(e);
+            if (ReferenceEquals(e.OriginalSource, this))
+                _tree?.OnNodeSelected(this);
+        }
+    }
+
+    /// <summary>What a node template binds against: the node's data item.</summary>
+    internal sealed class NodeTemplateContext
+    {
+        internal NodeTemplateContext(XamDataTreeNode node)
+        {
+            Node = node;
+        }
+
+        public XamDataTreeNode Node { get; }
+
+        public object? Data => Node.Data;
+    }
+
+    /// <summary>How nodes of one data type are shown: template and child collection property (Key).</summary>
+    public class NodeLayout
+    {
+        public string? Key { get; set; }
+
+        public string? TargetTypeName { get; set; }
+
+        public DataTemplate? ItemTemplate { get; set; }
+    }
+
+    public class NodeSelectionEventArgs : EventArgs
+    {
+        public NodeSelectionEventArgs(IList<XamDataTreeNode> currentSelectedNodes)
+        {
+            CurrentSelectedNodes = new ReadOnlyCollection<XamDataTreeNode>(currentSelectedNodes);
+        }
+
+        public ReadOnlyCollection<XamDataTreeNode> CurrentSelectedNodes { get; }
+    }
+
+    public class ActiveNodeChangedEventArgs : EventArgs
+    {
+        public ActiveNodeChangedEventArgs(XamDataTreeNode? newActiveTreeNode)
+        {
+            NewActiveTreeNode = newActiveTreeNode;
+        }
+
+        public XamDataTreeNode? NewActiveTreeNode { get; }
+    }
+
+    public class NodeEventArgs : EventArgs
+    {
+        public NodeEventArgs(XamDataTreeNode node)
+        {
+            Node = node;
+        }
+
+        public XamDataTreeNode Node { get; }
+    }
+}

@@ -1,0 +1,25 @@
+// Stands in for ReactiveUI.WPF's ReactiveUserControl<TViewModel>: a UserControl that is the view
+// of a TViewModel, held in the ViewModel dependency property.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ReactiveUI;
+
+public class ReactiveUserControl<TViewModel> : UserControl, IViewFor<TViewModel>
+    where TViewModel : class
+{
+    public static readonly DependencyProperty ViewModelProperty =
+        DependencyProperty.Register(nameof(ViewModel), typeof(TViewModel), typeof(ReactiveUserControl<TViewModel>), new PropertyMetadata(null));
+
+    public TViewModel? ViewModel
+    {
+        get => (TViewModel?)GetValue(ViewModelProperty);
+        set => SetValue(ViewModelProperty, value);
+    }
+
+    object? IViewFor.ViewModel
+    {
+        get => ViewModel;
+        set => ViewModel = (TViewModel?)value;
+    }
+}
