@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Reactive.Disposables;
 using System.Reflection;
 using System.Runtime.Loader;

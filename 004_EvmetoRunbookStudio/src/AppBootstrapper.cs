@@ -159,7 +159,7 @@ namespace Evmeto.RunbookStudio
             {
                 if (string.IsNullOrEmpty(filePath))
                 {
-                    _documentManager.NewRunbook(AutomationRunbookType.Powershell);
+                    _documentManager.NewRunbook(AutomationRunbookType.PowerShell);
                 }
                 else
                 {
@@ -557,6 +557,8 @@ namespace Evmeto.RunbookStudio
         private WindowManager _windowManager;
         private IAppInstance _appInstance;
         private AzureResourceRegistry _resourceRegistry;
+        private MainDbContextFactory _mainDbContextFactory;
+        private AutomationDbContextFactory _automationDbContextFactory;
 
         private bool _isReady;
         private string _pendingDocumentPath;

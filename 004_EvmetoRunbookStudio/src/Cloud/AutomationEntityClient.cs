@@ -147,6 +147,8 @@ namespace Evmeto.RunbookStudio.Cloud
                 var remoteItem = await GetResourceDataAsync(entity.Name).ConfigureAwait(false);
 
                 await UpdateLocalAsync(entity.Id, remoteItem);
+
+                await SaveAllChangesAsync().ConfigureAwait(false);
             }
             catch (Exception ex)
             {

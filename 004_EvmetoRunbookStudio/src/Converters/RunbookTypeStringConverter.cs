@@ -21,7 +21,7 @@ namespace Evmeto.RunbookStudio.Converters
         /// This always succeeds. Script and Graph are the older names of the two workflow types;
         /// undefined values show as "Unknown".
         /// </summary>
-        public override bool TryConvert(AutomationRunbookType from, object conversionHint, out string result)
+        public override bool TryConvert(AutomationRunbookType from, object? conversionHint, out string result)
         {
             result = from switch
             {
@@ -41,7 +41,7 @@ namespace Evmeto.RunbookStudio.Converters
             return true;
         }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public object? Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Input that is not a runbook type, null included, gives null.
             if (value is AutomationRunbookType from &&

@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace Evmeto.RunbookStudio.Exceptions;
 
 /// <summary>

@@ -14,7 +14,7 @@ public static class CloudToOnPremisesRunbookMixins
         // Expression becomes an empty string.
         return new ConditionalExpression
         {
-            Expression = value.Expression ?? string.Empty,
+            Expression = value?.Expression ?? string.Empty,
             IsEnabled = value?.Mode == Azure.GraphRunbook.Model.ConditionMode.Assert
         };
     }

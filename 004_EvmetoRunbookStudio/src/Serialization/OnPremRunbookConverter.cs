@@ -118,13 +118,14 @@ public class OnPremRunbookConverter
     }
 
     /// <summary>
-    /// Any link type other than Always or IfLinkConditionIsTrue falls back to a standard link.
+    /// Sequence links become control links and pipeline links conditional ones; any other type
+    /// falls back to a standard link.
     /// </summary>
     private static LinkType Convert(Shared.Models.LinkType source)
     {
         return source switch
         {
-            Shared.Models.LinkType.Sequence => LinkType.Standard,
+            Shared.Models.LinkType.Sequence => LinkType.Control,
             Shared.Models.LinkType.Pipeline => LinkType.IfOutcomeIsTrue,
             _ => LinkType.Standard,
         };

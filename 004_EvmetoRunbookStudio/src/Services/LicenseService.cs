@@ -90,9 +90,9 @@ public sealed class LicenseService : ReactiveObject, ILicenseService
 
     public bool IsRunbookUploadAllowed(string runbookName)
     {
-        // Uploads are refused while no account is selected or before a licence check has set a
-        // status.
-        if (ActiveAccount is null || AppLicenseStatus is null)
+        // Uploads are refused while no account is selected, before a licence check has set a
+        // status, and while the licence is not valid (missing, refused or expired).
+        if (ActiveAccount is null || AppLicenseStatus is not { IsValid: true })
         {
             return false;
         }

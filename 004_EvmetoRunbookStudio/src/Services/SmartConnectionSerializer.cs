@@ -80,7 +80,7 @@ public class SmartConnectionSerializer
         zipStream.PutNextEntry(entry);
 
         using var memoryStream = new MemoryStream(data);
-        StreamUtils.Copy(memoryStream, zipStream, data);
+        StreamUtils.Copy(memoryStream, zipStream, new byte[4096]);
         zipStream.CloseEntry();
     }
 

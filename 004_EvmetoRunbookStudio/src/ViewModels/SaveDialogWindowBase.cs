@@ -23,7 +23,7 @@ namespace Evmeto.RunbookStudio.ViewModels
     /// </summary>
     public abstract class SaveDialogWindowBase :
     ViewModelBase,
-    ISaveDialogViewModel
+    ISaveDialogViewModel, IHasValidationResult
     {
         private static readonly ValidationResult NoErrors = new();
 

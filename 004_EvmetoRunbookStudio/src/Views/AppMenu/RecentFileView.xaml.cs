@@ -66,9 +66,9 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
             // shows nothing.
             return runbookType switch
             {
-                AutomationRunbookType.GraphicalCore => new Uri("/Evmeto.RunbookStudio;component/Images/GraphPowerShell_32x32.png", UriKind.Relative),
-                AutomationRunbookType.PowerShellCore or AutomationRunbookType.PowerShell72 or AutomationRunbookType.PowerShell74 => new Uri("/Evmeto.RunbookStudio;component/Images/PowerShell_32x32.png", UriKind.Relative),
-                AutomationRunbookType.Graph or AutomationRunbookType.GraphicalWorkflow => new Uri("/Evmeto.RunbookStudio;component/Images/GraphPowerShellWorkflow_32x32.png", UriKind.Relative),
+                AutomationRunbookType.GraphPowerShell => new Uri("/Evmeto.RunbookStudio;component/Images/GraphPowerShell_32x32.png", UriKind.Relative),
+                AutomationRunbookType.PowerShell or AutomationRunbookType.PowerShell72 or AutomationRunbookType.PowerShell7 => new Uri("/Evmeto.RunbookStudio;component/Images/PowerShell_32x32.png", UriKind.Relative),
+                AutomationRunbookType.Graph or AutomationRunbookType.GraphPowerShellWorkflow => new Uri("/Evmeto.RunbookStudio;component/Images/GraphPowerShellWorkflow_32x32.png", UriKind.Relative),
                 AutomationRunbookType.Script or AutomationRunbookType.PowerShellWorkflow => new Uri("/Evmeto.RunbookStudio;component/Images/PowerShellWorkflow_32x32.png", UriKind.Relative),
                 AutomationRunbookType.Python2 or AutomationRunbookType.Python3 => new Uri("/Evmeto.RunbookStudio;component/Images/Python2_32x32.png", UriKind.Relative),
                 _ => null

@@ -5,6 +5,7 @@ using ReactiveUI;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using System.Reactive.Linq;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Evmeto.RunbookStudio.Extensions;
 
 namespace Evmeto.RunbookStudio.Views.Automation;
@@ -56,7 +57,8 @@ public partial class AddCertificateAssetView
             d(this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult));
             // Only clicks that originate on the path box itself open the picker, so clicks on the
             // surrounding decorator or button do not trigger it twice.
-            d(this.Events().MouseLeftButtonDown.Where(x => x.OriginalSource.Equals(FilePath)).InvokeCommand(ViewModel, x => x.OpenFile));
+            d(Observable.FromEventPattern<MouseButtonEventHandler, MouseButtonEventArgs>(h => MouseLeftButtonDown += h, h => MouseLeftButtonDown -= h)
+                .Where(x => x.EventArgs.OriginalSource.Equals(FilePath)).Select(_ => Unit.Default).InvokeCommand(ViewModel, x => x.OpenFile));
         });
     }
 

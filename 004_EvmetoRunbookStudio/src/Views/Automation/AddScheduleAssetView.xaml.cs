@@ -39,8 +39,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
                         // Both option hosts share one grid cell, so at most one may be visible.
                         // The frequency must match and the schedule must be recurring. This is
                         // re-evaluated when Frequency changes.
-                        d(this.OneWayBind(ViewModel, vm => vm.Frequency, v => v.WeeklyScheduleOptions.Visibility, x => ViewModel?.IsRecurring == true && x == ScheduleFrequency.Weekly ? Visibility.Visible : Visibility.Collapsed));
-                        d(this.OneWayBind(ViewModel, vm => vm.Frequency, v => v.MonthlyScheduleOptions.Visibility, x => ViewModel?.IsRecurring == true && x == ScheduleFrequency.Monthly ? Visibility.Visible : Visibility.Collapsed));
+                        d(this.OneWayBind(ViewModel, vm => vm.Frequency, v => v.WeeklyScheduleOptions.Visibility, x => ViewModel?.IsRecurring == true && x == ScheduleFrequency.Week ? Visibility.Visible : Visibility.Collapsed));
+                        d(this.OneWayBind(ViewModel, vm => vm.Frequency, v => v.MonthlyScheduleOptions.Visibility, x => ViewModel?.IsRecurring == true && x == ScheduleFrequency.Month ? Visibility.Visible : Visibility.Collapsed));
                         d(this.OneWayBind(ViewModel, vm => vm.IsRecurring, v => v.IntervalField.IsEnabled));
                         d(this.OneWayBind(ViewModel, vm => vm.IsRecurring, v => v.FrequencyField.IsEnabled));
 

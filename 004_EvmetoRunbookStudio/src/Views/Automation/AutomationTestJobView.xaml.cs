@@ -82,11 +82,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 case JobStatus.New:
                 case JobStatus.Activating:
                 case JobStatus.Running:
-                case JobStatus.Queued:
                 case JobStatus.Resuming:
                 case JobStatus.Completed:
-                case JobStatus.RunningOnPremiseHybridWorker:
-                case JobStatus.WaitingForResourceToStart:
                     return Brushes.Green;
                 case JobStatus.Failed:
                 case JobStatus.Suspended:

@@ -46,8 +46,8 @@ public partial class ActivityLinkDesignerView : IViewFor<ActivityLinkDesignerVie
             // back to a normal link.
             d(this.Bind(ViewModel, vm => vm.LinkType,
                 v => v.LinkTypeButton.IsChecked,
-                linkType => linkType == LinkType.Error,
-                isChecked => isChecked == true ? LinkType.Error : LinkType.Normal));
+                linkType => linkType == LinkType.Sequence,
+                isChecked => isChecked == true ? LinkType.Sequence : LinkType.Pipeline));
 
             d(this.Bind(ViewModel, vm => vm.IsErrorLink,
                 v => v.ErrorLink.IsChecked));
@@ -65,8 +65,8 @@ public partial class ActivityLinkDesignerView : IViewFor<ActivityLinkDesignerVie
             // types shown unchecked become straight once toggled.
             d(this.Bind(ViewModel, vm => vm.ConnectionType,
                 v => v.LinkStyleButton.IsChecked,
-                cn => cn == Infragistics.Controls.Charts.DiagramConnectionType.Orthogonal,
-                isChecked => isChecked == true ? Infragistics.Controls.Charts.DiagramConnectionType.Orthogonal : Infragistics.Controls.Charts.DiagramConnectionType.Straight));
+                cn => cn == Infragistics.Controls.Charts.DiagramConnectionType.Routed,
+                isChecked => isChecked == true ? Infragistics.Controls.Charts.DiagramConnectionType.Routed : Infragistics.Controls.Charts.DiagramConnectionType.Streamline));
         });
     }
 

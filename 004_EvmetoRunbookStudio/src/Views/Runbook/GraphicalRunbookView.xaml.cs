@@ -54,7 +54,7 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
             // Loaded can fire more than once, for example when the view is re-hosted. The throttle
             // only passes a value after 100 ms with no new Loaded event, so a burst of loads runs
             // OnCanvasLoaded once.
-            _ = Canvas.Events().Loaded
+            _ = Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => Canvas.Loaded += h, h => Canvas.Loaded -= h)
                 .Throttle(TimeSpan.FromMilliseconds(100), RxSchedulers.MainThreadScheduler)
                 .Subscribe(_ => OnCanvasLoaded())
                 .DisposeWith(cleanUp);
@@ -377,25 +377,25 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
         switch (command)
         {
             case "Copy":
-                ViewModel.Copy.InvokeCommand(Observable.Return(Unit.Default));
+                Observable.Return(Unit.Default).InvokeCommand(ViewModel.Copy);
                 e.Cancel = true;
                 break;
             case "Cut":
-                ViewModel.Cut.InvokeCommand(Observable.Return(Unit.Default));
+                Observable.Return(Unit.Default).InvokeCommand(ViewModel.Cut);
                 e.Cancel = true;
                 break;
             case "Delete":
-                ViewModel.Delete.InvokeCommand(Observable.Return(Unit.Default));
+                Observable.Return(Unit.Default).InvokeCommand(ViewModel.Delete);
                 e.Cancel = true;
                 break;
 
             case "Paste":
-                ViewModel.Paste.InvokeCommand(Observable.Return(Unit.Default));
+                Observable.Return(Unit.Default).InvokeCommand(ViewModel.Paste);
                 e.Cancel = true;
                 break;
 
             case "SelectAll":
-                ViewModel.SelectAll.InvokeCommand(Observable.Return(Unit.Default));
+                Observable.Return(Unit.Default).InvokeCommand(ViewModel.SelectAll);
                 e.Cancel = true;
                 break;
         }

@@ -31,8 +31,8 @@ public partial class ParameterView : IViewFor<ParameterViewModel>
 
             // Skip(1) ignores the first selection change, which comes from the initial binding, so
             // focus moves only on a later data source change.
-            d(DataSources.Events()
-                .SelectionChanged
+            d(Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                    h => DataSources.SelectionChanged += h, h => DataSources.SelectionChanged -= h)
                 .Skip(1)
                 .Subscribe(_ =>
                 {

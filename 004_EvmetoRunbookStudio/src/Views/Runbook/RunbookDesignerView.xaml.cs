@@ -29,13 +29,13 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.BindValidation(ViewModel, v => v.RunbookName, "Name"));
 
                 // Custom binding to show the type as text instead of the enum integers
-                d(this.OneWayBind(ViewModel, vm => vm.RunbookType, v => v.RunbookType.Text, vmToViewConverter: new RunbookTypeStringConverter()));
+                d(this.OneWayBind(ViewModel, vm => vm.RunbookType, v => v.RunbookType.Text, vmToViewConverterOverride: new RunbookTypeStringConverter()));
 
                 // Both visibilities read IsValid with opposite hints, so exactly one of the list
                 // and the empty text shows: a valid result shows the empty text, an invalid one
                 // shows the notices.
-                d(this.OneWayBind(ViewModel, vm => vm.ValidationResult.IsValid, v => v.NoticesList.Visibility, vmToViewConverter: new BooleanToVisibilityTypeConverter(), conversionHint: BooleanToVisibilityHint.Inverse));
-                d(this.OneWayBind(ViewModel, vm => vm.ValidationResult.IsValid, v => v.EmptyNoticesText.Visibility, vmToViewConverter: new BooleanToVisibilityTypeConverter(), conversionHint: BooleanToVisibilityHint.None));
+                d(this.OneWayBind(ViewModel, vm => vm.ValidationResult.IsValid, v => v.NoticesList.Visibility, vmToViewConverterOverride: new BooleanToVisibilityTypeConverter(), conversionHint: BooleanToVisibilityHint.Inverse));
+                d(this.OneWayBind(ViewModel, vm => vm.ValidationResult.IsValid, v => v.EmptyNoticesText.Visibility, vmToViewConverterOverride: new BooleanToVisibilityTypeConverter(), conversionHint: BooleanToVisibilityHint.None));
                 d(this.OneWayBind(ViewModel, vm => vm.ValidationFailures, v => v.NoticesList.ItemsSource));
 
                 d(this.Bind(ViewModel, vm => vm.RunbookName, v => v.RunbookName.Text));

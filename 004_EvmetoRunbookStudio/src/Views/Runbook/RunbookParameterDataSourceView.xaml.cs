@@ -25,7 +25,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 // The cast assumes the view model implements IHasValidationResult; a view model
                 // without it throws here on activation.
                 d(this.BindValidation((IHasValidationResult) ViewModel, v => v.ParameterName,
-                    nameof(ViewModel.ParameterName)));
+                    nameof(ViewModel.DataSource.ParameterName)));
                 d(this.OneWayBind(ViewModel, vm => vm.Parameters, v => v.ParameterName.ItemsSource));
                 // Two-way, so picking an item in the field writes SelectedParameter back.
                 d(this.Bind(ViewModel, vm => vm.SelectedParameter, v => v.ParameterName.SelectedItem));

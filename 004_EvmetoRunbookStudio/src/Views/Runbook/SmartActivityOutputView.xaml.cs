@@ -4,6 +4,7 @@ using System.Windows.Controls;
 
 using ReactiveUI;
 
+using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 
 namespace Evmeto.RunbookStudio.Views.Runbook;

@@ -1,0 +1,64 @@
+using System.IO;
+using System.Net;
+using System.Security;
+using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.Shared.Exceptions;
+using Xunit;
+
+namespace Evmeto.RunbookStudio.Tests.SmartConnections;
+
+/// <summary>
+/// The smart-connection export and import files, as SmartConnectionService writes and reads them.
+/// </summary>
+public class SmartConnectionSerializerTests
+{
+    [Fact]
+    public void ExportedConnections_AreImportedBackWithThePassword()
+    {
+        var file = NewFile();
+        var tenantId = Guid.NewGuid();
+        var created = new DateTimeOffset(2026, 3, 1, 8, 30, 0, TimeSpan.Zero);
+        var connections = new[]
+        {
+            new SmartConnection { Name = "Service desk", Module = "ServiceDesk", ConnectionType = "ServiceDeskConnection", TenantId = tenantId, TenantName = "Contoso", CreationTime = created, Values = { ["Server"] = "sd01", ["Password"] = "s3cret" } },
+            new SmartConnection { Name = "Mail", Module = "Mail", ConnectionType = "MailConnection", Description = "Outgoing mail", Values = { ["Host"] = "smtp01" } },
+        };
+
+        new SmartConnectionSerializer().Export(file, Password("Export-2026"), connections);
+
+        var imported = new SmartConnectionSerializer().Import(file, Password("Export-2026"));
+
+        Assert.Equal(["Service desk", "Mail"], imported.Select(c => c.Name));
+        Assert.Equal("sd01", imported[0].Values["Server"]);
+        Assert.Equal("s3cret", imported[0].Values["Password"]);
+        Assert.Equal(tenantId, imported[0].TenantId);
+        Assert.Equal(created, imported[0].CreationTime);
+        Assert.Equal("MailConnection", imported[1].ConnectionType);
+        Assert.Null(imported[1].TenantId);
+    }
+
+    [Fact]
+    public void Import_WithAWrongPassword_IsRefused()
+    {
+        var file = NewFile();
+        var connection = new SmartConnection { Name = "Service desk", Module = "ServiceDesk", Values = { ["Server"] = "sd01" } };
+        new SmartConnectionSerializer().Export(file, Password("Export-2026"), [connection]);
+
+        Assert.Throws<RunbookStudioSerializationException>(() => new SmartConnectionSerializer().Import(file, Password("export-2026")));
+    }
+
+    [Fact]
+    public void ExportOfATenantWithoutConnections_ImportsBackEmpty()
+    {
+        var file = NewFile();
+
+        new SmartConnectionSerializer().Export(file, Password("Export-2026"), []);
+
+        Assert.Empty(new SmartConnectionSerializer().Import(file, Password("Export-2026")));
+    }
+
+    private static string NewFile() => Path.Combine(Directory.CreateTempSubdirectory().FullName, "connections.zip");
+
+    private static SecureString Password(string text) => new NetworkCredential(string.Empty, text).SecurePassword;
+}
