@@ -198,9 +198,10 @@ public sealed partial class TenantService : ServiceBase, ITenantService
         {
             var tenant = dto.ToModel();
 
-            // Matching is by Name, the same key the cache uses. Names repeated inside one file are
-            // not caught here, since the query sees only saved rows.
-            var existingTenant = await dbContext.Tenants.FirstOrDefaultAsync(t => t.Name == dto.Name);
+            // Matching is by Name, the same key the cache uses, among the tenants already added
+            // from this file first (the query sees only saved rows), then the saved ones.
+            var existingTenant = dbContext.Tenants.Local.FirstOrDefault(t => t.Name == dto.Name)
+                                 ?? await dbContext.Tenants.FirstOrDefaultAsync(t => t.Name == dto.Name);
             if (existingTenant is not null)
             {
                 if (!overwrite)

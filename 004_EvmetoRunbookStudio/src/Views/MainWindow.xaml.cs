@@ -3,12 +3,18 @@ using System.ComponentModel;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
+using DynamicData;
+using DynamicData.Binding;
 using Infragistics.Windows.Controls.Events;
+using Infragistics.Windows.DockManager;
 using Infragistics.Windows.DockManager.Events;
 using Infragistics.Windows.Ribbon;
 using Infragistics.Windows.Ribbon.Events;
+using Evmeto.RunbookStudio.Behaviors;
 using Evmeto.RunbookStudio.Helpers;
+using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
@@ -22,9 +28,12 @@ namespace Evmeto.RunbookStudio.Views
     /// </summary>
     public partial class ShellView : XamRibbonWindow, IViewFor<ShellViewModel>
     {
+        private readonly DocumentContentHostSelectedDocumentBehavior _documentBehavior = new();
+
         public ShellView()
         {
             InitializeComponent();
+            _documentBehavior.Attach(DocumentHost);
 
             // DataContext and ViewModel are kept in step in both directions. A DataContext that is
             // not a ShellViewModel throws on this cast.
@@ -43,8 +52,22 @@ namespace Evmeto.RunbookStudio.Views
                 // as the Runbook group receives the new document. A null document collapses them.
                 d(this.WhenAnyValue(x => x.ViewModel.DocumentManager.ActiveDocument).Do(OnActiveDocumentChanged).BindTo(this, x => x.RunbookGroup.DataContext));
 
+                // Each open document gets a pane in the document area, and the active document
+                // follows the selected pane both ways.
+                d(this.WhenAnyValue(x => x.ViewModel.Documents).WhereNotNull().Select(x => x.ToObservableChangeSet()).Switch()
+                      .Transform(CreateDocumentPane)
+                      .OnItemAdded(x => DocumentTabs.Items.Add(x))
+                      .OnItemRemoved(x => DocumentTabs.Items.Remove(x))
+                      .Subscribe());
+                d(this.Bind(ViewModel, vm => vm.DocumentManager.ActiveDocument, v => v._documentBehavior.ActiveDocument));
+                d(this.OneWayBind(ViewModel, vm => vm.StatusBar, v => v.StatusBar.ViewModel));
+
                 d(this.OneWayBind(ViewModel,vm => vm.AutomationAccounts, v => v.AutomationAccount.ItemsSource));
                 d(this.OneWayBind(ViewModel,vm => vm.Subscriptions, v => v.Subscription.ItemsSource));
+                d(this.Bind(ViewModel,vm => vm.AzureService.ActiveAutomationAccount, v => v.AutomationAccount.Value, x => x, x => (AutomationAccount?)x));
+                d(this.Bind(ViewModel,vm => vm.AzureService.ActiveSubscription, v => v.Subscription.Value, x => x, x => (Subscription?)x));
+                d(this.BindCommand(ViewModel, vm => vm.ConnectAzure, v => v.ConnectAzure));
+                d(this.BindCommand(ViewModel, vm => vm.DisconnectAzure, v => v.DisconnectAzure));
                 // Exactly one of Connect and Disconnect is visible, depending on the sign-in
                 // state.
                 d(this.OneWayBind(ViewModel,vm => vm.AzureService.IsSignedIn, v => v.ConnectAzure.Visibility, x => x ? Visibility.Collapsed : Visibility.Visible));
@@ -57,6 +80,8 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.BindCommand(ViewModel, vm => vm.SmartConnections, v => v.SmartConnectionsMenuItem));
 
                 d(this.OneWayBind(ViewModel, vm => vm.NewRunbookMenu, v => v.NewRunbookMenu.ViewModel));
+                d(this.OneWayBind(ViewModel, vm => vm.OpenMenu, v => v.OpenMenu.ViewModel));
+                d(this.OneWayBind(ViewModel, vm => vm.TeamMenu, v => v.TeamMenu.ViewModel));
                 d(this.BindCommand(ViewModel, vm => vm.CloseAll, v => v.CloseAllMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Options, v => v.OptionsMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.SaveAll, v => v.SaveAllMenuItem));
@@ -64,6 +89,7 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.BindCommand(ViewModel, vm => vm.SaveAs, v => v.SaveAsMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Close, v => v.CloseMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Save, v => v.SaveMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.Save, v => v.SaveRunbookButton));
 
                 // Hides the whole Version Control tab while version control is off.
                 d(this.OneWayBind(ViewModel, vm => vm.IsVersionControlEnabled, v => v.VersionControlTab.Visibility, null, new BooleanToVisibilityTypeConverter()));
@@ -131,6 +157,17 @@ namespace Evmeto.RunbookStudio.Views
             }
 
             WindowPlacement.SetPlacement(this, ViewModel.UserOptions.ShellPlacement);
+        }
+
+        /// <summary>
+        /// The pane's Content is the document itself, which is what the selected-document
+        /// behaviour matches panes on; the template shows the document's view.
+        /// </summary>
+        private ContentPane CreateDocumentPane(IDocumentViewModel document)
+        {
+            var pane = new ContentPane { Content = document, ContentTemplate = (DataTemplate)Resources["DocumentTemplate"] };
+            pane.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(nameof(document.DisplayName)) { Source = document });
+            return pane;
         }
 
         private void DockManager_OnExecutingCommand(object sender, ExecutingCommandEventArgs e)

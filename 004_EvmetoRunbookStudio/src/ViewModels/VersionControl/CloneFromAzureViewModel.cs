@@ -32,16 +32,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             _cleanUp = new CompositeDisposable();
 
-            // The provider's repositories are fetched once when the dialog opens; a failed fetch
-            // is shown and leaves the list empty.
-            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.AzureDevOps))
-                .Catch((Exception ex) =>
-                {
-                    ShowError(ex);
-                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
-                })
-                .SelectMany(x => x)
-                .ToObservableChangeSet()
+            FetchRemoteRepositories(GitProvider.AzureDevOps)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _repositories)
                 .Subscribe()

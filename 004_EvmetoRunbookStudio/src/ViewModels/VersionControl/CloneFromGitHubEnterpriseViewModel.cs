@@ -53,14 +53,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .DisposeWith(_cleanUp);
 
             // Only the chosen organization's repositories are listed.
-            Observable.FromAsync(() => teamService.GetRemoteRepositories(GitProvider.GitHubEnterprise))
-                .Catch((Exception ex) =>
-                {
-                    ShowError(ex);
-                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
-                })
-                .SelectMany(x => x)
-                .ToObservableChangeSet()
+            FetchRemoteRepositories(GitProvider.GitHubEnterprise)
                 .Filter(this.WhenAnyValue(x => x.Organization).Select(BuildRepositoryFilter))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _repositories)

@@ -115,6 +115,22 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             }
         }
 
+        /// <summary>
+        /// The provider's repositories, fetched once when the dialog opens; a failed fetch is shown
+        /// and leaves the list empty.
+        /// </summary>
+        protected IObservable<IChangeSet<GitRemoteRepository>> FetchRemoteRepositories(GitProvider provider)
+        {
+            return Observable.FromAsync(() => _teamService.GetRemoteRepositories(provider))
+                .Catch((Exception ex) =>
+                {
+                    ShowError(ex);
+                    return Observable.Return<IList<GitRemoteRepository>>(Array.Empty<GitRemoteRepository>());
+                })
+                .SelectMany(x => x)
+                .ToObservableChangeSet();
+        }
+
         public void Reset()
         {
             Destination = string.Empty;

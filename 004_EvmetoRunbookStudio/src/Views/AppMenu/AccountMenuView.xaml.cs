@@ -1,6 +1,7 @@
 using ReactiveUI;
 using System.Windows;
 using System.Windows.Controls;
+using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
 
 namespace Evmeto.RunbookStudio.Views.AppMenu
@@ -32,6 +33,9 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 // The tenant picker is disabled while connected, so the tenant can only change
                 // while disconnected.
                 d(this.OneWayBind(ViewModel, vm => vm.IsConnected, v => v.TenantField.IsEnabled, x => !x));
+
+                d(this.OneWayBind(ViewModel, vm => vm.Tenants, v => v.TenantField.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.ActiveTenant, v => v.TenantField.SelectedItem, x => x, x => (Tenant)x));
 
                 d(this.BindCommand(ViewModel, vm=>vm.ManageTenants, v=>v.ManageTenantsButton));
             });

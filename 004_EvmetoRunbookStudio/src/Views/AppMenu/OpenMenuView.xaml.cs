@@ -31,6 +31,7 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 // The inner host picks a view for whatever Details holds. A null Details shows
                 // nothing.
                 d(this.OneWayBind(ViewModel, v => v.Details, v => v.Details.ViewModel));
+                d(this.BindCommand(ViewModel, vm => vm.Browse, v => v.BrowseButton));
             });
         }
 

@@ -1,0 +1,56 @@
+using System.IO;
+using Evmeto.RunbookStudio.Shared.Models;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
+using Xunit;
+
+namespace Evmeto.RunbookStudio.Tests.Documents;
+
+/// <summary>
+/// Local runbook files: a graphical .runbook file and a .ps1 script opened, edited, saved and
+/// found again in the recent files at the next start. Save and Save As show a busy cursor (and
+/// Save As a file dialog), which need Windows, so both are taken from beneath them: the
+/// serializer writes the file and the document manager records it, as the document's OnSave does.
+/// </summary>
+public class LocalRunbookFileTests
+{
+    [Fact]
+    public void LocalRunbooks_AreOpenedEditedSaved_AndListedAsRecentAtTheNextStart()
+    {
+        var studio = Studio.Start();
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var scriptPath = Path.Combine(folder, "Backup.ps1");
+        File.WriteAllText(scriptPath, "Write-Output 'backup'");
+        var graphPath = Path.Combine(folder, "Restart service.runbook");
+        var runbook = new GraphicalRunbook { Name = "Restart service", RunbookType = AutomationRunbookType.GraphPowerShell };
+        runbook.AddOrUpdate(new WorkflowScriptActivity { Name = "Get status", Process = "Get-Service -Name Spooler" });
+        studio.Serializer.SerializeToFile(runbook, graphPath);
+
+        studio.Documents.OpenRunbook(scriptPath);
+        studio.Documents.OpenRunbook(graphPath);
+
+        var script = Assert.IsType<ScriptedRunbookViewModel>(studio.Documents.Documents.Items.First());
+        Assert.Equal(("Backup", AutomationRunbookType.PowerShell, "Write-Output 'backup'"), (script.RunbookName, script.RunbookType, script.Runbook.Script));
+        var graph = Assert.IsType<GraphicalRunbookViewModel>(studio.Documents.Documents.Items.Last());
+        Assert.Equal(["Get status"], graph.Activities.Select(x => x.Model.Name));
+        Assert.False(graph.IsChanged);
+
+        graph.AddJunctionActivity.Execute().Subscribe();
+        Assert.True(graph.IsChanged);
+        studio.Serializer.SerializeToFile(graph.Runbook, graphPath, true);
+        studio.Documents.UpdateRecentlySaved(graph);
+        var copyPath = Path.Combine(folder, "Backup copy.ps1");
+        studio.Serializer.SerializeToFile(script.Runbook, copyPath, true);
+        studio.Documents.UpdateRecentlySaved(script.Runbook, copyPath);
+
+        var saved = Assert.IsAssignableFrom<IGraphicalRunbook>(studio.Serializer.DeserializeFromFile(graphPath));
+        Assert.Equal(["Get status", "Junction"], saved.Activities.Select(x => x.Name));
+        var copy = Assert.IsAssignableFrom<IScriptedRunbook>(studio.Serializer.DeserializeFromFile(copyPath));
+        Assert.Equal(("Backup", "Write-Output 'backup'"), (copy.Name, copy.Script));
+
+        var next = Studio.Start();
+        var recent = next.Documents.RecentFiles.Items.Where(x => x.FilePath.StartsWith(folder)).ToList();
+        Assert.Equal([scriptPath, graphPath, copyPath], recent.Select(x => x.FilePath));
+        Assert.Equal([AutomationRunbookType.PowerShell, AutomationRunbookType.GraphPowerShell, AutomationRunbookType.PowerShell], recent.Select(x => x.RunbookType));
+        Assert.Equal(["Backup", "Restart service", "Backup"], recent.Select(x => x.Name));
+    }
+}
