@@ -48,9 +48,15 @@ public class LocalRunbookFileTests
         Assert.Equal(("Backup", "Write-Output 'backup'"), (copy.Name, copy.Script));
 
         var next = Studio.Start();
-        var recent = next.Documents.RecentFiles.Items.Where(x => x.FilePath.StartsWith(folder)).ToList();
-        Assert.Equal([scriptPath, graphPath, copyPath], recent.Select(x => x.FilePath));
-        Assert.Equal([AutomationRunbookType.PowerShell, AutomationRunbookType.GraphPowerShell, AutomationRunbookType.PowerShell], recent.Select(x => x.RunbookType));
-        Assert.Equal(["Backup", "Restart service", "Backup"], recent.Select(x => x.Name));
+        // The recent-files cache holds no order of its own.
+        var recent = next.Documents.RecentFiles.Items.Where(x => x.FilePath.StartsWith(folder))
+            .Select(x => (x.FilePath, x.RunbookType, x.Name)).OrderBy(x => x.FilePath, StringComparer.Ordinal);
+        (string, AutomationRunbookType, string)[] expected =
+        [
+            (scriptPath, AutomationRunbookType.PowerShell, "Backup"),
+            (graphPath, AutomationRunbookType.GraphPowerShell, "Restart service"),
+            (copyPath, AutomationRunbookType.PowerShell, "Backup"),
+        ];
+        Assert.Equal(expected.OrderBy(x => x.Item1, StringComparer.Ordinal), recent);
     }
 }
