@@ -512,10 +512,13 @@ public sealed class ViewModelFactory : IViewModelFactory
     /// <inheritdoc />
     public RunbookStudioView CreateGitHostProfileViewModel(GitProvider provider)
     {
-        // Bitbucket and GitLab use the advanced authentication screen, and GitHub uses the basic
-        // one. Any other provider throws ArgumentException.
+        // Azure DevOps, Bitbucket, GitLab and other Git servers use the advanced authentication
+        // screen (host and token), and GitHub uses the basic one. Any other provider throws
+        // ArgumentException.
         switch (provider)
         {
+            case GitProvider.AzureDevOps:
+            case GitProvider.Generic:
             case GitProvider.Bitbucket:
             case GitProvider.GitLab:
                 return new AdvancedGitAuthenticationViewModel(provider, DialogService, MessageService, TeamService);

@@ -1,18 +1,15 @@
 using Azure;
-using Azure.Core;
-using Azure.ResourceManager;
 using Azure.ResourceManager.Automation;
-using Azure.ResourceManager.Resources;
 using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.Shared.Models;
 using Microsoft.EntityFrameworkCore;
 using Xunit;
-using AccountContent = Azure.ResourceManager.Automation.Models.AutomationAccountCreateOrUpdateContent;
 using RunbookPatch = Azure.ResourceManager.Automation.Models.AutomationRunbookPatch;
 using VariablePatch = Azure.ResourceManager.Automation.Models.AutomationVariablePatch;
+
+using static Evmeto.RunbookStudio.Tests.Cloud.ConnectedAccount;
 
 namespace Evmeto.RunbookStudio.Tests.Cloud;
 
@@ -164,61 +161,5 @@ public class ConnectedStateTests
 
         Assert.True(result.IsFailed);
         Assert.Contains(runbook.ResourceId, result.Errors.Single().Message);
-    }
-
-    /// <summary>
-    /// An automation account in the stand-in, its subscription and account rows saved as the
-    /// synchronizer saves them, and the connected state AzureService makes after sign-in.
-    /// </summary>
-    private static async Task<(ConnectedState State, AutomationAccount Account, AutomationAccountResource Cloud, AutomationDbContextFactory Database)> ConnectAsync()
-    {
-        AppData.Use();
-        var database = new AutomationDbContextFactory();
-        var arm = new ArmClient(new NoTokenCredential());
-
-        var subscriptionId = Guid.NewGuid().ToString();
-        var cloud = (await arm.GetResourceGroupResource(ResourceGroupResource.CreateResourceIdentifier(subscriptionId, "rg1"))
-            .GetAutomationAccounts()
-            .CreateOrUpdateAsync(WaitUntil.Completed, "acct1", new AccountContent { Location = AzureLocation.WestEurope })).Value;
-
-        var subscription = new Subscription(subscriptionId, "Production") { TenantId = Guid.NewGuid(), ResourceId = $"/subscriptions/{subscriptionId}" };
-        var account = cloud.Data.CreateEntity();
-        account.Subscription = subscription;
-        using (var context = database.CreateDbContext())
-        {
-            context.Accounts.Add(account);
-            context.SaveChanges();
-        }
-
-        return (new ConnectedState(arm, database), account, cloud, database);
-    }
-
-    /// <summary>
-    /// Uploads a new runbook's draft as the runbook editor does, and reads it back as the editor's
-    /// next upload finds it.
-    /// </summary>
-    private static async Task<AutomationRunbook> UploadRunbookAsync(ConnectedState state, AutomationDbContextFactory database, AutomationAccount account, string name, string draft)
-    {
-        await state.UploadDraftAsync(new AutomationRunbook(name)
-        {
-            AccountId = account.Id,
-            ResourceId = $"{account.ResourceId}/runbooks/{name}",
-            Location = account.Location,
-            RunbookType = AutomationRunbookType.PowerShell,
-            Draft = new AutomationRunbookDraft { Content = draft },
-        });
-
-        using var context = database.CreateDbContext();
-        return context.Runbooks.AsNoTracking().Single(r => r.Name == name);
-    }
-
-    /// <summary>The stand-in sends no requests, so it never asks for a token.</summary>
-    private sealed class NoTokenCredential : TokenCredential
-    {
-        public override AccessToken GetToken(TokenRequestContext requestContext, CancellationToken cancellationToken) =>
-            throw new InvalidOperationException("No token is asked for here.");
-
-        public override ValueTask<AccessToken> GetTokenAsync(TokenRequestContext requestContext, CancellationToken cancellationToken) =>
-            throw new InvalidOperationException("No token is asked for here.");
     }
 }

@@ -38,9 +38,8 @@ public sealed class GitProfilesService : ReactiveObject, IGitProfileService
     public IObservable<Change<GitProfile, string>> Watch(string profileName)
     {
         Ensure.String.IsNotNullOrEmpty(profileName, nameof(profileName));
-        // The key is upper-cased before watching, so this only matches profiles whose stored name
-        // is already upper case.
-        return _cache.Watch(profileName.ToUpperInvariant());
+        // The cache is keyed by the exact profile name.
+        return _cache.Watch(profileName);
     }
 
     public IObservable<IChangeSet<GitProfile, string>> Connect(Func<GitProfile, bool>? predicate = null)

@@ -55,6 +55,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 		protected override async Task DoSave()
 		{
 			Value = await _runbookService.StartRunbookAsync(Runbook, RunOn, ParameterValues);
+			Result = Value.ToResult();
 		}
 
 		protected override async Task<ValidationResult> DoValidate()

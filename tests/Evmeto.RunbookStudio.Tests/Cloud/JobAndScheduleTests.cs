@@ -1,0 +1,79 @@
+using Azure.ResourceManager.Automation;
+using Azure.ResourceManager.Automation.Models;
+using Evmeto.RunbookStudio.Cloud;
+using Evmeto.RunbookStudio.Models.Automation;
+using Evmeto.RunbookStudio.Services;
+using Xunit;
+
+using static Evmeto.RunbookStudio.Tests.Cloud.ConnectedAccount;
+
+namespace Evmeto.RunbookStudio.Tests.Cloud;
+
+public class JobAndScheduleTests
+{
+    [Fact]
+    public async Task Job_IsStartedOnAPublishedRunbook_MonitoredAndStopped()
+    {
+        var (state, account, cloud, database) = await ConnectAsync();
+        var runbook = await UploadRunbookAsync(state, database, account, "Cleanup", "param($Target) Write-Output $Target");
+        Assert.True((await state.PublishAsync(runbook)).IsSuccess);
+
+        var job = (await state.StartRunbookJobAsync(runbook, "Azure", new Dictionary<string, string> { ["Target"] = "db01" })).Value;
+        Assert.Equal("db01", job.Parameters["Target"]);
+        var cloudJob = (await cloud.GetAutomationJobs().GetAsync(job.JobName)).Value;
+        AutomationServiceStore.AddJobStream(cloudJob, AutomationJobStreamType.Output, "db01");
+
+        using var service = new RunbookJobService(job, state.CreateJobClient(runbook.Account, job));
+        await service.Refresh();
+        Assert.Equal("Cleanup", service.RunbookName);
+        Assert.Equal("db01", service.OutputStreams.Items.Single().StreamText);
+
+        await service.StopJob();
+        await service.Refresh();
+        Assert.Equal(JobStatus.Stopped, service.RunbookJob!.Status);
+        Assert.Equal(AutomationJobStatus.Stopped, (await cloudJob.GetAsync()).Value.Data.Status);
+    }
+
+    [Fact]
+    public async Task Job_OnARunbookNeverPublished_GivesAFailedResult()
+    {
+        var (state, account, _, database) = await ConnectAsync();
+        var runbook = await UploadRunbookAsync(state, database, account, "Cleanup", "Write-Output 'draft'");
+
+        var result = await state.StartRunbookJobAsync(runbook, "Azure", new Dictionary<string, string>());
+
+        Assert.True(result.IsFailed);
+        Assert.Contains(runbook.ResourceId, result.Errors.Single().Message);
+    }
+
+    [Fact]
+    public async Task Schedule_IsCreatedDisabledEnabledAndDeleted()
+    {
+        var (state, account, cloud, database) = await ConnectAsync();
+        var schedules = cloud.GetAutomationSchedules();
+        var schedule = account.NewSchedule("Nightly");
+        schedule.IsEnabled = true;
+        schedule.Frequency = ScheduleFrequency.Day;
+        schedule.Interval = 1;
+        schedule.StartOn = DateTimeOffset.UtcNow.AddDays(1);
+        schedule = await state.CreateOrUpdateAsync(schedule);
+        Assert.Equal(AutomationScheduleFrequency.Day, (await schedules.GetAsync("Nightly")).Value.Data.Frequency);
+
+        Assert.True((await state.UpdateAsync(schedule.ResourceId, new { IsEnabled = false })).IsSuccess);
+        Assert.False((await schedules.GetAsync("Nightly")).Value.Data.IsEnabled);
+        using (var context = database.CreateDbContext())
+        {
+            Assert.False(context.Schedules.Single().IsEnabled);
+        }
+
+        Assert.True((await state.UpdateAsync(schedule.ResourceId, new { IsEnabled = true })).IsSuccess);
+        Assert.True((await schedules.GetAsync("Nightly")).Value.Data.IsEnabled);
+
+        Assert.True((await state.DeleteAsync(schedule)).IsSuccess);
+        Assert.Empty(await schedules.GetAllAsync().ToListAsync());
+        using (var context = database.CreateDbContext())
+        {
+            Assert.Empty(context.Schedules);
+        }
+    }
+}
