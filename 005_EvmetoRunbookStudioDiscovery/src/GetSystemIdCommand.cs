@@ -25,8 +25,7 @@ namespace Evmeto.RunbookStudio.Discovery
 
             using (PowerShell powerShell = PowerShell.Create())
             {
-                // Get-WmiObject exists only in Windows PowerShell, which this code targets.
-                var computerSystemProductObject = powerShell.AddCommand("Get-WmiObject")
+                var computerSystemProductObject = powerShell.AddCommand("Get-CimInstance")
                     .AddArgument("Win32_ComputerSystemProduct")
                     .Invoke()
                     .FirstOrDefault();

@@ -1,6 +1,7 @@
 // Stand-in for the control library's XamDataTree on WPF's TreeView: nodes (XamDataTreeNode, a
 // TreeViewItem) carry their data item; NodeLayouts give a data type's node template and child collection
-// property; the tree keeps the active node and selected data items and raises the selection events.
+// property (a base type's layout serves its derived types); the tree keeps the active node and selected
+// data items and raises the selection events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,8 +81,15 @@ namespace Infragistics.Controls.Menus
             if (item == null)
                 return null;
 
-            string typeName = item.GetType().Name;
-            return GlobalNodeLayouts.FirstOrDefault(layout => string.Equals(layout.TargetTypeName, typeName, StringComparison.Ordinal));
+            // The layout of the item's own type, else of its nearest base type that has one.
+            for (Type? type = item.GetType(); type != null; type = type.BaseType)
+            {
+                NodeLayout? layout = GlobalNodeLayouts.FirstOrDefault(candidate => string.Equals(candidate.TargetTypeName, type.Name, StringComparison.Ordinal));
+                if (layout != null)
+                    return layout;
+            }
+
+            return null;
         }
 
         internal void OnNodeSelected(XamDataTreeNode node)

@@ -1,12 +1,13 @@
 // Stand-in for the control library's XamOutlookBar (namespace Infragistics.Windows.OutlookBar) on WPF's
-// TabControl: one OutlookBarGroup (a TabItem) per item of GroupsSource, kept in step with it, and the
-// selected group.
+// TabControl: one OutlookBarGroup (a TabItem) per item of GroupsSource, kept in step with it, showing the
+// item's view (a ReactiveUI ViewModelViewHost), and the selected group.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using ReactiveUI;
 
 namespace Infragistics.Windows.OutlookBar
 {
@@ -64,15 +65,15 @@ namespace Infragistics.Windows.OutlookBar
 
         private void RebuildGroups()
         {
-            object? selectedData = SelectedGroup?.Content;
+            object? selectedData = SelectedGroup?.Header;
             Groups.Clear();
             if (GroupsSource == null)
                 return;
 
             foreach (object item in GroupsSource)
-                Groups.Add(item as OutlookBarGroup ?? new OutlookBarGroup { Header = item, Content = item });
+                Groups.Add(item as OutlookBarGroup ?? new OutlookBarGroup { Header = item, Content = new ViewModelViewHost { ViewModel = item } });
 
-            SelectedGroup = Groups.FirstOrDefault(group => Equals(group.Content, selectedData));
+            SelectedGroup = Groups.FirstOrDefault(group => Equals(group.Header, selectedData));
         }
     }
 

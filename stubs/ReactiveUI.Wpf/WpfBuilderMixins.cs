@@ -1,6 +1,7 @@
 // Stands in for ReactiveUI.WPF's WithWpf builder call (ReactiveUI newer than 20.1.1): registers the
-// WPF activation and dependency-property observation with Splat, and makes the WPF dispatcher
-// ReactiveUI's main-thread scheduler (left alone inside a unit-test runner, as ReactiveUI does).
+// WPF activation, dependency-property observation and automatic item template with Splat, and makes
+// the WPF dispatcher ReactiveUI's main-thread scheduler (left alone inside a unit-test runner, as
+// ReactiveUI does).
 using System.Reactive.Concurrency;
 using System.Windows;
 using System.Windows.Threading;
@@ -15,6 +16,7 @@ public static class WpfBuilderMixins
         ArgumentNullException.ThrowIfNull(builder);
         Locator.CurrentMutable.RegisterConstant(new Wpf.WpfActivationForViewFetcher(), typeof(IActivationForViewFetcher));
         Locator.CurrentMutable.RegisterConstant(new Wpf.DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
+        Locator.CurrentMutable.RegisterConstant(new AutoDataTemplateBindingHook(), typeof(IPropertyBindingHook));
 
         if (!ModeDetector.InUnitTestRunner())
         {
