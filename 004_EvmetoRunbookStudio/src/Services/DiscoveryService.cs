@@ -216,8 +216,8 @@ namespace Evmeto.RunbookStudio.Services
 
 			// Only send the strings through
 			var configuration = new Dictionary<string, string>();
-			configuration.AddRange(activity.SmartValues);
-			configuration.AddRange(connection.Values.Select(x => new KeyValuePair<string, string>(x.Key, x.Value)));
+			foreach (var x in activity.SmartValues.Concat(connection.Values))
+				configuration[x.Key] = x.Value;
 
 			var request = new DesignActivityRequest
 			{
@@ -272,8 +272,8 @@ namespace Evmeto.RunbookStudio.Services
 
 				// Only send the strings through
 				var configuration = new Dictionary<string, string>();
-				configuration.AddRange(smartActivity.SmartValues);
-				configuration.AddRange(connection.Value.Values.ToDictionary(x => x.Key, x => x.Value));
+				foreach (var x in smartActivity.SmartValues.Concat(connection.Value.Values))
+					configuration[x.Key] = x.Value;
 
 				var request = new FinalizeActivityRequest
 				{

@@ -1,11 +1,18 @@
 using System.IO;
 using System.Reflection;
 using Evmeto.IntegrationModule.Discovery;
+using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Discovery;
 using Evmeto.RunbookStudio.Discovery.Core;
+using Evmeto.RunbookStudio.Exceptions;
+using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.Models.Automation;
+using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Discovery;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Models;
 using Newtonsoft.Json;
+using Splat;
 using Xunit;
 
 namespace Evmeto.RunbookStudio.Tests.Discovery;
@@ -158,6 +165,48 @@ public class DiscoveryCommandTests
         Assert.Empty(info.Properties);
     }
 
+    /// <summary>
+    /// The program's discovery service designing a smart activity of a module on the path list
+    /// whose gateway is DateGateway. After the first design the activity holds a value for the
+    /// cascading "Server", which the connection has a field of the same name for.
+    /// </summary>
+    [Fact]
+    public async Task DiscoveryService_RedesignWithAParameterNamedLikeAConnectionField_GoesThrough()
+    {
+        AppData.Use();
+        var moduleFolder = Directory.CreateTempSubdirectory().FullName;
+        var module = Directory.CreateDirectory(Path.Combine(moduleFolder, "Gadgets")).FullName;
+        File.WriteAllText(Path.Combine(module, "Gadgets.psd1"), "@{ ModuleVersion = '1.0'; FunctionsToExport = 'Get-Gadget' }");
+        File.WriteAllText(Path.Combine(module, "Gadgets-Automation.json"), JsonConvert.SerializeObject(new DiscoveryInfo { DiscoveryAssembly = typeof(DateGateway).Assembly.Location, DiscoveryClass = typeof(DateGateway).FullName }));
+        var saved = Environment.GetEnvironmentVariable("PSModulePath");
+        try
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", moduleFolder);
+            var files = DispatchProxy.Create<IFileService, DiscoveryInProcess>();
+            var main = new MainDbContextFactory();
+            var messages = new MessageService(Locator.Current);
+            var tenants = new TenantService(files, messages, main, new AutomationDbContextFactory());
+            var modules = new ModulesService(files);
+            var connections = new SmartConnectionService(files, modules, tenants, main);
+            var discovery = new DiscoveryService(connections, new FavoritesService(ApplicationFolders.UserDataFolder, files, modules), files, messages, modules);
+            await modules.RefreshAsync();
+            tenants.AddOrUpdate(new Tenant("Contoso") { TenantId = Guid.NewGuid() });
+            connections.AddOrUpdate(new SmartConnection { Name = "Gadgets", Module = "Gadgets", TenantName = "Contoso", Values = { ["Server"] = "srv01" } });
+            var activity = new SmartActivity(new SmartActivityType("Gadgets", "Get-Gadget")) { ConnectionId = "Gadgets" };
+
+            var first = discovery.DesignSmartActivity(activity, string.Empty);
+            activity.SmartValues["Server"] = first.Parameters.Single(x => x.Id == "Server").DefaultValue?.ToString()!;
+            var second = discovery.DesignSmartActivity(activity, "Server");
+
+            Assert.Equal("srv01", second.Parameters.Single(x => x.Id == "Server").DefaultValue);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", saved);
+            Directory.Delete(moduleFolder, true);
+        }
+    }
+
     [Fact]
     public void UnknownCommandName_GivesAnErrorResponse()
     {
@@ -186,5 +235,27 @@ public class DateGateway : IDiscoveryGateway
     public void FinalizeActivity(IFinalizeContext context)
     {
         context.UseParameterSet("DateAndFormat").SetParameter("Format").ToParameter("Pattern");
+    }
+}
+
+/// <summary>
+/// The program's file service with the Discovery program's commands run in this process, as its
+/// message loop runs them: the message-mode pipe between the two programs needs Windows.
+/// </summary>
+public class DiscoveryInProcess : DispatchProxy
+{
+    private static readonly MethodInfo Dispatch = typeof(Program).GetMethod("DispatchCommand", BindingFlags.NonPublic | BindingFlags.Static)!;
+    private readonly FileService _files = new();
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    {
+        if (method!.Name != nameof(IFileService.InvokeDiscovery))
+        {
+            return method.Invoke(_files, args);
+        }
+
+        var request = new DiscoveryRequest((string)args![0]!) { RequestData = (string?)args[1] ?? string.Empty };
+        var response = (DiscoveryResponse)Dispatch.Invoke(null, [request, new DiscoveryCache()])!;
+        return response.Success ? response.Data : throw new DiscoveryException(response.Error);
     }
 }

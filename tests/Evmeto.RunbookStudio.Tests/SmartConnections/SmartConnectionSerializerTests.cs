@@ -1,15 +1,21 @@
 using System.IO;
 using System.Net;
+using System.Reactive.Linq;
 using System.Security;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
+using Evmeto.RunbookStudio.Tests.Documents;
+using Evmeto.RunbookStudio.Tests.VersionControl;
+using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Splat;
 using Xunit;
 
 namespace Evmeto.RunbookStudio.Tests.SmartConnections;
 
 /// <summary>
-/// The smart-connection export and import files, as SmartConnectionService writes and reads them.
+/// The smart-connection export and import files, as SmartConnectionService writes and reads them,
+/// and the import dialog that reads them.
 /// </summary>
 public class SmartConnectionSerializerTests
 {
@@ -46,6 +52,24 @@ public class SmartConnectionSerializerTests
         new SmartConnectionSerializer().Export(file, Password("Export-2026"), [connection]);
 
         Assert.Throws<RunbookStudioSerializationException>(() => new SmartConnectionSerializer().Import(file, Password("export-2026")));
+    }
+
+    [Fact]
+    public async Task ImportDialog_WithAWrongPassword_ShowsTheError()
+    {
+        var file = NewFile();
+        new SmartConnectionSerializer().Export(file, Password("Export-2026"), [new SmartConnection { Name = "Service desk", Module = "ServiceDesk" }]);
+        Studio.Start();
+        var messages = new GitTests.NoWindows();
+        Locator.CurrentMutable.RegisterConstant<IMessageService>(messages);
+        var dialog = (ImportSmartConnectionsViewModel)new ViewModelFactory(Locator.Current).CreateImportSmartConnectionsViewModel();
+        dialog.FilePath = file;
+        dialog.Password = Password("export-2026");
+
+        await dialog.SaveAndClose.Execute();
+
+        Assert.False(dialog.DialogResult);
+        Assert.Single(messages.Errors);
     }
 
     [Fact]

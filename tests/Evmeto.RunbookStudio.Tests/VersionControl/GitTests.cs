@@ -210,7 +210,7 @@ public class GitTests
     /// The message service without the windows and the cursor, which need Windows: it answers
     /// Yes and records the errors.
     /// </summary>
-    private sealed class NoWindows : IMessageService
+    internal sealed class NoWindows : IMessageService
     {
         public List<string> Errors { get; } = [];
         public string StatusMessage => string.Empty;

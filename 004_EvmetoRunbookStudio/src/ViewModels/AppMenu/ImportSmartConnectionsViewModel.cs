@@ -80,10 +80,9 @@ public class ImportSmartConnectionsViewModel : SaveDialogWindowBase
     }
 
     /// <inheritdoc />
-    protected override Task DoSave()
+    protected override async Task DoSave()
     {
-        _connectionService.ImportConnectionsAsync(FilePath, Password, DuplicateBehavior);
-        return Task.CompletedTask;
+        await _connectionService.ImportConnectionsAsync(FilePath, Password, DuplicateBehavior);
     }
 
     /// <inheritdoc />

@@ -60,6 +60,8 @@ public partial class DiscoveryView : UserControl, IViewFor<DiscoveryViewModel>
 
             // One-way only: the list shows the view model's collection and never replaces it.
             d(this.OneWayBind(ViewModel, vm => vm.SmartProperties, v => v.SmartProperties.ItemsSource));
+            d(this.OneWayBind(ViewModel, vm => vm.Connections, v => v.Connection.ItemsSource));
+            d(this.Bind(ViewModel, vm => vm.Connection, v => v.Connection.SelectedItem));
         });
     }
 }

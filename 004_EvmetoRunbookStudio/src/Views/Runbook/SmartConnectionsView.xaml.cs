@@ -60,6 +60,9 @@ public partial class SmartConnectionsView
                 this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult)
                     .DisposeWith(disposables);
 
+                this.OneWayBind(ViewModel, vm => vm.SmartConnections, v => v.SmartConnections.DataSource)
+                    .DisposeWith(disposables);
+
                 // Grid's active row and the view model's SelectedItem stay in step; Update, Delete
                 // and Copy take SelectedItem as their parameter.
                 this.Bind(ViewModel, vm => vm.SelectedItem, v => v.SmartConnections.ActiveDataItem)
