@@ -149,16 +149,16 @@ internal static class ResourceDataExtensions
 
     public static bool IsChanged(this SubscriptionData data, Models.Automation.Subscription subscription)
     {
-        if (!subscription.Name.Equals(data.Id.Name, StringComparison.Ordinal))
+        if (!subscription.Name.Equals(data.DisplayName, StringComparison.Ordinal))
         {
-            return false;
+            return true;
         }
 
         // A null or unparseable cloud state maps to the enum's default value before the
         // comparison.
         if ((Enum.TryParse(data.State?.ToString(), out SubscriptionState dataState) ? dataState : default) != subscription.State)
         {
-            return false;
+            return true;
         }
 
         // Tenant ids are de-duplicated and null ids are dropped. Only cloud tenants that are
@@ -167,10 +167,10 @@ internal static class ResourceDataExtensions
 
         if (subscriptionTenantsInData.Except(subscription.ManagedByTenants).Any())
         {
-            return false;
+            return true;
         }
 
-        return true;
+        return false;
     }
 
     /// <summary>

@@ -40,6 +40,8 @@ namespace Evmeto.RunbookStudio.Views
             {
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 d(this.OneWayBind(ViewModel, vm => vm.Children, v => v.ResourceTree.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchBox.Text));
+                d(this.BindCommand(ViewModel, vm => vm.ClearSearchText, v => v.ClearSearchButton));
             });
         }
 

@@ -136,6 +136,28 @@ public class ConnectedStateTests
     }
 
     [Fact]
+    public async Task Subscription_RenamedAndDisabledInAzure_IsUpdatedByTheTenantSync()
+    {
+        var subscriptions = string.Empty;
+        var arm = AnsweredFromMemory(() => subscriptions);
+        var (_, account, _, database) = await ConnectAsync(arm);
+        var subscription = account.Subscription!;
+        subscriptions = $$"""{"value":[{"id":"{{subscription.ResourceId}}","subscriptionId":"{{subscription.SubscriptionId}}","tenantId":"{{subscription.TenantId}}","displayName":"Production (EU)","state":"Disabled"}]}""";
+
+        using (var context = database.CreateDbContext())
+        {
+            var tenant = new Tenant("Contoso") { TenantId = subscription.TenantId };
+            Assert.True((await new TenantClient(context, arm.GetSubscriptions(), tenant).SynchronizeAsync()).IsSuccess);
+        }
+
+        using var check = database.CreateDbContext();
+        var local = check.Subscriptions.Single();
+        Assert.Equal("Production (EU)", local.Name);
+        Assert.Equal(SubscriptionState.Disabled, local.State);
+        Assert.True(local.IsDisabled);
+    }
+
+    [Fact]
     public async Task Download_OfAVariable_KeepsTheCloudValue()
     {
         var (state, account, cloud, database) = await ConnectAsync();

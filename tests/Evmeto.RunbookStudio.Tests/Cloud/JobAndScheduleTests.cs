@@ -1,8 +1,13 @@
+using System.Reactive.Linq;
 using Azure.ResourceManager.Automation;
 using Azure.ResourceManager.Automation.Models;
 using Evmeto.RunbookStudio.Cloud;
+using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.ViewModels.Automation;
+using Microsoft.EntityFrameworkCore;
+using Splat;
 using Xunit;
 
 using static Evmeto.RunbookStudio.Tests.Cloud.ConnectedAccount;
@@ -32,6 +37,64 @@ public class JobAndScheduleTests
         await service.Refresh();
         Assert.Equal(JobStatus.Stopped, service.RunbookJob!.Status);
         Assert.Equal(AutomationJobStatus.Stopped, (await cloudJob.GetAsync()).Value.Data.Status);
+    }
+
+    [Fact]
+    public async Task JobWindow_StopsAJobInProgress()
+    {
+        var (state, account, cloud, database) = await ConnectAsync();
+        var runbook = await UploadRunbookAsync(state, database, account, "Cleanup", "Write-Output 'job'");
+        Assert.True((await state.PublishAsync(runbook)).IsSuccess);
+        var job = (await state.StartRunbookJobAsync(runbook, "Azure", new Dictionary<string, string>())).Value;
+        // The stand-in runs no job, so it stays queued; suspended in the portal, it is in progress
+        // and can be stopped like a running one.
+        var cloudJob = (await cloud.GetAutomationJobs().GetAsync(job.JobName)).Value;
+        await cloudJob.SuspendAsync();
+
+        var (messages, _, views) = DialogServices();
+        using var service = new RunbookJobService(job, state.CreateJobClient(runbook.Account, job));
+        using var window = new AutomationJobViewModel(runbook, job, service, messages, views);
+        Assert.True(await window.Stop.CanExecute.FirstAsync());
+        await window.Stop.Execute();
+
+        Assert.Equal(AutomationJobStatus.Stopped, (await cloudJob.GetAsync()).Value.Data.Status);
+    }
+
+    [Fact]
+    public async Task TestWindow_New_StartsATest()
+    {
+        var (state, account, cloud, database) = await ConnectAsync();
+        var runbook = await UploadRunbookAsync(state, database, account, "Cleanup", "Write-Output 'test'");
+        using var context = database.CreateDbContext();
+        var draft = context.RunbookDrafts.First(rd => rd.RunbookId == runbook.Id);
+
+        var (messages, dialogs, views) = DialogServices();
+        using var window = new AutomationTestJobViewModel(draft, new AutomationTestJobService(draft, database, state.CreateTestJobClient(runbook)), dialogs, messages, views);
+        Assert.True(await window.StartJob.CanExecute.FirstAsync());
+        await window.StartJob.Execute();
+
+        var cloudRunbook = (await cloud.GetAutomationRunbooks().GetAsync("Cleanup")).Value;
+        Assert.NotNull((await cloudRunbook.GetTestJobAsync()).Value);
+    }
+
+    [Fact]
+    public async Task JobScheduleDialog_OfARunbookWithoutJobSchedules_OffersTheAccountsSchedules()
+    {
+        var (state, account, _, database) = await ConnectAsync();
+        var runbook = await UploadRunbookAsync(state, database, account, "Cleanup", "Write-Output 'nightly'");
+        var schedule = account.NewSchedule("Nightly");
+        schedule.Frequency = ScheduleFrequency.Day;
+        schedule.Interval = 1;
+        schedule.IsEnabled = true;
+        await state.CreateAsync(schedule);
+
+        var (messages, _, _) = DialogServices();
+        var registry = Locator.Current.GetService<IAzureResourceRegistry>()!;
+        var azure = new AzureService(database, registry, messages, new TenantService(new FileService(), messages, new MainDbContextFactory(), database), new UserOptions());
+        using var dialog = new AddOrUpdateJobScheduleViewModel(runbook, new AutomationJobScheduleService(database, registry, azure),
+                                                               new AutomationScheduleService(database, registry, azure), messages);
+
+        Assert.Equal("Nightly", dialog.Schedules.Single().Name);
     }
 
     [Fact]

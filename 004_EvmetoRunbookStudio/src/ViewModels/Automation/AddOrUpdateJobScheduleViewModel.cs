@@ -46,7 +46,8 @@ public class AddOrUpdateJobScheduleViewModel : RunbookJobViewModelBase
         // The schedule list follows the runbook's job schedules, so a schedule taken by another
         // job schedule of this runbook drops out.
         var scheduleFilter = _jobScheduleService.Connect(runbook)
-            .QueryWhenChanged(query => BuildScheduleFilter(query.Items.ToList()));
+            .QueryWhenChanged(query => BuildScheduleFilter(query.Items.ToList()))
+            .StartWith(BuildScheduleFilter([]));
 
         scheduleService.Connect(s => s.AccountId == runbook.AccountId && s.IsAvailable())
             .Filter(scheduleFilter)

@@ -69,7 +69,7 @@ public sealed class AutomationJobViewModel : SaveDialogWindowBase
         var canStop = this
             .WhenAnyValue(x => x.IsStopRequested, x => x.JobStatus)
             .Select(
-                x => x.Item1 is true && x.Item2?.CanStop() is true);
+                x => x.Item1 is false && x.Item2?.CanStop() is true);
 
         Stop = ReactiveCommand.CreateFromTask(OnStop, canStop);
 

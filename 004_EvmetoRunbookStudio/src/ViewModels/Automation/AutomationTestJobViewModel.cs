@@ -76,7 +76,7 @@ public sealed class AutomationTestJobViewModel : DialogWindowBase
 
         var isStopped = this
             .WhenAnyValue(x => x.Status)
-            .Select(x => x.IsStopped());
+            .Select(x => x == JobStatus.New || x.IsStopped());
         ViewLastTest = ReactiveCommand.CreateFromTask(OnViewLastTest, isStopped);
         StartJob = ReactiveCommand.CreateFromTask(OnStartTestJob, isStopped);
 

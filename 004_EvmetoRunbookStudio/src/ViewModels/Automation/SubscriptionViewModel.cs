@@ -185,8 +185,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		private void OnCopySubscriptionId()
 		{
-			// The "D" format writes the GUID as 32 hex digits with hyphens and no braces.
-			MessageService.CopyTextToClipboard(Subscription.Id.ToString("D"));
+			MessageService.CopyTextToClipboard(Subscription.SubscriptionId);
 		}
 
 		private async Task OnDisableAsync()

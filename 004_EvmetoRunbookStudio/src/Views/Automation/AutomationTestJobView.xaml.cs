@@ -54,6 +54,12 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 d(this.BindCommand(ViewModel,
                     vm => vm.StopJob,
                     v => v.StopButton));
+                d(this.BindCommand(ViewModel,
+                    vm => vm.SuspendJob,
+                    v => v.SuspendButton));
+                d(this.BindCommand(ViewModel,
+                    vm => vm.ResumeJob,
+                    v => v.ResumeButton));
                 // Two-way binding, so choosing a host in the list updates RunOn and a change in
                 // the view model reselects it.
                 d(this.Bind(ViewModel,

@@ -66,6 +66,12 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 this.BindCommand(ViewModel, vm => vm.Stop, v => v.StopButton)
                     .DisposeWith(CleanUp);
 
+                this.BindCommand(ViewModel, vm => vm.Suspend, v => v.SuspendButton)
+                    .DisposeWith(CleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.Resume, v => v.ResumeButton)
+                    .DisposeWith(CleanUp);
+
                 this.BindCommand(ViewModel, vm => vm.Refresh, v => v.RefreshButton)
                     .DisposeWith(CleanUp);
             });
