@@ -26,5 +26,7 @@ namespace Evmeto.RunbookStudio.Models.Team
         public string Name { get; set; }
 
         public string ProfileName { get; set; }
+
+        public override string ToString() => ProfileName;
     }
 }

@@ -21,5 +21,7 @@ namespace Evmeto.RunbookStudio.Models.Team
         public string Name { get; set; }
 
         public string Path { get; set; }
+
+        public override string ToString() => Name;
     }
 }

@@ -98,6 +98,7 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.OneWayBind(ViewModel,vm => vm.Profiles, v => v.GitProfiles.ItemsSource));
 
                 d(this.Bind(ViewModel,vm => vm.ActiveProfile, v => v.GitProfiles.SelectedItem));
+                d(this.Bind(ViewModel,vm => vm.ActiveRepository, v => v.TeamRepositorySelector.Value, x => x, x => (GitRepository)x));
                 // The combo value is cast back to GitBranch, so the selector may only hold
                 // GitBranch items or null.
                 d(this.Bind(ViewModel,vm => vm.ActiveBranch, v => v.BranchSelector.Value, x => x, x => (GitBranch)x));

@@ -27,8 +27,8 @@ public partial class CloneRepositoryView : ReactiveWindow<CloneRepositoryViewMod
             this.BindCommand(ViewModel, vm => vm.SaveAndClose, v => v.OkButton).DisposeWith(cleanUp);
             this.OneWayBind(ViewModel, vm => vm.CloneOptions, v => v.CloneOptionsList.ItemsSource).DisposeWith(cleanUp);
             this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult).DisposeWith(cleanUp);
-            // The selected clone option is written back as the view model's Repsository, which in
-            // turn feeds the host below.
+            // The selected clone option's view model (the list's SelectedValuePath) is written back
+            // as the view model's Repsository, which in turn feeds the host below.
             this.Bind(ViewModel, vm => vm.Repsository, v => v.CloneOptionsList.SelectedValue).DisposeWith(cleanUp);
             // The host shows whatever view is registered for the chosen repository view model, so
             // changing the list selection swaps the panel.

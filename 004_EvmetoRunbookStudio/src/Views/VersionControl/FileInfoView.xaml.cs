@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Disposables.Fluent;
 using System.Windows;
 using System.Windows.Controls;
@@ -75,6 +77,13 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
             }
         }
         
+        private void FileInfoView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // A double-click runs Open once through InvokeCommand, which checks CanExecute first,
+            // so only runbook files are opened.
+            Observable.Return(Unit.Default).InvokeCommand(ViewModel, x => x.Open).Dispose();
+        }
+
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Delete)

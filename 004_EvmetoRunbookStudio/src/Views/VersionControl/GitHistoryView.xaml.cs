@@ -1,3 +1,4 @@
+using Infragistics.Controls.Menus;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using ReactiveUI;
 
@@ -26,6 +27,15 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                 d(this.OneWayBind(ViewModel, vm => vm.Close, v => v.CloseButton.Command));
                 d(this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult));
             });
+        }
+
+        /// <summary>
+        /// A right click selects the commit under the mouse; the menu is rebuilt for it each time it
+        /// opens.
+        /// </summary>
+        private void CommitContextMenu_OnOpening(object sender, OpeningEventArgs e)
+        {
+            ViewModel?.SelectedCommit?.UpdateContextMenu(CommitContextMenu);
         }
     }
 }

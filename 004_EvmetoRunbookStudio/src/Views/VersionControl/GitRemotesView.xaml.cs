@@ -23,6 +23,7 @@ public partial class GitRemotesView : ReactiveUserControl<GitRemotesViewModel>
                         v => v.RemotesCount.Text,
                         x => $"({x})")
                     .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.AddRemote, v => v.AddRemoteMenuItem).DisposeWith(cleanUp);
             }
         );
     }

@@ -25,6 +25,9 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                         vm => vm.Message,
                         v => v.NameText.Text)
                     .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Apply, v => v.ApplyMenuItem).DisposeWith(cleanup);
+                this.BindCommand(ViewModel, vm => vm.Drop, v => v.DropMenuItem).DisposeWith(cleanup);
             });
         }
     }

@@ -5,8 +5,10 @@ using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using Infragistics.Controls.Menus;
 using Evmeto.RunbookStudio.Common.Extensions;
+using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using ReactiveUI;
 
@@ -87,9 +89,57 @@ public partial class WorkingDirectoryView : ReactiveUserControl<WorkingDirectory
         ViewModel?.Paste.Execute().Subscribe().Dispose();
     }
 
+    /// <summary>
+    /// The active node's item is the view model's ActiveItem, which Cut, Copy, Paste and Delete
+    /// act on.
+    /// </summary>
     private void WorkingTree_OnActiveNodeChanged(object sender, ActiveNodeChangedEventArgs e)
     {
         e.NewActiveTreeNode?.IsSelected = true;
+        ViewModel?.ActiveItem = e.NewActiveTreeNode?.Data as FileSystemInfoViewModel;
+    }
+
+    /// <summary>
+    /// A right click makes the node under the mouse the active one, so the context menu opens
+    /// for that node.
+    /// </summary>
+    private void WorkingTree_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+    {
+        if ((e.OriginalSource as Visual).FindAncestor(x => x is XamDataTreeNode) is XamDataTreeNode node)
+        {
+            node.IsSelected = true;
+        }
+    }
+
+    /// <summary>
+    /// The menu is rebuilt each time it opens: the active node's commands, then those of the
+    /// repository's working directory.
+    /// </summary>
+    private void NodeContextMenu_OnOpening(object sender, OpeningEventArgs e)
+    {
+        var builder = new ContextMenuBuilder(NodeContextMenu).Clear();
+
+        switch (WorkingTree.ActiveDataItem)
+        {
+            case FileInfoViewModel file:
+                builder.AddMenuItem("Open", file.Open);
+                builder.AddMenuItem("Rename", file.Rename);
+                break;
+
+            case DirectoryInfoViewModel folder:
+                builder.AddMenuItem("Rename", folder.Rename);
+                break;
+        }
+
+        if (ViewModel is null)
+        {
+            return;
+        }
+
+        builder.AddSeparator();
+        builder.AddMenuItem("New folder in repository", ViewModel.AddFolder);
+        builder.AddMenuItem("New runbook in repository", ViewModel.AddRunbook);
+        builder.AddMenuItem("Show repository in folder", ViewModel.ShowInFolder);
     }
     
     /// <summary>
