@@ -48,6 +48,22 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
 
         _activityMap.Clear();
 
+        // A copied link must have both ends among the copied activities. This is checked before
+        // anything is added, so a failed paste leaves the runbook as it was.
+        var copiedIds = _elements.Items.OfType<Activity>().Select(x => x.Id).ToList();
+        foreach (var link in _elements.Items.OfType<ActivityLink>())
+        {
+            if (!copiedIds.Contains(link.ParentActivity))
+            {
+                throw new RunbookStudioException("Paste failed. Parent activity not found.");
+            }
+
+            if (!copiedIds.Contains(link.ChildActivity))
+            {
+                throw new RunbookStudioException("Paste failed. Child activity not found.");
+            }
+        }
+
         // Activities must be pasted first: it fills the old-to-new id map that links and parameter
         // checks rely on; ToList forces the lazy iterator to run now.
         var activities = PasteActivitiesTo(runbook, view).ToList();
@@ -80,8 +96,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
             var y = dropPoint.Y + clone.Position.Y - minY;
             clone.Position = new Position(x, y);
 
-            // Keyed by the source id, so a link whose end was not copied has no entry and the
-            // paste throws.
+            // Keyed by the source id, so each pasted link is pointed at the clones of its ends.
             _activityMap[activity.Id] = clone.Id;
             destination.AddOrUpdate(clone);
 
@@ -99,19 +114,8 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
 
     private ActivityLink PasteLinkTo(IGraphicalRunbook destination, ActivityLink link)
     {
-        // Throwing here leaves the activities and earlier links already added to the destination.
-        if (!_activityMap.TryGetValue(link.ParentActivity, out var parent))
-        {
-            throw new RunbookStudioException("Paste failed. Parent activity not found.");
-        }
-
-        if (!_activityMap.TryGetValue(link.ChildActivity, out var child))
-        {
-            throw new RunbookStudioException("Paste failed. Child activity not found.");
-        }
-
         // Copies the link but points both ends at the pasted clones instead of the originals.
-        var clone = new ActivityLink(link) { Id = Guid.NewGuid().ToString(), ParentActivity = parent, ChildActivity = child };
+        var clone = new ActivityLink(link) { Id = Guid.NewGuid().ToString(), ParentActivity = _activityMap[link.ParentActivity], ChildActivity = _activityMap[link.ChildActivity] };
         destination.AddOrUpdate(clone);
         return clone;
     }

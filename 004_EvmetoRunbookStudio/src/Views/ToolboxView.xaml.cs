@@ -3,11 +3,16 @@ using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 using Infragistics.Controls.Charts;
+using Infragistics.Controls.Menus;
 using Infragistics.DragDrop;
+using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Shared;
 using ReactiveUI;
 using Evmeto.RunbookStudio.ViewModels;
+using Evmeto.RunbookStudio.ViewModels.Automation;
 
 namespace Evmeto.RunbookStudio.Views {
     public partial class ToolboxView : IViewFor<ViewModels.AppMenu.ToolboxViewModel> {
@@ -49,7 +54,37 @@ namespace Evmeto.RunbookStudio.Views {
                                    // rendered by the NodeLayout template declared in the XAML.
                                    this.OneWayBind(ViewModel, vm => vm.Children, v => v.ResourceTree.ItemsSource)
                                        .DisposeWith(d);
+
+                                   this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchText.Text)
+                                       .DisposeWith(d);
                                });
+        }
+
+        /// <summary>
+        /// A right click makes the node under the mouse the active one, so the context menu opens
+        /// for that node.
+        /// </summary>
+        private void ResourceTree_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
+            if ((e.OriginalSource as Visual).FindAncestor(x => x is XamDataTreeNode) is XamDataTreeNode node) {
+                node.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// The menu is rebuilt each time it opens, for the active node; a node without commands
+        /// gets no menu.
+        /// </summary>
+        private void NodeContextMenu_OnOpening(object sender, OpeningEventArgs e) {
+            var builder = new ContextMenuBuilder(NodeContextMenu).Clear();
+
+            switch (ResourceTree.ActiveDataItem) {
+                case PowerShellCommandViewModel command:
+                    builder.AddMenuItem("Add to favorites", command.AddToFavorites);
+                    break;
+                case FavoriteActivityViewModel favorite:
+                    builder.AddMenuItem("Remove from favorites", favorite.RemoveFromFavorites);
+                    break;
+            }
         }
 
         private void DragSource_Drop(object? sender, DropEventArgs e) {

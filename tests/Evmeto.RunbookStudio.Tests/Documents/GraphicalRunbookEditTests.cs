@@ -1,5 +1,7 @@
 using System.Reactive.Linq;
+using System.Windows;
 using Evmeto.RunbookStudio.Helpers;
+using Evmeto.RunbookStudio.Shared.Exceptions;
 using Evmeto.RunbookStudio.Shared.Models;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using FluentValidation.Results;
@@ -81,6 +83,21 @@ public class GraphicalRunbookEditTests
         Assert.Equal(Header + Environment.NewLine + "Restart-Service -Name $ActivityOutput['Get status'].Status -ComputerName $Server -Force", code);
     }
 
+    [Fact]
+    public void Paste_OfALinkWhoseOtherEndWasNotCopied_AddsNothingTheDesignerDoesNotShow()
+    {
+        var runbook = NewGraphicalRunbook(Studio.Start());
+        runbook.AddCodeActivity.Execute().Subscribe();
+        runbook.AddJunctionActivity.Execute().Subscribe();
+        runbook.CreateActivityLink(runbook.Activities[0], runbook.Activities[1], null, null);
+        var clipboard = new CopyPasteHelper();
+        clipboard.Copy(runbook.Activities[0].Model, runbook.Links[0].Model);
+
+        Assert.Throws<RunbookStudioException>(() => clipboard.Paste(runbook.Runbook, new DropPoint()));
+
+        Assert.Equal(runbook.Activities.Select(x => x.Model), runbook.Runbook.Activities);
+    }
+
     private static GraphicalRunbookViewModel NewGraphicalRunbook(Studio studio)
     {
         studio.Documents.NewRunbook(AutomationRunbookType.GraphPowerShell);
@@ -92,6 +109,22 @@ public class GraphicalRunbookEditTests
         runbook.ForceValidation();
         var result = await runbook.WhenAnyValue(x => x.ValidationResult).Where(x => x.Errors.Count > 0).FirstAsync().Timeout(TimeSpan.FromSeconds(10));
         return result.Errors;
+    }
+
+    /// <summary>
+    /// Where the designer drops what is pasted; the designer itself needs Windows.
+    /// </summary>
+    private sealed class DropPoint : IGraphicalRunbookView
+    {
+        public Rect WindowRect => Rect.Empty;
+
+        public Point GetDropPosition() => new(300, 300);
+
+        public Size GetSize(IActivityViewModel activityViewModel) => Size.Empty;
+
+        public void ScaleToFit()
+        {
+        }
     }
 
     /// <summary>

@@ -30,7 +30,11 @@ internal sealed class Studio
 
     public RunbookSerializer Serializer { get; }
 
-    public static Studio Start()
+    /// <summary>
+    /// The module list comes from the Discovery program, which can't run here; a test that needs
+    /// modules passes a file service that answers for it.
+    /// </summary>
+    public static Studio Start(IFileService? discoveryProgram = null)
     {
         AppData.Use();
         var registry = Locator.Current.GetService<IAzureResourceRegistry>()!;
@@ -44,7 +48,7 @@ internal sealed class Studio
         var dialogService = Register<IDialogService>(new DialogService(windowManager, viewModelFactory));
         var tenants = Register<ITenantService>(new TenantService(fileService, messageService, mainDb, automationDb));
 
-        var modules = Register<IModulesService>(new ModulesService(fileService));
+        var modules = Register<IModulesService>(new ModulesService(discoveryProgram ?? fileService));
         var favorites = Register<IFavoritesService>(new FavoritesService(ApplicationFolders.UserDataFolder, fileService, modules));
         var connections = Register<ISmartConnectionService>(new SmartConnectionService(fileService, modules, tenants, mainDb));
         var discovery = new DiscoveryService(connections, favorites, fileService, messageService, modules);

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Reactive.Linq;
+using System.Reflection;
+using System.Windows;
 using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Exceptions;
 using Evmeto.RunbookStudio.Models;
@@ -9,7 +11,9 @@ using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Shared.Models;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.VersionControl.Core;
+using Evmeto.RunbookStudio.Tests.Documents;
 using Evmeto.RunbookStudio.ViewModels.Automation;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using Splat;
 using Xunit;
 
@@ -46,6 +50,46 @@ public class ToolboxTests
         favourites.Search("restart", TextSearchOptions.None);
 
         Assert.Equal("Restart-Service", Assert.Single(favourites.Children).Name);
+    }
+
+    [Fact]
+    public async Task CommandActivityFavourite_DroppedOnARunbook_IsACommandActivity()
+    {
+        // A smart module whose manifest makes Get-Widget one of its command activities.
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "Contoso-Automation.json"), """{ "DiscoveryAssembly": "Contoso.dll", "CommandActivities": [ "Get-Widget" ] }""");
+        var module = new PowerShellModule("Contoso") { Path = Path.Combine(folder, "Contoso.psd1"), Commands = ["Get-Widget"] };
+        var studio = Studio.Start(DiscoveryProgram.Listing(module));
+        await studio.Discovery.Modules.RefreshAsync();
+        studio.Documents.NewRunbook(AutomationRunbookType.GraphPowerShell);
+        var runbook = Assert.IsType<GraphicalRunbookViewModel>(studio.Documents.Documents.Items.Single());
+        studio.Documents.ActiveDocument = runbook;
+        var favourite = Locator.Current.GetService<IViewModelFactory>()!.FavoriteActivityViewModel(new FavoriteActivity("Contoso", "Get-Widget"));
+
+        // What the toolbox does when the favourite is dropped on the diagram.
+        await favourite.AddToRunbook.Execute(new Point(200, 100));
+
+        Assert.IsType<CommandActivity>(Assert.Single(runbook.Runbook.Activities));
+    }
+
+    /// <summary>
+    /// The program's file service, but with the Discovery program's answer to list-modules given
+    /// here: the program talks over a pipe that only Windows has.
+    /// </summary>
+    public class DiscoveryProgram : DispatchProxy
+    {
+        private readonly IFileService _files = new FileService();
+        private string _modules = string.Empty;
+
+        public static IFileService Listing(params PowerShellModule[] modules)
+        {
+            var proxy = Create<IFileService, DiscoveryProgram>();
+            ((DiscoveryProgram)(object)proxy)._modules = modules.SerializeObject();
+            return proxy;
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == nameof(IFileService.InvokeDiscovery) && "list-modules".Equals(args![0]) ? _modules : method.Invoke(_files, args);
     }
 
     /// <summary>

@@ -46,13 +46,14 @@ public class FavoriteActivityViewModel: ResourceViewModel, IRunbookActivityFacto
 
     /// <summary>
     /// Throws the module-not-found exception when ModuleName is not among the discovered modules. A
-    /// module with no DiscoveryType yields a CommandActivity, and any other yields a SmartActivity.
+    /// module with no DiscoveryType, or whose DiscoveryType lists the command among its command
+    /// activities, yields a CommandActivity, and any other yields a SmartActivity.
     /// </summary>
     public Activity CreateActivity(Point? position = null)
     {
         Optional<Shared.Models.PowerShellModule> module = _discoveryService.Modules.LookupModule(ModuleName);
         var moduleType = module.ValueOrThrow(() => ExceptionFactory.PowerShellModuleNotFoundException(ModuleName)).DiscoveryType;
-        if (moduleType is null)
+        if (moduleType is null || moduleType.CommandActivities.Contains(Name, StringComparer.OrdinalIgnoreCase))
         {
             return new CommandActivity(new(ModuleName, Name), null)
             {

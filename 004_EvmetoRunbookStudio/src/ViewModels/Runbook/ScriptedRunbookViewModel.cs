@@ -52,8 +52,8 @@ public sealed class ScriptedRunbookViewModel : RunbookViewModelBase, IScriptedRu
     {
         _licenseService = licenseService;
             
-        // The editor keeps its own document; edits reach the runbook only through OnTextChanged,
-        // so Runbook.Script lags the editor until the throttle fires.
+        // The editor shows this document; edits reach the runbook only through OnTextChanged, so
+        // Runbook.Script lags the editor until the throttle fires.
         Script = new TextDocument();
         Script.InitializeText(runbook.Script);
 

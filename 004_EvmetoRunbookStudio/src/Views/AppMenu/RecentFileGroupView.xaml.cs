@@ -23,8 +23,8 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 // Pushes ViewModel back into DataContext. Unchanged values raise nothing, so the
                 // two links settle.
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
-                // Only the header is bound here. RecentFilesList gets no items from this code.
                 d(this.OneWayBind(ViewModel, vm => vm.Name, v => v.HeaderText.Text));
+                d(this.OneWayBind(ViewModel, vm => vm.RecentFiles, v => v.RecentFilesList.ItemsSource));
             });
         }
 

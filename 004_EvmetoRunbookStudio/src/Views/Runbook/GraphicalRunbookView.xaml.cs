@@ -26,6 +26,8 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
         // The view model is taken from the DataContext. A DataContext of any other type sets
         // ViewModel to null.
         DataContextChanged += (_, e) => ViewModel = e.NewValue as GraphicalRunbookViewModel;
+        // Each change of the diagram's selection is passed on as the view model's selection.
+        Diagram.SelectedItems.CollectionChanged += (_, _) => ViewModel?.SelectedElements = Diagram.SelectedItems.Select(x => x.Content).ToArray();
         this.WhenActivated(cleanUp =>
         {
             // The view model is given this view so it can ask for drop positions, sizes and window
@@ -61,6 +63,24 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
 
             this.Bind(ViewModel, vm => vm.ZoomLevel, v => v.Diagram.ZoomLevel)
                 .DisposeWith(cleanUp);
+
+            this.BindCommand(ViewModel, vm => vm.EnableSelectMode, v => v.SelectButton).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.EnablePanMode, v => v.PanButton).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignLeft, v => v.AlignLeftMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignCenter, v => v.AlignCenterMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignRight, v => v.AlignRightMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignTop, v => v.AlignTopMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignMiddle, v => v.AlignMiddleMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AlignBottom, v => v.AlignBottomMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.DistributeHorizontally, v => v.DistributeHorizontallyMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.DistributeVertically, v => v.DistributeVerticallyMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.Enable, v => v.EnableMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.Disable, v => v.DisableMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.ViewCode, v => v.ViewCodeMenuItem).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.AddFavorite, v => v.AddFavoriteMenuItem).DisposeWith(cleanUp);
+            // A screenshot is taken of the diagram.
+            this.BindCommand(ViewModel, vm => vm.ScreenShotToFile, v => v.ScreenShotToFileMenuItem, Observable.Return(Diagram)).DisposeWith(cleanUp);
+            this.BindCommand(ViewModel, vm => vm.ScreenShotToClipboard, v => v.ScreenShotToClipboardMenuItem, Observable.Return(Diagram)).DisposeWith(cleanUp);
         });
         // The context menu is hosted by the diagram's menu manager, not placed in this view's
         // tree, so it gets this view's name scope to resolve named elements from its own markup.

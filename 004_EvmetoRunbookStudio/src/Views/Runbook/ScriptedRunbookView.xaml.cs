@@ -38,6 +38,18 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 this
                     .Bind(ViewModel, viewModel => viewModel.ZoomLevel, view => view.ContentEditor.ZoomLevel)
                     .DisposeWith(cleanUp);
+
+                // The editor edits the view model's document, so the runbook's text is shown and
+                // what is typed reaches the runbook.
+                this
+                    .OneWayBind(ViewModel, viewModel => viewModel.Script, view => view.ContentEditor.Document)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, viewModel => viewModel.Cut, view => view.CutMenuItem).DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, viewModel => viewModel.Copy, view => view.CopyMenuItem).DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, viewModel => viewModel.Paste, view => view.PasteMenuItem).DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, viewModel => viewModel.Delete, view => view.DeleteMenuItem).DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, viewModel => viewModel.SelectAll, view => view.SelectAllMenuItem).DisposeWith(cleanUp);
             });
         }
 
