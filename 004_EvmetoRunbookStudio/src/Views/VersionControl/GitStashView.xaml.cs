@@ -27,6 +27,7 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                     .DisposeWith(cleanup);
 
                 this.BindCommand(ViewModel, vm => vm.Apply, v => v.ApplyMenuItem).DisposeWith(cleanup);
+                this.BindCommand(ViewModel, vm => vm.Pop, v => v.PopMenuItem).DisposeWith(cleanup);
                 this.BindCommand(ViewModel, vm => vm.Drop, v => v.DropMenuItem).DisposeWith(cleanup);
             });
         }

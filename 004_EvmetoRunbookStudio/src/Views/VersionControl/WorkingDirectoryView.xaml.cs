@@ -123,12 +123,20 @@ public partial class WorkingDirectoryView : ReactiveUserControl<WorkingDirectory
         {
             case FileInfoViewModel file:
                 builder.AddMenuItem("Open", file.Open);
-                builder.AddMenuItem("Rename", file.Rename);
                 break;
 
             case DirectoryInfoViewModel folder:
-                builder.AddMenuItem("Rename", folder.Rename);
+                builder.AddMenuItem("New folder", folder.AddFolder);
+                builder.AddMenuItem("New runbook", folder.AddRunbook);
                 break;
+        }
+
+        if (WorkingTree.ActiveDataItem is FileSystemInfoViewModel item)
+        {
+            builder.AddMenuItem("Rename", item.Rename);
+            builder.AddMenuItem("Delete", item.Delete);
+            builder.AddMenuItem("Show in folder", item.ShowInFolder);
+            builder.AddMenuItem("Copy path", item.CopyPathToClipboard);
         }
 
         if (ViewModel is null)
@@ -140,6 +148,7 @@ public partial class WorkingDirectoryView : ReactiveUserControl<WorkingDirectory
         builder.AddMenuItem("New folder in repository", ViewModel.AddFolder);
         builder.AddMenuItem("New runbook in repository", ViewModel.AddRunbook);
         builder.AddMenuItem("Show repository in folder", ViewModel.ShowInFolder);
+        builder.AddMenuItem("Copy repository path", ViewModel.CopyPathToClipboard);
     }
     
     /// <summary>
