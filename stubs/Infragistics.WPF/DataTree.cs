@@ -1,7 +1,7 @@
 // Stand-in for the control library's XamDataTree on WPF's TreeView: nodes (XamDataTreeNode, a
 // TreeViewItem) carry their data item; NodeLayouts give a data type's node template and child collection
-// property (a base type's layout serves its derived types); the tree keeps the active node and selected
-// data items and raises the selection events.
+// property (a base type's layout serves its derived types) and the template a node shows in edit mode;
+// the tree keeps the active node and selected data items and raises the selection and edit events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +10,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace Infragistics.Controls.Menus
 {
@@ -39,7 +42,7 @@ namespace Infragistics.Controls.Menus
 
         public event EventHandler<ActiveNodeChangedEventArgs>? ActiveNodeChanged;
 
-        /// <summary>Raised when a node in edit mode loses the keyboard focus.</summary>
+        /// <summary>Raised when a node leaves edit mode: Enter, or the keyboard focus leaving the node.</summary>
         public event EventHandler<NodeEventArgs>? NodeExitedEditMode;
 
         public void ScrollNodeIntoView(XamDataTreeNode node)
@@ -48,8 +51,8 @@ namespace Infragistics.Controls.Menus
         }
 
         /// <summary>
-        /// Makes the node active and focuses it; the node's template does the editing, and edit mode ends
-        /// when the keyboard focus leaves the node.
+        /// Makes the node active and shows its layout's editor template, focused once it is built; edit
+        /// mode ends on Enter or when the keyboard focus leaves the node.
         /// </summary>
         public void EnterEditMode(XamDataTreeNode? node)
         {
@@ -58,7 +61,26 @@ namespace Infragistics.Controls.Menus
 
             ActiveNode = node;
             node.IsInEditMode = true;
-            node.Focus();
+            node.HeaderTemplate = node.Layout?.EditorTemplate ?? node.HeaderTemplate;
+            node.Dispatcher.BeginInvoke(DispatcherPriority.Input, () => (FindEditor(node) ?? node).Focus());
+        }
+
+        /// <summary>The first control in the node's own visuals (not its child nodes) that takes the focus.</summary>
+        private static Control? FindEditor(DependencyObject parent)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is XamDataTreeNode)
+                    continue;
+                if (child is Control { Focusable: true, IsTabStop: true } control)
+                    return control;
+                Control? found = FindEditor(child);
+                if (found != null)
+                    return found;
+            }
+
+            return null;
         }
 
         internal void OnNodeExitedEditMode(XamDataTreeNode node)
@@ -146,21 +168,44 @@ namespace Infragistics.Controls.Menus
 
         internal bool IsInEditMode { get; set; }
 
+        internal NodeLayout? Layout { get; private set; }
+
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnIsKeyboardFocusWithinChanged(e);
-            if (!(bool)e.NewValue && IsInEditMode)
+            if (!(bool)e.NewValue)
+                ExitEditMode();
+        }
+
+        /// <summary>Enter ends edit mode; focusing the node first lets the editor hand its text on.</summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (IsInEditMode && e.Key == Key.Enter)
             {
-                IsInEditMode = false;
-                _tree?.OnNodeExitedEditMode(this);
+                Focus();
+                ExitEditMode();
+                e.Handled = true;
+                return;
             }
+
+            base.OnKeyDown(e);
+        }
+
+        private void ExitEditMode()
+        {
+            if (!IsInEditMode)
+                return;
+
+            IsInEditMode = false;
+            HeaderTemplate = Layout?.ItemTemplate;
+            _tree?.OnNodeExitedEditMode(this);
         }
 
         internal void Prepare(XamDataTree tree, object item)
         {
             _tree = tree;
             Data = item;
-            NodeLayout? layout = tree.FindLayout(item);
+            NodeLayout? layout = Layout = tree.FindLayout(item);
             if (layout == null)
                 return;
 
@@ -213,6 +258,9 @@ namespace Infragistics.Controls.Menus
         public string? TargetTypeName { get; set; }
 
         public DataTemplate? ItemTemplate { get; set; }
+
+        /// <summary>What a node shows while in edit mode, bound against the node as ItemTemplate is.</summary>
+        public DataTemplate? EditorTemplate { get; set; }
     }
 
     public class NodeSelectionEventArgs : EventArgs

@@ -1,5 +1,6 @@
 // Stands in for ReactiveUI.WPF's ViewModelViewHost: shows the view that ReactiveUI's view locator
-// finds for ViewModel, or DefaultContent while there is no view model or no view for it.
+// finds for ViewModel, with the view model as the view's DataContext too, or DefaultContent while there
+// is no view model or no view for it.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -38,6 +39,8 @@ public class ViewModelViewHost : ContentControl, IViewFor
         }
 
         view.ViewModel = viewModel;
+        if (view is FrameworkElement element)
+            element.DataContext = viewModel;
         Content = view;
     }
 }

@@ -53,4 +53,6 @@ public abstract class GroupViewModel : ViewModelBase
         get => _isVisible;
         set => this.RaiseAndSetIfChanged(ref _isVisible, value);
     }
+
+    public override string ToString() => DisplayName;
 }
