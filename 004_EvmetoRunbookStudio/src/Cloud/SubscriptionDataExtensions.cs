@@ -28,5 +28,7 @@ public static class SubscriptionDataExtensions
         // This only ever turns IsDisabled on. Once true it stays true, and a Disabled state also
         // sets it.
         subscription.IsDisabled = subscription.IsDisabled || state == SubscriptionState.Disabled;
+        // Managing tenants with an id that the subscription lacks are added; none is removed.
+        subscription.ManagedByTenants.AddRange(data.ManagedByTenants.Select(t => t.TenantId).OfType<Guid>().Except(subscription.ManagedByTenants));
     }
 }

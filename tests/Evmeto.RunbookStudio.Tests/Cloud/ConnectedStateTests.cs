@@ -142,7 +142,8 @@ public class ConnectedStateTests
         var arm = AnsweredFromMemory(() => subscriptions);
         var (_, account, _, database) = await ConnectAsync(arm);
         var subscription = account.Subscription!;
-        subscriptions = $$"""{"value":[{"id":"{{subscription.ResourceId}}","subscriptionId":"{{subscription.SubscriptionId}}","tenantId":"{{subscription.TenantId}}","displayName":"Production (EU)","state":"Disabled"}]}""";
+        var managingTenantId = Guid.NewGuid();
+        subscriptions = $$"""{"value":[{"id":"{{subscription.ResourceId}}","subscriptionId":"{{subscription.SubscriptionId}}","tenantId":"{{subscription.TenantId}}","displayName":"Production (EU)","state":"Disabled","managedByTenants":[{"tenantId":"{{managingTenantId}}"}]}]}""";
 
         using (var context = database.CreateDbContext())
         {
@@ -155,6 +156,7 @@ public class ConnectedStateTests
         Assert.Equal("Production (EU)", local.Name);
         Assert.Equal(SubscriptionState.Disabled, local.State);
         Assert.True(local.IsDisabled);
+        Assert.Contains(managingTenantId, local.ManagedByTenants);
     }
 
     [Fact]
