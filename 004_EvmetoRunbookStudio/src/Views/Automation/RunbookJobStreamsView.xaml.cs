@@ -1,6 +1,7 @@
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Windows;
+using System.Windows.Input;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
 
@@ -97,5 +98,25 @@ public partial class RunbookJobStreamsView : ReactiveUserControl<RunbookJobStrea
                 })
                 .BindTo(this, x => x.ShowVerboseStreamsButton.Text);
         });
+    }
+
+    private void JobStreams_OnKeyDown(object sender, KeyEventArgs e)
+    {
+        // Enter and double-click share the same action; the key event is left unhandled.
+        if (e.Key == Key.Enter)
+        {
+            ShowActiveStreamDetails();
+        }
+    }
+
+    private void JobStreams_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+        ShowActiveStreamDetails();
+    }
+
+    private void ShowActiveStreamDetails()
+    {
+        // With no active row nothing runs; a failure is left to the command's ThrownExceptions.
+        (JobStreams.ActiveDataItem as JobStreamViewModel)?.ShowStreamDetails.Execute().Subscribe(_ => { }, _ => { });
     }
 }
