@@ -15,6 +15,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
         public AddScheduleAssetView()
         {
             this.InitializeComponent();
+            // OneTime is left out: the Recurring switch stands for it.
+            this.FrequencyField.ItemsSource = Enum.GetValues<ScheduleFrequency>().Where(x => x != ScheduleFrequency.OneTime);
             
             // Every binding is registered with d so it is disposed when the window deactivates,
             // leaving no subscriptions on the view model after the dialog closes.
