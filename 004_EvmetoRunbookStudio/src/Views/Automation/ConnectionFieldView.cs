@@ -19,6 +19,13 @@ public partial class ConnectionFieldView : UserControl, IViewFor<ConnectionField
             // Pushing the view model into DataContext lets plain XAML bindings resolve against it;
             // the subscription is disposed on deactivation so a detached view stops tracking it.
             d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
+            d(this.OneWayBind(ViewModel, vm => vm.HelpText, v => v.Field.HelpText));
+            d(this.OneWayBind(ViewModel, vm => vm.Name, v => v.Field.Label));
+            d(this.OneWayBind(ViewModel, vm => vm.IsRequired, v => v.Field.IsRequired));
+            d(this.OneWayBind(ViewModel, vm => vm.ValidationResult, v => v.Field.ValidationResult));
+            d(this.OneWayBind(ViewModel, vm => vm.Values, v => v.Field.ItemsSource));
+            // Value is the only two-way binding: the field writes its text back.
+            d(this.Bind(ViewModel, vm => vm.Value, v => v.Field.Text));
         });
     }
 
