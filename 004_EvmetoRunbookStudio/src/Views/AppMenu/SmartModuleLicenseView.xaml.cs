@@ -27,6 +27,8 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 // Only one of the two panels shows at a time; any other licence type hides both.
                 d(this.OneWayBind(ViewModel, vm => vm.LicenceType, v => v.SubscriptionsPanel.Visibility, x => x == Models.Licensing.SmartModuleLicenseType.Subscription ? Visibility.Visible : Visibility.Collapsed));
                 d(this.OneWayBind(ViewModel, vm => vm.LicenceType, v => v.TenantsPanel.Visibility, x => x == Models.Licensing.SmartModuleLicenseType.Tenant ? Visibility.Visible : Visibility.Collapsed));
+                d(this.OneWayBind(ViewModel, vm => vm.Subscriptions, v => v.SubscriptionsList.ItemsSource));
+                d(this.OneWayBind(ViewModel, vm => vm.Tenants, v => v.TenantList.ItemsSource));
 
                 d(this.BindCommand(ViewModel, vm => vm.Close, v => v.OkButton));
                 // Two-way, so when the view model sets DialogResult the window sets its own and
