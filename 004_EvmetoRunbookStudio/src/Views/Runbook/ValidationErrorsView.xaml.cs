@@ -17,6 +17,7 @@ public partial class ValidationErrorsView
         this.WhenActivated(d =>
         {
             d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
+            d(this.OneWayBind(ViewModel!, vm => vm.Issues, view => view.SmartConnections.DataSource));
             // Two-way, so the toggle buttons and the view model filter flags stay in step in both
             // directions.
             d(this.Bind(ViewModel!, vm => vm.ShowErrors, view => view.ShowErrors.IsChecked));
