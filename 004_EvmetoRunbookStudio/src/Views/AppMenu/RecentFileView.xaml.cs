@@ -37,6 +37,10 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 d(this.OneWayBind(ViewModel, vm => vm.LastOpened, v => v.LastOpenedText.Text, x => x?.ToString("yyyy-MM-dd h:mm tt", System.Globalization.CultureInfo.InvariantCulture)));
 
                 d(this.BindCommand(ViewModel, vm => vm.Open, v => v.MenuButton));
+                d(this.BindCommand(ViewModel, vm => vm.OpenFileLocation, v => v.OpenFileLocationMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.CopyPathToClipboard, v => v.CopyPathMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.RemoveFromList, v => v.RemoveFromListMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.ClearUnpinned, v => v.ClearUnpinnedMenuItem));
                 // Two-way, so toggling the pin button writes IsPinned back to the view model.
                 d(this.Bind(ViewModel, vm => vm.IsPinned, v => v.PinButton.IsChecked));
             });
