@@ -85,7 +85,7 @@ namespace Infragistics.Windows.DockManager
         public ItemCollection Panes => Items;
     }
 
-    /// <summary>Content panes shown as tabs.</summary>
+    /// <summary>Content panes shown as tabs; a pane's tab takes its header and context menu.</summary>
     public class TabGroupPane : TabControl
     {
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -98,7 +98,10 @@ namespace Infragistics.Windows.DockManager
         {
             base.PrepareContainerForItemOverride(element, item);
             if (element is TabItem tab && item is ContentPane pane)
+            {
                 tab.Header = pane.Header;
+                tab.ContextMenu = pane.ContextMenu;
+            }
         }
     }
 

@@ -13,6 +13,7 @@ using Infragistics.Windows.DockManager.Events;
 using Infragistics.Windows.Ribbon;
 using Infragistics.Windows.Ribbon.Events;
 using Evmeto.RunbookStudio.Behaviors;
+using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Models.Team;
@@ -168,6 +169,12 @@ namespace Evmeto.RunbookStudio.Views
         {
             var pane = new ContentPane { Content = document, ContentTemplate = (DataTemplate)Resources["DocumentTemplate"] };
             pane.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(nameof(document.DisplayName)) { Source = document });
+            var menu = new ContextMenuBuilder();
+            menu.AddMenuItem("Close", document.Close);
+            menu.AddMenuItem("Close All But This", document.CloseAllButThis);
+            menu.AddMenuItem("Copy File Path", document.CopyFilePathToClipboard);
+            menu.AddMenuItem("Open Folder Location", document.OpenFolderLocation);
+            Infragistics.Controls.Menus.ContextMenuService.SetManager(pane, new Infragistics.Controls.Menus.ContextMenuManager { ContextMenu = menu.ContextMenu });
             return pane;
         }
 
