@@ -1,3 +1,4 @@
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Windows;
 using Evmeto.RunbookStudio.Helpers;
@@ -96,6 +97,26 @@ public class GraphicalRunbookEditTests
         Assert.Throws<RunbookStudioException>(() => clipboard.Paste(runbook.Runbook, new DropPoint()));
 
         Assert.Equal(runbook.Activities.Select(x => x.Model), runbook.Runbook.Activities);
+    }
+
+    [Fact]
+    public void Parameter_OfALinkedActivityInARunbookWithParameters_OffersEachDataSourceOnce()
+    {
+        var runbook = NewGraphicalRunbook(Studio.Start());
+        runbook.AddCodeActivity.Execute().Subscribe();
+        runbook.AddNewActivity(RestartService());
+        runbook.CreateActivityLink(runbook.Activities[0], runbook.Activities[1], null, null);
+        runbook.AddOrUpdate(new RunbookParameter { Name = "Server" });
+        var activity = Assert.IsAssignableFrom<IParameterizedActivityViewModel>(runbook.Activities[1]);
+
+        // The parameter builds its designer on the UI thread once it is made; here that work goes
+        // to a queue that never runs.
+        var uiThread = RxApp.MainThreadScheduler;
+        RxApp.MainThreadScheduler = new HistoricalScheduler();
+        var parameter = Locator.Current.GetService<IViewModelFactory>()!.ParameterViewModel(activity, new Parameter("ComputerName") { TypeName = typeof(string).FullName! });
+        RxApp.MainThreadScheduler = uiThread;
+
+        Assert.Equal(parameter.DataSources.Distinct(), parameter.DataSources);
     }
 
     private static GraphicalRunbookViewModel NewGraphicalRunbook(Studio studio)

@@ -50,8 +50,8 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
         parent.TryGetParameterValue(parameter.Id, out var dataSource);
         DataSourceType = dataSource.GetTypeCode();
 
-        // The list is built once here, so later changes to the parent's parents or runbook
-        // parameters do not change which choices are offered.
+        // The list is built once here, so later changes to the runbook parameters do not change
+        // which choices are offered.
         DataSources = ListDataSources().ToList();
 
         // Each change of DataSourceType builds a new designer; the Do step runs before ToProperty
@@ -304,11 +304,6 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
     private IEnumerable<DataSourceType> ListDataSources()
     {
         yield return DataSourceType.NotConfigured;
-
-        if (_parent.Parents.Any())
-        {
-            yield return DataSourceType.RunbookParameter;
-        }
 
         // Parameters typed as object get every typed source, because any of those values can be
         // assigned to them.
