@@ -31,10 +31,15 @@ public partial class ParameterListView
             d(this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, x => x.DataContext));
 
+            d(this.OneWayBind(ViewModel, vm => vm.VisibleParameters, v => v.Parameters.ItemsSource));
             d(this.Bind(ViewModel, vm => vm.SelectedParameter, v => v.Parameters.SelectedItem));
 
             d(this.Bind(ViewModel, vm => vm.ShowOptionalParameters, v => v.ShowOptional.IsChecked));
             d(this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchText.Text));
+
+            d(this.BindCommand(ViewModel, vm => vm.ClearAllParameters, v => v.ClearAllParametersButton));
+            d(this.BindCommand(ViewModel, vm => vm.ClearAllOptionalParameters, v => v.ClearAllOptionalParametersButton));
+            d(this.BindCommand(ViewModel, vm => vm.ClearSearchText, v => v.ClearSearchTextButton));
 
             d(this.OneWayBind(ViewModel, vm => vm.OptionalParametersCount, v => v.ShowOptional.Content, x => $"{x} Optional"));
 

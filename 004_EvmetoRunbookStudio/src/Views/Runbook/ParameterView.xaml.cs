@@ -26,6 +26,9 @@ public partial class ParameterView : IViewFor<ParameterViewModel>
             d(this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, x => x.DataContext));
 
+            d(this.OneWayBind(ViewModel, vm => vm.DisplayName, v => v.Expander.Header));
+            d(this.OneWayBind(ViewModel, vm => vm.DataSources, v => v.DataSources.ItemsSource));
+            d(this.Bind(ViewModel, vm => vm.DataSourceType, v => v.DataSources.SelectedItem));
             d(this.OneWayBind(ViewModel, vm => vm.Designer, v => v.Designer.Content));
             d(this.Bind(ViewModel, vm => vm.IsExpanded, v => v.Expander.IsExpanded));
 
