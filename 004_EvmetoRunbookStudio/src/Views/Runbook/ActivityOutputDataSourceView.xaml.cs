@@ -33,6 +33,9 @@ public partial class ActivityOutputDataSourceView : IViewFor<ActivityOutputDataS
             // Two-way, so picking an item writes the selected activity back to the view model.
             d(this.Bind(ViewModel, vm => vm.SelectedActivity,
                 v => v.ActivityName.SelectedItem));
+
+            d(this.OneWayBind(ViewModel, vm => vm.OutputPathDesigner,
+                v => v.OutputPathDesigner.Content));
         });
     }
 

@@ -33,11 +33,13 @@ namespace Evmeto.RunbookStudio.Views.Runbook
         public OutputTypeBrowserView()
         {
             InitializeComponent();
+            Browser.ActiveNodeChanged += (_, e) => ViewModel?.SelectedItem = e.NewActiveTreeNode?.Data as OutputTypeViewModel;
 
             this.WhenActivated(d =>
             {
                 // Mirrors ViewModel into DataContext so the tree's XAML bindings follow it.
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
+                d(this.OneWayBind(ViewModel, vm => vm.OutputTypes, v => v.Browser.ItemsSource));
                 d(this.OneWayBind(ViewModel, vm => vm.SaveAndClose, v => v.OkButton.Command));
                 // Two-way so the view model closes the window by setting DialogResult.
                 d(this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult));

@@ -29,6 +29,10 @@ public partial class SmartActivityOutputView : IViewFor<SmartActivityOutputViewM
             // ViewModel when it is set directly.
             this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext)
                 .DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.Properties, v => v.SelectedProperty.ItemsSource)
+                .DisposeWith(d);
+            this.Bind(ViewModel, vm => vm.SelectedProperty, v => v.SelectedProperty.SelectedItem)
+                .DisposeWith(d);
         });
     }
 
