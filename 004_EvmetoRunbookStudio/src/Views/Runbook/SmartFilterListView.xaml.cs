@@ -28,6 +28,7 @@ public partial class SmartFilterListView
             d(this.BindCommand(ViewModel, vm => vm.RemoveAll, v => v.RemoveAllButton));
             d(this.BindCommand(ViewModel, vm => vm.CollapseAll, v => v.CollapseAllButton));
             d(this.BindCommand(ViewModel, vm => vm.ExpandAll, v => v.ExpandAllButton));
+            d(this.OneWayBind(ViewModel, vm => vm.SmartFilters, v => v.Filters.ItemsSource));
             // Two-way, so a selection made in code shows in the list and a click updates the view
             // model.
             d(this.Bind(ViewModel, vm => vm.SelectedItem, v => v.Filters.SelectedItem));

@@ -38,10 +38,15 @@ public partial class SmartFilterView : IViewFor<SmartFilterViewModel>
 
         this.WhenActivated(d => {
             d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
-            // The four bindings are created on activation and disposed on deactivation, so they
-            // never outlive the view.
+            // The bindings are created on activation and disposed on deactivation, so they never
+            // outlive the view.
+            d(this.OneWayBind(ViewModel, vm => vm.Name, v => v.Expander.Header));
             d(this.OneWayBind(ViewModel, vm => vm.Filters, x => x.FilterField.ItemsSource));
+            d(this.Bind(ViewModel, vm => vm.SelectedFilter, v => v.FilterField.SelectedItem));
+            d(this.OneWayBind(ViewModel, vm => vm.Operations, v => v.FilterOperationField.ItemsSource));
+            d(this.Bind(ViewModel, vm => vm.SelectedOperation, v => v.FilterOperationField.SelectedValue));
             d(this.OneWayBind(ViewModel, vm => vm.DataSourceDesigner, v => v.DataSourceDesigner.Content));
+            d(this.OneWayBind(ViewModel, vm => vm.DataSources, v => v.DataSourceField.ItemsSource));
             // Two-way, so choosing a data source writes DataSourceType back to the view model.
             d(this.Bind(ViewModel, vm => vm.DataSourceType, v => v.DataSourceField.SelectedValue));
             d(this.Bind(ViewModel, vm => vm.IsExpanded, v => v.Expander.IsExpanded));
