@@ -27,6 +27,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 // against the same view model.
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
 
+                d(this.OneWayBind(ViewModel, vm => vm.Label, v => v.Label.Content));
                 d(this.OneWayBind(ViewModel, vm => vm.Description, v => v.HintTextBox.ToolTip));
                 // Mandatory properties get a medium-weight label. All others stay at normal
                 // weight.
