@@ -19,6 +19,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
         public AddOrUpdateRunbookParameterView()
         {
             this.InitializeComponent();
+            // The types the validator and the job-parameter editors handle.
+            ParameterType.ItemsSource = new[] { typeof(string), typeof(int), typeof(bool), typeof(DateTime) };
 
             // Assigning ViewModel from DataContext lets a caller that only sets DataContext still
             // drive the bindings.
@@ -39,6 +41,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 d(this.Bind(ViewModel, x => x.Description, v => v.Description.Text));
                 d(this.Bind(ViewModel, x => x.ParameterType, v => v.ParameterType.SelectedItem));
                 d(this.Bind(ViewModel, x => x.IsRequired, v => v.IsRequired.IsChecked));
+                d(this.Bind(ViewModel, x => x.IsDefaultValueUsed, v => v.IsDefaultValueUsed.IsChecked));
+                d(this.Bind(ViewModel, x => x.DefaultValue, v => v.DefaultValueText.Text, x => x?.ToString(), x => x));
 
                 d(this.Bind(ViewModel, x => x.DialogResult, v => v.DialogResult)); 
 
