@@ -13,9 +13,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Evmeto.RunbookStudio.Shared.Discovery;
 using Evmeto.RunbookStudio.Shared.Exceptions;
-using Evmeto.RunbookStudio.Shared.Extensions;
-using ICSharpCode.SharpZipLib.Core;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 
 namespace Evmeto.RunbookStudio.Services
@@ -101,16 +98,7 @@ namespace Evmeto.RunbookStudio.Services
         /// </summary>
         public void CreateSecureZipFile(byte[] data, string entryName, string filePath, SecureString password)
         {
-            using var fileStream = new FileStream(filePath, FileMode.Create);
-            using var zipStream = new ZipOutputStream(fileStream);
-            zipStream.Password = password.ConvertToUnsecureString();
-
-            var entry = new ZipEntry(entryName) { DateTime = DateTime.UtcNow };
-            zipStream.PutNextEntry(entry);
-
-            using var memoryStream = new MemoryStream(data);
-            StreamUtils.Copy(memoryStream, zipStream, new byte[4096]);
-            zipStream.CloseEntry();
+            SmartConnectionSerializer.CreateSecureZipFile(data, entryName, filePath, password);
         }
 
         public string CreateTempDirectory()
@@ -172,24 +160,7 @@ namespace Evmeto.RunbookStudio.Services
         /// </summary>
         public byte[] ExtractArchiveWithPassword(string filePath, string entryName, SecureString password)
         {
-            using var fileStream = File.OpenRead(filePath);
-            using var zipStream = new ZipInputStream(fileStream);
-            zipStream.Password = password.ConvertToUnsecureString();
-
-            ZipEntry? entry;
-            while ((entry = zipStream.GetNextEntry()) != null)
-            {
-                if (!entry.Name.Equals(entryName, StringComparison.OrdinalIgnoreCase))
-                {
-                    continue;
-                }
-
-                using var memoryStream = new MemoryStream();
-                zipStream.CopyTo(memoryStream);
-                return memoryStream.ToArray();
-            }
-
-            return [];
+            return SmartConnectionSerializer.ExtractArchiveWithPassword(filePath, entryName, password);
         }
 
         public bool FileExists(string path)

@@ -67,7 +67,7 @@ public class SmartConnectionSerializer
         }
     }
 
-    private static void CreateSecureZipFile(byte[] data, string entryName, string filePath, SecureString password)
+    internal static void CreateSecureZipFile(byte[] data, string entryName, string filePath, SecureString password)
     {
         using var fileStream = new FileStream(filePath, FileMode.Create);
         using var zipStream = new ZipOutputStream(fileStream);
@@ -84,7 +84,7 @@ public class SmartConnectionSerializer
         zipStream.CloseEntry();
     }
 
-    private byte[] ExtractArchiveWithPassword(string filePath, string entryName, SecureString password)
+    internal static byte[] ExtractArchiveWithPassword(string filePath, string entryName, SecureString password)
     {
         using var fileStream = File.OpenRead(filePath);
         using var zipStream = new ZipInputStream(fileStream);
