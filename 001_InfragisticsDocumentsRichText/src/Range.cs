@@ -535,11 +535,12 @@ namespace Infragistics.Documents.RichText
         {
             // The constructor places the clone at the current offsets. The stored versioned
             // offsets are then copied over so the clone keeps the same versions as this range.
-            return new Range(this.Selection, this.Document, this.Start, this.End)
-            {
-                _start = this._start,
-                _end = this._end,
-            };
+            Range clone = this.Selection != null
+                ? new Range(this.Selection, this.Document, this.Start, this.End)
+                : new Range(this.Document, this.Start, this.End);
+            clone._start = this._start;
+            clone._end = this._end;
+            return clone;
         }
 
             #endregion //Clone
