@@ -77,7 +77,7 @@ namespace Infragistics.Controls.Inputs.Implementation
         /// </summary>
         public void OnContainerProvided(object container)
         {
-            if (container == null) { UnhookEvents(); }
+            if (container == null) { if (_content != null) { UnhookEvents(); } return; }
             Container = (Grid)container;
             ContentControl cc = new ContentControl();
             _content = cc;
@@ -559,7 +559,10 @@ namespace Infragistics.Controls.Inputs.Implementation
         {
             if (fontInfo != null)
             {
-                _content.FontFamily = fontInfo.FontFamily;
+                if (fontInfo.FontFamily != null)
+                {
+                    _content.FontFamily = fontInfo.FontFamily;
+                }
                 if (fontInfo.FontSize.HasValue)
                 {
                     _content.FontSize = (double)fontInfo.FontSize.Value;
