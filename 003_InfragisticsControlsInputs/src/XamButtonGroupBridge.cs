@@ -28,10 +28,12 @@ namespace Infragistics.Controls.Inputs
 
         /// <summary>
         /// Detaches and clears the single stored handler regardless of which handler is given; the
-        /// base bridge is not called.
+        /// base bridge is also called.
         /// </summary>
         public override void RemoveHandler(object target, NativeUIComponent component, NativeUIBuiltInEvents ev, object handler)
         {
+            base.RemoveHandler(target, component, ev, handler);
+
             if (ev == NativeUIBuiltInEvents.SelectionChanged)
             {
                 var btn = (XamButtonGroup)target;
