@@ -52,7 +52,7 @@ namespace Evmeto.RunbookStudio
         /// </summary>
         public void Dispose()
         {
-            _azureService.DisconnectFromAzure();
+            _azureService?.DisconnectFromAzure();
             _cleanUp.Dispose();
         }
 
