@@ -44,6 +44,11 @@ namespace Evmeto.RunbookStudio.Behaviors;
                 }
 
                 var tree = behavior.AssociatedObject;
+                if (tree == null)
+                {
+                    return;
+                }
+
                 List<object> itemList = new();
 
                 if (e.NewValue != null)
