@@ -32,7 +32,7 @@ public static class AutomationAccountDataExtensions
     /// <param name="entity"> The entity to be updated. </param>
     public static void UpdateEntity(this AutomationAccountData source, AutomationAccount entity)
     {
-        entity.Location = source.Location;
+        entity.Location = source.Location.DisplayName ?? string.Empty;
         // Updated accounts are marked Cloud, while updated subscriptions are marked Synchronized.
         // Name, resource group and creation time keep their first stored values.
         entity.SyncStatus = SyncStatus.Synchronized;
