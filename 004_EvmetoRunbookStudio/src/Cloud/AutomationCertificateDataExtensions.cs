@@ -34,6 +34,9 @@ public static class AutomationCertificateDataExtensions
         entity.ResourceId = source.Id.ToString() ?? string.Empty;
         entity.SyncStatus = SyncStatus.Synchronized;
         entity.Description = source.Description ?? string.Empty;
+        entity.ExpiryTime = source.ExpireOn;
+        entity.IsExportable = source.IsExportable ?? false;
+        entity.Thumbprint = source.ThumbprintString;
         entity.CloudCreatedOn = source.CreatedOn?.TrimMilliseconds();
         // Local change time is the sync time, not the cloud time, and is cut to whole seconds like
         // the cloud timestamps.
