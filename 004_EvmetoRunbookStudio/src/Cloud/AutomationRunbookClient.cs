@@ -284,7 +284,26 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
         }
 
         dbContext.Runbooks.Add(entity);
-        await dbContext.SaveChangesAsync().ConfigureAwait(false);
+
+        try
+        {
+            await dbContext.SaveChangesAsync().ConfigureAwait(false);
+        }
+        catch
+        {
+            if (entity.Content != null)
+            {
+                dbContext.Entry(entity.Content).State = EntityState.Detached;
+            }
+
+            if (entity.Draft != null)
+            {
+                dbContext.Entry(entity.Draft).State = EntityState.Detached;
+            }
+
+            dbContext.Entry(entity).State = EntityState.Detached;
+            throw;
+        }
     }
 
     private async Task<Dictionary<string, AutomationRunbook>> GetLocalItemsAsync(CancellationToken cancellationToken)
