@@ -22,8 +22,10 @@ public static class SubscriptionDataExtensions
 
         subscription.State = state;
         subscription.Name = data.DisplayName;
-        // A missing tenant id is stored as Guid.Empty.
-        subscription.TenantId = data.TenantId ?? Guid.Empty;
+        // The stored tenant id is kept so the row stays under the tenant that lists it; it is only
+        // filled in when none is stored yet, and a missing tenant id is stored as Guid.Empty.
+        if (subscription.TenantId == Guid.Empty)
+            subscription.TenantId = data.TenantId ?? Guid.Empty;
         subscription.SyncStatus = SyncStatus.Synchronized;
         // This only ever turns IsDisabled on. Once true it stays true, and a Disabled state also
         // sets it.
