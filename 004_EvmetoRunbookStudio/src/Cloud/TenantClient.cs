@@ -103,6 +103,7 @@ public sealed class TenantClient : IEnableLogger
         catch (RequestFailedException ex)
         {
             result.WithError("Failed to synchronize subscriptions. " + ex.Message);
+            currentItems.Clear();
         }
 
         foreach (var remove in currentItems.Values)
