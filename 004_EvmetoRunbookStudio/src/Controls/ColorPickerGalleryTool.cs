@@ -65,12 +65,13 @@ namespace Evmeto.RunbookStudio.Controls
             // Watch recent colors and whenever the color list changes,
             // update the pick list
             App.RecentColors().Connect()
-                .WhereReasonsAre(ListChangeReason.Remove, ListChangeReason.Add)
+                .WhereReasonsAre(ListChangeReason.Remove, ListChangeReason.Add, ListChangeReason.AddRange,
+                    ListChangeReason.RemoveRange, ListChangeReason.Clear)
                 .Distinct()
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .ForEachChange(x =>
                 {
-                    // Only Add and Remove reach this point; other change reasons are filtered out
+                    // Only Add, Remove, their range forms and Clear reach this point; other change reasons are filtered out
                     // above, so moves or replacements in the recent list are not reflected here.
                     switch (x.Reason)
                     {
@@ -79,6 +80,19 @@ namespace Evmeto.RunbookStudio.Controls
                             break;
                         case ListChangeReason.Remove:
                             RemoveColorItem(recentColors, x.Item.Current);
+                            break;
+                        case ListChangeReason.AddRange:
+                            foreach (var color in x.Range)
+                            {
+                                AddColorItem(recentColors, color);
+                            }
+                            break;
+                        case ListChangeReason.RemoveRange:
+                        case ListChangeReason.Clear:
+                            foreach (var color in x.Range)
+                            {
+                                RemoveColorItem(recentColors, color);
+                            }
                             break;
                     }
                 })
