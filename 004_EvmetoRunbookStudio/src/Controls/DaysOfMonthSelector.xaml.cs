@@ -43,7 +43,7 @@ namespace Evmeto.RunbookStudio.Controls
                 // Each Tag is a boxed Int32 in the XAML; a Tag of any other type makes this cast
                 // throw.
                 var day = (int)button.Tag;
-                button.IsChecked = selections.Contains(day);
+                button.IsChecked = selections != null && selections.Contains(day);
             }
         }
 
