@@ -69,6 +69,8 @@ public static class SqlCipherMigrator
             }
         }
 
+        SqliteConnection.ClearAllPools();
+
         var backupPath = databasePath + PreEncryptionBackupSuffix;
         // The original is renamed first; if the second move fails, only the backup and the
         // .rekeyed file remain.
