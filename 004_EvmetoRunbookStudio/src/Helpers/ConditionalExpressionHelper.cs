@@ -34,7 +34,7 @@ internal static class ConditionalExpressionHelper
 
         public bool Visit(GraphicalConditionGroup condition)
         {
-            return condition.Conditions.Any(x => x.Accept(this));
+            return condition.Conditions.Count(x => x.Accept(this)) > 0;
         }
 
         private bool UpdateDataSource(IDataSource dataSource)
@@ -80,7 +80,7 @@ internal static class ConditionalExpressionHelper
 
         public bool Visit(GraphicalConditionGroup condition)
         {
-            return condition.Conditions.Any(x => x.Accept(this));
+            return condition.Conditions.Count(x => x.Accept(this)) > 0;
         }
 
         private bool UpdateDataSource(IDataSource dataSource)
