@@ -24,6 +24,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
     }
 
     private readonly Dictionary<string, string> _activityMap = [];
+    private readonly Dictionary<string, string> _nameMap = [];
     private readonly SourceList<RunbookElement> _elements = new();
 
     public IObservableList<RunbookElement> Elements { get; }
@@ -47,6 +48,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
         Ensure.Any.IsNotNull(view, nameof(view));
 
         _activityMap.Clear();
+        _nameMap.Clear();
 
         // A copied link must have both ends among the copied activities. This is checked before
         // anything is added, so a failed paste leaves the runbook as it was.
@@ -67,6 +69,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
         // Activities must be pasted first: it fills the old-to-new id map that links and parameter
         // checks rely on; ToList forces the lazy iterator to run now.
         var activities = PasteActivitiesTo(runbook, view).ToList();
+        RenameDataSources(activities);
         var links = PasteLinksTo(runbook).ToList();
         // Runs after every clone is added, so ancestors found through the newly pasted links count
         // when checking data sources.
@@ -98,6 +101,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
 
             // Keyed by the source id, so each pasted link is pointed at the clones of its ends.
             _activityMap[activity.Id] = clone.Id;
+            _nameMap[activity.Name] = clone.Name;
             destination.AddOrUpdate(clone);
 
             yield return clone;
@@ -138,6 +142,22 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
         }
 
         return name;
+    }
+
+    private void RenameDataSources(IEnumerable<Activity> activities)
+    {
+        foreach (var activity in activities.OfType<ParameterizedActivity>())
+        {
+            foreach (var parameter in activity.Parameters.ToList())
+            {
+                if (parameter.Value is ActivityOutputDataSource dataSource && dataSource.ActivityName != null && _nameMap.TryGetValue(dataSource.ActivityName, out var name))
+                {
+                    var copy = (ActivityOutputDataSource)dataSource.Copy();
+                    copy.ActivityName = name;
+                    activity.Parameters[parameter.Key] = copy;
+                }
+            }
+        }
     }
 
     private static void UpdateActivities(IGraphicalRunbook destination, IEnumerable<Activity> activities)
