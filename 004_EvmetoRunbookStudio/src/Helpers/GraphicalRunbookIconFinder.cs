@@ -33,9 +33,8 @@ internal class GraphicalRunbookIconFinder(IDiscoveryService discoveryService, IF
                 return GetCodeActivityIconUrl(codeActivity);
             case IRunbookActivityViewModel:
                 return GetRunbookActivityIconUrl();
-            // ModuleName is dereferenced without a null check here, so a null module name throws
-            // before the next case can treat it as empty.
-            case ICommandActivityViewModel commandActivity when commandActivity.ModuleName.StartsWith("Evmeto.", StringComparison.Ordinal):
+            // A null module name does not match here, so the next case can treat it as empty.
+            case ICommandActivityViewModel commandActivity when commandActivity.ModuleName?.StartsWith("Evmeto.", StringComparison.Ordinal) == true:
                 return GetSmartActivityIconUrl(commandActivity.ModuleName);
             case ICommandActivityViewModel commandActivity:
                 return GetCommandActivityIconUrl(commandActivity);
