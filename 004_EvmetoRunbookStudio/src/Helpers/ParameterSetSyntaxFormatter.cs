@@ -24,7 +24,7 @@ namespace Evmeto.RunbookStudio.Helpers
             new TokenType("CommandName", @"^(\w+-\w+)", true),
             new TokenType("RequiredParam", @"^(-\w+\s<.+?>)", true),
             new TokenType("RequiredPositionalParam", @"^(\[-\w+\]\s<.+?>)", true),
-            new TokenType("RequiredParamWithOptions", @"(-\w+\s\{\w+(?:\s\|\s\w+)*\})", true),
+            new TokenType("RequiredParamWithOptions", @"^(-\w+\s\{\w+(?:\s\|\s\w+)*\})", true),
             new TokenType("OptionalParam", @"^(\[-\w+\s<.+?>\])", true),
             new TokenType("OptionalPositionalParam", @"^(\[\[-\w+\]\s<.+?>\])", true),
             new TokenType("OptionalParamWithOptions", @"^(\[-\w+\s\{\w+(?:\s\|\s\w+)*\}\])", true),
