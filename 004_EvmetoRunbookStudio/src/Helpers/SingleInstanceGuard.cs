@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Text;
@@ -80,7 +81,7 @@ public sealed class SingleInstanceGuard : IDisposable
     {
         try
         {
-            using var client = new NamedPipeClientStream(".", PipeName, PipeDirection.Out);
+            using var client = new NamedPipeClientStream(".", SessionPipeName(), PipeDirection.Out);
             // Waits up to 2000 ms for a listener. If none answers, or any step fails, the
             // arguments are dropped without error.
             client.Connect(timeout: 2000);
@@ -94,6 +95,12 @@ public sealed class SingleInstanceGuard : IDisposable
         }
     }
 
+    private static string SessionPipeName()
+    {
+        using var process = Process.GetCurrentProcess();
+        return PipeName + "." + process.SessionId;
+    }
+
     private void ListenLoop(Action<string[]> onActivateRequested)
     {
         while (!_disposed)
@@ -103,7 +110,7 @@ public sealed class SingleInstanceGuard : IDisposable
                 // One server instance at a time, so requests are handled one after another. A new
                 // pipe is created per connection.
                 using var server = new NamedPipeServerStream(
-                    PipeName,
+                    SessionPipeName(),
                     PipeDirection.In,
                     maxNumberOfServerInstances: 1,
                     PipeTransmissionMode.Byte,
