@@ -39,13 +39,14 @@ public sealed class WindowManager : IWindowManager
         var window = EnsureWindow(view, isDialog);
 
         // Binds the title to DisplayName only when no title was set and none is bound, so titles
-        // set in XAML are kept. The path resolves against the window's DataContext.
+        // set in XAML are kept. The path resolves against the view model.
         if (viewModel is IHaveDisplayName &&
             string.IsNullOrEmpty(window.Title) &&
             !BindingHelper.HasBinding(window, Window.TitleProperty))
         {
             var binding = new Binding("DisplayName")
             {
+                Source = viewModel,
                 Mode = BindingMode.TwoWay,
             };
 
