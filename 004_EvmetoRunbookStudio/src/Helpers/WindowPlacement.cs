@@ -41,7 +41,7 @@ public static class WindowPlacement
 
             SafeNativeMethods.SetWindowPlacement(windowHandle, ref placement);
         }
-        catch (System.InvalidOperationException)
+        catch (System.Exception ex) when (ex is System.InvalidOperationException or System.FormatException or JsonException)
         {
             // Ignore if placement is invalid
         }
