@@ -57,9 +57,10 @@ public sealed class LocalRunbookSerializer : RunbookSerializerBase
 
         try
         {
-            // The cast throws InvalidCastException for scripted runbooks, and that is not wrapped
-            // as a RunbookStudioException.
-            var data = SerializeRunbookDefinition((IGraphicalRunbook)runbook);
+            // Scripted definitions are compressed in the same way as graphical ones.
+            var data = runbook is IGraphicalRunbook graphicalRunbook
+                ? SerializeRunbookDefinition(graphicalRunbook)
+                : JsonConvert.SerializeObject(runbook, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto }).Compress();
             return SerializeRunbookContainer(new RunbookContainer(CurrentRunbookSchemaVersion, runbook.RunbookType)
             {
                 RunbookDefinition = data
