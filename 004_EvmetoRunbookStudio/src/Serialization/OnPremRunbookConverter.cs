@@ -163,8 +163,7 @@ public class OnPremRunbookConverter
     {
         var activityConverter = new OnPremActivityConverter(_discoveryService);
 
-        // Disabled activities are dropped. Any enabled link that still points at one is converted
-        // anyway.
+        // Disabled activities are dropped. Links that point at one are dropped with them.
         var enabledActivities = _sourceRunbook.Activities.Where(x => x.IsEnabled);
         var convertedActivities = activityConverter.Convert(enabledActivities, force);
         foreach(var activity in convertedActivities)
@@ -187,9 +186,14 @@ public class OnPremRunbookConverter
 
     private void ConvertLinks()
     {
+        var activityIds = _azureRunbook.Activities
+                                       .Select(x => x.EntityId)
+                                       .ToHashSet();
         var enabledLinks = _sourceRunbook.Links
                                          .Where(x => x.IsEnabled)
-                                         .Select(Convert);
+                                         .Select(Convert)
+                                         .Where(x => activityIds.Contains(x.SourceActivityEntityId)
+                                                     && activityIds.Contains(x.DestinationActivityEntityId));
 
         foreach(var link in enabledLinks)
         {
