@@ -28,9 +28,9 @@ namespace Evmeto.RunbookStudio.Serialization
 
         public string Description { get; set; } = string.Empty;
         /// <summary>
-        /// Id has no setter, so it is only set by the runbook constructor.
+        /// Id is set by the runbook constructor or when the footer JSON is read.
         /// </summary>
-        public string Id { get; } = string.Empty;
+        public string Id { get; set; } = string.Empty;
         public LogActivityTrace LogActivityTrace { get; set; }
         public bool LogProgress { get; set; }
         public bool LogVerbose { get; set; }
