@@ -706,6 +706,10 @@ public sealed class AzureService : ServiceBase, IAzureService
             double time = (DateTimeOffset.Now - start).TotalSeconds;
             LogInfo($"Synchronized with Azure in {time} seconds.");
         }
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+        {
+            LogInfo("Synchronization with Azure was cancelled.");
+        }
         catch (Exception ex)
         {
             this.Log().Error(ex.Message);
