@@ -403,7 +403,7 @@ namespace Evmeto.RunbookStudio.Services
 		{
 			SaveFileDialog saveFileDialog = new SaveFileDialog
 			{
-				FileName = fileName == null ? string.Empty : System.IO.Path.GetFileName(fileName), Filter = filter ?? "*.*"
+				FileName = fileName == null ? string.Empty : System.IO.Path.GetFileName(fileName), Filter = filter ?? "All Files (*.*)|*.*"
 			};
 
 			// DefaultExt is set only when one is given, so the dialog keeps its own default
