@@ -133,7 +133,7 @@ public sealed class DisconnectedState : IAzureConnectionState
 
             return Result.Ok();
         }
-        catch (AzureIntegrationException exception)
+        catch (Exception exception)
         {
             return Result.Fail(new Error($"Failed to update shared resource {resourceId}. Details: {exception.Message}").CausedBy(exception));
         }
