@@ -159,9 +159,8 @@ namespace Evmeto.RunbookStudio.Services
             _cache.Edit(updater =>
             {
                 updater.Clear();
-                // This adds through the cache itself rather than through the updater, inside an
-                // Edit that has already cleared it.
-                _cache.AddOrUpdate(connections);
+                // This adds through the updater, inside the same Edit that has already cleared it.
+                updater.AddOrUpdate(connections);
             });
         }
 
