@@ -89,7 +89,15 @@ public sealed partial class TenantService : ServiceBase, ITenantService
 
             // The cache is updated only after SaveChanges succeeds; if saving throws, the cache
             // and the active tenant stay as they were.
-            _cache.AddOrUpdate(tenant);
+            var staleKeys = _cache.KeyValues
+                                  .Where(kv => kv.Value.Id == tenant.Id && kv.Key != tenant.Name)
+                                  .Select(kv => kv.Key)
+                                  .ToList();
+            _cache.Edit(cache =>
+                        {
+                            cache.Remove(staleKeys);
+                            cache.AddOrUpdate(tenant);
+                        });
 
             // The first tenant ever stored becomes active; later additions leave the selection
             // unchanged.
