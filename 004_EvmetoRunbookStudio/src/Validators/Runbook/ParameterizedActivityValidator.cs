@@ -109,12 +109,12 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
             }
 
             /// <summary>
-            /// An unbound parameter is reported only when _parameter.IsPassword is set. Any other
+            /// An unbound parameter is reported only when _parameter.IsRequired is set. Any other
             /// parameter may stay unbound without a failure.
             /// </summary>
             public override void Visit(NullDataSource dataSource)
             {
-                if (_parameter.IsPassword)
+                if (_parameter.IsRequired)
                 {
                     AddFailure("You must configure all mandatory parameters.");
                 }
