@@ -41,9 +41,8 @@ public sealed class AzureDevopsClient : IGitHostClient
 
                 var userProfile = await profileClient.GetProfileAsync(context);
 
-                // Avatar.Value is dereferenced without a check, so a profile without an avatar
-                // throws here and surfaces through the catch below.
-                Profile.Avatar = userProfile.Avatar.Value.ToBase64String();
+                // A profile without an avatar leaves the avatar empty.
+                Profile.Avatar = userProfile.Avatar?.Value?.ToBase64String() ?? string.Empty;
                 Profile.UserName = userProfile.DisplayName ?? string.Empty;
                 Profile.Email = userProfile.EmailAddress ?? string.Empty;
 
@@ -52,7 +51,7 @@ public sealed class AzureDevopsClient : IGitHostClient
         }
         catch (Exception ex)
         {
-            // Any failure, including bad credentials or a missing avatar, becomes a
+            // Any failure, including bad credentials, becomes a
             // VersionControlException. Only the message text is kept, not the original exception.
             throw new VersionControlException("Failed to connect to Azure DevOps. " + ex.Message);
         }
