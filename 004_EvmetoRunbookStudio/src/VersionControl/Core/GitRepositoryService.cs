@@ -128,7 +128,14 @@ public sealed class GitRepositoryService : IGitRepositoryService
         var repositories = _cache.Items.Where(repo => !_fileService.FolderExists(repo.Path)).ToList();
         foreach (var repo in repositories)
         {
-            Remove(repo);
+            try
+            {
+                Remove(repo);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("Failed to refresh repository cache. " + ex.Message);
+            }
         }
     }
 
