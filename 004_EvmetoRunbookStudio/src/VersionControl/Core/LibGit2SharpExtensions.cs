@@ -97,9 +97,9 @@ public static class LibGit2SharpExtensions
         Ensure.Any.IsNotNull(source, nameof(source));
 
         var commit = source.Commit?.FromLibGit();
-        // A merge result without a commit maps to null rather than to a MergeResult, so callers
-        // must handle null even though the source is non-null.
-        if (commit == null) return null;
+        // A merge result without a commit, such as an up-to-date or conflicted merge, maps to a
+        // MergeResult with a null commit so that its status is kept.
+        if (commit == null) return new MergeResult(null, source.Status.FromLibGit());
 
         var status = source.Status.FromLibGit();
 
@@ -225,16 +225,14 @@ public static class LibGit2SharpExtensions
     {
         Ensure.Any.IsNotNull(source, nameof(source));
 
-        // A conflict that lacks any of its three sides maps to null. For example, a file added on
-        // both sides has no ancestor and is dropped here, so callers must handle null.
+        // A conflict may lack some of its three sides, which are then passed as null. For example,
+        // a file added on both sides has no ancestor. Only a conflict with no sides maps to null.
         var ancestor = source.Ancestor?.FromLibGit();
-        if (ancestor == null) return null;
 
         var ours = source.Ours?.FromLibGit();
-        if (ours == null) return null;
 
         var theirs = source.Theirs?.FromLibGit();
-        if (theirs == null) return null;
+        if (ancestor == null && ours == null && theirs == null) return null;
 
         return new Conflict(ancestor, ours, theirs);
     }
