@@ -144,6 +144,11 @@ public sealed class TenantsViewModel : DialogWindowBase
     /// </summary>
     private void OnDeleteTenant()
     {
+        if (SelectedItem is null)
+        {
+            return;
+        }
+
         // The warning states that removing the registration also removes its Smart Connections,
         // because the delete cascades.
         var message = "Are you sure you want to delete the tenant registration '" + SelectedItem.Name + "'? "
