@@ -139,9 +139,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                 }
             }
 
-            // This switch uses Frequency even when the schedule is not recurring; a one-time
-            // schedule keeps the Day frequency that was set while it was recurring.
-            switch (Frequency)
+            // This switch uses the schedule's frequency, so a one-time schedule gets no week
+            // days or month occurrences.
+            switch (Schedule.Frequency)
             {
                 case ScheduleFrequency.Month:
                     if (MonthlySchedule.ScheduleType == ScheduleType.MonthlyOccurrences)
