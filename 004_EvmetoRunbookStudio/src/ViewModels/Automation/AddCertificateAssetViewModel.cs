@@ -11,6 +11,7 @@ using System.IO;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Security;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation
@@ -41,7 +42,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // The content type is read from the file itself; an empty path gives Unknown.
             this.WhenAnyValue(x => x.FilePath)
-                .Select(x => x.IsNullOrEmpty() ? X509ContentType.Unknown : X509Certificate2.GetCertContentType(x))
+                .Select(x => x.IsNullOrEmpty() ? X509ContentType.Unknown : GetContentType(x))
                 .BindTo(this, x => x.CertificateType);
 
             // Clear password if path is updated.
@@ -53,29 +54,25 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         }
 
         /// <summary>
-        /// The asset is built only on the first save; later saves send the same asset again without
-        /// reading the form.
+        /// The asset is built from the form on every save, so a retried save sends the current values.
         /// </summary>
         protected override async Task DoSave()
         {
-            var cert = ImportCertificate();
+            using var cert = ImportCertificate();
 
-            if (CertificateAsset == null)
+            CertificateAsset = Account.NewCertificate(CertificateName, (certificate) =>
             {
-                CertificateAsset = Account.NewCertificate(CertificateName, (certificate) =>
-                {
-                    certificate.Description = Description;
-                    certificate.IsExportable = IsExportable;
-                    certificate.Thumbprint = cert.Thumbprint;
-                    // The password is added to the asset as a plain string.
-                    certificate.Password = Password.ConvertToUnsecureString();
-                    certificate.ExpiryTime = cert.NotAfter.ToUniversalTime();
-                    certificate.Path = FilePath;
-                    // The certificate is always uploaded as PFX, whatever the format of the source
-                    // file.
-                    certificate.Data = Convert.ToBase64String(cert.Export(X509ContentType.Pfx));
-                });
-            }
+                certificate.Description = Description;
+                certificate.IsExportable = IsExportable;
+                certificate.Thumbprint = cert.Thumbprint;
+                // The password is added to the asset as a plain string.
+                certificate.Password = Password.ConvertToUnsecureString();
+                certificate.ExpiryTime = cert.NotAfter.ToUniversalTime();
+                certificate.Path = FilePath;
+                // The certificate is always uploaded as PFX, whatever the format of the source
+                // file.
+                certificate.Data = Convert.ToBase64String(cert.Export(X509ContentType.Pfx));
+            });
 
             Result = await _certificateService.CreateOrUpdateAsync(CertificateAsset);
         }
@@ -161,8 +158,20 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             }
 
             // Any other extension is treated as PKCS#12. The key goes in the machine store and is
-            // kept and exportable, so the Pfx export in DoSave can include it.
-            return X509CertificateLoader.LoadPkcs12FromFile(FilePath, Password.ConvertToUnsecureString(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            // exportable, so the Pfx export in DoSave can include it.
+            return X509CertificateLoader.LoadPkcs12FromFile(FilePath, Password.ConvertToUnsecureString(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
+        }
+
+        private static X509ContentType GetContentType(string path)
+        {
+            try
+            {
+                return X509Certificate2.GetCertContentType(path);
+            }
+            catch (Exception ex) when (ex is CryptographicException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                return X509ContentType.Unknown;
+            }
         }
 
         /// <summary>
