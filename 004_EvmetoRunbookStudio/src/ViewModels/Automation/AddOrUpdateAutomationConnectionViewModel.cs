@@ -322,6 +322,7 @@ public sealed class AddOrUpdateAutomationConnectionViewModel : SaveDialogWindowB
 
         vm.Values.AddRange(defaults.Values);
         vm.Value = defaults.DefaultValue;
+        SetFieldValue(vm.Name, defaults.DefaultValue ?? string.Empty);
     }
 
     private AutomationConnectionFieldDefinition[] ListConnectionFields()
