@@ -98,9 +98,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // The child count is throttled by 500 ms, so the node's visibility settles after a
             // burst of child filter changes instead of flickering.
-            var searchSubscription = this.WhenAnyValue(x => x.IsSearching)
+            var searchSubscription = this.WhenAnyValue(x => x.IsSearching, x => x.IsMatch, (isSearching, isMatch) => (isSearching, isMatch))
                                          .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(500)),
-                                                        (isSearching, count) => (isSearching, hasChildren: count != 0))
+                                                        (state, count) => (state.isSearching, state.isMatch, hasChildren: count != 0))
                                          .ObserveOn(RxApp.MainThreadScheduler)
                                          .Subscribe(x =>
                                           {
@@ -110,7 +110,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                                                   // While searching, the account stays visible if its
                                                   // own name matches or any child is visible, and it
                                                   // expands only when it has visible children.
-                                                  IsVisible = IsMatch || x.hasChildren;
+                                                  IsVisible = x.isMatch || x.hasChildren;
                                               }
                                               else
                                               {
@@ -124,8 +124,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // throttled by 500 ms before being pushed to the UI thread.
             var statusSubscription = _sourceCache.Connect()
                                                  .AutoRefresh(x => x.SyncStatus)
-                                                 .Throttle(TimeSpan.FromMilliseconds(500))
                                                  .ToCollection()
+                                                 .Throttle(TimeSpan.FromMilliseconds(500))
                                                  .Select(x => x.ResourceStatus())
                                                  .ObserveOnMainThread()
                                                  .BindTo(this, x => x.SyncStatus);
