@@ -93,8 +93,8 @@ public class AutomationRunbookCollectionViewModel : ResourceViewModel, IEnableDr
         var observeSyncStatus = _transformed
                                 .Connect()
                                 .AutoRefresh(x => x.SyncStatus, TimeSpan.FromMilliseconds(500))
-                                .Throttle(TimeSpan.FromMilliseconds(500))
                                 .ToCollection()
+                                .Throttle(TimeSpan.FromMilliseconds(500))
                                 .Select(x => x.ResourceStatus())
                                 .ObserveOnMainThread()
                                 .BindTo(this, x => x.SyncStatus);
@@ -119,9 +119,10 @@ public class AutomationRunbookCollectionViewModel : ResourceViewModel, IEnableDr
     /// </summary>
     private void SelectWhenLoaded(AutomationRunbook runbook)
     {
-        _transformed.Watch(runbook.Name)
+        _runbookSelector.Disposable = _transformed.Watch(runbook.Name)
                     .ObserveOn(RxSchedulers.MainThreadScheduler)
                     .Where(change => change.Reason is ChangeReason.Add or ChangeReason.Update)
+                    .Take(1)
                     .Subscribe(change => _parent.Select(change.Current));
     }
 
