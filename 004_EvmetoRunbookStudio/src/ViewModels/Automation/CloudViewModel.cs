@@ -82,11 +82,11 @@ public sealed class CloudViewModel : GroupViewModel
             .Select(x => x ? "Azure (Online)" : "Azure (Offline)")
             .BindTo(this, x => x.DisplayName);
 
-        // Skip(2) drops the first two emissions, the first being the current values WhenAnyValue
+        // Skip(1) drops the first emission, the current values WhenAnyValue
         // publishes on subscribe. The throttle runs one search 750 ms after the last keystroke or
         // option toggle, not one per change.
         this.WhenAnyValue(x => x.SearchText, x => x.MatchCase, x => x.MatchWholeWord, x => x.UseRegularExpressions)
-            .Skip(2)
+            .Skip(1)
             .Throttle(TimeSpan.FromMilliseconds(750), RxSchedulers.TaskpoolScheduler)
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(_ => Search());
