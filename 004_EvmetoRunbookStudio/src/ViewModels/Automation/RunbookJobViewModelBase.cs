@@ -168,7 +168,7 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
 
         return typeName.ToLower(CultureInfo.InvariantCulture) switch
         {
-            "system.string" or "string" => $"\"{valueString.Trim('\'')}\"",
+            "system.string" or "string" => valueString.Trim('\'').ToJsonValue(),
             "system.int32" or "int" => valueString,
             "system.boolean" or "bool" => "$true".Equals(valueString, StringComparison.OrdinalIgnoreCase) ? "true" : "false",
             _ => null
