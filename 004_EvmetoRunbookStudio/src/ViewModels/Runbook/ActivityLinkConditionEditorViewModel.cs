@@ -196,7 +196,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
                 var factory = new RightOperandFactory(
                     this._activityLink,
-                    condition.LeftOperand,
+                    condition.LeftOperand ?? NullDataSource.Instance,
                     this._viewModelFactory);
 
                 return this._viewModelFactory.ComparisonConditionOperandViewModel(operand, factory);
