@@ -435,7 +435,7 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
         // Only links that leave the parent's "Bottom" connection point are followed. This match is
         // exact and case-sensitive, unlike GetOutgoingLinks, which ignores case.
         var outgoingLinks = Links
-            .Where(x => x.ParentActivityPoint.Equals("Bottom") && x.ParentActivityId == activity.Id);
+            .Where(x => "Bottom".Equals(x.ParentActivityPoint) && x.ParentActivityId == activity.Id);
 
         foreach (var outgoingLink in outgoingLinks)
         {
