@@ -30,6 +30,7 @@ public sealed class InvocationActivityOutputViewModel : ReactiveObject, IInvocat
         this.WhenAnyValue(x => x.OutputPath)
             .Skip(1)
             .ThrottleUserInput()
+            .Where(x => !_result.HasValue || _result.Value.Path != x)
             .Select(x => Optional<OutputPathInfo>.Create(new OutputPathInfo(x, "System.Object")))
             .BindTo(this, x => x.Result);
 
@@ -42,10 +43,10 @@ public sealed class InvocationActivityOutputViewModel : ReactiveObject, IInvocat
                 return;
             }
 
-            // Setting OutputPath here also goes through the throttled binding, so Result is
-            // rebuilt from the chosen path with the generic type rather than the browsed type
-            // name.
+            // Result takes the browsed path and type name; the throttled binding skips a path
+            // that already matches Result, so the browsed type name is kept.
             OutputPath = outputPathInfo.Value.Path;
+            Result = outputPathInfo;
         });
     }
 
