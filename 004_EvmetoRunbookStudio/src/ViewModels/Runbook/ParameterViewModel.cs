@@ -62,7 +62,7 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
             .Select(CreateDataSourceViewModel)
             .Do(_ =>
             {
-                Designer?.Dispose();
+                _designer?.Value?.Dispose();
             })
             .ToProperty(this, x => x.Designer)
             .DisposeWith(_cleanUp);
