@@ -53,7 +53,7 @@ public abstract class RunbookElementViewModelBase : ReactiveObject, IRunbookElem
         IsEnabled = model.IsEnabled;
         // The "as Color?" cast yields null if the converter returns anything other than a Color,
         // leaving the element with no custom colour.
-        StrokeColor = ColorConverter.ConvertFromString(model.StrokeColor) as Color?;
+        StrokeColor = string.IsNullOrEmpty(model.StrokeColor) ? null : ColorConverter.ConvertFromString(model.StrokeColor) as Color?;
 
         Refresh = ReactiveCommand.CreateFromTask(OnRefresh);
         Remove = ReactiveCommand.Create(OnRemove);
