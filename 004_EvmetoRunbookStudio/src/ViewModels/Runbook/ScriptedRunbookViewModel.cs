@@ -61,8 +61,8 @@ public sealed class ScriptedRunbookViewModel : RunbookViewModelBase, IScriptedRu
         Cut = ReactiveCommand.Create(OnCut);
         Delete = ReactiveCommand.Create(OnDelete);
         Paste = ReactiveCommand.Create(OnPaste);
-        // Zoom is reset to 100, which lies outside the 0.5 to 4 range set below.
-        ScaleToFit = ReactiveCommand.Create<Unit>(_ => ZoomLevel = 100d);
+        // Zoom is reset to a factor of 1 (100%), within the 0.5 to 4 range set below.
+        ScaleToFit = ReactiveCommand.Create<Unit>(_ => ZoomLevel = 1d);
         SelectAll = ReactiveCommand.Create(OnSelectAll);
 
         MaxZoomLevel = 4d;
