@@ -218,8 +218,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         }
 
         /// <summary>
-        /// For a null token, x?.Length is null, which is not equal to 0, so this rule passes on
-        /// null and fails only on an empty SecureString.
+        /// The token rule fails both for a null token and for an empty SecureString.
         /// </summary>
         private class Validator : AbstractValidator<AdvancedGitAuthenticationViewModel>
         {
@@ -230,7 +229,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                     .WithMessage("You must specify a valid host domain.");
 
                 _ = DefaultValidatorOptions.WithMessage(RuleFor(x => x.PersonalAccessToken)
-                        .Must(x => x?.Length != 0),
+                        .Must(x => x != null && x.Length != 0),
                     "You must specify a valid Personal Access Token.");
             }
         }
