@@ -229,7 +229,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 {
                     foreach (string file in FileService.GetAllFiles(directory.FullPath))
                     {
-                        var relative = file.GetRelativePath(destination);
+                        var relative = file.GetRelativePath(FullPath);
                         var dest = Path.Combine(destination, relative);
                         _ = candidates.Add(dest);
                     }
