@@ -267,7 +267,16 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 return;
             }
 
-            _teamService.Changes.DiscardAllChanges();
+            try
+            {
+                _teamService.Changes.DiscardAllChanges();
+            }
+            catch (RunbookStudioException ex)
+            {
+                ShowError(ex);
+                return;
+            }
+
             // Open documents are reloaded after the working tree is reset so editors don't keep
             // showing the discarded content.
             await _documentManager.ReloadAllTrackedDocumentsAsync(false);
