@@ -37,14 +37,14 @@ public sealed class GitHistoryViewModel : DialogWindowBase
 
         var sorter = SortExpressionComparer<GitBranch>.Ascending(x => x.FriendlyName);
         // Detached HEAD is excluded so only named branches can be picked. Every change re-selects
-        // the head branch, or the first branch when none is head; First throws if no branch
-        // remains.
+        // the head branch, or the first branch when none is head; the selection becomes null if no
+        // branch remains.
         IDisposable subscription = _teamService.Branches.Local
             .Connect(branch => !branch.IsDetached)
             .Sort(sorter)
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Bind(out _branches)
-            .Subscribe(_ => SelectedBranch = Branches.FirstOrDefault(x => x.IsHead) ?? Branches.First());
+            .Subscribe(_ => SelectedBranch = Branches.FirstOrDefault(x => x.IsHead) ?? Branches.FirstOrDefault());
 
         // DisposeMany disposes each summary view model when it leaves the list, so a refresh drops
         // the old rows' subscriptions.
