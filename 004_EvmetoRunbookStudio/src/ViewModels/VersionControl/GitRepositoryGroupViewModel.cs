@@ -29,8 +29,8 @@ public sealed class GitRepositoryGroupViewModel : ReactiveObject, IDisposable
 
         // Subscribe on the group cache so we only get a change when the cache is changed.
         group.Cache.Connect()
-                   .Sort(SortExpressionComparer<GitRepository>.Descending(x => x.LastOpened))
                    .Transform(viewModelFactory.GitRepositoryViewModel)
+                   .Sort(SortExpressionComparer<GitRepositoryViewModel>.Descending(x => x.LastOpened))
                    .ObserveOn(RxSchedulers.MainThreadScheduler)
                    .Bind(out _repositories)
                    .DisposeMany()
