@@ -164,9 +164,10 @@ public sealed class InitGitRepositoryViewModel : SaveDialogWindowBase
             return;
         }
 
-        // FullPath is the throttled value, so it is read here rather than rebuilt from Destination
-        // and RepositoryName.
-        _teamService.InitRepository(FullPath);
+        // FullPath is the throttled value and may lag typing, so the path is rebuilt here from
+        // Destination and RepositoryName.
+        var fullPath = SafeBuildPath(Destination, RepositoryName);
+        _teamService.InitRepository(fullPath);
 
         if (IncludeGitIgnore)
         {
@@ -178,7 +179,7 @@ public sealed class InitGitRepositoryViewModel : SaveDialogWindowBase
             await CreateReadmeFile();
         }
 
-        _teamService.OpenRepository(FullPath);
+        _teamService.OpenRepository(fullPath);
 
         _teamService.Changes.StageAll();
         _teamService.Changes.Commit("Initial Commit", false);
@@ -208,7 +209,7 @@ public sealed class InitGitRepositoryViewModel : SaveDialogWindowBase
 
     private async Task CreateGitIgnoreFile()
     {
-        var path = Path.Combine(FullPath, ".gitignore");
+        var path = Path.Combine(SafeBuildPath(Destination, RepositoryName), ".gitignore");
         var contents = await _fileService.ReadContentFileAsync(new Uri("/Runbook.gitignore", UriKind.Relative));
         _fileService.WriteAllText(path, contents);
     }
@@ -217,7 +218,7 @@ public sealed class InitGitRepositoryViewModel : SaveDialogWindowBase
     {
         await Task.Run(() =>
         {
-            var path = Path.Combine(FullPath, "README.md");
+            var path = Path.Combine(SafeBuildPath(Destination, RepositoryName), "README.md");
             // The file holds one heading line with the repository name, e.g. "# Ops " followed by
             // a newline.
             var contents = $"# {RepositoryName} {Environment.NewLine}";
