@@ -106,9 +106,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 });
 
                 // Lookahead limits the whole name to 1 to 254 characters. Each character must not
-                // start ".lock" and must not be "/" or "."; those two may appear only as a run at
-                // the very end, so "feature/x" fails while "fix" and "fix/" pass.
-                RuleFor(x => x.NewName).Matches(@"(?=^.{1,254}$)(^(?:(?!\.lock|[\/\.]).)+[\/\.]*$)")
+                // start ".lock", and the name must not end with "/" or ".", so "feature/x" and
+                // "fix" pass while "fix/" and "fix." fail.
+                RuleFor(x => x.NewName).Matches(@"(?=^.{1,254}$)(^(?:(?!\.lock).)+(?<![\/\.])$)")
                                        .When(x => x.NewName.IsNotNullOrEmpty())
                                        .WithMessage("You must provide a valid name for the new branch.");
             }
