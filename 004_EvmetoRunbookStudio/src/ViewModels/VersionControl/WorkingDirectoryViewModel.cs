@@ -254,7 +254,7 @@ public sealed class WorkingDirectoryViewModel : RunbookStudioScreen, IWorkingDir
                 var allFiles = _fileService.GetAllFiles(directoryInfo.FullPath);
                 foreach (var file in allFiles)
                 {
-                    var relative = file.GetRelativePath(destination);
+                    var relative = file.GetRelativePath(Path.GetDirectoryName(directoryInfo.FullPath) ?? string.Empty);
                     var combinedPath = Path.Combine(destination, relative);
                     duplicates.Add(combinedPath);
                 }
