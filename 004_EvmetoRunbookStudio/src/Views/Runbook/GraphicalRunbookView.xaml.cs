@@ -112,8 +112,8 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
         var rnd = new Random();
         // Random.Next excludes its upper bound, so for a width of 800 the x value falls in [100,
         // 700), leaving a 100-unit margin on each side.
-        var x = rnd.Next(100, (int) defaultPointWindowRect.Width - 100);
-        var y = rnd.Next(100, (int) defaultPointWindowRect.Height - 100);
+        var x = rnd.Next(100, (int) Math.Max(100, defaultPointWindowRect.Width - 100));
+        var y = rnd.Next(100, (int) Math.Max(100, defaultPointWindowRect.Height - 100));
         mousePosition = new Point(x, y);
         return Diagram.ViewportToWorld(mousePosition);
     }
