@@ -187,12 +187,13 @@ namespace Evmeto.RunbookStudio.Discovery
 
             foreach (var searchPattern in ListSearchPatterns(TypeName))
             {
-                var filePath = Path.Combine(frameworkReferencePath, searchPattern);
+                var filePaths = Directory.Exists(frameworkReferencePath)
+                    ? Directory.GetFiles(frameworkReferencePath, searchPattern)
+                    : new string[0];
 
-                if (File.Exists(filePath))
+                foreach (var filePath in filePaths)
                 {
-                    var assembly = Assembly.LoadFrom(filePath);
-                    var type = assembly.GetType(TypeName);
+                    var type = TryLoadAssembly(filePath, out var assembly) ? assembly.GetType(TypeName) : null;
 
                     if (type != null)
                     {
@@ -284,6 +285,10 @@ namespace Evmeto.RunbookStudio.Discovery
                 return true;
             }
             catch (IOException)
+            {
+                return false;
+            }
+            catch (BadImageFormatException)
             {
                 return false;
             }
