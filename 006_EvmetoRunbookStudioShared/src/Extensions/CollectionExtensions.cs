@@ -83,13 +83,12 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             if(predicate == null)
                 throw new ArgumentNullException(nameof(predicate));
 
-            var currentItem = collection.FirstOrDefault(x => predicate(x));
-            // A value-type item equal to default(T) can never be removed, because it looks like
-            // "not found".
-            if (currentItem == null)
+            var matches = collection.Where(x => predicate(x)).Take(1).ToList();
+            // Matches are counted rather than compared with default(T), so any item can be found.
+            if (matches.Count == 0)
                 return false;
 
-            collection.Remove(currentItem);
+            collection.Remove(matches[0]);
             return true;
         }
     }
