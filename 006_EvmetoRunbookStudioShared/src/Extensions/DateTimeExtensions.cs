@@ -145,10 +145,10 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             var currentWeek = today.GetWeekOfYear();
             var lastWeek = date.GetWeekOfYear();
 
-            // Outside week 1 this only compares week numbers. The year is not checked, so a date
-            // from the same week in an earlier year also matches.
+            // Outside week 1 the date must be less than two weeks ago and in the previous week
+            // number.
             if (currentWeek != 1)
-                return lastWeek == currentWeek - 1;
+                return date.Date > today.AddDays(-14) && lastWeek == currentWeek - 1;
 
             // In week 1 only week 53 of the previous year counts. Years that end in week 52 never
             // match.
