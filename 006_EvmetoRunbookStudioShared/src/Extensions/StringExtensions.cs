@@ -494,11 +494,11 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
                 basePath += "\\";
             }
 
-            // Both paths must be absolute, or the Uri constructor throws. The result keeps URI
-            // escaping, so a space comes back as %20.
+            // Both paths must be absolute, or the Uri constructor throws. URI escaping is removed
+            // from the result, so a space comes back as a space.
             Uri pathUri = new Uri(fullPath);
             Uri folderUri = new Uri(basePath);
-            return folderUri.MakeRelativeUri(pathUri).ToString().Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+            return Uri.UnescapeDataString(folderUri.MakeRelativeUri(pathUri).ToString()).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
         }
 
         /// <summary>
