@@ -151,6 +151,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
             ParentActivityPoint = other.ParentActivityPoint;
             LinkType = other.LinkType;
             LinkStreamType = other.LinkStreamType;
+            LinkStyle = other.LinkStyle;
             IsDynamic = other.IsDynamic;
             // Reading other.Condition creates an empty condition on the source when it had none,
             // so the copy always gets its own condition.
