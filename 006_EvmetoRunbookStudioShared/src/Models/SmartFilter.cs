@@ -41,6 +41,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
             Description = other.Description;
             Relations = other.Relations;
             TypeName = other.TypeName;
+            IsIgnoreCaseSupported = other.IsIgnoreCaseSupported;
             // Options are copied one by one, so editing the copy's values leaves the source
             // filter's options untouched.
             Values = other.Values.Select(x => new SmartOption(x)).ToList();
