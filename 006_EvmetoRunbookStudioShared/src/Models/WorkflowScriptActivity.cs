@@ -35,6 +35,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
             Process = other.Process;
             End = other.End;
             OutputTypeName = other.OutputTypeName;
+            ExceptionsToErrors = other.ExceptionsToErrors;
         }
 
         public bool ExceptionsToErrors { get; set; }
