@@ -155,11 +155,13 @@ namespace Infragistics.Controls.Inputs
 
         /// <summary>
         /// Removing Click detaches this bridge's listener and drops the stored handler whatever
-        /// handler is passed, so one removal ends click forwarding for all subscribers. Unlike
-        /// AddHandler, the base bridge is not called.
+        /// handler is passed, so one removal ends click forwarding for all subscribers. As in
+        /// AddHandler, the base bridge is also called.
         /// </summary>
         public override void RemoveHandler(object target, NativeUIComponent component, NativeUIBuiltInEvents ev, object handler)
         {
+            base.RemoveHandler(target, component, ev, handler);
+
             if (ev == NativeUIBuiltInEvents.Click)
             {
                 var btn = (XamButton)target;
