@@ -100,6 +100,22 @@ public class GraphicalRunbookEditTests
     }
 
     [Fact]
+    public void Paste_OfAnActivityWithTheActivityWhoseOutputItReads_KeepsTheReferenceOnTheCopies()
+    {
+        var runbook = NewGraphicalRunbook(Studio.Start());
+        runbook.AddNewActivity(new WorkflowScriptActivity { Name = "Get status" });
+        runbook.AddNewActivity(RestartService());
+        runbook.CreateActivityLink(runbook.Activities[0], runbook.Activities[1], null, null);
+        runbook.AddOrUpdate(new RunbookParameter { Name = "Server" });
+        var clipboard = new CopyPasteHelper();
+        clipboard.Copy(runbook.Activities[0].Model, runbook.Activities[1].Model, runbook.Links[0].Model);
+
+        var pasted = clipboard.Paste(runbook.Runbook, new DropPoint()).OfType<CommandActivity>().Single();
+
+        Assert.Equal("Get status (1)", Assert.IsType<ActivityOutputDataSource>(pasted.Parameters["Name"]).ActivityName);
+    }
+
+    [Fact]
     public void Parameter_OfALinkedActivityInARunbookWithParameters_OffersEachDataSourceOnce()
     {
         var runbook = NewGraphicalRunbook(Studio.Start());
