@@ -160,6 +160,26 @@ public class ConnectedStateTests
     }
 
     [Fact]
+    public async Task Subscription_ManagedFromAnotherTenant_StaysOneRowOverTwoTenantSyncs()
+    {
+        var subscriptions = string.Empty;
+        var arm = AnsweredFromMemory(() => subscriptions);
+        var (_, account, _, database) = await ConnectAsync(arm);
+        var subscription = account.Subscription!;
+        subscriptions = $$"""{"value":[{"id":"{{subscription.ResourceId}}","subscriptionId":"{{subscription.SubscriptionId}}","tenantId":"{{Guid.NewGuid()}}","displayName":"Production (EU)","state":"Enabled","managedByTenants":[{"tenantId":"{{subscription.TenantId}}"}]}]}""";
+
+        for (var pass = 0; pass < 2; pass++)
+        {
+            using var context = database.CreateDbContext();
+            var tenant = new Tenant("Contoso") { TenantId = subscription.TenantId };
+            Assert.True((await new TenantClient(context, arm.GetSubscriptions(), tenant).SynchronizeAsync()).IsSuccess);
+        }
+
+        using var check = database.CreateDbContext();
+        Assert.Equal("Production (EU)", check.Subscriptions.Single().Name);
+    }
+
+    [Fact]
     public async Task Download_OfAVariable_KeepsTheCloudValue()
     {
         var (state, account, cloud, database) = await ConnectAsync();
