@@ -124,9 +124,8 @@ public sealed class ConnectedState : IAzureConnectionState
             var resourceIdentifier = ResourceIdentifier.Parse(resourceId);
 
             await using var context = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
-            // The entity must already exist locally; a missing row throws, and since only
-            // integration exceptions are caught this propagates instead of returning a failed
-            // result.
+            // The entity must already exist locally; a missing row throws and is returned as a
+            // failed result.
             var existingEntity = await context.FindByResourceIdAsync(resourceIdentifier)
                 ?? throw new InvalidOperationException( $"Entity with resource ID {resourceId} not found." );
 
@@ -139,7 +138,7 @@ public sealed class ConnectedState : IAzureConnectionState
 
             return Result.Ok();
         }
-        catch (AzureIntegrationException ex)
+        catch (Exception ex) when (ex is AzureIntegrationException or InvalidOperationException)
         {
             return new Error( "Failed to update shared resource " + resourceId + ". Details: " + ex.Message )
                          .CausedBy( ex );
