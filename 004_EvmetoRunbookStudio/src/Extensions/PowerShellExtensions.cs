@@ -72,9 +72,8 @@ namespace Evmeto.RunbookStudio.Extensions
             // A null activity type throws.
             EnsureArg.IsNotNull(activityType, nameof(activityType));
 
-            // Module name compares without regard to case; a null ModuleName throws from the
-            // Equals call.
-            return activityType.ModuleName.Equals("Orchestrator.AssetManagement.Cmdlets", StringComparison.OrdinalIgnoreCase);
+            // Module name compares without regard to case; a null ModuleName does not match.
+            return string.Equals(activityType.ModuleName, "Orchestrator.AssetManagement.Cmdlets", StringComparison.OrdinalIgnoreCase);
         }
     }
 }
