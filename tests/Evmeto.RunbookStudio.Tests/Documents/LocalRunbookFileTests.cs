@@ -59,4 +59,26 @@ public class LocalRunbookFileTests
         ];
         Assert.Equal(expected.OrderBy(x => x.Item1, StringComparer.Ordinal), recent);
     }
+
+    /// <summary>
+    /// A scripted runbook kept in a .runbook file, as earlier versions wrote it (schema 1.3),
+    /// opened, edited and saved back to its file.
+    /// </summary>
+    [Fact]
+    public void ScriptedRunbookFile_OfAnEarlierVersion_IsSavedBackAndReadAgain()
+    {
+        var studio = Studio.Start();
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Backup.runbook");
+        var definition = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("""{"Name":"Backup","RunbookType":"PowerShell","Script":"Write-Output 'backup'"}"""));
+        File.WriteAllText(path, $$"""{"RunbookType":"PowerShell","SchemaVersion":1.3,"RunbookDefinition":"{{definition}}"}""");
+
+        studio.Documents.OpenRunbook(path);
+        var script = Assert.IsType<ScriptedRunbookViewModel>(studio.Documents.Documents.Items.Single());
+        script.Runbook.Script += Environment.NewLine + "Write-Output 'done'";
+        studio.Serializer.SerializeToFile(script.Runbook, path, true);
+
+        var saved = Assert.IsAssignableFrom<IScriptedRunbook>(studio.Serializer.DeserializeFromFile(path));
+        Assert.Equal(("Backup", AutomationRunbookType.PowerShell, "Write-Output 'backup'" + Environment.NewLine + "Write-Output 'done'"),
+                     (saved.Name, saved.RunbookType, saved.Script));
+    }
 }
