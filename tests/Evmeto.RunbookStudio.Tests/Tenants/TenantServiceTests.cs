@@ -67,6 +67,26 @@ public class TenantServiceTests
     }
 
     /// <summary>
+    /// Editing a tenant's name in Manage Tenants changes the selected tenant in place; the list
+    /// then holds it once, under its new name, and deleting it leaves none.
+    /// </summary>
+    [Fact]
+    public async Task Rename_OfATenant_KeepsOneTenant_UnderTheNewName()
+    {
+        AppData.Use();
+        var tenants = await StartAsync();
+        var contoso = new Tenant("Contoso") { TenantId = Guid.NewGuid(), ApplicationId = Guid.NewGuid() };
+        tenants.AddOrUpdate(contoso);
+
+        contoso.Name = "Contoso Ltd";
+        tenants.AddOrUpdate(contoso);
+
+        Assert.Equal(["Contoso Ltd"], tenants.Connect().AsObservableCache().Items.Select(x => x.Name));
+        tenants.Delete(contoso);
+        Assert.Equal(0, tenants.TenantCount);
+    }
+
+    /// <summary>
     /// The tenant service as the bootstrapper builds and starts it.
     /// </summary>
     private static async Task<TenantService> StartAsync(string? activeTenant = null)
