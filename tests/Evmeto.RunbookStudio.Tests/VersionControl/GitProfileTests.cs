@@ -114,6 +114,23 @@ public class GitProfileTests
         await Assert.ThrowsAsync<VersionControlException>(() => team.GetRemoteRepositories(GitProvider.AzureDevOps));
     }
 
+    [Fact]
+    public async Task AzureDevOps_SignIn_OfAProfileWithoutAnAvatar_Connects()
+    {
+        var team = Wire(out var factory);
+        DevOpsServerStore.AddProfile(Organization, "pat-1", new DevOpsProfile { DisplayName = "Ann Operator", EmailAddress = "ann@contoso.com" });
+
+        var signIn = (AdvancedGitAuthenticationViewModel)factory.CreateGitHostProfileViewModel(GitProvider.AzureDevOps);
+        signIn.HostDomain = Organization.AbsoluteUri;
+        signIn.PersonalAccessToken = "pat-1".ConvertToSecureString();
+        await signIn.Connect.Execute();
+
+        Assert.True(signIn.IsConnected);
+        Assert.Equal("Ann Operator", signIn.UserName);
+        var saved = team.GetCredentials(GitProvider.AzureDevOps).Value;
+        Assert.Equal(("pat-1", "ann@contoso.com"), (saved.PersonalAccessToken, saved.Email));
+    }
+
     /// <summary>
     /// The team, file, dialog and message services registered as the bootstrapper does, with a
     /// message service that needs no window, and an empty Azure DevOps server.
