@@ -94,8 +94,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // branch status is computed from all rows together.
             var closure = source.Connect()
                 .AutoRefresh(x => x.SyncStatus)
-                .Throttle(TimeSpan.FromMilliseconds(500))
                 .ToCollection()
+                .Throttle(TimeSpan.FromMilliseconds(500))
                 .Select(x => x.ResourceStatus())
                 .ObserveOnMainThread()
                 .BindTo(this, x => x.SyncStatus);
