@@ -101,8 +101,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
          // one status for this node.
          IDisposable status = filter.Connect()
                                     .AutoRefresh(x => x.SyncStatus, TimeSpan.FromMilliseconds(500))
-                                    .Throttle(TimeSpan.FromMilliseconds(500))
                                     .ToCollection()
+                                    .Throttle(TimeSpan.FromMilliseconds(500))
                                     .Select(x => x.ResourceStatus())
                                     .ObserveOnMainThread()
                                     .BindTo(this, x => x.SyncStatus);
