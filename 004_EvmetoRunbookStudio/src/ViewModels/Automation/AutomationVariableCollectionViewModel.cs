@@ -91,8 +91,8 @@ public class AutomationVariableCollectionViewModel : ResourceViewModel, IEnableD
         // 500 ms, and binds it to this node.
         var syncStatusSubscription = allVariables.Connect()
             .AutoRefresh(x => x.SyncStatus, TimeSpan.FromMilliseconds(500))
-            .Throttle(TimeSpan.FromMilliseconds(500))
             .ToCollection()
+            .Throttle(TimeSpan.FromMilliseconds(500))
             .Select(x => x.ResourceStatus())
             .ObserveOnMainThread()
             .BindTo(this, x => x.SyncStatus);
