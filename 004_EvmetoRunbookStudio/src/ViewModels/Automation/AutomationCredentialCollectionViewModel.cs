@@ -106,8 +106,8 @@ public sealed class AutomationCredentialCollectionViewModel : ResourceViewModel,
         IDisposable subs = sourceCache
             .Connect()
             .AutoRefresh(x => x.SyncStatus)
-            .Throttle(TimeSpan.FromMilliseconds(500))
             .ToCollection()
+            .Throttle(TimeSpan.FromMilliseconds(500))
             .Select(x => x.ResourceStatus())
             .ObserveOnMainThread()
             .BindTo(this, x => x.SyncStatus);
