@@ -91,8 +91,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             var statusChange = viewModels
                 .Connect()
                 .AutoRefresh(x => x.SyncStatus)
-                .Throttle(TimeSpan.FromMilliseconds(500))
                 .ToCollection()
+                .Throttle(TimeSpan.FromMilliseconds(500))
                 .Select(x => x.ResourceStatus())
                 .ObserveOnMainThread()
                 .BindTo(this, x => x.SyncStatus);
