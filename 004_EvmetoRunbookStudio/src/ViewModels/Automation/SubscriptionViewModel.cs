@@ -91,15 +91,15 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// While searching, the node stays visible if its own name matches even when no account
 			// does, but it expands only when some account is visible.
-			var cleanUp2 = this.WhenAnyValue(x => x.IsSearching)
-			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(250)), (x, y) => (x, y != 0))
+			var cleanUp2 = this.WhenAnyValue(x => x.IsSearching, x => x.IsMatch, (isSearching, isMatch) => (isSearching, isMatch))
+			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(250)), (x, y) => (x: x.isSearching, x.isMatch, y != 0))
 			                   .ObserveOn(RxSchedulers.MainThreadScheduler)
 			                   .Subscribe(x =>
 			                   {
 				                   if (x.x)
 				                   {
-					                   IsVisible = IsMatch || x.Item2;
-					                   IsExpanded = x.Item2;
+					                   IsVisible = x.isMatch || x.Item3;
+					                   IsExpanded = x.Item3;
 				                   }
 				                   else
 				                   {
@@ -111,8 +111,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			// burst of account updates sets SyncStatus once.
 			var cleanUp3 = _cache.Connect()
 			                     .AutoRefresh(x => x.SyncStatus)
-			                     .Throttle(TimeSpan.FromMilliseconds(500))
 			                     .ToCollection()
+			                     .Throttle(TimeSpan.FromMilliseconds(500))
 			                     .Select(x => x.ResourceStatus())
 			                     .ObserveOn(RxSchedulers.MainThreadScheduler)
 			                     .BindTo(this, x => x.SyncStatus);
