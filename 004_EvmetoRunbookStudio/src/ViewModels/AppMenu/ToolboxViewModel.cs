@@ -73,14 +73,14 @@ public sealed class ToolboxViewModel : GroupViewModel
                                           .Bind(out _children)
                                           .Subscribe();
 
-        // Skip(2) drops the initial value emitted on subscription plus one more, so the search
-        // does not fire while the view is still starting up.
+        // Skip(1) drops the initial value emitted on subscription, so the search does not fire
+        // while the view is still starting up.
         IDisposable searchUpdater = this.WhenAnyValue(
                                             x => x.SearchText,
                                             x => x.MatchCase,
                                             x => x.MatchWholeWord,
                                             x => x.UseRegularExpressions)
-                                        .Skip(2)
+                                        .Skip(1)
                                         .Throttle(TimeSpan.FromMilliseconds(750), RxSchedulers.TaskpoolScheduler)
                                         .ObserveOn(RxSchedulers.MainThreadScheduler)
                                         .Subscribe(_ => Search());
