@@ -131,7 +131,7 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
             var dataSource = condition.RightOperand ?? NullDataSource.Instance;
             // The right side's choices depend on the left operand's type, so the right operand is
             // built after the left one exists.
-            var factory = new RightOperandFactory(_activity, condition.LeftOperand, _viewModelFactory);
+            var factory = new RightOperandFactory(_activity, condition.LeftOperand ?? NullDataSource.Instance, _viewModelFactory);
             return _viewModelFactory.ComparisonConditionOperandViewModel(dataSource, factory);
         }
     }
