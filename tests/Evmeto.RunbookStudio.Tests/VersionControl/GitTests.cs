@@ -159,6 +159,32 @@ public class GitTests
         Assert.Equal("Restart-Service", File.ReadAllText(runbook));
     }
 
+    [Fact]
+    public async Task Merge_OfARunbookAddedOnBothBranches_GivesAConflictWithBothVersions()
+    {
+        var (team, _) = Create();
+        var path = NewRepository(team);
+        var runbook = Path.Combine(path, "Backup.ps1");
+        await Until(() => team.Branches.Head != null);
+        var main = team.Branches.Head!.FriendlyName;
+
+        var feature = team.Branches.Checkout(team.Branches.CreateBranch("feature"));
+        File.WriteAllText(runbook, "Copy-Item");
+        team.Changes.StageAll();
+        team.Changes.Commit("Add backup");
+
+        await CheckoutWhenListed(team, main);
+        File.WriteAllText(runbook, "Move-Item");
+        team.Changes.StageAll();
+        team.Changes.Commit("Add another backup");
+        Assert.Equal(GitMergeStatus.Conflicts, team.Merge(feature));
+
+        var conflict = team.GetConflict("Backup.ps1");
+        Assert.NotNull(conflict);
+        Assert.Equal("Move-Item", team.GetBlobContentText(conflict.Ours!.Id));
+        Assert.Equal("Copy-Item", team.GetBlobContentText(conflict.Theirs!.Id));
+    }
+
     /// <summary>
     /// The team service as the bootstrapper builds it, with a default author profile.
     /// </summary>
