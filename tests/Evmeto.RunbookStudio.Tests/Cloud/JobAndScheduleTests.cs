@@ -5,10 +5,12 @@ using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.Shared.Models;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Microsoft.EntityFrameworkCore;
 using Splat;
 using Xunit;
+using RunbookDraft = Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft;
 
 using static Evmeto.RunbookStudio.Tests.Cloud.ConnectedAccount;
 
@@ -139,4 +141,16 @@ public class JobAndScheduleTests
             Assert.Empty(context.Schedules);
         }
     }
+
+    [Fact]
+    public void TestParameters_WithAWindowsFolderAsAStringDefault_StartFromThatFolder()
+    {
+        var draft = new RunbookDraft { Parameters = [new RunbookParameterDefinition("Folder") { TypeName = "System.String", DefaultValue = @"'C:\Scripts\'" }] };
+
+        var (messages, _, _) = DialogServices();
+        using var dialog = new TestJobParametersViewModel(draft, messages, new Dictionary<string, string>());
+
+        Assert.Equal(@"C:\Scripts\", dialog.GetValueOrDefault("Folder"));
+    }
+
 }
