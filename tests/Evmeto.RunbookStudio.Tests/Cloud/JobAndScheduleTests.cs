@@ -153,4 +153,27 @@ public class JobAndScheduleTests
         Assert.Equal(@"C:\Scripts\", dialog.GetValueOrDefault("Folder"));
     }
 
+    [Fact]
+    public async Task ScheduleDialog_MadeOneTimeAfterChoosingWeekDays_SavesNoWeekDays()
+    {
+        var (_, account, _, database) = await ConnectAsync();
+        // The dialog's save shows a busy cursor, which needs Windows.
+        var messages = new VersionControl.GitTests.NoWindows();
+        var registry = Locator.Current.GetService<IAzureResourceRegistry>()!;
+        var azure = new AzureService(database, registry, messages, new TenantService(new FileService(), messages, new MainDbContextFactory(), database), new UserOptions());
+        using var dialog = new AddAutomationScheduleViewModel(account, new AutomationScheduleService(database, registry, azure), messages) { ScheduleName = "Once" };
+
+        dialog.IsRecurring = true;
+        dialog.Frequency = ScheduleFrequency.Week;
+        dialog.WeeklySchedule.Monday = true;
+        dialog.IsRecurring = false;
+        await dialog.SaveAndClose.Execute();
+
+        Assert.Empty(messages.Errors);
+        Assert.True(dialog.DialogResult);
+        using var context = database.CreateDbContext();
+        var schedule = context.Schedules.Single();
+        Assert.Equal(ScheduleFrequency.OneTime, schedule.Frequency);
+        Assert.Empty(schedule.WeekDays);
+    }
 }
