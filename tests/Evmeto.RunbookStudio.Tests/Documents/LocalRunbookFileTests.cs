@@ -81,4 +81,24 @@ public class LocalRunbookFileTests
         Assert.Equal(("Backup", AutomationRunbookType.PowerShell, "Write-Output 'backup'" + Environment.NewLine + "Write-Output 'done'"),
                      (saved.Name, saved.RunbookType, saved.Script));
     }
+
+    [Fact]
+    public void GraphicalRunbook_WithAnActivityColourCleared_OpensAgainAfterItIsSaved()
+    {
+        var studio = Studio.Start();
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Cleanup.runbook");
+        var runbook = new GraphicalRunbook { Name = "Cleanup", RunbookType = AutomationRunbookType.GraphPowerShell };
+        runbook.AddOrUpdate(new WorkflowScriptActivity { Name = "Get status", Process = "Get-Service -Name Spooler", StrokeColor = "#FF1E90FF" });
+        studio.Serializer.SerializeToFile(runbook, path);
+        studio.Documents.OpenRunbook(path);
+        var graph = Assert.IsType<GraphicalRunbookViewModel>(studio.Documents.Documents.Items.Single());
+
+        graph.Activities.Single().StrokeColor = null;
+        studio.Serializer.SerializeToFile(graph.Runbook, path, true);
+
+        var next = Studio.Start();
+        next.Documents.OpenRunbook(path);
+        var reopened = Assert.IsType<GraphicalRunbookViewModel>(next.Documents.Documents.Items.Single(x => x.FilePath == path));
+        Assert.Null(reopened.Activities.Single().StrokeColor);
+    }
 }
