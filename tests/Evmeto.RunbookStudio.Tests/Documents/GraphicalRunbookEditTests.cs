@@ -135,6 +135,18 @@ public class GraphicalRunbookEditTests
         Assert.Equal(parameter.DataSources.Distinct(), parameter.DataSources);
     }
 
+    [Fact]
+    public void Parameter_OfACommandActivity_GetsADesignerForItsValue()
+    {
+        var runbook = NewGraphicalRunbook(Studio.Start());
+        runbook.AddNewActivity(RestartService());
+        var activity = Assert.IsAssignableFrom<IParameterizedActivityViewModel>(runbook.Activities.Single());
+
+        var parameter = Locator.Current.GetService<IViewModelFactory>()!.ParameterViewModel(activity, new Parameter("Force") { TypeName = typeof(System.Management.Automation.SwitchParameter).FullName! });
+
+        Assert.IsType<ConstantValueDataSourceViewModel>(parameter.Designer);
+    }
+
     private static GraphicalRunbookViewModel NewGraphicalRunbook(Studio studio)
     {
         studio.Documents.NewRunbook(AutomationRunbookType.GraphPowerShell);
