@@ -98,6 +98,12 @@ public class GitProfileTests
         var repository = Assert.Single(azure.Repositories);
         Assert.Equal(("Runbooks", "Ops", true), (repository.Name, repository.ProjectName, repository.IsPrivate));
         Assert.Equal(new Uri("https://contoso@dev.azure.com/contoso/Ops/_git/Runbooks"), repository.HttpsUri);
+
+        // After a sign-out the token is gone, so the host domain alone is refused.
+        await signIn.Disconnect.Execute();
+        signIn.HostDomain = Organization.AbsoluteUri;
+        var result = await signIn.ValidateAllProperties();
+        Assert.Equal(["You must specify a valid Personal Access Token."], result.Errors.Select(x => x.ErrorMessage));
     }
 
     [Fact]
