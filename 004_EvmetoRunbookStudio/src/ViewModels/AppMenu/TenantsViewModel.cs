@@ -47,14 +47,14 @@ public sealed class TenantsViewModel : DialogWindowBase
         _tenantService = EnsureArg.IsNotNull(tenantService, nameof(tenantService));
         _dialogService = EnsureArg.IsNotNull(dialogService, nameof(dialogService));
 
-        // The list is sorted by name before it is wrapped in view models. It is marshalled to the
+        // The list is sorted by name after it is wrapped in view models. It is marshalled to the
         // UI thread before binding because the bound collection is shown in WPF. The 25 is the
         // batch size at which DynamicData resets the bound collection instead of applying changes
         // one by one.
         var subscription = tenantService
             .Connect()
-            .Sort(SortExpressionComparer<Tenant>.Ascending(x => x.Name))
             .Transform(x => new TenantViewModel(x))
+            .Sort(SortExpressionComparer<TenantViewModel>.Ascending(x => x.Model.Name))
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Bind(out _tenants, 25)
             .Subscribe();
