@@ -98,11 +98,12 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
                 using (ShowBusyCursor())
                 {
-                    // Clones into FullPath, the destination plus a repository folder, not into
-                    // Destination itself.
+                    // Clones into the destination plus a repository folder, not into Destination
+                    // itself. The path is rebuilt here, as the throttled FullPath may lag typing.
+                    var fullPath = FormatPath();
                     await _teamService.CloneRepository(SourceUri,
-                                                                FullPath);
-                    _teamService.OpenRepository(FullPath);
+                                                                fullPath);
+                    _teamService.OpenRepository(fullPath);
                     return true;
                 }
             }
