@@ -154,6 +154,29 @@ public class DiscoveryCommandTests
     }
 
     [Fact]
+    public void GetTypeInfo_ANativeLibraryInAModuleFolder_IsSkipped()
+    {
+        var moduleFolder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllBytes(Path.Combine(moduleFolder, "Contoso.Widgets.Native.dll"), [0x7F, 0x45, 0x4C, 0x46, 2, 1, 1, 0]);
+        var saved = Environment.GetEnvironmentVariable("PSModulePath");
+        try
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", moduleFolder);
+
+            var response = new GetTypeInformationCommand("Contoso.Widgets.Gadget", new DiscoveryCache()).Run();
+
+            Assert.True(response.Success, response.Error);
+            var info = JsonConvert.DeserializeObject<BasicTypeInfo>(response.Data)!;
+            Assert.Equal("Gadget", info.Name);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PSModulePath", saved);
+            Directory.Delete(moduleFolder, true);
+        }
+    }
+
+    [Fact]
     public void GetTypeInfo_UnknownTypeFallsBackToItsShortName()
     {
         var response = new GetTypeInformationCommand("Contoso.Widgets.Gadget`1", new DiscoveryCache()).Run();
