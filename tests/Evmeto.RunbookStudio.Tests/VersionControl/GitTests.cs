@@ -69,6 +69,24 @@ public class GitTests
     }
 
     [Fact]
+    public async Task Branches_RenameToANameWithASlashAndADot_IsAccepted()
+    {
+        var (team, _) = Create();
+        NewRepository(team);
+        team.Branches.CreateBranch("fix");
+        await Until(() => team.Branches["fix"] != null);
+        var messages = new NoWindows();
+
+        var dialog = new RenameGitBranchViewModel(team.Branches["fix"], messages, team.Branches) { NewName = "release/1.2" };
+        await dialog.SaveAndClose.Execute();
+
+        Assert.Empty(messages.Errors);
+        Assert.True(dialog.ValidationResult.IsValid, string.Join(" ", dialog.ValidationResult.Errors));
+        Assert.Equal("release/1.2", dialog.Branch.FriendlyName);
+        await Until(() => team.Branches["release/1.2"] != null && team.Branches["fix"] == null);
+    }
+
+    [Fact]
     public async Task WorkingTree_ListsChanges_CommitsThem_AndDiscardsAnEdit()
     {
         var (team, _) = Create();
