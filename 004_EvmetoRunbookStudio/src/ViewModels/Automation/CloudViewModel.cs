@@ -179,14 +179,14 @@ public sealed class CloudViewModel : GroupViewModel
     private void Search()
     {
         var searchOptions = GetTextSearchOptions();
-        var searchTextIsEmpty = !string.IsNullOrWhiteSpace(SearchText);
+        var hasSearchText = !string.IsNullOrWhiteSpace(SearchText);
 
         foreach (var item in _subscriptions.Items)
         {
             item.Search(SearchText, searchOptions);
             // Items are expanded only when the text has non-whitespace content. Clearing the
             // search leaves expansion as it is.
-            if (searchTextIsEmpty)
+            if (hasSearchText)
             {
                 item.Expand();
             }
