@@ -102,14 +102,14 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
             // Each change of the active subscription builds a new predicate. The account list
             // below is then filtered again against it.
-            var filterA = this.WhenAnyValue(x => x.AzureService.ActiveSubscription)
-                              .ObserveOn(RxSchedulers.MainThreadScheduler)
-                              .Select(BuildAutomationAccountFilter);
+            var accountFilter = this.WhenAnyValue(x => x.AzureService.ActiveSubscription)
+                                    .ObserveOn(RxSchedulers.MainThreadScheduler)
+                                    .Select(BuildAutomationAccountFilter);
 
             // ReSharper disable once RedundantTypeArgumentsOfMethod
             AzureService.AutomationAccounts.Connect(x => !x.IsDisabled, suppressEmptyChangeSets: true)
                         // ReSharper disable once RedundantTypeArgumentsOfMethod
-                        .Filter<AutomationAccount, string>(filterA)
+                        .Filter<AutomationAccount, string>(accountFilter)
                         .Sort(SortExpressionComparer<AutomationAccount>.Ascending(x => x.Name))
                         .ObserveOn(RxSchedulers.MainThreadScheduler)
                         .Bind(out _automationAccounts)
@@ -582,12 +582,12 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             var stashHasAnyItems = TeamService.Stashes.WhenAnyValue(x => x.ItemCount)
                                               .Select(x => x != 0);
 
-            var hasWorkingChanges = TeamService.Changes.WhenAnyValue(x => x.StagedCount)
-                                               .Select(x => x != 0);
+            var hasStagedChanges = TeamService.Changes.WhenAnyValue(x => x.StagedCount)
+                                              .Select(x => x != 0);
 
-            // Can only pop a stash if it has items and there are no working changes
+            // Can only pop a stash if it has items and there are no staged changes
             var canExecute = Observable.CombineLatest(stashHasAnyItems,
-                                                      hasWorkingChanges,
+                                                      hasStagedChanges,
                                                       (x, y) => x && !y);
 
             var command = ReactiveCommand.CreateFromTask(() => PopAsync(), canExecute);
