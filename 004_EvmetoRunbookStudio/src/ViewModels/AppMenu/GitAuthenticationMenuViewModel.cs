@@ -21,11 +21,11 @@ public sealed class GitAuthenticationMenuViewModel : RunbookStudioView
         Ensure.Any.IsNotNull(viewModelFactory, nameof(viewModelFactory));
 
         var azureDevOpsViewModel = viewModelFactory.CreateGitHostProfileViewModel(GitProvider.AzureDevOps);
-        var gitHuUhViewModel = viewModelFactory.CreateGitHostProfileViewModel(GitProvider.GitHub);
-        var generigGitViewModel = viewModelFactory.CreateGitHostProfileViewModel(GitProvider.Generic);
+        var gitHubViewModel = viewModelFactory.CreateGitHostProfileViewModel(GitProvider.GitHub);
+        var genericGitViewModel = viewModelFactory.CreateGitHostProfileViewModel(GitProvider.Generic);
 
         // The order here fixes the order the hosts appear in Hosts.
-        ObservableCollection<RunbookStudioView> hosts = [azureDevOpsViewModel, gitHuUhViewModel, generigGitViewModel];
+        ObservableCollection<RunbookStudioView> hosts = [azureDevOpsViewModel, gitHubViewModel, genericGitViewModel];
         Hosts = new ReadOnlyObservableCollection<RunbookStudioView>(hosts);
         // Disposing the composite disposes each host view model along with this menu.
         _cleanUp = new CompositeDisposable(Hosts);
