@@ -17,10 +17,10 @@ namespace Evmeto.RunbookStudio.Services;
 public sealed class RunbookJobService : ReactiveObject, IRunbookJobService
 {
     private readonly SourceCache<AutomationJobStream, string> _jobStreams;
-    private readonly CancellationTokenSource _cancellationToken;
+    private readonly CancellationTokenSource _cancellationTokenSource;
     private readonly IAutomationJobClient _automationJobClient;
     private readonly System.Reactive.Disposables.CompositeDisposable _cleanUp;
-    private AutomationRunbookJob cnt;
+    private AutomationRunbookJob _runbookJob;
 
     public RunbookJobService(AutomationRunbookJob runbookJob, IAutomationJobClient jobClient)
     {
@@ -39,7 +39,7 @@ public sealed class RunbookJobService : ReactiveObject, IRunbookJobService
 
         // Polling starts in the constructor, so the job client is already in use by the time
         // construction returns.
-        _cancellationToken = MonitorJobStatus();
+        _cancellationTokenSource = MonitorJobStatus();
 
         _cleanUp = new System.Reactive.Disposables.CompositeDisposable
         {
@@ -59,9 +59,9 @@ public sealed class RunbookJobService : ReactiveObject, IRunbookJobService
         // a disposed cache.
         _cleanUp.Dispose();
 
-        if (!_cancellationToken.IsCancellationRequested)
+        if (!_cancellationTokenSource.IsCancellationRequested)
         {
-            _cancellationToken.Cancel();
+            _cancellationTokenSource.Cancel();
         }
     }
 
@@ -98,8 +98,8 @@ public sealed class RunbookJobService : ReactiveObject, IRunbookJobService
 
     public AutomationRunbookJob? RunbookJob
     {
-        get => cnt;
-        private set => this.RaiseAndSetIfChanged(ref cnt, value);
+        get => _runbookJob;
+        private set => this.RaiseAndSetIfChanged(ref _runbookJob, value);
     }
 
     public string RunbookName => RunbookJob?.RunbookName ?? string.Empty;
@@ -150,7 +150,7 @@ public sealed class RunbookJobService : ReactiveObject, IRunbookJobService
             {
                 // Cancelling first ends the polling loop, then one last fetch gathers the streams
                 // written up to the stop.
-                await _cancellationToken.CancelAsync();
+                await _cancellationTokenSource.CancelAsync();
                 await RefreshJobStreams();
             }
         }
