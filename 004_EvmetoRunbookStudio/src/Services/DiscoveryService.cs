@@ -284,9 +284,9 @@ namespace Evmeto.RunbookStudio.Services
 					IsSplatEnabled = options?.Splatting ?? false,
 				};
 
-				var final1 = JsonConvert.SerializeObject(request, jsonSettings);
-				var final2 = _fileService.InvokeDiscovery("finalize", final1);
-				var result = JsonConvert.DeserializeObject<CommandActivity>(final2, jsonSettings);
+				var requestJson = JsonConvert.SerializeObject(request, jsonSettings);
+				var responseJson = _fileService.InvokeDiscovery("finalize", requestJson);
+				var result = JsonConvert.DeserializeObject<CommandActivity>(responseJson, jsonSettings);
 
 				return result;
 			}
@@ -336,13 +336,13 @@ namespace Evmeto.RunbookStudio.Services
 				return Optional.None<SmartConnection>();
 			}
 
-			var result = Connections.TryGetActiveTenantSmartConnection(nameOrId, out var arg);
-			if (result == false)
+			var found = Connections.TryGetActiveTenantSmartConnection(nameOrId, out var connection);
+			if (found == false)
 			{
 				return Optional.None<SmartConnection>();
 			}
 
-			return arg;
+			return connection;
 		}
 		
 		public BasicTypeInfo GetTypeInformation(string typeName)
