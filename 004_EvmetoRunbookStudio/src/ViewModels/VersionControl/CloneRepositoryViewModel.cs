@@ -29,8 +29,8 @@ public sealed class CloneRepositoryViewModel : ReactiveObject, IDialogViewModel,
             .BindTo(this, x => x.ValidationResult);
 
         // Clone stays disabled until the currently selected selector reports a valid result.
-        var canSave1 = this.WhenAnyValue(x => x.ValidationResult.IsValid);
-        SaveAndClose = ReactiveCommand.CreateFromTask(OnClone, canSave1);
+        var canClone = this.WhenAnyValue(x => x.ValidationResult.IsValid);
+        SaveAndClose = ReactiveCommand.CreateFromTask(OnClone, canClone);
 
         CloneOptions = new List<CloneRepositoryOption>
         {
