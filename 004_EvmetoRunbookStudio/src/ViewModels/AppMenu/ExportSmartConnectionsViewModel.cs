@@ -45,7 +45,7 @@ public class ExportSmartConnectionsViewModel : SaveDialogWindowBase
         Ensure.Any.IsNotNull(dialogService, nameof(dialogService));
 
         // Load and sort Tenants
-        var tenantVisor = tenantService
+        var tenantsSubscription = tenantService
             .Connect()
             .Sort(SortExpressionComparer<Tenant>.Ascending(x => x.Name), SortOptimisations.None)
             .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -63,7 +63,7 @@ public class ExportSmartConnectionsViewModel : SaveDialogWindowBase
             }
         });
 
-        _cleanUp = new CompositeDisposable(tenantVisor);
+        _cleanUp = new CompositeDisposable(tenantsSubscription);
     }
 
     public ICommand BrowseFilePath { get; }
