@@ -110,11 +110,11 @@ namespace Evmeto.RunbookStudio.Discovery
 
         private static string GetDisplayName(string typeName)
         {
-            var tildaIndex = typeName.IndexOf(TypeNameSeparator);
+            var backtickIndex = typeName.IndexOf(TypeNameSeparator);
 
-            if (tildaIndex != -1)
+            if (backtickIndex != -1)
             {
-                return typeName.Remove(tildaIndex);
+                return typeName.Remove(backtickIndex);
             }
 
             return typeName;
@@ -129,11 +129,11 @@ namespace Evmeto.RunbookStudio.Discovery
                 return name;
             }
 
-            var tildaIndex = name.IndexOf(TypeNameSeparator);
+            var backtickIndex = name.IndexOf(TypeNameSeparator);
 
-            if (tildaIndex > 0)
+            if (backtickIndex > 0)
             {
-                name = name.Remove(tildaIndex);
+                name = name.Remove(backtickIndex);
             }
 
             var names = type.GetGenericArguments().Select(GetDisplayName);
