@@ -84,8 +84,8 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
         }
 
         var parameterType = TypeHelper.GetUnderlyingTypeFromName(param.TypeName);
-        var jv = value.ChangeTypeTo(parameterType)?.ToJsonValue();
-        SetJsonValue(name, jv);
+        var jsonValue = value.ChangeTypeTo(parameterType)?.ToJsonValue();
+        SetJsonValue(name, jsonValue);
     }
 
     public void SetValues(IReadOnlyCollection<RunbookJobParameterViewModel> parameters)
@@ -131,29 +131,29 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
             foreach (var p in _parameters.Items)
             {
                 // if we supply a value, use it
-                if (values.TryGetValue(p.Name, out var inV))
+                if (values.TryGetValue(p.Name, out var suppliedValue))
                 {
-                    SetJsonValue(p.Name, inV);
+                    SetJsonValue(p.Name, suppliedValue);
                     continue;
                 }
 
                 // otherwise, use the parameter default value and if still null,
                 // initialize an empty value using the type default
-                var outV = ParseRunbookParameterDefaultValue(p.TypeName, p.DefaultValue);
-                if (string.IsNullOrEmpty(outV))
+                var jsonValue = ParseRunbookParameterDefaultValue(p.TypeName, p.DefaultValue);
+                if (string.IsNullOrEmpty(jsonValue))
                 {
-                    var defaultP = Type.GetType(p.TypeName)?.GetDefaultValue();
+                    var typeDefault = Type.GetType(p.TypeName)?.GetDefaultValue();
                     // A type that cannot be resolved, or whose default is null, gets no entry, so
                     // GetValueOrDefault returns null for it.
-                    if (defaultP is null)
+                    if (typeDefault is null)
                     {
                         continue;
                     }
 
-                    outV = defaultP.ToJsonValue();
+                    jsonValue = typeDefault.ToJsonValue();
                 }
 
-                SetJsonValue(p.Name, outV);
+                SetJsonValue(p.Name, jsonValue);
             }
         }
     }
