@@ -143,13 +143,13 @@ public sealed class AutomationRunbookClient : IAutomationEntityClient
                 // locally.
                 if (localItems.TryRemove(item.Id.ToString(), out var entity))
                 {
-                    var SynchronizeAsyncresult = await SynchronizeAsync(entity, item);
-                    result = FluentResults.Result.Merge(result, SynchronizeAsyncresult);
+                    var synchronizeResult = await SynchronizeAsync(entity, item);
+                    result = FluentResults.Result.Merge(result, synchronizeResult);
                 }
                 else
                 {
-                    var addLocalAsyncresult = await AddLocalAsync(item);
-                    result = FluentResults.Result.Merge(result, addLocalAsyncresult);
+                    var addLocalResult = await AddLocalAsync(item);
+                    result = FluentResults.Result.Merge(result, addLocalResult);
 
                 }
             }
