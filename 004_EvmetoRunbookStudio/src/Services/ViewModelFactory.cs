@@ -1133,8 +1133,8 @@ public sealed class ViewModelFactory : IViewModelFactory
                 // A lone comparison is wrapped in a new one-item group. The editor therefore
                 // always works with a ConditionGroupViewModel, whichever shape the stored
                 // condition has. Edits apply to this new group, not to an existing parent.
-                var conditionGroup2 = new GraphicalConditionGroup { Conditions = { comparisonCondition } };
-                return new ConditionGroupViewModel(conditionGroup2, validator, viewModelFactory);
+                var wrapperGroup = new GraphicalConditionGroup { Conditions = { comparisonCondition } };
+                return new ConditionGroupViewModel(wrapperGroup, validator, viewModelFactory);
             default:
                 throw new ArgumentException($"The {nameof(condition)} is not a valid graphical condition object.");
         }
