@@ -56,9 +56,9 @@ internal class AddOrUpdateCredentialAssetValidator : AbstractValidator<AddOrUpda
     private static bool IsPasswordConfirmed(AddOrUpdateAutomationCredentialViewModel viewModel)
     {
         var password = viewModel.Password.ConvertToUnsecureString();
-        var password2 = viewModel.ConfirmPassword.ConvertToUnsecureString();
+        var confirmPassword = viewModel.ConfirmPassword.ConvertToUnsecureString();
         // InvariantCulture comparison treats the two strings as culture-neutral text rather than
         // comparing them ordinally.
-        return password.Equals(password2, StringComparison.InvariantCulture);
+        return password.Equals(confirmPassword, StringComparison.InvariantCulture);
     }
 }
