@@ -73,7 +73,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // While not searching the node stays visible even when empty; while searching it hides
             // once no child matches.
-            var isVisible = this.WhenAnyValue(x => x.IsSearching)
+            var isVisibleBinding = this.WhenAnyValue(x => x.IsSearching)
                 .CombineLatest(toDisplay.CountChanged, (isSearching, count) =>
                     !isSearching || count > 0)
                 .BindTo(this, x => x.IsVisible);
@@ -107,7 +107,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                 viewModels,
                 toDisplay,
                 visible,
-                isVisible,
+                isVisibleBinding,
                 statusChange);
         }
 
