@@ -50,9 +50,9 @@ public class GitProfileTests
         Assert.Equal("ann.operator@contoso.com", next.Profiles.Lookup("work").Value.Email);
         Assert.Equal(GitProfile.DefaultProfileName, next.ActiveProfile.ProfileName);
 
-        var isDefault = new GitProfileViewModel(next.ActiveProfile, next);
+        var defaultProfileViewModel = new GitProfileViewModel(next.ActiveProfile, next);
         var other = new GitProfileViewModel(next.Profiles.Lookup("Work").Value, next);
-        Assert.False(await isDefault.Delete.CanExecute.FirstAsync());
+        Assert.False(await defaultProfileViewModel.Delete.CanExecute.FirstAsync());
         Assert.True(await other.Delete.CanExecute.FirstAsync());
 
         next.Profiles.Remove(other.Profile);
