@@ -141,13 +141,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		private static RichTextDocument InitializeOutputDocument()
 		{
-			RichTextDocument obj = new RichTextDocument();
-			DocumentRootNode rootNode = obj.RootNode;
+			RichTextDocument document = new RichTextDocument();
+			DocumentRootNode rootNode = document.RootNode;
 			DocumentSettings settings = new DocumentSettings();
 			// Falls back to white when the resource is missing or is not a Color.
 			settings.Background = (Color?)Application.Current.TryFindResource("RichTextDocumentBackgroundColor") ?? Colors.White;
 			rootNode.Settings = settings;
-			return obj;
+			return document;
 		}
 
 		private void OnOutputStreamsChanged(Change<AutomationJobStream, string> change)
@@ -172,13 +172,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 		{
 			// All runs are appended to the last paragraph in the body; a paragraph is created only
 			// when the body has none, so the output stays in one paragraph.
-			NodeBase nodeBase = ((NodeBase)JobOutput.RootNode.Body).ChildNodes.LastOrDefault((NodeBase x) => x is ParagraphNode);
-			if (nodeBase == null)
+			NodeBase paragraph = ((NodeBase)JobOutput.RootNode.Body).ChildNodes.LastOrDefault((NodeBase x) => x is ParagraphNode);
+			if (paragraph == null)
 			{
-				nodeBase = new ParagraphNode();
-				((NodeBase)JobOutput.RootNode.Body).ChildNodes.Add(nodeBase);
+				paragraph = new ParagraphNode();
+				((NodeBase)JobOutput.RootNode.Body).ChildNodes.Add(paragraph);
 			}
-			nodeBase.ChildNodes.Add(node);
+			paragraph.ChildNodes.Add(node);
 		}
 	}
 	public class RunbookJobParameterTemplateSelector : DataTemplateSelector
