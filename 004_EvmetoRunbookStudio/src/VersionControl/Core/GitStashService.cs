@@ -11,7 +11,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core;
 [SuppressMessage(
     category: "CodeQuality",
     checkId: "S101:Types should be named in PascalCase",
-    Justification = "Git.NET package doesn't follow C# Code Style")]
+    Justification = "LibGit2Sharp package doesn't follow C# Code Style")]
 public sealed class GitStashService : GitUpdateServiceBase<GitStash>, IGitStashService
 {
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
