@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Evmeto.RunbookStudio.Properties;
@@ -166,7 +165,7 @@ namespace Evmeto.RunbookStudio
             Settings.Default.ActiveTeamProfile = ActiveTeamProfile;
             Settings.Default.ActiveTeamRepository = ActiveTeamRepository;
 
-            ((SettingsBase)Settings.Default).Save();
+            Settings.Default.Save();
         }
 
         /// <summary>

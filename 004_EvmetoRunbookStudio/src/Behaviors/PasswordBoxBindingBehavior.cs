@@ -40,7 +40,7 @@ public class PasswordBoxBindingBehavior : Behavior<PasswordBox>
     {
         // Writes the password straight to the bound source property instead of going through the
         // binding. If Password has no binding, nothing is written.
-        var bindingExpression = BindingOperations.GetBindingExpression((DependencyObject)this, PasswordProperty);
+        var bindingExpression = BindingOperations.GetBindingExpression(this, PasswordProperty);
         // Only a single-segment path such as "Password" names a property on the data item; a
         // dotted path finds none and the value is dropped.
         var property = bindingExpression?.DataItem.GetTypeSafe().GetProperty(bindingExpression.ParentBinding.Path.Path);

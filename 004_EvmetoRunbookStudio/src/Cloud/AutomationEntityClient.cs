@@ -37,7 +37,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             Ensure.Type.IsOfType(entity, typeof(TEntity));
 
-            return (AutomationEntity)await CreateAsync((TEntity)entity).ConfigureAwait(false);
+            return await CreateAsync((TEntity)entity).ConfigureAwait(false);
         }
 
         public async Task DeleteAsync(AutomationEntity entity)
@@ -51,7 +51,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             Ensure.Type.IsOfType(entity, typeof(TEntity));
 
-            return (AutomationEntity)await UpdateAsync((TEntity)entity).ConfigureAwait(false);
+            return await UpdateAsync((TEntity)entity).ConfigureAwait(false);
         }
 
         public async Task RefreshAsync(AutomationEntity entity)
