@@ -63,7 +63,7 @@ namespace Evmeto.RunbookStudio.Services
                 // loaded while model-configured auto-includes are skipped.
                 queryable = queryable.IgnoreAutoIncludes();
             }
-            return queryable.FirstOrDefault<AutomationRunbook>(rb => rb.AccountId == account.Id && rb.Name == runbookName);
+            return queryable.FirstOrDefault(rb => rb.AccountId == account.Id && rb.Name == runbookName);
         }
 
         public async Task<AutomationRunbook> FindByNameAsync(AutomationAccount account, string runbookName, bool includeDraft = false, bool ignoreAutoInclude = false)
@@ -78,21 +78,19 @@ namespace Evmeto.RunbookStudio.Services
             {
                 queryable = queryable.IgnoreAutoIncludes();
             }
-            return await queryable.FirstOrDefaultAsync<AutomationRunbook>(rb => rb.AccountId == account.Id && rb.Name == runbookName, default(System.Threading.CancellationToken));
+            return await queryable.FirstOrDefaultAsync(rb => rb.AccountId == account.Id && rb.Name == runbookName);
         }
 
         public async Task<Result> PublishAsync(AutomationRunbook runbook)
         {
             // Failures come back inside the Result from the Azure service; unlike UpdateAsync
             // there is no catch here, so exceptions propagate.
-            Result result = await this.AzureService.PublishAsync(runbook, default);
-            return result;
+            return await this.AzureService.PublishAsync(runbook);
         }
 
         public async Task<Result<AutomationRunbookJob>> StartRunbookAsync(AutomationRunbook runbook, string runOn, IDictionary<string, string> parameters, System.Threading.CancellationToken cancellationToken = default)
         {
-            Result<AutomationRunbookJob> result = await this.AzureService.StartRunbookJobAsync(runbook, runOn, parameters, cancellationToken);
-            return result;
+            return await this.AzureService.StartRunbookJobAsync(runbook, runOn, parameters, cancellationToken);
         }
 
         /// <summary>
@@ -131,7 +129,7 @@ namespace Evmeto.RunbookStudio.Services
         {
             try
             {
-                await this.AzureService.UploadRunbookDraftAsync(runbook, default);
+                await this.AzureService.UploadRunbookDraftAsync(runbook);
                 return Result.Ok();
             }
             catch (Exception ex)
