@@ -13,62 +13,62 @@ namespace Evmeto.RunbookStudio.Views.Automation {
             // All bindings are made inside WhenActivated and handed to d, so they are disposed
             // when the view deactivates. Nothing here stays subscribed to a view model from a
             // previous activation.
-            ReactiveUI.WpfViewForMixins.WhenActivated<AddOrUpdateWebhookView>(this, (System.Action<System.Action<System.IDisposable>>)((System.Action<System.IDisposable> d) => {
+            ReactiveUI.WpfViewForMixins.WhenActivated<AddOrUpdateWebhookView>(this, (System.Action<System.IDisposable> d) => {
                 // Pushes ViewModel into DataContext whenever ViewModel changes, so XAML templates
                 // such as the parameter item templates resolve against the same object these code
                 // bindings use.
-                d(ReactiveUI.PropertyBindingMixins.BindTo<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, object>(ReactiveUI.WhenAnyMixin.WhenAnyValue<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel>(this, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel>>)(x => x.ViewModel))), this, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, object>>)(x => x.DataContext)), null, null));
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, string>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, bool>>)(vm => vm.IsNewWebhook)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, string>>)(v => v.Title)), ((System.Func<bool, string>)((bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.BindTo<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, object>(ReactiveUI.WhenAnyMixin.WhenAnyValue<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel>(this, x => x.ViewModel), this, x => x.DataContext, null, null));
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, string>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.Title, (bool x) => {
                     return (x ? "New Webhook" : "Edit Webhook");
-                }))));
+                }));
                 // In edit mode the name cannot be changed, because the binding sets
                 // NameField.IsReadOnly to true whenever IsNewWebhook is false.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, bool>>)(vm => vm.IsNewWebhook)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, bool>>)(v => v.NameField.IsReadOnly)), ((System.Func<bool, bool>)((bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.NameField.IsReadOnly, (bool x) => {
                     return !x;
-                }))));
+                }));
                 // The expiry follows the same rule as the name: it is editable only while creating
                 // a webhook.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, bool>>)(vm => vm.IsNewWebhook)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, bool>>)(v => v.ExpirationField.IsReadOnly)), ((System.Func<bool, bool>)((bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.ExpirationField.IsReadOnly, (bool x) => {
                     return !x;
-                }))));
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Collections.Generic.IEnumerable<string>, System.Collections.IEnumerable>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, System.Collections.Generic.IEnumerable<string>>>)(vm => vm.Hosts)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Collections.IEnumerable>>)(v => v.RunOnField.ItemsSource)), null, null));
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Collections.Generic.IEnumerable<RunbookJobParameterViewModel>, System.Collections.IEnumerable>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, System.Collections.Generic.IEnumerable<RunbookJobParameterViewModel>>>)(vm => vm.Parameters)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Collections.IEnumerable>>)(v => v.Parameters.ItemsSource)), null, null));
+                }));
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Collections.Generic.IEnumerable<string>, System.Collections.IEnumerable>(this, this.ViewModel, vm => vm.Hosts, v => v.RunOnField.ItemsSource, null, null));
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Collections.Generic.IEnumerable<RunbookJobParameterViewModel>, System.Collections.IEnumerable>(this, this.ViewModel, vm => vm.Parameters, v => v.Parameters.ItemsSource, null, null));
                 // The validation keys are strings that must match the property names reported by
                 // the view model's validation result. Renaming WebhookName, RunOn or ExpiryTime
                 // without updating these strings silently drops the error display on that field.
-                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, Evmeto.RunbookStudio.Controls.TextField>>)(v => v.NameField)), "WebhookName"));
-                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, Evmeto.RunbookStudio.Controls.SelectionField>>)(v => v.RunOnField)), "RunOn"));
-                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, Evmeto.RunbookStudio.Controls.DateTimeField>>)(v => v.ExpirationField)), "ExpiryTime"));
+                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), v => v.NameField, "WebhookName"));
+                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), v => v.RunOnField, "RunOn"));
+                d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), v => v.ExpirationField, "ExpiryTime"));
                 // With zero parameters the label is shown; any count above zero collapses it so
                 // that only the list is visible. Both share one grid cell.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, int, System.Windows.Visibility>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, int>>)(vm => vm.ParameterCount)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Windows.Visibility>>)(v => v.NoParametersLabel.Visibility)), ((System.Func<int, System.Windows.Visibility>)((int x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, int, System.Windows.Visibility>(this, this.ViewModel, vm => vm.ParameterCount, v => v.NoParametersLabel.Visibility, (int x) => {
                     return (x == 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-                }))));
+                }));
                 // The URL row, with its copy button, is visible only for a new webhook. In edit
                 // mode the whole group is collapsed.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Windows.Visibility>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, bool>>)(vm => vm.IsNewWebhook)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Windows.Visibility>>)(v => v.UrlGroup.Visibility)), ((System.Func<bool, System.Windows.Visibility>)((bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Windows.Visibility>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.UrlGroup.Visibility, (bool x) => {
                     return (x ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-                }))));
+                }));
                 // One-way only, because UrlField is read-only in XAML and the URL comes from the
                 // view model.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, string>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, string>>)(vm => vm.Uri)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, string>>)(v => v.UrlField.Text)), null, null));
-                d((ReactiveUI.IReactiveBinding<AddOrUpdateWebhookView, System.ValueTuple<object, bool>>)ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, string>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, string>>)(vm => vm.WebhookName)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, string>>)(v => v.NameField.Text)), null, null, null));
-                d((ReactiveUI.IReactiveBinding<AddOrUpdateWebhookView, System.ValueTuple<object, bool>>)ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Nullable<System.DateTime>, System.Nullable<System.DateTime>>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, System.Nullable<System.DateTime>>>)(vm => vm.ExpiryTime)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Nullable<System.DateTime>>>)(v => v.ExpirationField.DateTimeValue)), null, null, null));
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, string>(this, this.ViewModel, vm => vm.Uri, v => v.UrlField.Text, null, null));
+                d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, string>(this, this.ViewModel, vm => vm.WebhookName, v => v.NameField.Text, null, null, null));
+                d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Nullable<System.DateTime>, System.Nullable<System.DateTime>>(this, this.ViewModel, vm => vm.ExpiryTime, v => v.ExpirationField.DateTimeValue, null, null, null));
                 // The view model holds a plain bool while the toggle exposes bool?, and ReactiveUI
                 // converts between them in this two-way binding.
-                d((ReactiveUI.IReactiveBinding<AddOrUpdateWebhookView, System.ValueTuple<object, bool>>)ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Nullable<bool>>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, bool>>)(vm => vm.IsEnabled)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Nullable<bool>>>)(v => v.IsEnabledButton.IsChecked)), null, null, null));
+                d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Nullable<bool>>(this, this.ViewModel, vm => vm.IsEnabled, v => v.IsEnabledButton.IsChecked, null, null, null));
                 // SelectedItem is typed object, and the items come from Hosts, which are strings,
                 // so the selected host round-trips as a string into RunOn.
-                d((ReactiveUI.IReactiveBinding<AddOrUpdateWebhookView, System.ValueTuple<object, bool>>)ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, object>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, string>>)(vm => vm.RunOn)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, object>>)(v => v.RunOnField.SelectedItem)), null, null, null));
+                d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, object>(this, this.ViewModel, vm => vm.RunOn, v => v.RunOnField.SelectedItem, null, null, null));
                 // OkButton's enabled state follows SaveAndClose's CanExecute, so any save
                 // precondition in the view model also disables the button.
-                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>, System.Windows.Controls.Button>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>>>)(vm => vm.SaveAndClose)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Windows.Controls.Button>>)(v => v.OkButton)), ((string)(null))));
-                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, System.Windows.Input.ICommand, System.Windows.Controls.Button>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, System.Windows.Input.ICommand>>)(vm => vm.CopyWebhookUrl)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Windows.Controls.Button>>)(v => v.CopyUrlButton)), ((string)(null))));
+                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.SaveAndClose, v => v.OkButton, ((string)(null))));
+                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, System.Windows.Input.ICommand, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.CopyWebhookUrl, v => v.CopyUrlButton, ((string)(null))));
                 // Binds DialogResult two ways, so the view model can close the dialog by setting
                 // DialogResult, for example after SaveAndClose. Setting DialogResult on a window
                 // that was not shown as a dialog throws in WPF.
-                d((ReactiveUI.IReactiveBinding<AddOrUpdateWebhookView, System.ValueTuple<object, bool>>)ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Nullable<bool>, System.Nullable<bool>>(this, this.ViewModel, ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookViewModel, System.Nullable<bool>>>)(vm => vm.DialogResult)), ((System.Linq.Expressions.Expression<System.Func<AddOrUpdateWebhookView, System.Nullable<bool>>>)(v => v.DialogResult)), null, null, null));
-            }));
+                d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Nullable<bool>, System.Nullable<bool>>(this, this.ViewModel, vm => vm.DialogResult, v => v.DialogResult, null, null, null));
+            });
         }
     }
 }
