@@ -94,7 +94,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobOutputViewModel(IObservableCache<AutomationJobStream, string> jobStreams)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", (OptsFn)null);
+			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
 			_jobOutput = InitializeOutputDocument();
 			_cleanUp = jobStreams.Connect()
 				.Sort(SortExpressionComparer<AutomationJobStream>.Ascending(x => x.CreateTime ?? DateTimeOffset.MinValue))
@@ -263,7 +263,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobParameterViewModel(RunbookParameterDefinition automationRunbookParameter, IObservable<FluentValidation.Results.ValidationResult> validationObservable, object initialValue = null)
 		{
-			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, "automationRunbookParameter", (OptsFn)null);
+			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, "automationRunbookParameter", null);
 			// TypeName must be a name Type.GetType can resolve; when it cannot, the parameter is
 			// treated as object, so the string editor is shown.
 			ParameterType = Type.GetType(automationRunbookParameter.TypeName) ?? typeof(object);
@@ -376,7 +376,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobStreamsViewModel(IObservableCache<AutomationJobStream, string> jobStreams, IViewModelFactory viewModelFactory)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", (OptsFn)null);
+			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
 			// Publish shares one batched subscription among the list pipeline and the four
 			// counters, so each change set is processed once per second rather than once per
 			// subscriber. Nothing flows until Connect is called at the end.
