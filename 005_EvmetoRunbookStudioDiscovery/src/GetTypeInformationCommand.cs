@@ -64,9 +64,7 @@ namespace Evmeto.RunbookStudio.Discovery
         protected override string DoRun()
         {
             var result = GetTypeInformation();
-            var text = JsonConvert.SerializeObject(result);
-
-            return text;
+            return JsonConvert.SerializeObject(result);
         }
 
         private static BasicTypeInfo CreateTypeInformation(Type type)

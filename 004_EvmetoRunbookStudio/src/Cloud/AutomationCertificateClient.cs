@@ -86,8 +86,7 @@ public sealed class AutomationCertificateClient :
     protected override async Task<AutomationCertificateData> GetResourceDataAsync(string name)
     {
         var response = await _collection.GetAsync(name).ConfigureAwait(false);
-        var resourceData = response.Value.Data;
-        return resourceData;
+        return response.Value.Data;
     }
 
     protected override async Task UpdateLocalAsync(int id, AutomationCertificateData resourceData)

@@ -219,8 +219,7 @@ namespace Evmeto.RunbookStudio.Converters
 		private Position AdjustPosition(int x, int y)
 		{
 			Point convertedPosition = Point.Multiply(new Point(x, y), _pointConversionMatrix);
-			var position = new Position(convertedPosition.X, convertedPosition.Y);
-			return position;
+			return new Position(convertedPosition.X, convertedPosition.Y);
 		}
 
 		private void ConvertActivities()

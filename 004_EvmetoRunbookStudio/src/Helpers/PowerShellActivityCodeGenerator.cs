@@ -18,14 +18,12 @@ public sealed class PowerShellActivityCodeGenerator(IDiscoveryService discoveryS
     public async Task<string> GenerateCodeAsync(bool splatting = false)
     {
         var codeGenerator = new PowerShellCodeGenerator(_discoveryService);
-        var generatedCode = await codeGenerator.GenerateCodeAsync(_activity, splatting);
-        return generatedCode;
+        return await codeGenerator.GenerateCodeAsync(_activity, splatting);
     }
 
     public string GenerateCode(bool splatting = false)
     {
         var codeGenerator = new PowerShellCodeGenerator(_discoveryService);
-        var generatedCode = codeGenerator.GenerateCode(_activity, splatting);
-        return generatedCode;
+        return codeGenerator.GenerateCode(_activity, splatting);
     }
 }

@@ -175,8 +175,7 @@ public sealed class LocalRunbookSerializer : RunbookSerializerBase
 
     private static RunbookContainer DeserializeRunbookContainer(string text)
     {
-        var container = JsonConvert.DeserializeObject<RunbookContainer>(text)!;
-        return container;
+        return JsonConvert.DeserializeObject<RunbookContainer>(text)!;
     }
 
     private static string SerializeRunbookContainer(RunbookContainer container)

@@ -306,8 +306,7 @@ public sealed class ConnectedState : IAzureConnectionState
     {
         // Throws if the account's resource id is not a valid resource identifier.
         var armAccountId = ResourceIdentifier.Parse( account.ResourceId );
-        var accountResource = _armClient.GetAutomationAccountResource(armAccountId);
-        return accountResource;
+        return _armClient.GetAutomationAccountResource(armAccountId);
     }
 
     private readonly IDbContextFactory<AutomationDbContext> _dbContextFactory;

@@ -230,9 +230,7 @@ namespace Evmeto.RunbookStudio.Services
 
 			var parameters = JsonConvert.SerializeObject(request);
 			var output = _fileService.InvokeDiscovery("design", parameters);
-			var result = JsonSerializer.Deserialize<SmartDesign>(output);
-
-			return result;
+			return JsonSerializer.Deserialize<SmartDesign>(output);
 		}
 
 		public async Task InitializeAsync()
@@ -306,9 +304,7 @@ namespace Evmeto.RunbookStudio.Services
 			var request = new GetCommandRequest { ModuleName = moduleName, CommandName = commandName };
 
 			var output = _fileService.InvokeDiscovery("get-command", JsonConvert.SerializeObject(request));
-			var command = output.DeserializeObject<PowerShellCommand>();
-
-			return command;
+			return output.DeserializeObject<PowerShellCommand>();
 		}
 
 		private DiscoveryInfo GetDiscoveryInfo(string moduleName)

@@ -351,8 +351,7 @@ namespace Evmeto.RunbookStudio.Services
         private IEnumerable<SmartConnection> LoadConnectionsFromFile(string filePath, SecureString password)
         {
             var serializer = new SmartConnectionSerializer();
-            var connections = serializer.Import(filePath, password);
-            return connections;
+            return serializer.Import(filePath, password);
         }
 
         private void OnTenantsRemoved()

@@ -180,9 +180,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                         .Split(DotString.ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
                         .Select((x) => (ContainsOnlyLetterOrDigitOrUnderScore(x) ? x : SingleQuote + x + SingleQuote));
 
-            var joined = string.Join(DotString, parts);
-
-            return joined;
+            return string.Join(DotString, parts);
         }
 
         public static bool ContainsOnlyLetterOrDigitOrUnderScore(string value)

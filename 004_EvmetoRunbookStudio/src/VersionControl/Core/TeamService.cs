@@ -281,8 +281,7 @@ public class TeamService : ReactiveObject, ITeamService
             .ValueOrThrow(() => TeamExceptionFactory.AuthenticationNotFoundException("GitHub Enterprise"));
         var client = new GitHubClient(serverCredentials);
 
-        var result = await client.GetOrganizationsForUser();
-        return result;
+        return await client.GetOrganizationsForUser();
     }
 
     /// <inheritdoc />

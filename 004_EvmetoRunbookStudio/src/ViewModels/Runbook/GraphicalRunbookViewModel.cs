@@ -1041,8 +1041,7 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
     protected override async Task<string> GetRunbookDraftContent()
     {
         var serializer = new RunbookSerializer(_discoveryService, FileService, _userOptions);
-        var content = await serializer.SerializeAsync(Runbook, false);
-        return content;
+        return await serializer.SerializeAsync(Runbook, false);
     }
 
     /// <summary>
@@ -1100,8 +1099,7 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
             return false;
         }
 
-        var canAddRunbook = asset.RunbookType.SupportsWorkflow() == RunbookType.SupportsWorkflow();
-        return canAddRunbook;
+        return asset.RunbookType.SupportsWorkflow() == RunbookType.SupportsWorkflow();
     }
 
     /// <summary>

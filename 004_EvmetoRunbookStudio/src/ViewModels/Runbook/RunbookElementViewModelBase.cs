@@ -328,9 +328,7 @@ public abstract class RunbookElementViewModelBase : ReactiveObject, IRunbookElem
             return false;
         }
 
-        var tracked = !property.IsAttributeDefined<NoChangeTracking>();
-
-        return tracked;
+        return !property.IsAttributeDefined<NoChangeTracking>();
     }
 
     /// <summary>

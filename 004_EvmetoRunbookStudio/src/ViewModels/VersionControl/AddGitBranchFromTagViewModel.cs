@@ -115,9 +115,7 @@ public class AddGitBranchFromTagViewModel : SaveDialogWindowBase
 
     protected override async Task<ValidationResult> DoValidate()
     {
-        var result = await Validator.ValidateAsync(this);
-
-        return result;
+        return await Validator.ValidateAsync(this);
     }
 
     private class AddGitBranchFromTagValidator : AbstractValidator<AddGitBranchFromTagViewModel>
