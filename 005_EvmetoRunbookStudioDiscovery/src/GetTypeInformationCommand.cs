@@ -64,9 +64,7 @@ namespace Evmeto.RunbookStudio.Discovery
         protected override string DoRun()
         {
             var result = GetTypeInformation();
-            var text = JsonConvert.SerializeObject(result);
-
-            return text;
+            return JsonConvert.SerializeObject(result);
         }
 
         private static BasicTypeInfo CreateTypeInformation(Type type)
@@ -110,11 +108,11 @@ namespace Evmeto.RunbookStudio.Discovery
 
         private static string GetDisplayName(string typeName)
         {
-            var tildaIndex = typeName.IndexOf(TypeNameSeparator);
+            var backtickIndex = typeName.IndexOf(TypeNameSeparator);
 
-            if (tildaIndex != -1)
+            if (backtickIndex != -1)
             {
-                return typeName.Remove(tildaIndex);
+                return typeName.Remove(backtickIndex);
             }
 
             return typeName;
@@ -129,11 +127,11 @@ namespace Evmeto.RunbookStudio.Discovery
                 return name;
             }
 
-            var tildaIndex = name.IndexOf(TypeNameSeparator);
+            var backtickIndex = name.IndexOf(TypeNameSeparator);
 
-            if (tildaIndex > 0)
+            if (backtickIndex > 0)
             {
-                name = name.Remove(tildaIndex);
+                name = name.Remove(backtickIndex);
             }
 
             var names = type.GetGenericArguments().Select(GetDisplayName);
@@ -187,12 +185,13 @@ namespace Evmeto.RunbookStudio.Discovery
 
             foreach (var searchPattern in ListSearchPatterns(TypeName))
             {
-                var filePath = Path.Combine(frameworkReferencePath, searchPattern);
+                var filePaths = Directory.Exists(frameworkReferencePath)
+                    ? Directory.GetFiles(frameworkReferencePath, searchPattern)
+                    : new string[0];
 
-                if (File.Exists(filePath))
+                foreach (var filePath in filePaths)
                 {
-                    var assembly = Assembly.LoadFrom(filePath);
-                    var type = assembly.GetType(TypeName);
+                    var type = TryLoadAssembly(filePath, out var assembly) ? assembly.GetType(TypeName) : null;
 
                     if (type != null)
                     {
@@ -284,6 +283,10 @@ namespace Evmeto.RunbookStudio.Discovery
                 return true;
             }
             catch (IOException)
+            {
+                return false;
+            }
+            catch (BadImageFormatException)
             {
                 return false;
             }

@@ -124,9 +124,8 @@ public sealed class ConnectedState : IAzureConnectionState
             var resourceIdentifier = ResourceIdentifier.Parse(resourceId);
 
             await using var context = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
-            // The entity must already exist locally; a missing row throws, and since only
-            // integration exceptions are caught this propagates instead of returning a failed
-            // result.
+            // The entity must already exist locally; a missing row throws and is returned as a
+            // failed result.
             var existingEntity = await context.FindByResourceIdAsync(resourceIdentifier)
                 ?? throw new InvalidOperationException( $"Entity with resource ID {resourceId} not found." );
 
@@ -139,7 +138,7 @@ public sealed class ConnectedState : IAzureConnectionState
 
             return Result.Ok();
         }
-        catch (AzureIntegrationException ex)
+        catch (Exception ex) when (ex is AzureIntegrationException or InvalidOperationException)
         {
             return new Error( "Failed to update shared resource " + resourceId + ". Details: " + ex.Message )
                          .CausedBy( ex );
@@ -307,8 +306,7 @@ public sealed class ConnectedState : IAzureConnectionState
     {
         // Throws if the account's resource id is not a valid resource identifier.
         var armAccountId = ResourceIdentifier.Parse( account.ResourceId );
-        var accountResource = _armClient.GetAutomationAccountResource(armAccountId);
-        return accountResource;
+        return _armClient.GetAutomationAccountResource(armAccountId);
     }
 
     private readonly IDbContextFactory<AutomationDbContext> _dbContextFactory;

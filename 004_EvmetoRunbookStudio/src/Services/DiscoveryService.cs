@@ -230,9 +230,7 @@ namespace Evmeto.RunbookStudio.Services
 
 			var parameters = JsonConvert.SerializeObject(request);
 			var output = _fileService.InvokeDiscovery("design", parameters);
-			var result = JsonSerializer.Deserialize<SmartDesign>(output);
-
-			return result;
+			return JsonSerializer.Deserialize<SmartDesign>(output);
 		}
 
 		public async Task InitializeAsync()
@@ -284,9 +282,9 @@ namespace Evmeto.RunbookStudio.Services
 					IsSplatEnabled = options?.Splatting ?? false,
 				};
 
-				var final1 = JsonConvert.SerializeObject(request, jsonSettings);
-				var final2 = _fileService.InvokeDiscovery("finalize", final1);
-				var result = JsonConvert.DeserializeObject<CommandActivity>(final2, jsonSettings);
+				var requestJson = JsonConvert.SerializeObject(request, jsonSettings);
+				var responseJson = _fileService.InvokeDiscovery("finalize", requestJson);
+				var result = JsonConvert.DeserializeObject<CommandActivity>(responseJson, jsonSettings);
 
 				return result;
 			}
@@ -306,9 +304,7 @@ namespace Evmeto.RunbookStudio.Services
 			var request = new GetCommandRequest { ModuleName = moduleName, CommandName = commandName };
 
 			var output = _fileService.InvokeDiscovery("get-command", JsonConvert.SerializeObject(request));
-			var command = output.DeserializeObject<PowerShellCommand>();
-
-			return command;
+			return output.DeserializeObject<PowerShellCommand>();
 		}
 
 		private DiscoveryInfo GetDiscoveryInfo(string moduleName)
@@ -336,13 +332,13 @@ namespace Evmeto.RunbookStudio.Services
 				return Optional.None<SmartConnection>();
 			}
 
-			var result = Connections.TryGetActiveTenantSmartConnection(nameOrId, out var arg);
-			if (result == false)
+			var found = Connections.TryGetActiveTenantSmartConnection(nameOrId, out var connection);
+			if (found == false)
 			{
 				return Optional.None<SmartConnection>();
 			}
 
-			return arg;
+			return connection;
 		}
 		
 		public BasicTypeInfo GetTypeInformation(string typeName)

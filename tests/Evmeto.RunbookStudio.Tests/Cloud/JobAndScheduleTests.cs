@@ -5,10 +5,12 @@ using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.Shared.Models;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Microsoft.EntityFrameworkCore;
 using Splat;
 using Xunit;
+using RunbookDraft = Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft;
 
 using static Evmeto.RunbookStudio.Tests.Cloud.ConnectedAccount;
 
@@ -138,5 +140,40 @@ public class JobAndScheduleTests
         {
             Assert.Empty(context.Schedules);
         }
+    }
+
+    [Fact]
+    public void TestParameters_WithAWindowsFolderAsAStringDefault_StartFromThatFolder()
+    {
+        var draft = new RunbookDraft { Parameters = [new RunbookParameterDefinition("Folder") { TypeName = "System.String", DefaultValue = @"'C:\Scripts\'" }] };
+
+        var (messages, _, _) = DialogServices();
+        using var dialog = new TestJobParametersViewModel(draft, messages, new Dictionary<string, string>());
+
+        Assert.Equal(@"C:\Scripts\", dialog.GetValueOrDefault("Folder"));
+    }
+
+    [Fact]
+    public async Task ScheduleDialog_MadeOneTimeAfterChoosingWeekDays_SavesNoWeekDays()
+    {
+        var (_, account, _, database) = await ConnectAsync();
+        // The dialog's save shows a busy cursor, which needs Windows.
+        var messages = new VersionControl.GitTests.NoWindows();
+        var registry = Locator.Current.GetService<IAzureResourceRegistry>()!;
+        var azure = new AzureService(database, registry, messages, new TenantService(new FileService(), messages, new MainDbContextFactory(), database), new UserOptions());
+        using var dialog = new AddAutomationScheduleViewModel(account, new AutomationScheduleService(database, registry, azure), messages) { ScheduleName = "Once" };
+
+        dialog.IsRecurring = true;
+        dialog.Frequency = ScheduleFrequency.Week;
+        dialog.WeeklySchedule.Monday = true;
+        dialog.IsRecurring = false;
+        await dialog.SaveAndClose.Execute();
+
+        Assert.Empty(messages.Errors);
+        Assert.True(dialog.DialogResult);
+        using var context = database.CreateDbContext();
+        var schedule = context.Schedules.Single();
+        Assert.Equal(ScheduleFrequency.OneTime, schedule.Frequency);
+        Assert.Empty(schedule.WeekDays);
     }
 }

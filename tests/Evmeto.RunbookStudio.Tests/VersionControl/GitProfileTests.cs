@@ -50,9 +50,9 @@ public class GitProfileTests
         Assert.Equal("ann.operator@contoso.com", next.Profiles.Lookup("work").Value.Email);
         Assert.Equal(GitProfile.DefaultProfileName, next.ActiveProfile.ProfileName);
 
-        var isDefault = new GitProfileViewModel(next.ActiveProfile, next);
+        var defaultProfileViewModel = new GitProfileViewModel(next.ActiveProfile, next);
         var other = new GitProfileViewModel(next.Profiles.Lookup("Work").Value, next);
-        Assert.False(await isDefault.Delete.CanExecute.FirstAsync());
+        Assert.False(await defaultProfileViewModel.Delete.CanExecute.FirstAsync());
         Assert.True(await other.Delete.CanExecute.FirstAsync());
 
         next.Profiles.Remove(other.Profile);
@@ -98,6 +98,12 @@ public class GitProfileTests
         var repository = Assert.Single(azure.Repositories);
         Assert.Equal(("Runbooks", "Ops", true), (repository.Name, repository.ProjectName, repository.IsPrivate));
         Assert.Equal(new Uri("https://contoso@dev.azure.com/contoso/Ops/_git/Runbooks"), repository.HttpsUri);
+
+        // After a sign-out the token is gone, so the host domain alone is refused.
+        await signIn.Disconnect.Execute();
+        signIn.HostDomain = Organization.AbsoluteUri;
+        var result = await signIn.ValidateAllProperties();
+        Assert.Equal(["You must specify a valid Personal Access Token."], result.Errors.Select(x => x.ErrorMessage));
     }
 
     [Fact]
@@ -112,6 +118,23 @@ public class GitProfileTests
         await Assert.ThrowsAsync<VersionControlException>(() => team.AuthenticateProvider(GitProvider.AzureDevOps, profile));
         Assert.False(team.GetCredentials(GitProvider.AzureDevOps).HasValue);
         await Assert.ThrowsAsync<VersionControlException>(() => team.GetRemoteRepositories(GitProvider.AzureDevOps));
+    }
+
+    [Fact]
+    public async Task AzureDevOps_SignIn_OfAProfileWithoutAnAvatar_Connects()
+    {
+        var team = Wire(out var factory);
+        DevOpsServerStore.AddProfile(Organization, "pat-1", new DevOpsProfile { DisplayName = "Ann Operator", EmailAddress = "ann@contoso.com" });
+
+        var signIn = (AdvancedGitAuthenticationViewModel)factory.CreateGitHostProfileViewModel(GitProvider.AzureDevOps);
+        signIn.HostDomain = Organization.AbsoluteUri;
+        signIn.PersonalAccessToken = "pat-1".ConvertToSecureString();
+        await signIn.Connect.Execute();
+
+        Assert.True(signIn.IsConnected);
+        Assert.Equal("Ann Operator", signIn.UserName);
+        var saved = team.GetCredentials(GitProvider.AzureDevOps).Value;
+        Assert.Equal(("pat-1", "ann@contoso.com"), (saved.PersonalAccessToken, saved.Email));
     }
 
     /// <summary>

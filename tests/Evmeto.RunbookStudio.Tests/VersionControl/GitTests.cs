@@ -69,6 +69,24 @@ public class GitTests
     }
 
     [Fact]
+    public async Task Branches_RenameToANameWithASlashAndADot_IsAccepted()
+    {
+        var (team, _) = Create();
+        NewRepository(team);
+        team.Branches.CreateBranch("fix");
+        await Until(() => team.Branches["fix"] != null);
+        var messages = new NoWindows();
+
+        var dialog = new RenameGitBranchViewModel(team.Branches["fix"], messages, team.Branches) { NewName = "release/1.2" };
+        await dialog.SaveAndClose.Execute();
+
+        Assert.Empty(messages.Errors);
+        Assert.True(dialog.ValidationResult.IsValid, string.Join(" ", dialog.ValidationResult.Errors));
+        Assert.Equal("release/1.2", dialog.Branch.FriendlyName);
+        await Until(() => team.Branches["release/1.2"] != null && team.Branches["fix"] == null);
+    }
+
+    [Fact]
     public async Task WorkingTree_ListsChanges_CommitsThem_AndDiscardsAnEdit()
     {
         var (team, _) = Create();
@@ -157,6 +175,32 @@ public class GitTests
         team.Changes.DiscardAllChanges();
         team.Stashes.Pop(0);
         Assert.Equal("Restart-Service", File.ReadAllText(runbook));
+    }
+
+    [Fact]
+    public async Task Merge_OfARunbookAddedOnBothBranches_GivesAConflictWithBothVersions()
+    {
+        var (team, _) = Create();
+        var path = NewRepository(team);
+        var runbook = Path.Combine(path, "Backup.ps1");
+        await Until(() => team.Branches.Head != null);
+        var main = team.Branches.Head!.FriendlyName;
+
+        var feature = team.Branches.Checkout(team.Branches.CreateBranch("feature"));
+        File.WriteAllText(runbook, "Copy-Item");
+        team.Changes.StageAll();
+        team.Changes.Commit("Add backup");
+
+        await CheckoutWhenListed(team, main);
+        File.WriteAllText(runbook, "Move-Item");
+        team.Changes.StageAll();
+        team.Changes.Commit("Add another backup");
+        Assert.Equal(GitMergeStatus.Conflicts, team.Merge(feature));
+
+        var conflict = team.GetConflict("Backup.ps1");
+        Assert.NotNull(conflict);
+        Assert.Equal("Move-Item", team.GetBlobContentText(conflict.Ours!.Id));
+        Assert.Equal("Copy-Item", team.GetBlobContentText(conflict.Theirs!.Id));
     }
 
     /// <summary>

@@ -47,14 +47,14 @@ public sealed class TenantsViewModel : DialogWindowBase
         _tenantService = EnsureArg.IsNotNull(tenantService, nameof(tenantService));
         _dialogService = EnsureArg.IsNotNull(dialogService, nameof(dialogService));
 
-        // The list is sorted by name before it is wrapped in view models. It is marshalled to the
+        // The list is sorted by name after it is wrapped in view models. It is marshalled to the
         // UI thread before binding because the bound collection is shown in WPF. The 25 is the
         // batch size at which DynamicData resets the bound collection instead of applying changes
         // one by one.
         var subscription = tenantService
             .Connect()
-            .Sort(SortExpressionComparer<Tenant>.Ascending(x => x.Name))
             .Transform(x => new TenantViewModel(x))
+            .Sort(SortExpressionComparer<TenantViewModel>.Ascending(x => x.Model.Name))
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Bind(out _tenants, 25)
             .Subscribe();
@@ -144,6 +144,11 @@ public sealed class TenantsViewModel : DialogWindowBase
     /// </summary>
     private void OnDeleteTenant()
     {
+        if (SelectedItem is null)
+        {
+            return;
+        }
+
         // The warning states that removing the registration also removes its Smart Connections,
         // because the delete cascades.
         var message = "Are you sure you want to delete the tenant registration '" + SelectedItem.Name + "'? "

@@ -94,7 +94,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobOutputViewModel(IObservableCache<AutomationJobStream, string> jobStreams)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", (OptsFn)null);
+			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
 			_jobOutput = InitializeOutputDocument();
 			_cleanUp = jobStreams.Connect()
 				.Sort(SortExpressionComparer<AutomationJobStream>.Ascending(x => x.CreateTime ?? DateTimeOffset.MinValue))
@@ -141,13 +141,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		private static RichTextDocument InitializeOutputDocument()
 		{
-			RichTextDocument obj = new RichTextDocument();
-			DocumentRootNode rootNode = obj.RootNode;
+			RichTextDocument document = new RichTextDocument();
+			DocumentRootNode rootNode = document.RootNode;
 			DocumentSettings settings = new DocumentSettings();
 			// Falls back to white when the resource is missing or is not a Color.
 			settings.Background = (Color?)Application.Current.TryFindResource("RichTextDocumentBackgroundColor") ?? Colors.White;
 			rootNode.Settings = settings;
-			return obj;
+			return document;
 		}
 
 		private void OnOutputStreamsChanged(Change<AutomationJobStream, string> change)
@@ -172,13 +172,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 		{
 			// All runs are appended to the last paragraph in the body; a paragraph is created only
 			// when the body has none, so the output stays in one paragraph.
-			NodeBase nodeBase = ((NodeBase)JobOutput.RootNode.Body).ChildNodes.LastOrDefault((NodeBase x) => x is ParagraphNode);
-			if (nodeBase == null)
+			NodeBase paragraph = ((NodeBase)JobOutput.RootNode.Body).ChildNodes.LastOrDefault((NodeBase x) => x is ParagraphNode);
+			if (paragraph == null)
 			{
-				nodeBase = new ParagraphNode();
-				((NodeBase)JobOutput.RootNode.Body).ChildNodes.Add(nodeBase);
+				paragraph = new ParagraphNode();
+				((NodeBase)JobOutput.RootNode.Body).ChildNodes.Add(paragraph);
 			}
-			nodeBase.ChildNodes.Add(node);
+			paragraph.ChildNodes.Add(node);
 		}
 	}
 	public class RunbookJobParameterTemplateSelector : DataTemplateSelector
@@ -263,7 +263,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobParameterViewModel(RunbookParameterDefinition automationRunbookParameter, IObservable<FluentValidation.Results.ValidationResult> validationObservable, object initialValue = null)
 		{
-			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, "automationRunbookParameter", (OptsFn)null);
+			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, "automationRunbookParameter", null);
 			// TypeName must be a name Type.GetType can resolve; when it cannot, the parameter is
 			// treated as object, so the string editor is shown.
 			ParameterType = Type.GetType(automationRunbookParameter.TypeName) ?? typeof(object);
@@ -376,7 +376,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobStreamsViewModel(IObservableCache<AutomationJobStream, string> jobStreams, IViewModelFactory viewModelFactory)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", (OptsFn)null);
+			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
 			// Publish shares one batched subscription among the list pipeline and the four
 			// counters, so each change set is processed once per second rather than once per
 			// subscriber. Nothing flows until Connect is called at the end.
