@@ -152,8 +152,7 @@ namespace Evmeto.RunbookStudio.Discovery
 
                     // This PowerShell instance is built from the session state and never attached
                     // to the opened runspace above.
-                    using (PowerShell powerShell = PowerShell.Create(iss))
-                    {
+                    using PowerShell powerShell = PowerShell.Create(iss);
                     powerShell.AddCommand("Get-Command")
                         .AddParameter("Name", CommandName);
 
@@ -183,7 +182,6 @@ namespace Evmeto.RunbookStudio.Discovery
                         }
 
                         result = null;
-                    }
                     }
                 }
             }
