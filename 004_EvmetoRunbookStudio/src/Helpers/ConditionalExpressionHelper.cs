@@ -34,6 +34,7 @@ internal static class ConditionalExpressionHelper
 
         public bool Visit(GraphicalConditionGroup condition)
         {
+            // Count, not Any: every condition must be visited so each one is renamed.
             return condition.Conditions.Count(x => x.Accept(this)) > 0;
         }
 
@@ -80,6 +81,7 @@ internal static class ConditionalExpressionHelper
 
         public bool Visit(GraphicalConditionGroup condition)
         {
+            // Count, not Any: every condition must be visited so each one is renamed.
             return condition.Conditions.Count(x => x.Accept(this)) > 0;
         }
 

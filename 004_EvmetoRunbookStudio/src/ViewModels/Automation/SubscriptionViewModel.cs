@@ -92,14 +92,14 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			// While searching, the node stays visible if its own name matches even when no account
 			// does, but it expands only when some account is visible.
 			var cleanUp2 = this.WhenAnyValue(x => x.IsSearching, x => x.IsMatch, (isSearching, isMatch) => (isSearching, isMatch))
-			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(250)), (x, y) => (x: x.isSearching, x.isMatch, y != 0))
+			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(250)), (x, y) => (x: x.isSearching, x.isMatch, hasAccounts: y != 0))
 			                   .ObserveOn(RxSchedulers.MainThreadScheduler)
 			                   .Subscribe(x =>
 			                   {
 				                   if (x.x)
 				                   {
-					                   IsVisible = x.isMatch || x.Item3;
-					                   IsExpanded = x.Item3;
+					                   IsVisible = x.isMatch || x.hasAccounts;
+					                   IsExpanded = x.hasAccounts;
 				                   }
 				                   else
 				                   {
