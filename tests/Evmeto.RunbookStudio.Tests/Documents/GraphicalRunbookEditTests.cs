@@ -48,8 +48,8 @@ public class GraphicalRunbookEditTests
 
         ((WorkflowScriptActivity)code.Model).Process = "Get-Service -Name Spooler";
         var viewer = Locator.Current.GetService<IViewModelFactory>()!.CodeViewerViewModel(new PowerShellActivityCodeGenerator(studio.Discovery, code.Model));
-        var shown = await viewer.WhenAnyValue(x => x.Code).Where(x => x.Length > 0).FirstAsync().Timeout(TimeSpan.FromSeconds(10));
-        Assert.Equal(Header + Environment.NewLine + "Get-Service -Name Spooler", shown);
+        await Wait.Until(() => viewer.Code.Length > 0);
+        Assert.Equal(Header + Environment.NewLine + "Get-Service -Name Spooler", viewer.Code);
 
         runbook.SelectedElements = [code];
         await code.Remove.Execute();
@@ -156,8 +156,8 @@ public class GraphicalRunbookEditTests
     private static async Task<IList<ValidationFailure>> ValidationErrorsAsync(GraphicalRunbookViewModel runbook)
     {
         runbook.ForceValidation();
-        var result = await runbook.WhenAnyValue(x => x.ValidationResult).Where(x => x.Errors.Count > 0).FirstAsync().Timeout(TimeSpan.FromSeconds(10));
-        return result.Errors;
+        await Wait.Until(() => runbook.ValidationResult.Errors.Count > 0);
+        return runbook.ValidationResult.Errors;
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ using Evmeto.RunbookStudio.VersionControl;
 using Evmeto.RunbookStudio.VersionControl.Core;
 using Splat;
 using Xunit;
+using static Evmeto.RunbookStudio.Tests.Wait;
 
 namespace Evmeto.RunbookStudio.Tests.VersionControl;
 
@@ -238,16 +239,6 @@ public class GitTests
     {
         await Until(() => team.Branches[branch] is { IsHead: false });
         team.Branches.Checkout(team.Branches[branch]);
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-        {
-            await Task.Delay(100);
-        }
-
-        Assert.True(condition());
     }
 
     /// <summary>
