@@ -66,7 +66,7 @@ public sealed class ActivityLinkViewModel : RunbookElementViewModelBase, IActivi
             Condition = model.Condition;
 
             // Only Streamline is kept as a distinct style; any other stored style opens as Routed,
-            // and Routed is saved back as LinkStyle.Default.
+            // and Routed is saved back as LinkStyle.RightAngle.
             ConnectionType = model.LinkStyle == LinkStyle.Straight
                                  ? DiagramConnectionType.Streamline
                                  : DiagramConnectionType.Routed;
