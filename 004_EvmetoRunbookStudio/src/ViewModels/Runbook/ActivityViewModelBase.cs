@@ -139,13 +139,13 @@ public abstract class ActivityViewModelBase : RunbookElementViewModelBase, IActi
     {
         // Only smart activities carry a design schema. Every other activity type reports no
         // outputs.
-        var runbookActivity = Model as Shared.Models.SmartActivity;
-        if (runbookActivity is null)
+        var smartActivity = Model as Shared.Models.SmartActivity;
+        if (smartActivity is null)
         {
             return Enumerable.Empty<SmartOutput>();
         }
         
-        var activitySchema = runbookActivity.Design;
+        var activitySchema = smartActivity.Design;
             
         return activitySchema.Outputs;
     }
