@@ -102,7 +102,7 @@ public sealed class ComparisonConditionViewModel
     public ValidationResult Validate()
     {
         // assume we're not the root condition so bubble up
-        ValidationResult = ((ISupportsValidation?)Group)?.Validate() ?? new ValidationResult();
+        ValidationResult = Group?.Validate() ?? new ValidationResult();
         return ValidationResult;
     }
 

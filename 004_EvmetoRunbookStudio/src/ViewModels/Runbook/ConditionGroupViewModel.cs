@@ -92,7 +92,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         /// reports the whole tree's result from the root. With neither present, the result is an
         /// empty, valid result.
         /// </summary>
-        public new ValidationResult Validate() => ValidationResult = _validator?.Validate(this) ?? ((ISupportsValidation?)Group)?.Validate() ?? new ValidationResult();
+        public new ValidationResult Validate() => ValidationResult = _validator?.Validate(this) ?? Group?.Validate() ?? new ValidationResult();
 
         public int Depth { get; }
 
