@@ -103,10 +103,10 @@ public class DiscoveryViewModel : GroupViewModel
 
         // Setting Connection pushes the new name to the parent through the binding above; a
         // cancelled dialog leaves the current selection unchanged.
-        var connectionName = _dialogService.ShowAddSmartConnectionDialog(ConnectionType);
-        if (connectionName.HasValue)
+        var newConnection = _dialogService.ShowAddSmartConnectionDialog(ConnectionType);
+        if (newConnection.HasValue)
         {
-            Connection = connectionName.Value.Name;
+            Connection = newConnection.Value.Name;
         }
     }
 }
