@@ -709,8 +709,8 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
     /// </summary>
     public void UpdateContextMenu(XamContextMenu contextMenu)
     {
-        var vm = new ContextMenuBuilder(contextMenu);
-        var insertGroup = vm["Insert"];
+        var menuBuilder = new ContextMenuBuilder(contextMenu);
+        var insertGroup = menuBuilder["Insert"];
 
         insertGroup.Clear();
         insertGroup
@@ -793,12 +793,12 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
 
         if (runbooks.Count != 0)
         {
-            foreach (var activity in runbooks)
+            foreach (var runbook in runbooks)
             {
                 runbookGroup
-                    .AddMenuItem(activity.Name)
+                    .AddMenuItem(runbook.Name)
                     .WithCommand(AddRunbookActivity)
-                    .WithCommandParameter(activity);
+                    .WithCommandParameter(runbook);
             }
         }
         else
