@@ -909,7 +909,7 @@ public class GraphicalRunbookViewModel : RunbookViewModelBase, IGraphicalRunbook
 
     public void UpdateRunbookParameterDataSources(string oldName, string newName)
     {
-        foreach (IRunbookElementViewModel item in Elements.Items.Cast<IRunbookElementViewModel>())
+        foreach (var item in Elements.Items)
         {
             item.RunbookParameterNameChanged(oldName, newName);
         }
