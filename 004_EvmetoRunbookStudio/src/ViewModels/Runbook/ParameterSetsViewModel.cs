@@ -38,9 +38,9 @@ public class ParameterSetsViewModel : GroupViewModel
 
         var selectedSet = parent.ParameterSet;
         // An empty name or a name matching no set leaves nothing selected.
-        if (selectedSet.IsNotNullOrEmpty() && _parameterSets.TryGetValue(selectedSet, out ParameterSetViewModel psvm))
+        if (selectedSet.IsNotNullOrEmpty() && _parameterSets.TryGetValue(selectedSet, out ParameterSetViewModel selectedSetViewModel))
         {
-            SelectedItem = psvm;
+            SelectedItem = selectedSetViewModel;
         }
         
         // Skip(1) drops the initial value so building the view model never writes to the parent;
