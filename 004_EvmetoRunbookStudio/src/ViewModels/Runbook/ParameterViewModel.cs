@@ -242,11 +242,11 @@ public sealed class ParameterViewModel : ReactiveObject, IParameterViewModel
         // new data source replaces it.
         if (_parent.TryGetParameterValue(Id, out var existingValue) && existingValue.GetTypeCode() == dataSourceType)
         {
-            return _viewModelFactory.CreateDataSourceViewModel((Activity)_parent.Model, Parameter, existingValue);
+            return _viewModelFactory.CreateDataSourceViewModel(_parent.Model, Parameter, existingValue);
         }
 
         existingValue = CreateDataSource(dataSourceType);
-        return _viewModelFactory.CreateDataSourceViewModel((Activity)_parent.Model, Parameter, existingValue);
+        return _viewModelFactory.CreateDataSourceViewModel(_parent.Model, Parameter, existingValue);
     }
 
     /// <summary>
