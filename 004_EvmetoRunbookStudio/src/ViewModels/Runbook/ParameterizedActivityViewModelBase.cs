@@ -65,8 +65,8 @@ public abstract class ParameterizedActivityViewModelBase : LoopableActivityViewM
     public IDataSource GetParameterValue(string id)
     {
         // On a miss this returns a NullDataSource, never null.
-        TryGetParameterValue(id, out var ds);
-        return ds;
+        TryGetParameterValue(id, out var dataSource);
+        return dataSource;
     }
 
     /// <inheritdoc />
@@ -114,9 +114,9 @@ public abstract class ParameterizedActivityViewModelBase : LoopableActivityViewM
     public bool TryGetParameterValue(string id, out IDataSource? value)
     {
         // A stored null entry is treated as unset.
-        if (Model.Parameters.TryGetValue(id, out IDataSource? ds) && ds != null)
+        if (Model.Parameters.TryGetValue(id, out IDataSource? storedValue) && storedValue != null)
         {
-            value = ds;
+            value = storedValue;
             return true;
         }
 
@@ -136,15 +136,15 @@ public abstract class ParameterizedActivityViewModelBase : LoopableActivityViewM
         // keep the old name.
         foreach (var parameter in Parameters.Items)
         {
-            if (TryGetParameterValue(parameter.Id, out IDataSource ds))
+            if (TryGetParameterValue(parameter.Id, out IDataSource dataSource))
             {
-                if (ds is RunbookParameterDataSource hps)
+                if (dataSource is RunbookParameterDataSource parameterDataSource)
                 {
                     // Compared with the current culture; a null stored name matches only an empty
                     // old name.
-                    if ((hps.ParameterName ?? string.Empty).Equals(oldName, StringComparison.CurrentCulture))
+                    if ((parameterDataSource.ParameterName ?? string.Empty).Equals(oldName, StringComparison.CurrentCulture))
                     {
-                        hps.ParameterName = newName;
+                        parameterDataSource.ParameterName = newName;
                     }
                 }
             }
@@ -161,13 +161,13 @@ public abstract class ParameterizedActivityViewModelBase : LoopableActivityViewM
 
         foreach (var parameter in Parameters.Items)
         {
-            if (TryGetParameterValue(parameter.Id, out IDataSource ds))
+            if (TryGetParameterValue(parameter.Id, out IDataSource dataSource))
             {
-                if (ds is ActivityOutputDataSource hps)
+                if (dataSource is ActivityOutputDataSource outputDataSource)
                 {
-                    if ((hps.ActivityName ?? string.Empty).Equals(oldName, StringComparison.CurrentCulture))
+                    if ((outputDataSource.ActivityName ?? string.Empty).Equals(oldName, StringComparison.CurrentCulture))
                     {
-                        hps.ActivityName = newName!;
+                        outputDataSource.ActivityName = newName!;
                     }
                 }
             }
