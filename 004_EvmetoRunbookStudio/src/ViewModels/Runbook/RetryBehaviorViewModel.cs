@@ -57,8 +57,8 @@ public class RetryBehaviorViewModel : GroupViewModel
 
         // Whole seconds of the stored delay. Minutes are shown only when this divides by 60 and is
         // non-zero, e.g. 120 s shows as 2 Minutes, 90 s as 90 Seconds, and zero as 0 Seconds.
-        var minutes = (int)parent.LoopDelay.TotalSeconds;
-        if (minutes != 0 && minutes % 60 == 0)
+        var totalSeconds = (int)parent.LoopDelay.TotalSeconds;
+        if (totalSeconds != 0 && totalSeconds % 60 == 0)
         {
             LoopDelayAmount = (int)parent.LoopDelay.TotalMinutes;
             LoopDelayUnits = "Minutes";
