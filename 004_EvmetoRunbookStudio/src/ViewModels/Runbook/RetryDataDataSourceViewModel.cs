@@ -30,8 +30,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         private void OnRetryPropertyChanged(RetryDataType retryType)
         {
-            // Count and RetryCount map to Int32 and Delay to TimeSpan; any other value keeps the
-            // current source.
+            // OutputCount and NumberOfAttempts map to Int32 and TotalDuration to TimeSpan; any other
+            // value keeps the current source.
             this.DataSource = retryType switch
             {
                 RetryDataType.OutputCount => new RetryDataDataSource(RetryDataType.OutputCount, typeof(Int32).FullName!),
