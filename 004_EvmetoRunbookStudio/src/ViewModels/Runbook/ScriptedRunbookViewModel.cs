@@ -163,7 +163,7 @@ public sealed class ScriptedRunbookViewModel : RunbookViewModelBase, IScriptedRu
 
     public override IRunbookStudioScreen CreateTaskScreen()
     {
-        return ViewModelFactory.CreateTaskViewModel((IScriptedRunbookViewModel)this);
+        return ViewModelFactory.CreateTaskViewModel(this);
     }
 
     protected override void Dispose(bool disposing)
