@@ -108,7 +108,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
     public string ConnectionTypeName =>
         Model.ActivityType.ModuleName;
     public override string Name =>
-        ((InvocationActivityType)Model.ActivityType).CommandName;
+        Model.ActivityType.CommandName;
 
     public override IRunbookStudioScreen CreateTaskScreen() =>
         _viewModelFactory.CreateTaskViewModel(this);
@@ -290,7 +290,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
                 return design;
             }
 
-            PowerShellCommand command = await _discoveryService.GetCommandAsync(Model.ActivityType.ModuleName, ((InvocationActivityType)Model.ActivityType).CommandName);
+            PowerShellCommand command = await _discoveryService.GetCommandAsync(Model.ActivityType.ModuleName, Model.ActivityType.CommandName);
             design.OutputTypes.Add(command.OutputTypes);
             return design;
         }
@@ -313,7 +313,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
 
     public override void AddToFavorites()
     {
-        _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, ((InvocationActivityType)Model.ActivityType).CommandName);
+        _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, Model.ActivityType.CommandName);
     }
 
     public override LinkType GetDefaultLinkType()
