@@ -238,10 +238,10 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
         {
             // Null activity names are treated as empty on both sides, so a source with no activity
             // name matches an empty old name.
-            if (filterValue.DataSource is ActivityOutputDataSource parameter
-                && (parameter.ActivityName ?? string.Empty).Equals(oldName ?? string.Empty, StringComparison.CurrentCulture))
+            if (filterValue.DataSource is ActivityOutputDataSource outputDataSource
+                && (outputDataSource.ActivityName ?? string.Empty).Equals(oldName ?? string.Empty, StringComparison.CurrentCulture))
             {
-                parameter.ActivityName = newName ?? string.Empty;
+                outputDataSource.ActivityName = newName ?? string.Empty;
             }
         }
     }
