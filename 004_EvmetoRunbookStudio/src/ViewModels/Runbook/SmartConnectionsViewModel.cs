@@ -73,11 +73,11 @@ public sealed class SmartConnectionsViewModel : DialogWindowBase
 			.Subscribe();
 
 		// Commands to add, copy, update and delete connections
-		var tenants = Observable.Return(_tenantService.TenantCount != 0);
+		var hasTenants = Observable.Return(_tenantService.TenantCount != 0);
 
 		Add = ReactiveCommand.Create(
 			execute: OnAddSmartConnection,
-			canExecute: tenants);
+			canExecute: hasTenants);
 
 		// SelectNotNull emits only for a non-null selection, so clearing SelectedItem does not
 		// disable the commands again.
@@ -113,7 +113,7 @@ public sealed class SmartConnectionsViewModel : DialogWindowBase
 
 		Import = ReactiveCommand.Create(
 			execute: _dialogService.ShowImportSmartConnectionsDialog,
-			canExecute: tenants);
+			canExecute: hasTenants);
 
 		Import.ThrownExceptions.Subscribe(ShowError);
 
