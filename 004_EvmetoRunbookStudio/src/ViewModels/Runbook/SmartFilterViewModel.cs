@@ -261,7 +261,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         /// A relation is shown only when all of its flag bits are set in the filter's Relations.
         /// With a null filter the AND yields null, which never equals x, so no relation is shown.
         /// </summary>
-        private static Func<Relations, bool> BuildRelationFilter(SmartFilter smartFilter) => x => (Relations?)(x & smartFilter?.Relations) == x;
+        private static Func<Relations, bool> BuildRelationFilter(SmartFilter smartFilter) => x => (x & smartFilter?.Relations) == x;
 
         private string FormatFilterDescription() => $"{Value.Operation.GetFriendlyName()} {Value.DataSource}";
 
