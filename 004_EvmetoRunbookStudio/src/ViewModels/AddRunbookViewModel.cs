@@ -294,7 +294,7 @@ public class AddRunbookViewModel : SaveDialogWindowBase
     /// </summary>
     private string GetComment() =>
         IncludeComment
-            ? (string)new RunbookCommentBuilder
+            ? new RunbookCommentBuilder
             {
                 Description = Description,
                 RunbookType = RunbookType,
