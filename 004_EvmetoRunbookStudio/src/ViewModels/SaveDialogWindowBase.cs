@@ -50,10 +50,10 @@ namespace Evmeto.RunbookStudio.ViewModels
                     StringComparer.OrdinalIgnoreCase);
 
             // The save command is enabled only while the current validation result is valid.
-            IObservable<bool> subscriber = this.WhenAnyValue(x => x.ValidationResult.IsValid);
+            IObservable<bool> canSave = this.WhenAnyValue(x => x.ValidationResult.IsValid);
             SaveAndClose = ReactiveCommand.CreateFromTask(
                 OnSave,
-                subscriber);
+                canSave);
 
             // Exceptions from the command are shown to the user instead of ending the command's
             // pipeline.
