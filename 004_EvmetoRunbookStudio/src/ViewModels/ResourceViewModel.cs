@@ -147,7 +147,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows an error with appMessageService
+    /// Shows an error with MessageService
     /// </summary>
     protected void ShowError(string message)
     {
@@ -155,7 +155,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows multiple errors using appMessageService
+    /// Shows multiple errors using MessageService
     /// </summary>
     protected void ShowError(IEnumerable<IError> errors)
     {
@@ -163,7 +163,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows the message of an exception with appMessageService
+    /// Shows the message of an exception with MessageService
     /// </summary>
     protected void ShowError(Exception error)
     {
@@ -173,7 +173,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows errors with appMessageService if the result was a failure
+    /// Shows errors with MessageService if the result was a failure
     /// </summary>
     protected void ShowErrorsIfAny(Result result)
     {
@@ -182,7 +182,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows errors with appMessageService if the result was a failure
+    /// Shows errors with MessageService if the result was a failure
     /// </summary>
     protected void ShowErrorsIfAny<T>(Result<T> result)
     {
@@ -190,7 +190,7 @@ public abstract class ResourceViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Shows the message with appMessageService
+    /// Shows the message with MessageService
     /// </summary>
     protected void ShowInfo(string message)
     {
