@@ -55,21 +55,21 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // without an avatar still opens in edit mode.
             IsConnected      = profile.Avatar.IsNotNullOrEmpty();
             IsEditing        = !IsConnected ;
-            var properties = this.WhenAnyValue(x => x.IsConnected);
+            var isConnected = this.WhenAnyValue(x => x.IsConnected);
 
             // Edit, Cancel and Disconnect are enabled only while IsConnected is true. Cancel is
             // therefore unavailable on a first sign-in, when there is no saved profile to go back
             // to.
-            Edit = ReactiveCommand.Create(OnEdit, properties);
-            Cancel = ReactiveCommand.Create(OnCancel, properties);
-            var validation = this.WhenAnyValue(x => x.ValidationResult).Select(x => x.IsValid);
+            Edit = ReactiveCommand.Create(OnEdit, isConnected);
+            Cancel = ReactiveCommand.Create(OnCancel, isConnected);
+            var isValid = this.WhenAnyValue(x => x.ValidationResult).Select(x => x.IsValid);
 
             // Connect is enabled only while the latest ValidationResult is valid, so both the host
             // domain and token rules must pass.
-            Connect    = ReactiveCommand.CreateFromTask(OnConnect, validation);
+            Connect    = ReactiveCommand.CreateFromTask(OnConnect, isValid);
             Connect.ThrownExceptions.Subscribe(dialogService.ShowError);
 
-            Disconnect = ReactiveCommand.Create(OnDisconnect, properties);
+            Disconnect = ReactiveCommand.Create(OnDisconnect, isConnected);
             Disconnect.ThrownExceptions.Subscribe(dialogService.ShowError);
 
             EnableAllProperties();
@@ -137,10 +137,10 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             set => this.RaiseAndSetIfChanged(ref _userName, value);
         }
 
-        protected override void Dispose(bool isDiposing)
+        protected override void Dispose(bool disposing)
         {
             PersonalAccessToken?.Dispose();
-            base.Dispose(isDiposing);
+            base.Dispose(disposing);
         }
 
         protected override async Task<ValidationResult> ValidateAsync()
@@ -224,13 +224,13 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             public Validator()
             {
-                _ = RuleFor(x => x.HostDomain)
+                RuleFor(x => x.HostDomain)
                     .NotEmpty()
                     .WithMessage("You must specify a valid host domain.");
 
-                _ = DefaultValidatorOptions.WithMessage(RuleFor(x => x.PersonalAccessToken)
-                        .Must(x => x != null && x.Length != 0),
-                    "You must specify a valid Personal Access Token.");
+                RuleFor(x => x.PersonalAccessToken)
+                    .Must(x => x != null && x.Length != 0)
+                    .WithMessage("You must specify a valid Personal Access Token.");
             }
         }
     }

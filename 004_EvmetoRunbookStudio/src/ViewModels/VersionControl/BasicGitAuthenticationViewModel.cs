@@ -54,14 +54,14 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             IsConnected      = profile.Avatar.IsNotNullOrEmpty();
             IsEditing        = !IsConnected;
 
-            var properties = this.WhenAnyValue(x => x.IsConnected);
+            var isConnected = this.WhenAnyValue(x => x.IsConnected);
             // Edit, Cancel and Disconnect are enabled only while IsConnected is true.
-            Edit = ReactiveCommand.Create(OnEdit, properties);
-            Cancel = ReactiveCommand.Create(OnCancel, properties);
-            var validation = this.WhenAnyValue(x => x.ValidationResult).Select(x => x.IsValid);
+            Edit = ReactiveCommand.Create(OnEdit, isConnected);
+            Cancel = ReactiveCommand.Create(OnCancel, isConnected);
+            var isValid = this.WhenAnyValue(x => x.ValidationResult).Select(x => x.IsValid);
 
             // Connect is enabled only while the token rule passes.
-            Connect    = ReactiveCommand.CreateFromTask(OnConnect, validation);
+            Connect    = ReactiveCommand.CreateFromTask(OnConnect, isValid);
             // The error is shown using the exception's full ToString text, stack trace included,
             // not the exception object itself.
             Connect.ThrownExceptions.Subscribe(e =>
@@ -69,7 +69,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 dialogService.ShowError(e.ToString());
             });
 
-            Disconnect = ReactiveCommand.Create(OnDisconnect, properties);
+            Disconnect = ReactiveCommand.Create(OnDisconnect, isConnected);
             Disconnect.ThrownExceptions.Subscribe(dialogService.ShowError);
 
             EnableAllProperties();
@@ -129,10 +129,10 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             private set => this.RaiseAndSetIfChanged(ref _userName, value);
         }
 
-        protected override void Dispose(bool isDiposing)
+        protected override void Dispose(bool disposing)
         {
             PersonalAccessToken?.Dispose();
-            base.Dispose(isDiposing);
+            base.Dispose(disposing);
         }
 
         protected override async Task<ValidationResult> ValidateAsync()
@@ -214,9 +214,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             public Validator()
             {
-                _ = DefaultValidatorOptions.WithMessage(RuleFor(x => x.PersonalAccessToken)
-                        .Must(x => x?.Length != 0),
-                    "You must specify a valid Personal Access Token.");
+                RuleFor(x => x.PersonalAccessToken)
+                    .Must(x => x?.Length != 0)
+                    .WithMessage("You must specify a valid Personal Access Token.");
             }
         }
     }
