@@ -75,12 +75,12 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             public CloneFromAzureValidator()
             {
-                _ = RuleFor(x => x.Destination)
+                RuleFor(x => x.Destination)
                     .NotEmpty()
                     .WithMessage("You must specify a location to clone the repository into.");
                 // NotEmpty on a reference type fails when the value is null, so this rule fails
                 // until a repository is selected.
-                _ = RuleFor(x => x.Repository)
+                RuleFor(x => x.Repository)
                     .NotEmpty()
                     .WithMessage("You must select a respository to clone.");
             }
