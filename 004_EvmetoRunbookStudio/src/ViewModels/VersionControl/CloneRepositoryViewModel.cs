@@ -15,7 +15,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl;
 public sealed class CloneRepositoryViewModel : ReactiveObject, IDialogViewModel, IDisposable
 {
     private readonly CompositeDisposable _cleanUp;
-    private IRepositorySelectorViewModel? repsository;
+    private IRepositorySelectorViewModel? repository;
     private ValidationResult validationResult = new();
     private bool? dialogResult;
 
@@ -70,8 +70,8 @@ public sealed class CloneRepositoryViewModel : ReactiveObject, IDialogViewModel,
 
     public IRepositorySelectorViewModel? Repsository
     {
-        get => repsository;
-        set => this.RaiseAndSetIfChanged(ref repsository, value);
+        get => repository;
+        set => this.RaiseAndSetIfChanged(ref repository, value);
     }
 
     public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SaveAndClose { get; }
