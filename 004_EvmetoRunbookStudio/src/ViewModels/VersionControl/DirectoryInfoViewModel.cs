@@ -23,7 +23,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private readonly ReadOnlyObservableCollection<FileSystemInfoViewModel> _children;
         private readonly IObservableCache<FileSystemInfoViewModel, string> _cache;
         private readonly SerialDisposable _autoEdit = new SerialDisposable();
-        private readonly SerialDisposable _autosSelect = new SerialDisposable();
+        private readonly SerialDisposable _autoSelect = new SerialDisposable();
 
         private readonly ITeamService _teamService;
         private readonly IDialogService _dialogService;
@@ -60,7 +60,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             _cache =
                 node.Children
                     .Connect()
-                    .Transform(node1 => viewModelFactory.FileSystemInfoViewModel(node1, this))
+                    .Transform(childNode => viewModelFactory.FileSystemInfoViewModel(childNode, this))
                     .AsObservableCache();
 
             // Published so the sorted binding subscribes before the source starts; nothing flows
@@ -83,7 +83,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // connectableCache.Connect() comes last, after the bound subscription exists, so the
             // first change set reaches the children list.
-            _cleanUp = new CompositeDisposable(_cache, _autoEdit, _autosSelect,
+            _cleanUp = new CompositeDisposable(_cache, _autoEdit, _autoSelect,
                                                childrenCleanUp, connectableCache.Connect());
         }
 
@@ -109,7 +109,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             // A new request replaces the previous one, and Take(1) selects only the first time the
             // path shows up in the cache, on the UI thread.
-            _autosSelect.Disposable =
+            _autoSelect.Disposable =
                 _cache.Watch(path)
                       .Take(1)
                       .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -278,8 +278,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private void OnAddRunbook()
         {
-            var product = _teamService.ActiveProfile?.Name ?? string.Empty;
-            var result = _dialogService.ShowAddRunbookDialog(FullPath, product);
+            var author = _teamService.ActiveProfile?.Name ?? string.Empty;
+            var result = _dialogService.ShowAddRunbookDialog(FullPath, author);
             if (!result.HasValue)
             {
                 return;
