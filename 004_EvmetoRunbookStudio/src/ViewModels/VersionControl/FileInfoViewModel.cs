@@ -18,13 +18,13 @@ public sealed class FileInfoViewModel : FileSystemInfoViewModel
     public FileInfoViewModel(
         Node<GitFileSystemInfo, string> node,
         IWorkingDirectoryViewModel parent,
-        IDocumentManager documentManger,
+        IDocumentManager documentManager,
         IFileService fileService,
         IGitChangeService changeService,
         IMessageService messageService)
         : base(node, parent, fileService, messageService)
     {
-        _documentManager = Ensure.Any.IsNotNull(documentManger, nameof(documentManger));
+        _documentManager = Ensure.Any.IsNotNull(documentManager, nameof(documentManager));
         Ensure.Any.IsNotNull(changeService, nameof(changeService));
 
         IsDropTarget = false;
