@@ -234,7 +234,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
                 // FilePath points at the working-copy location of our entry, so saving this
                 // document writes over the conflicted file.
-                string fullPath = StringExtensions.CombinePaths(_teamService.ActiveRepository.Path, _conflict.Ours.Path);
+                string fullPath = _teamService.ActiveRepository.Path.CombinePaths(_conflict.Ours.Path);
                 runbookViewModel.FilePath = fullPath;
 
                 _documentManager.Open(runbookViewModel);
@@ -263,7 +263,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 ViewModels.Runbook.IRunbookViewModel runbookViewModel = _viewModelFactory.CreateRunbookViewModel(runbook);
                 runbookViewModel.DisplayName = $"{runbook.Name} (theirs)";
 
-                string fullPath = StringExtensions.CombinePaths(_teamService.ActiveRepository.Path, _conflict.Theirs.Path);
+                string fullPath = _teamService.ActiveRepository.Path.CombinePaths(_conflict.Theirs.Path);
                 runbookViewModel.FilePath = fullPath;
 
                 _documentManager.Open(runbookViewModel);
@@ -357,7 +357,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Write the chosen version over the working copy and reload any open document
             await Task.Run(() =>
             {
-                string destinationFile = StringExtensions.CombinePaths(_teamService.ActiveRepository.Path, indexEntry.Path);
+                string destinationFile = _teamService.ActiveRepository.Path.CombinePaths(indexEntry.Path);
                 string content = _teamService.GetBlobContentText(indexEntry.Id);
 
                 _fileService.WriteAllText(destinationFile, content);
