@@ -13,7 +13,7 @@ using Evmeto.RunbookStudio.Validators.Automation;
 using ReactiveUI;
 using System.Reactive.Linq;
 
-using Ng = EnsureThat;
+using EnsureThat;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation;
 
@@ -37,9 +37,9 @@ public class AddOrUpdateJobScheduleViewModel : RunbookJobViewModelBase
                                            AutomationJobSchedule? jobSchedule = null)
         : base(runbook.Parameters, messageService, jobSchedule?.Parameters)
     {
-        Runbook = Ng.EnsureArg.IsNotNull(runbook);
-        _jobScheduleService = Ng.EnsureArg.IsNotNull(jobScheduleService);
-        Ng.EnsureArg.IsNotNull(scheduleService);
+        Runbook = EnsureArg.IsNotNull(runbook);
+        _jobScheduleService = EnsureArg.IsNotNull(jobScheduleService);
+        EnsureArg.IsNotNull(scheduleService);
         _cleanup = new CompositeDisposable();
         _hosts = [];
 
@@ -101,7 +101,7 @@ public class AddOrUpdateJobScheduleViewModel : RunbookJobViewModelBase
     {
         // Validation should already require a schedule; this check throws if save is reached
         // without one.
-        Ng.Ensure.Any.IsNotNull(SelectedSchedule);
+        Ensure.Any.IsNotNull(SelectedSchedule);
 
         // A new job schedule gets its GUID on the first save and keeps it afterwards, so saving
         // again reuses the same identifier.
