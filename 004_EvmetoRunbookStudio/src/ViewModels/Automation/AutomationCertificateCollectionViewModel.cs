@@ -129,7 +129,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // regardless of matches.
             IsSearching = !string.IsNullOrEmpty(searchText);
 
-            _searchObservable.OnNext(command => command.Name.IsMatch(searchText, options));
+            _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
         }
 
         public ReactiveCommand<Unit,Unit> Create { get; }

@@ -131,7 +131,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         {
             // An empty or null search text counts as not searching, which keeps the node visible.
             IsSearching = !string.IsNullOrEmpty(searchText);
-            _searchFilter.OnNext(command => command.Name.IsMatch(searchText, options));
+            _searchFilter.OnNext(x => x.Name.IsMatch(searchText, options));
         }
 
         /// <summary>

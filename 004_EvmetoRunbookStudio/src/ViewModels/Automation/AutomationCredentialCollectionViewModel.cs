@@ -140,7 +140,7 @@ public sealed class AutomationCredentialCollectionViewModel : ResourceViewModel,
     public override void Search(string? searchText, TextSearchOptions options)
     {
         IsSearching = !string.IsNullOrEmpty(searchText);
-        _searchObservable.OnNext(command => command.Name.IsMatch(searchText, options));
+        _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
     }
 
     private void OnCreate()

@@ -153,7 +153,7 @@ public class AutomationRunbookCollectionViewModel : ResourceViewModel, IEnableDr
         // Empty or null search text switches searching off, which keeps the node visible whatever
         // the match count.
         IsSearching = !string.IsNullOrEmpty(searchText);
-        _searchObservable.OnNext(command => command.Name.IsMatch(searchText, options));
+        _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
     }
 
     /// <summary>

@@ -139,7 +139,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
          // Empty or null text ends the search, which makes the node visible again regardless of
          // matches.
          IsSearching = !string.IsNullOrEmpty(searchText);
-         _searchObservable.OnNext(command => command.Name.IsMatch(searchText, options));
+         _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
       }
 
       private static void Merge(AutomationSchedule existing, AutomationSchedule copy)

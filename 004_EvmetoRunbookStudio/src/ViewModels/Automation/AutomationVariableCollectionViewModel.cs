@@ -139,7 +139,7 @@ public class AutomationVariableCollectionViewModel : ResourceViewModel, IEnableD
         // with that text.
         IsSearching = !string.IsNullOrEmpty(searchText);
         
-        _searchObservable.OnNext(command => command.Name.IsMatch(searchText, options));
+        _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
     }
 
     /// <summary>

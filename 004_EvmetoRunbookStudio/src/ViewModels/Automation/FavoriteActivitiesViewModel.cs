@@ -78,7 +78,7 @@ public class FavoriteActivitiesViewModel : ResourceViewModel, IDisposable
     {
         // Empty text still sends a predicate. Whether that matches everything depends on IsMatch.
         IsSearching = !string.IsNullOrEmpty(searchText);
-        _searchObservable.OnNext(module => module.Name.IsMatch(searchText, options));
+        _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
     }
 
     public void Dispose() => _cleanUp.Dispose();

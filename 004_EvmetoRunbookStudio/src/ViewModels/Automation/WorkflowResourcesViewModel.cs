@@ -107,7 +107,7 @@ public class WorkflowResourcesViewModel : ResourceViewModel, IDisposable
         // An empty or null search text turns searching off, so the group becomes visible again
         // while the filter still runs with that text.
         IsSearching = !string.IsNullOrEmpty(searchText);
-        _searchObservable.OnNext(module => module.Name.IsMatch(searchText, options));
+        _searchObservable.OnNext(x => x.Name.IsMatch(searchText, options));
     }
 
     public void Dispose()
