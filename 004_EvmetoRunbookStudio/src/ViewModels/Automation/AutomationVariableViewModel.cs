@@ -131,8 +131,8 @@ public sealed class AutomationVariableViewModel : ResourceViewModel, IEnableDrag
         return value switch
         {
             null => "$null",
-            DateTime dtit => dtit.ToStringUtc(),
-            DateTimeOffset dtio => dtio.ToString("o"),
+            DateTime dateTime => dateTime.ToStringUtc(),
+            DateTimeOffset dateTimeOffset => dateTimeOffset.ToString("o"),
             _ => value.ToString()
         } ?? string.Empty;
     }
