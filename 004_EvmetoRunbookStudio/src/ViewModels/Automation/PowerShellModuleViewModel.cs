@@ -32,12 +32,12 @@ public sealed class PowerShellModuleViewModel : ResourceViewModel, IDisposable
         Ensure.Any.IsNotNull(viewModelFactory);
 
         // Source list of command names; it is owned by _cleanUp and disposed with this node.
-        SourceList<string> SourceList = new();
-        SourceList.AddRange(module.Commands);
+        SourceList<string> commandNames = new();
+        commandNames.AddRange(module.Commands);
 
         // Names are sorted before being turned into view models, keyed by command name;
         // DisposeMany disposes each view model when it is removed.
-        IObservableCache<PowerShellCommandViewModel, string> sourceCache = SourceList.Connect()
+        IObservableCache<PowerShellCommandViewModel, string> sourceCache = commandNames.Connect()
                                                                .Sort(SortExpressionComparer<string>.Ascending(x => x), SortOptions.None, null, null, 50)
                                                                .Transform(commandName => viewModelFactory.PowerShellCommandViewModel(module, commandName))
                                                                .AddKey(command => command.Name)
@@ -78,7 +78,7 @@ public sealed class PowerShellModuleViewModel : ResourceViewModel, IDisposable
 
         // Seeds a match-all predicate; without it the filtered cache would stay empty.
         _searchObservable.OnNext(_ => true);
-        _cleanUp = new(SourceList, sourceCache, bindingDisposable, cache, visibility, _searchObservable);
+        _cleanUp = new(commandNames, sourceCache, bindingDisposable, cache, visibility, _searchObservable);
     }
 
     public bool IsSearching
