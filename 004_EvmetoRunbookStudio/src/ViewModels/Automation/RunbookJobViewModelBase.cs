@@ -48,11 +48,11 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
             .Connect()
             .Publish();
 
-        var subscription1 = parameterViewModels
+        var valueSubscription = parameterViewModels
             .WhenAnyPropertyChanged(nameof(RunbookJobParameterViewModel.Value))
             .Subscribe(x => SetValue(x.ParameterName, x.Value));
 
-        var subscription2 = parameterViewModels
+        var bindingSubscription = parameterViewModels
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Bind(out var parameterList)
             .DisposeMany()
@@ -65,7 +65,7 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
             .Count()
             .ToProperty(this, x => x.ParameterCount, scheduler: RxSchedulers.MainThreadScheduler);
 
-        _cleanup = new CompositeDisposable(_parameters, _parameterCount, subscription2, subscription1, parameterViewModels.Connect());
+        _cleanup = new CompositeDisposable(_parameters, _parameterCount, bindingSubscription, valueSubscription, parameterViewModels.Connect());
     }
 
     public int ParameterCount => _parameterCount.Value;
@@ -98,12 +98,12 @@ public abstract class RunbookJobViewModelBase : SaveDialogWindowBase
 
     public object? GetValueOrDefault(string id)
     {
-        if (!ParameterValues.TryGetValue(id, out var xValue))
+        if (!ParameterValues.TryGetValue(id, out var jsonValue))
         {
             return null;
         }
 
-        return xValue.FromJsonString();
+        return jsonValue.FromJsonString();
     }
 
     protected override void Dispose(bool disposing)
