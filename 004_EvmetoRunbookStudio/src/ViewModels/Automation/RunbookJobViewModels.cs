@@ -88,19 +88,19 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref _jobOutput, value, "JobOutput");
+				this.RaiseAndSetIfChanged(ref _jobOutput, value);
 			}
 		}
 
 		public RunbookJobOutputViewModel(IObservableCache<AutomationJobStream, string> jobStreams)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
+			EnsureArg.IsNotNull(jobStreams, nameof(jobStreams));
 			_jobOutput = InitializeOutputDocument();
 			_cleanUp = jobStreams.Connect()
 				.Sort(SortExpressionComparer<AutomationJobStream>.Ascending(x => x.CreateTime ?? DateTimeOffset.MinValue))
 				.WhereReasonsAre(ChangeReason.Add, ChangeReason.Remove)
 				.ObserveOnMainThread()
-				.ForEachChange<AutomationJobStream, string>(OnOutputStreamsChanged)
+				.ForEachChange(OnOutputStreamsChanged)
 				.Subscribe();
 		}
 
@@ -245,7 +245,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref validationResult, value, "ValidationResult");
+				this.RaiseAndSetIfChanged(ref validationResult, value);
 			}
 		}
 
@@ -257,13 +257,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref this.value, value, "Value");
+				this.RaiseAndSetIfChanged(ref this.value, value);
 			}
 		}
 
 		public RunbookJobParameterViewModel(RunbookParameterDefinition automationRunbookParameter, IObservable<FluentValidation.Results.ValidationResult> validationObservable, object initialValue = null)
 		{
-			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, "automationRunbookParameter", null);
+			Parameter = EnsureArg.IsNotNull(automationRunbookParameter, nameof(automationRunbookParameter));
 			// TypeName must be a name Type.GetType can resolve; when it cannot, the parameter is
 			// treated as object, so the string editor is shown.
 			ParameterType = Type.GetType(automationRunbookParameter.TypeName) ?? typeof(object);
@@ -272,7 +272,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			HelpText = FormatHelpText();
 			// Each result from validationObservable replaces ValidationResult until Dispose ends
 			// the binding.
-			_cleanUp = validationObservable.BindTo(this, (RunbookJobParameterViewModel x) => x.ValidationResult);
+			_cleanUp = validationObservable.BindTo(this, x => x.ValidationResult);
 		}
 
 		public void Dispose()
@@ -330,7 +330,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref showErrorStreams, value, "ShowErrorStreams");
+				this.RaiseAndSetIfChanged(ref showErrorStreams, value);
 			}
 		}
 
@@ -342,7 +342,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref showOutputStreams, value, "ShowOutputStreams");
+				this.RaiseAndSetIfChanged(ref showOutputStreams, value);
 			}
 		}
 
@@ -354,7 +354,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref showVerboseStreams, value, "ShowVerboseStreams");
+				this.RaiseAndSetIfChanged(ref showVerboseStreams, value);
 			}
 		}
 
@@ -366,7 +366,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			}
 			set
 			{
-				this.RaiseAndSetIfChanged(ref showWarningStreams, value, "ShowWarningStreams");
+				this.RaiseAndSetIfChanged(ref showWarningStreams, value);
 			}
 		}
 
@@ -376,14 +376,14 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 		public RunbookJobStreamsViewModel(IObservableCache<AutomationJobStream, string> jobStreams, IViewModelFactory viewModelFactory)
 		{
-			EnsureArg.IsNotNull(jobStreams, "jobStreams", null);
+			EnsureArg.IsNotNull(jobStreams, nameof(jobStreams));
 			// Publish shares one batched subscription among the list pipeline and the four
 			// counters, so each change set is processed once per second rather than once per
 			// subscriber. Nothing flows until Connect is called at the end.
 			IConnectableObservable<IChangeSet<AutomationJobStream, string>> source = jobStreams.Connect().Batch(TimeSpan.FromSeconds(1.0)).Publish();
 			// Any change to one of the four Show flags builds a new predicate, and the filtered
 			// list is re-evaluated against it.
-			IObservable<Func<AutomationJobStream, bool>> filterPredicate = this.WhenAnyValue((RunbookJobStreamsViewModel x) => x.ShowOutputStreams, (RunbookJobStreamsViewModel x) => x.ShowVerboseStreams, (RunbookJobStreamsViewModel x) => x.ShowWarningStreams, (RunbookJobStreamsViewModel x) => x.ShowErrorStreams, (bool showOutputs, bool showVerbose, bool showWarnings, bool showErrors) => CreateFilterPredicate(showOutputs, showVerbose, showWarnings, showErrors));
+			IObservable<Func<AutomationJobStream, bool>> filterPredicate = this.WhenAnyValue(x => x.ShowOutputStreams, x => x.ShowVerboseStreams, x => x.ShowWarningStreams, x => x.ShowErrorStreams, CreateFilterPredicate);
 			source.Sort(SortExpressionComparer<AutomationJobStream>.Ascending(x => x.CreateTime ?? DateTimeOffset.MinValue))
 				.Filter(filterPredicate)
 				.Transform(viewModelFactory.JobStreamViewModel)
@@ -393,22 +393,22 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 				.DisposeWith(_cleanUp);
 			// The counts are taken from the unfiltered source, so they keep counting kinds the
 			// user has hidden.
-			source.Filter((AutomationJobStream x) => x.StreamType == JobStreamType.Error)
+			source.Filter(x => x.StreamType == JobStreamType.Error)
 				.ForAggregation()
 				.Count()
 				.ToProperty(this, x => x.ErrorCount, out _errorCount, false, RxSchedulers.MainThreadScheduler)
 				.DisposeWith(_cleanUp);
-			source.Filter((AutomationJobStream x) => x.StreamType == JobStreamType.Output)
+			source.Filter(x => x.StreamType == JobStreamType.Output)
 				.ForAggregation()
 				.Count()
 				.ToProperty(this, x => x.OutputCount, out _outputCount, false, RxSchedulers.MainThreadScheduler)
 				.DisposeWith(_cleanUp);
-			source.Filter((AutomationJobStream x) => x.StreamType == JobStreamType.Verbose)
+			source.Filter(x => x.StreamType == JobStreamType.Verbose)
 				.ForAggregation()
 				.Count()
 				.ToProperty(this, x => x.VerboseCount, out _verboseCount, false, RxSchedulers.MainThreadScheduler)
 				.DisposeWith(_cleanUp);
-			source.Filter((AutomationJobStream x) => x.StreamType == JobStreamType.Warning)
+			source.Filter(x => x.StreamType == JobStreamType.Warning)
 				.ForAggregation()
 				.Count()
 				.ToProperty(this, x => x.WarningCount, out _warningCount, false, RxSchedulers.MainThreadScheduler)
