@@ -24,7 +24,7 @@ public sealed class RunbookTagViewModel : ReactiveObject
     private bool _isSelected;
     private string _name = string.Empty;
     private string _value = string.Empty;
-    private ValidationResult _serviceValidationResult = new();
+    private ValidationResult _validationResult = new();
 
     /// <summary>
     /// Initializes a new instance of the <see cref="RunbookTagViewModel"/> class.
@@ -130,8 +130,8 @@ public sealed class RunbookTagViewModel : ReactiveObject
     /// </summary>
     public ValidationResult ValidationResult
     {
-        get => _serviceValidationResult;
-        set => this.RaiseAndSetIfChanged(ref _serviceValidationResult, value);
+        get => _validationResult;
+        set => this.RaiseAndSetIfChanged(ref _validationResult, value);
     }
 
     /// <summary>
