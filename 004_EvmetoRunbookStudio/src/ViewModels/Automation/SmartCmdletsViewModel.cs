@@ -40,13 +40,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// AutoRefresh re-runs the filter whenever a module's IsVisible changes, so search
 			// results update without the cache changing.
-			var _filteredCache = _sourceCache.Connect()
+			var filteredCache = _sourceCache.Connect()
 			                                 .AutoRefresh(x => x.IsVisible)
 			                                 .Filter(x => x.IsVisible)
 			                                 .Transform(x => (ResourceViewModel)x)
 			                                 .AsObservableCache();
 
-			var cleanUp1 = _filteredCache.Connect()
+			var bindingSubscription = filteredCache.Connect()
 			                             .Sort(SortExpressionComparer<ResourceViewModel>
 			                                   .Ascending(x => x.Name), SortOptimisations.None)
 			                             .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -56,8 +56,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			// The count is throttled so a burst of child visibility changes settles into one
 			// update. While searching, the node is shown and expanded only if some module is still
 			// visible; with no search it is always shown.
-			var cleanUp2 = this.WhenAnyValue(x => x.IsSearching)
-			                   .CombineLatest(_filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(500)), (x, y) => (x, y != 0))
+			var visibilitySubscription = this.WhenAnyValue(x => x.IsSearching)
+			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(500)), (x, y) => (x, y != 0))
 			                   .ObserveOn(RxSchedulers.MainThreadScheduler)
 			                   .Subscribe(x =>
 			                   {
@@ -74,7 +74,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// Disposing this releases both caches and both subscriptions, which in turn disposes
 			// the module view models.
-			_cleanUp = new CompositeDisposable(_sourceCache, _filteredCache, cleanUp1, cleanUp2);
+			_cleanUp = new CompositeDisposable(_sourceCache, filteredCache, bindingSubscription, visibilitySubscription);
 		}
 
 		public bool IsSearching
