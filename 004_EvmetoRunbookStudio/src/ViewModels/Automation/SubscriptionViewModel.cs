@@ -52,11 +52,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// Observable.Return gives a fixed value, so Disable can run only if the node started
 			// enabled and Enable only if it started disabled.
-			var canSuspendNow = Observable.Return(IsEnabled);
-			Disable = ReactiveCommand.CreateFromTask(OnDisableAsync, canSuspendNow);
+			var canDisable = Observable.Return(IsEnabled);
+			Disable = ReactiveCommand.CreateFromTask(OnDisableAsync, canDisable);
 
-			var canRestartNow = Observable.Return(!IsEnabled);
-			Enable = ReactiveCommand.CreateFromTask(OnEnableAsync, canRestartNow);
+			var canEnable = Observable.Return(!IsEnabled);
+			Enable = ReactiveCommand.CreateFromTask(OnEnableAsync, canEnable);
 
 			CollapseAll = ReactiveCommand.Create(Collapse);
 			CopySubscriptionId = ReactiveCommand.Create(OnCopySubscriptionId);
@@ -81,7 +81,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 			                          .AsObservableCache();
 
 			// Enabled accounts are listed first, then each group is sorted by name.
-			var cleanUp1 = filteredCache.Connect()
+			var bindingSubscription = filteredCache.Connect()
 			                            .Transform(x => (ResourceViewModel)x)
 			                            .Sort(SortExpressionComparer<ResourceViewModel>
 			                                  .Descending(x => x.IsEnabled).ThenByAscending(x => x.Name), SortOptimisations.None)
@@ -91,7 +91,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// While searching, the node stays visible if its own name matches even when no account
 			// does, but it expands only when some account is visible.
-			var cleanUp2 = this.WhenAnyValue(x => x.IsSearching, x => x.IsMatch, (isSearching, isMatch) => (isSearching, isMatch))
+			var visibilitySubscription = this.WhenAnyValue(x => x.IsSearching, x => x.IsMatch, (isSearching, isMatch) => (isSearching, isMatch))
 			                   .CombineLatest(filteredCache.CountChanged.Throttle(TimeSpan.FromMilliseconds(250)), (x, y) => (x: x.isSearching, x.isMatch, hasAccounts: y != 0))
 			                   .ObserveOn(RxSchedulers.MainThreadScheduler)
 			                   .Subscribe(x =>
@@ -109,7 +109,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// Status changes are throttled for 500 ms and then combined over all accounts, so a
 			// burst of account updates sets SyncStatus once.
-			var cleanUp3 = _cache.Connect()
+			var statusSubscription = _cache.Connect()
 			                     .AutoRefresh(x => x.SyncStatus)
 			                     .ToCollection()
 			                     .Throttle(TimeSpan.FromMilliseconds(500))
@@ -119,7 +119,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
 			// The filtered cache is not in this list, so it is released only through the
 			// subscriptions that read from it.
-			_cleanUp = new CompositeDisposable(_cache, _isActive, cleanUp1, cleanUp2, cleanUp3);
+			_cleanUp = new CompositeDisposable(_cache, _isActive, bindingSubscription, visibilitySubscription, statusSubscription);
 		}
 
 		public IAzureService AzureService { get; }
