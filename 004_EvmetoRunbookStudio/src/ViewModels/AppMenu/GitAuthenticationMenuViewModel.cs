@@ -33,9 +33,9 @@ public sealed class GitAuthenticationMenuViewModel : RunbookStudioView
 
     public ReadOnlyObservableCollection<RunbookStudioView> Hosts { get; }
 
-    protected override void Dispose(bool isDiposing)
+    protected override void Dispose(bool disposing)
     {
-        base.Dispose(isDiposing);
+        base.Dispose(disposing);
         _cleanUp.Dispose();
     }
 }
