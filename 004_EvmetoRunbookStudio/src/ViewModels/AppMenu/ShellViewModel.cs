@@ -106,10 +106,8 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
                                     .ObserveOn(RxSchedulers.MainThreadScheduler)
                                     .Select(BuildAutomationAccountFilter);
 
-            // ReSharper disable once RedundantTypeArgumentsOfMethod
             AzureService.AutomationAccounts.Connect(x => !x.IsDisabled, suppressEmptyChangeSets: true)
-                        // ReSharper disable once RedundantTypeArgumentsOfMethod
-                        .Filter<AutomationAccount, string>(accountFilter)
+                        .Filter(accountFilter)
                         .Sort(SortExpressionComparer<AutomationAccount>.Ascending(x => x.Name))
                         .ObserveOn(RxSchedulers.MainThreadScheduler)
                         .Bind(out _automationAccounts)
@@ -194,8 +192,6 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
                                                  scheduler: RxSchedulers.MainThreadScheduler)
                                      .DisposeWith(_cleanUp);
 
-            // ReSharper disable once RedundantTypeArgumentsOfMethod
-            // ReSharper disable once InvokeAsExtensionMethod
             DocumentManager.Documents.Connect()
                            .ObserveOn(RxSchedulers.MainThreadScheduler)
                            .Bind(out _documents)
@@ -480,14 +476,14 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
         /// </summary>
         public void RefreshTaskScreen()
         {
-            if (RightSidePane is not GroupCollectionViewModel)
+            if (RightSidePane is not GroupCollectionViewModel groupCollection)
             {
                 return;
             }
 
-            if (((GroupCollectionViewModel)RightSidePane).Parent is AutomationRunbookViewModel arvm)
+            if (groupCollection.Parent is AutomationRunbookViewModel runbookViewModel)
             {
-                arvm.ShowTaskScreen();
+                runbookViewModel.ShowTaskScreen();
             }
         }
 
@@ -943,9 +939,9 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
         /// </summary>
         private void OnSmartConnections()
         {
-            if (DocumentManager.ActiveDocument is IGraphicalRunbookViewModel grvm)
+            if (DocumentManager.ActiveDocument is IGraphicalRunbookViewModel graphicalRunbook)
             {
-                grvm.SelectedElements = [];
+                graphicalRunbook.SelectedElements = [];
             }
 
             DialogService.ShowSmartConnectionsDialog();
