@@ -1043,8 +1043,8 @@ public sealed class ViewModelFactory : IViewModelFactory
     /// <inheritdoc />
     public AutomationVariableCollectionViewModel AutomationVariableCollectionViewModel(AutomationAccount account)
     {
-        var assetService = GetService<IAutomationVariableService>();
-        return new AutomationVariableCollectionViewModel(account, assetService, AzureService, DocumentManager, DialogService, MessageService);
+        var variableService = GetService<IAutomationVariableService>();
+        return new AutomationVariableCollectionViewModel(account, variableService, AzureService, DocumentManager, DialogService, MessageService);
     }
 
     /// <inheritdoc />
@@ -1208,10 +1208,10 @@ public sealed class ViewModelFactory : IViewModelFactory
                 // The parameter's allowed Values become the option list. Those strings are wrapped
                 // as SmartOption by the string overload.
                 return ConstantValueDataSourceViewModel(constantValue, parameter.Values);
-            case PowerShellExpressionDataSource exp:
-                return PowerShellExpressionDataSourceViewModel(exp, parent);
-            case RunbookParameterDataSource rdp:
-                return RunbookParameterDataSourceViewModel(rdp, parent.Runbook);
+            case PowerShellExpressionDataSource expression:
+                return PowerShellExpressionDataSourceViewModel(expression, parent);
+            case RunbookParameterDataSource runbookParameter:
+                return RunbookParameterDataSourceViewModel(runbookParameter, parent.Runbook);
             case EmptyStringConstantValueDataSource:
                 return new EmptyStringConstantValueDataSourceViewModel(MessageService);
             case NullConstantValueDataSource:
@@ -1252,10 +1252,10 @@ public sealed class ViewModelFactory : IViewModelFactory
                 // fills in a default value.
                 constantValue.TypeName = filter.TypeName;
                 return ConstantValueDataSourceViewModel(constantValue, filter.Values);
-            case PowerShellExpressionDataSource exp:
-                return PowerShellExpressionDataSourceViewModel(exp, parent);
-            case RunbookParameterDataSource rdp:
-                return RunbookParameterDataSourceViewModel(rdp, parent.Runbook);
+            case PowerShellExpressionDataSource expression:
+                return PowerShellExpressionDataSourceViewModel(expression, parent);
+            case RunbookParameterDataSource runbookParameter:
+                return RunbookParameterDataSourceViewModel(runbookParameter, parent.Runbook);
             case EmptyStringConstantValueDataSource:
                 return new EmptyStringConstantValueDataSourceViewModel(MessageService);
             case NullConstantValueDataSource:
@@ -1282,7 +1282,7 @@ public sealed class ViewModelFactory : IViewModelFactory
     {
         // Only smart activities carry a module name. For every other activity the connection view
         // model receives an empty string.
-        var moduleName = activity is SmartActivity sm ? sm.ActivityType.ModuleName : string.Empty;
+        var moduleName = activity is SmartActivity smartActivity ? smartActivity.ActivityType.ModuleName : string.Empty;
         var connectionService = GetService<IAutomationConnectionService>();
         return new AutomationConnectionDataSourceViewModel(dataSource, moduleName, AzureService, connectionService, MessageService);
     }
@@ -1459,7 +1459,7 @@ public sealed class ViewModelFactory : IViewModelFactory
             case AutomationRunbookType.PowerShellWorkflow:
             case AutomationRunbookType.PowerShell:
             case AutomationRunbookType.Python2:
-                var scriptedRunbook = new ScriptedRunbook((string) null)
+                var scriptedRunbook = new ScriptedRunbook(null)
                 {
                     Name = name,
                     RunbookType = runbookType,
@@ -1471,7 +1471,7 @@ public sealed class ViewModelFactory : IViewModelFactory
             case AutomationRunbookType.Graph:
                 var source =
                     $@"workflow <Runbook Name>{Environment.NewLine}{{{Environment.NewLine}}}";
-                var exampleGraph = new ScriptedRunbook((string) null)
+                var exampleGraph = new ScriptedRunbook(null)
                 {
                     Name = name,
                     RunbookType = runbookType,
@@ -1511,8 +1511,8 @@ public sealed class ViewModelFactory : IViewModelFactory
     /// <inheritdoc />
     public AddOrUpdateAutomationVariableViewModel AddOrUpdateAutomationVariableViewModel(AutomationVariable variable)
     {
-        var assetService = GetService<IAutomationVariableService>();
-        return new AddOrUpdateAutomationVariableViewModel(variable, assetService, MessageService);
+        var variableService = GetService<IAutomationVariableService>();
+        return new AddOrUpdateAutomationVariableViewModel(variable, variableService, MessageService);
     }
 
     /// <inheritdoc />
@@ -1523,8 +1523,8 @@ public sealed class ViewModelFactory : IViewModelFactory
         account ??= AzureService.ActiveAutomationAccount ??
                     throw new InvalidOperationException("No active automation account available.");
 
-        var assetService = GetService<IAutomationVariableService>();
-        return new AddOrUpdateAutomationVariableViewModel(account, assetService, MessageService);
+        var variableService = GetService<IAutomationVariableService>();
+        return new AddOrUpdateAutomationVariableViewModel(account, variableService, MessageService);
     }
 
     /// <inheritdoc />
@@ -1599,8 +1599,8 @@ public sealed class ViewModelFactory : IViewModelFactory
     /// <inheritdoc />
     public AutomationRunbookDetailsViewModel AutomationRunbookDetailsViewModel(AutomationRunbook runbook)
     {
-        var automationService = GetService<IAutomationRunbookService>();
-        return new AutomationRunbookDetailsViewModel(runbook, automationService, MessageService);
+        var runbookService = GetService<IAutomationRunbookService>();
+        return new AutomationRunbookDetailsViewModel(runbook, runbookService, MessageService);
     }
 
     /// <inheritdoc />
@@ -1613,8 +1613,8 @@ public sealed class ViewModelFactory : IViewModelFactory
     public GraphicalRunbookViewModel GraphicalRunbookViewModel(IGraphicalRunbook runbook)
     {
         Ensure.That(runbook, nameof(runbook)).IsNotNull();
-        var automationService = GetService<IAutomationRunbookService>();
-        return new GraphicalRunbookViewModel(runbook, UserOptions, automationService, AzureService, DialogService,
+        var runbookService = GetService<IAutomationRunbookService>();
+        return new GraphicalRunbookViewModel(runbook, UserOptions, runbookService, AzureService, DialogService,
             DiscoveryService, DocumentManager, FileService, LicenseService, MessageService, RunbookSerializer, this);
     }
 
@@ -1646,8 +1646,8 @@ public sealed class ViewModelFactory : IViewModelFactory
     public ScriptedRunbookViewModel ScriptedRunbookViewModel(IScriptedRunbook runbook)
     {
         Ensure.That(runbook, nameof(runbook)).IsNotNull();
-        var automationService = GetService<IAutomationRunbookService>();
-        return new ScriptedRunbookViewModel(runbook, automationService, AzureService, DialogService, DiscoveryService,
+        var runbookService = GetService<IAutomationRunbookService>();
+        return new ScriptedRunbookViewModel(runbook, runbookService, AzureService, DialogService, DiscoveryService,
             DocumentManager, FileService, LicenseService, MessageService, RunbookSerializer, this);
     }
 
