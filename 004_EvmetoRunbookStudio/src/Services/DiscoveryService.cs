@@ -284,9 +284,7 @@ namespace Evmeto.RunbookStudio.Services
 
 				var requestJson = JsonConvert.SerializeObject(request, jsonSettings);
 				var responseJson = _fileService.InvokeDiscovery("finalize", requestJson);
-				var result = JsonConvert.DeserializeObject<CommandActivity>(responseJson, jsonSettings);
-
-				return result;
+				return JsonConvert.DeserializeObject<CommandActivity>(responseJson, jsonSettings);
 			}
 			catch (Exception ex)
 			{
@@ -377,9 +375,7 @@ namespace Evmeto.RunbookStudio.Services
 				}
 
 				var output = _fileService.InvokeDiscovery("get-type-info", typeName);
-				var typeInfo = JsonSerializer.Deserialize<BasicTypeInfo>(output);
-
-				return typeInfo;
+				return JsonSerializer.Deserialize<BasicTypeInfo>(output);
 			}
 			catch (DiscoveryException)
 			{
