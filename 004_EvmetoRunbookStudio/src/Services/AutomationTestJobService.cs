@@ -52,7 +52,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
         _cancellationDisposable.Disposable = _cancellationTokenSource;
         _cancellationToken = _cancellationTokenSource.Token;
 
-        _runOnSources = new Lazy<IList<string>>(ListsHosts);
+        _runOnSources = new Lazy<IList<string>>(ListHosts);
 
         _cancellationToken = _cancellationTokenSource.Token;
 
@@ -130,7 +130,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
         // Because the cache is cleared first, every listed stream is fetched again on each
         // refresh.
         _streams.Clear();
-        var streamIds = await ListTestJobStreamsIds();
+        var streamIds = await ListTestJobStreamIds();
         foreach (var streamId in streamIds)
         {
             if (!_streams.Lookup(streamId).HasValue)
@@ -309,7 +309,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
     /// Built on first read of RunOnSources and cached for the life of the service; later hybrid
     /// worker changes are not picked up.
     /// </summary>
-    private IList<string> ListsHosts()
+    private IList<string> ListHosts()
     {
         using var dbContext = _dbContextFactory.CreateDbContext();
         var hybridWorkers = dbContext.HybridWorkers.AsNoTracking().ToList();
@@ -323,7 +323,7 @@ public sealed class AutomationTestJobService : ReactiveObject, IAutomationTestJo
     /// <summary>
     /// A failure to list streams yields an empty list, so the console just shows no output.
     /// </summary>
-    private async Task<IList<string>> ListTestJobStreamsIds()
+    private async Task<IList<string>> ListTestJobStreamIds()
     {
         try
         {
