@@ -146,8 +146,8 @@ public class DocumentManager : ServiceBase, IDocumentManager, IGuardClose, IClos
 
     public void ClearUnpinnedDocuments()
     {
-        var unpinnedDocumnets = _recentFiles.Items.Where(x => !x.IsPinned).ToList();
-        _recentFiles.RemoveMany(unpinnedDocumnets);
+        var unpinnedFiles = _recentFiles.Items.Where(x => !x.IsPinned).ToList();
+        _recentFiles.RemoveMany(unpinnedFiles);
         SaveRecentFileList();
     }
 
@@ -463,8 +463,8 @@ public class DocumentManager : ServiceBase, IDocumentManager, IGuardClose, IClos
     {
         // Counts documents without a path to number new ones: with two unsaved documents open the
         // next is "Untitled-2", and with none it is plain "Untitled".
-        var untitleds = Documents.Items.Count(x => x.FilePath.IsNullOrEmpty());
-        var filePath = untitleds == 0 ? "Untitled" : $"Untitled-{untitleds}";
+        var untitledCount = Documents.Items.Count(x => x.FilePath.IsNullOrEmpty());
+        var filePath = untitledCount == 0 ? "Untitled" : $"Untitled-{untitledCount}";
         var viewModel = _viewModelFactory.CreateRunbookViewModel(runbookType, filePath);
         viewModel.DocumentManager = this;
         // A new runbook starts as changed so closing it prompts to save.
