@@ -78,8 +78,8 @@ namespace Evmeto.RunbookStudio.Services
 
             await Task.Run(() =>
             {
-                var favorites = _fileService.ReadAllText(FilePath);
-                var favourites = favorites.DeserializeObject<IList<FavoriteActivity>>()
+                var json = _fileService.ReadAllText(FilePath);
+                var favourites = json.DeserializeObject<IList<FavoriteActivity>>()
                     .Where(x => _modules.LookupModule(x.ModuleName).HasValue);
 
                 // Clear and AddOrUpdate run in one Edit, so subscribers and the save see a single
