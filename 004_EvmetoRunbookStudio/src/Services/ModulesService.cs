@@ -63,15 +63,15 @@ public sealed class ModulesService : IModulesService, IDisposable
     public bool TryGetSmartConnectionType(string name, out SmartConnectionType result)
     {
         // An unknown name returns false with result set to the default value, null.
-        var connection = _connectionTypes.Lookup(name);
-        result = connection.ValueOrDefault();
-        return connection.HasValue;
+        var connectionType = _connectionTypes.Lookup(name);
+        result = connectionType.ValueOrDefault();
+        return connectionType.HasValue;
     }
 
     public SmartConnectionType GetSmartConnectionType(string name)
     {
-        var connection = _connectionTypes.Lookup(name);
-        return connection.ValueOrDefault();
+        var connectionType = _connectionTypes.Lookup(name);
+        return connectionType.ValueOrDefault();
     }
 
     public IEnumerable<SmartConnectionType> ListSmartConnectionTypes()
@@ -99,7 +99,8 @@ public sealed class ModulesService : IModulesService, IDisposable
         // read connection info (if it's present)
         Ensure.String.IsNotNullOrEmpty(moduleName, nameof(moduleName));
 
-        if (LookupModule(moduleName) is Optional<PowerShellModule> module && module.HasValue)
+        var module = LookupModule(moduleName);
+        if (module.HasValue)
         {
             return TryReadAzureConnectionType(module.Value, out result);
         }
@@ -123,7 +124,7 @@ public sealed class ModulesService : IModulesService, IDisposable
         return module.DiscoveryType is not null;
     }
 
-    private IList<PowerShellModule> ListPowerShellModulesAsync()
+    private IList<PowerShellModule> ListPowerShellModules()
     {
         var modulesJson = _fileService.InvokeDiscovery("list-modules", null);
         return modulesJson.DeserializeObject<IList<PowerShellModule>>() ?? new List<PowerShellModule>();
@@ -131,7 +132,7 @@ public sealed class ModulesService : IModulesService, IDisposable
 
     private void Refresh()
     {
-        var modules = ListPowerShellModulesAsync();
+        var modules = ListPowerShellModules();
 
         _modules.Edit(updater =>
         {
