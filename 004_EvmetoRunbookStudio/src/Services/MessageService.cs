@@ -107,20 +107,20 @@ namespace Evmeto.RunbookStudio.Services
 
         public void ActivateMergeConflictsPane()
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>();
-            shellView?.ActivateMergeConflictPane();
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>();
+            shellViewModel?.ActivateMergeConflictPane();
         }
 
         public void ActivateFileChangesViewPane()
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>();
-            shellView?.ActivateFileChangesPane();
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>();
+            shellViewModel?.ActivateFileChangesPane();
         }
 
         public void ActivateActiveRepositoryPane()
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>();
-            shellView?.ActivateActiveRepositoryPane();
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>();
+            shellViewModel?.ActivateActiveRepositoryPane();
         }
 
         /// <summary>
@@ -129,20 +129,20 @@ namespace Evmeto.RunbookStudio.Services
         /// </summary>
         public IBusyStatus ActivateBusyOverlay(string statusMessage)
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>() ?? throw new InvalidOperationException("Shell view model is not available.");
-            return new BusyOverlay(shellView, statusMessage ?? string.Empty);
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>() ?? throw new InvalidOperationException("Shell view model is not available.");
+            return new BusyOverlay(shellViewModel, statusMessage ?? string.Empty);
         }
 
         public void ActivateTaskScreen(IRunbookStudioScreen designer)
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>();
-            shellView?.ActivateTaskScreen(designer);
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>();
+            shellViewModel?.ActivateTaskScreen(designer);
         }
 
         public void RefreshTaskScreen()
         {
-            var shellView = _serviceProvider.GetService<IShellViewModel>();
-            shellView?.RefreshTaskScreen();
+            var shellViewModel = _serviceProvider.GetService<IShellViewModel>();
+            shellViewModel?.RefreshTaskScreen();
         }
 
         public void SendEmail(string address, string subject, string body)
@@ -274,10 +274,10 @@ namespace Evmeto.RunbookStudio.Services
 
                 return view.ShowDialog();
             }
-            catch (InvalidOperationException runbookStudioException)
+            catch (InvalidOperationException exception)
             {
                 // The plain WPF box, because ShowError would come back here.
-                MessageBox.Show(runbookStudioException.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(exception.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return null;
             }
         }
