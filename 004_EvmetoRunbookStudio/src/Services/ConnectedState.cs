@@ -162,9 +162,9 @@ public sealed class ConnectedState : IAzureConnectionState
     public IAutomationTestJobClient CreateTestJobClient(AutomationRunbook runbook)
     {
         var accountResource = GetAutomationAccountResource(runbook.Account);
-        var jobResource = accountResource.GetAutomationRunbook(runbook.Name);
+        var runbookResource = accountResource.GetAutomationRunbook(runbook.Name);
 
-        return new AutomationTestJobClient( jobResource );
+        return new AutomationTestJobClient( runbookResource );
     }
 
     public AutomationVariableClient CreateVariableClient(AutomationDbContext dbContext, AutomationAccount account)
