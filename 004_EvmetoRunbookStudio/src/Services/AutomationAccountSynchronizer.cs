@@ -34,7 +34,7 @@ internal sealed class AutomationAccountSynchronizer : Splat.IEnableLogger {
 
         // Have to split into two, due to limitations with SQLite
         // Sync won't work if multiple database updates are run at once
-        var results1 = await Task.WhenAll(
+        var independentResults = await Task.WhenAll(
             SynchronizeCertificates(cancellationToken),
             SynchronizeConnectionTypes(cancellationToken),
             SynchronizeCredentials(cancellationToken),
@@ -46,14 +46,14 @@ internal sealed class AutomationAccountSynchronizer : Splat.IEnableLogger {
         // This second batch starts only after every task in the first batch has finished.
         // Connections reference credentials, so credentials must already be saved before
         // connections sync. Each batch still runs its syncs concurrently.
-        var results2 = await Task.WhenAll(
+        var dependentResults = await Task.WhenAll(
             SynchronizeConnections(cancellationToken),
             SynchronizeJobSchedules(cancellationToken),
             SynchronizeWebhooks(cancellationToken));
 
         // A failing sync does not stop the others. Every result from both batches is collected and
         // merged, so all errors reach the caller together.
-        ResultBase[] results = [.. results1, .. results2];
+        ResultBase[] results = [.. independentResults, .. dependentResults];
 
         // The merged result fails if any single sync failed, and it carries every error message
         // from the failed syncs.
