@@ -59,7 +59,7 @@ namespace Evmeto.RunbookStudio.Services
         {
             try
             {
-                await this.AzureService.CreateOrUpdateAsync<AutomationJobSchedule>(jobSchedule);
+                await this.AzureService.CreateOrUpdateAsync(jobSchedule);
                 return Result.Ok();
             }
             catch (Exception ex)

@@ -33,7 +33,7 @@ namespace Evmeto.RunbookStudio.Services
         {
             try
             {
-                await this.AzureService.CreateOrUpdateAsync<AutomationSchedule>(entity);
+                await this.AzureService.CreateOrUpdateAsync(entity);
                 return Result.Ok();
             }
             catch (Exception ex)
