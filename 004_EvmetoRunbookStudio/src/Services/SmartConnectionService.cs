@@ -153,8 +153,7 @@ namespace Evmeto.RunbookStudio.Services
                 return;
             }
 
-            var dbContext = await _dbContextFactory.CreateDbContextAsync();
-            await using var _ = dbContext;
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             var connections = await dbContext.SmartConnections.ToListAsync();
             _cache.Edit(updater =>
             {
@@ -206,8 +205,7 @@ namespace Evmeto.RunbookStudio.Services
 
         private async Task ImportConnectionsAsync(IEnumerable<SmartConnection> connections, DuplicateHandling duplicateHandling)
         {
-            var context = await _dbContextFactory.CreateDbContextAsync();
-            await using var _ = context;
+            await using var context = await _dbContextFactory.CreateDbContextAsync();
             // Every connection in one import gets the same creation and modification time.
             var timestamp = DateTimeOffset.UtcNow;
 
