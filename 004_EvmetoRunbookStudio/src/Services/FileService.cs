@@ -178,9 +178,9 @@ namespace Evmeto.RunbookStudio.Services
             return Directory.EnumerateDirectories(path, "*", SearchOption.AllDirectories);
         }
 
-        public IEnumerable<string> GetAllFiles(string path, string? searchPath = null, bool recursive = false)
+        public IEnumerable<string> GetAllFiles(string path, string? searchPattern = null, bool recursive = false)
         {
-            return Directory.EnumerateFiles(path, searchPath ?? "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+            return Directory.EnumerateFiles(path, searchPattern ?? "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
         }
 
         public string GetClipboardText()

@@ -48,10 +48,10 @@ namespace Evmeto.RunbookStudio.Services
 
         IEnumerable<string> GetAllDirectories(string path);
         /// <summary>
-        /// searchPath is used as the file search pattern; when recursive is false only the top
+        /// searchPattern is used as the file search pattern; when recursive is false only the top
         /// directory is searched.
         /// </summary>
-        IEnumerable<string> GetAllFiles(string path, string searchPath=null, bool recursive=false);
+        IEnumerable<string> GetAllFiles(string path, string searchPattern=null, bool recursive=false);
 
         string GetClipboardText();
 
