@@ -169,7 +169,7 @@ public sealed class AzureService : ServiceBase, IAzureService
         {
             // The broker needs the main window handle to parent its sign-in prompt, so this must
             // run on the UI thread after the main window exists.
-            InteractiveBrowserCredentialBrokerOptions opt = new(new WindowInteropHelper(Application.Current.MainWindow).Handle)
+            InteractiveBrowserCredentialBrokerOptions brokerOptions = new(new WindowInteropHelper(Application.Current.MainWindow).Handle)
             {
                 TenantId = tenant.TenantId.ToString("D"),
 
@@ -183,7 +183,7 @@ public sealed class AzureService : ServiceBase, IAzureService
                     Name = "Runbook Studio"
                 },
             };
-            InteractiveBrowserCredential browserCredential = new(opt);
+            InteractiveBrowserCredential browserCredential = new(brokerOptions);
             // Authenticate blocks until the user completes or cancels sign-in; on failure the
             // catch blocks leave the state disconnected and only report the message.
             browserCredential.Authenticate();
@@ -703,8 +703,8 @@ public sealed class AzureService : ServiceBase, IAzureService
             Result synchronizeResult = await synchronizer.SynchronizeAsync(cancellationToken);
             Log(synchronizeResult);
 
-            double time = (DateTimeOffset.Now - start).TotalSeconds;
-            LogInfo($"Synchronized with Azure in {time} seconds.");
+            double elapsedSeconds = (DateTimeOffset.Now - start).TotalSeconds;
+            LogInfo($"Synchronized with Azure in {elapsedSeconds} seconds.");
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
         {
