@@ -30,7 +30,7 @@ public sealed class AutomationCertificateService : AutomationEntityService<Autom
         // Names are matched with exact, case-sensitive string equality, and only within the given
         // account.
         var cert = FindCertificateByName(account, name);
-        // A record marked DeletedLocally does not block reuse of its name. This lets a user
+        // A record marked DeletedOnPrem does not block reuse of its name. This lets a user
         // recreate a certificate that is pending deletion.
         return cert == null ||
                cert.SyncStatus == SyncStatus.DeletedOnPrem;

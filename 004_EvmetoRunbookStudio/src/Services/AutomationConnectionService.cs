@@ -50,7 +50,7 @@ public sealed class AutomationConnectionService(
     /// <param name="name">The connection name to check for existence</param>
     /// <returns>True if no connection with that name exists or it was deleted locally, false otherwise</returns>
     public bool IsConnectionNameUnique(AutomationAccount account, string name) {
-        // Name lookup is exact and scoped to the account; a match marked DeletedLocally still
+        // Name lookup is exact and scoped to the account; a match marked DeletedOnPrem still
         // counts as free.
         var connection = FindByName(account, name);
         return connection == null ||
@@ -151,7 +151,7 @@ public sealed class AutomationConnectionService(
     /// <param name="connectionName">The connection name to find</param>
     /// <returns>The connection instance if found, null otherwise</returns>
     public AutomationConnection? FindByName(AutomationAccount account, string connectionName) {
-        // Exact, case-sensitive match within one account; records marked DeletedLocally are
+        // Exact, case-sensitive match within one account; records marked DeletedOnPrem are
         // returned too.
         return _registry.FirstOrDefault<AutomationConnection>(c =>
             c.AccountId == account.Id &&

@@ -30,7 +30,7 @@ public sealed class AutomationCredentialService : AutomationEntityService<Automa
         // The check uses FindCredentialByName; FindByName has the same predicate, so either gives
         // the same answer.
         var credential = FindCredentialByName(account, name);
-        // A credential marked DeletedLocally frees its name for reuse before remote deletion
+        // A credential marked DeletedOnPrem frees its name for reuse before remote deletion
         // completes.
         return credential == null ||
                credential.SyncStatus == SyncStatus.DeletedOnPrem;
