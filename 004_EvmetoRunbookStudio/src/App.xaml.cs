@@ -75,17 +75,17 @@ public partial class App : Application
         }
 
         // Process unhandled exception
-        var ex = new System.Text.StringBuilder(e.Exception.Message).AppendLine();
+        var message = new System.Text.StringBuilder(e.Exception.Message).AppendLine();
 
-        ex.AppendLine().Append("Source: ").AppendLine(e.Exception.Source);
+        message.AppendLine().Append("Source: ").AppendLine(e.Exception.Source);
 
         // Inner exception of the exception
         if (e.Exception.InnerException != null)
         {
-            ex.AppendLine().Append("Inner Exception: ").AppendLine(e.Exception.InnerException.Message);
+            message.AppendLine().Append("Inner Exception: ").AppendLine(e.Exception.InnerException.Message);
         }
 
-        System.Windows.MessageBox.Show(ex.ToString(), "Error");
+        System.Windows.MessageBox.Show(message.ToString(), "Error");
 
         // Prevent default unhandled exception processing
         e.Handled = true;
