@@ -215,15 +215,9 @@ namespace Evmeto.RunbookStudio.Views
 
         private void StrokeColor_OnItemClicked(object sender, GalleryItemEventArgs e)
         {
-            Color colour;
-
             // Only gallery items whose Tag holds a Color have an effect. Any other item is
             // ignored.
-            if(e.Item.Tag is Color col)
-            {
-                colour = col;
-            }
-            else
+            if (e.Item.Tag is not Color colour)
             {
                 return;
             }
