@@ -23,13 +23,13 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 
                 // Validation is wired per field, so each password box shows its own error state
                 // independently.
-                d(this.BindValidation<ExportSmartConnectionsView, ExportSmartConnectionsViewModel, System.Security.SecureString, Controls.PasswordField>(
+                d(this.BindValidation(
                    ViewModel!, vm => vm.Password, v => v.PasswordBox));
 
-                d(this.BindValidation<ExportSmartConnectionsView, ExportSmartConnectionsViewModel, System.Security.SecureString, Controls.PasswordField>(
+                d(this.BindValidation(
                     ViewModel!, vm => vm.ConfirmPassword, v => v.ConfirmPasswordBox));
 
-                d(this.BindValidation<ExportSmartConnectionsView, ExportSmartConnectionsViewModel, Models.Automation.Tenant, Controls.SelectionField>(
+                d(this.BindValidation(
                   ViewModel!, vm => vm.Tenant, v => v.TenantBox));
 
                 d(this.BindCommand(
