@@ -13,22 +13,22 @@ namespace Evmeto.RunbookStudio.Views.Automation {
             // All bindings are made inside WhenActivated and handed to d, so they are disposed
             // when the view deactivates. Nothing here stays subscribed to a view model from a
             // previous activation.
-            ReactiveUI.WpfViewForMixins.WhenActivated<AddOrUpdateWebhookView>(this, (System.Action<System.IDisposable> d) => {
+            ReactiveUI.WpfViewForMixins.WhenActivated<AddOrUpdateWebhookView>(this, d => {
                 // Pushes ViewModel into DataContext whenever ViewModel changes, so XAML templates
                 // such as the parameter item templates resolve against the same object these code
                 // bindings use.
                 d(ReactiveUI.PropertyBindingMixins.BindTo<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, object>(ReactiveUI.WhenAnyMixin.WhenAnyValue<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel>(this, x => x.ViewModel), this, x => x.DataContext, null, null));
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, string>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.Title, (bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, string>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.Title, x => {
                     return (x ? "New Webhook" : "Edit Webhook");
                 }));
                 // In edit mode the name cannot be changed, because the binding sets
                 // NameField.IsReadOnly to true whenever IsNewWebhook is false.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.NameField.IsReadOnly, (bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.NameField.IsReadOnly, x => {
                     return !x;
                 }));
                 // The expiry follows the same rule as the name: it is editable only while creating
                 // a webhook.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.ExpirationField.IsReadOnly, (bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, bool>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.ExpirationField.IsReadOnly, x => {
                     return !x;
                 }));
                 d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, System.Collections.Generic.IEnumerable<string>, System.Collections.IEnumerable>(this, this.ViewModel, vm => vm.Hosts, v => v.RunOnField.ItemsSource, null, null));
@@ -41,12 +41,12 @@ namespace Evmeto.RunbookStudio.Views.Automation {
                 d(Evmeto.RunbookStudio.Extensions.ValidationBindingExtensions.BindValidation(this, ((Evmeto.RunbookStudio.ViewModels.IHasValidationResult)(this.ViewModel)), v => v.ExpirationField, "ExpiryTime"));
                 // With zero parameters the label is shown; any count above zero collapses it so
                 // that only the list is visible. Both share one grid cell.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, int, System.Windows.Visibility>(this, this.ViewModel, vm => vm.ParameterCount, v => v.NoParametersLabel.Visibility, (int x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, int, System.Windows.Visibility>(this, this.ViewModel, vm => vm.ParameterCount, v => v.NoParametersLabel.Visibility, x => {
                     return (x == 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
                 }));
                 // The URL row, with its copy button, is visible only for a new webhook. In edit
                 // mode the whole group is collapsed.
-                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Windows.Visibility>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.UrlGroup.Visibility, (bool x) => {
+                d(ReactiveUI.PropertyBindingMixins.OneWayBind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, bool, System.Windows.Visibility>(this, this.ViewModel, vm => vm.IsNewWebhook, v => v.UrlGroup.Visibility, x => {
                     return (x ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
                 }));
                 // One-way only, because UrlField is read-only in XAML and the URL comes from the
@@ -62,8 +62,8 @@ namespace Evmeto.RunbookStudio.Views.Automation {
                 d(ReactiveUI.PropertyBindingMixins.Bind<AddOrUpdateWebhookViewModel, AddOrUpdateWebhookView, string, object>(this, this.ViewModel, vm => vm.RunOn, v => v.RunOnField.SelectedItem, null, null, null));
                 // OkButton's enabled state follows SaveAndClose's CanExecute, so any save
                 // precondition in the view model also disables the button.
-                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.SaveAndClose, v => v.OkButton, ((string)(null))));
-                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, System.Windows.Input.ICommand, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.CopyWebhookUrl, v => v.CopyUrlButton, ((string)(null))));
+                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.SaveAndClose, v => v.OkButton));
+                d(ReactiveUI.CommandBinder.BindCommand<AddOrUpdateWebhookView, AddOrUpdateWebhookViewModel, System.Windows.Input.ICommand, System.Windows.Controls.Button>(this, this.ViewModel, vm => vm.CopyWebhookUrl, v => v.CopyUrlButton));
                 // Binds DialogResult two ways, so the view model can close the dialog by setting
                 // DialogResult, for example after SaveAndClose. Setting DialogResult on a window
                 // that was not shown as a dialog throws in WPF.
