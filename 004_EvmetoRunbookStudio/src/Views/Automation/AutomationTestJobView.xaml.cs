@@ -116,7 +116,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
             // white.
             document.RootNode.Settings = new DocumentSettings()
             {
-                Background = (ColorInfo)(Application.Current.TryFindResource("RichTextDocumentBackgroundColor") as Color? ?? Colors.White)
+                Background = Application.Current.TryFindResource("RichTextDocumentBackgroundColor") as Color? ?? Colors.White
             };
 
             var run = new RunNode()
