@@ -117,16 +117,16 @@ namespace Evmeto.RunbookStudio.Views.Automation
 
             // Appends to the last existing paragraph; a fresh document may have none, so one is
             // created and added to the body first.
-            var lastText = document.RootNode.Body.ChildNodes.LastOrDefault(x => x is ParagraphNode);
+            var lastParagraph = document.RootNode.Body.ChildNodes.LastOrDefault(x => x is ParagraphNode);
 
-            if (lastText is null)
+            if (lastParagraph is null)
             {
-                lastText = new ParagraphNode();
+                lastParagraph = new ParagraphNode();
 
-                document.RootNode.Body.ChildNodes.Add(lastText);
+                document.RootNode.Body.ChildNodes.Add(lastParagraph);
             }
 
-            lastText.ChildNodes.Add(documentText);
+            lastParagraph.ChildNodes.Add(documentText);
 
             // The editor shares the Output tab's grid cell with OutputTab and sits beneath it, so
             // this message shows only where the hosted output view leaves it visible.
