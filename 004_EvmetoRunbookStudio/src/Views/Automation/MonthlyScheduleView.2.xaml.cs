@@ -49,8 +49,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 d(this.Bind(ViewModel,
                             vm => vm.Occurrence,
                             v => v.Occurrence.SelectedItem,
-                            OccurenceIntToString, 
-                            OccurenceStringToInt));
+                            OccurrenceIntToString, 
+                            OccurrenceStringToInt));
             });
         }
 
@@ -74,7 +74,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
         /// <summary>
         /// A null or unlisted value yields an empty string, leaving no matching item selected.
         /// </summary>
-        private static string OccurenceIntToString(int? value) =>
+        private static string OccurrenceIntToString(int? value) =>
             value switch
             {
                 1 => "First",
@@ -89,7 +89,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
         /// Any text other than the five names, including null, maps back to null rather than to a
         /// default occurrence.
         /// </summary>
-        private static int? OccurenceStringToInt(object value) =>
+        private static int? OccurrenceStringToInt(object value) =>
             value?.ToString() switch
             {
                 "First" => 1,
