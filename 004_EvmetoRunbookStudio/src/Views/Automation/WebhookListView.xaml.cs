@@ -36,9 +36,9 @@ namespace Evmeto.RunbookStudio.Views.Automation
 		/// </summary>
 		private void WebhookList_OnKeyDown(object sender, KeyEventArgs e)
 		{
-			var viewModel = ViewModel?.SelectedItem;
+			var selectedWebhook = ViewModel?.SelectedItem;
 
-			if (viewModel == null)
+			if (selectedWebhook == null)
 			{
 				return;
 			}
@@ -48,21 +48,21 @@ namespace Evmeto.RunbookStudio.Views.Automation
 				case Key.Return:
 					// Invoking through an observable lets ReactiveUI honour the command's
 					// CanExecute instead of calling it directly.
-					Observable.Return(Unit.Default).InvokeCommand(viewModel, x => x.Update);
+					Observable.Return(Unit.Default).InvokeCommand(selectedWebhook, x => x.Update);
 					break;
 				case Key.Delete:
-					Observable.Return(Unit.Default).InvokeCommand(viewModel, x => x.Delete);
+					Observable.Return(Unit.Default).InvokeCommand(selectedWebhook, x => x.Delete);
 					break;
 			}
 		}
 
 		private void WebhookList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			var viewModel = ViewModel?.SelectedItem;
+			var selectedWebhook = ViewModel?.SelectedItem;
 
-			if (viewModel != null)
+			if (selectedWebhook != null)
 			{
-				Observable.Return(Unit.Default).InvokeCommand(viewModel, x => x.Update);
+				Observable.Return(Unit.Default).InvokeCommand(selectedWebhook, x => x.Update);
 			}
 		}
 	}
