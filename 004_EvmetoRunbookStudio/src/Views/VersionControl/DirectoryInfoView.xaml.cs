@@ -60,15 +60,15 @@ public partial class DirectoryInfoView : ReactiveUserControl<DirectoryInfoViewMo
     /// </summary>
     private bool TryGetDestination(UIElement dropTarget, out string result)
     {
-        if (dropTarget is DirectoryInfoView folderViewModel)
+        if (dropTarget is DirectoryInfoView directoryView)
         {
-            result = Path.Combine(folderViewModel.ViewModel!.FullPath, ViewModel!.FileName);
+            result = Path.Combine(directoryView.ViewModel!.FullPath, ViewModel!.FileName);
             return true;
         }
         
-        if (dropTarget is WorkingDirectoryView directoryViewModel)
+        if (dropTarget is WorkingDirectoryView workingDirectoryView)
         {
-            result = Path.Combine(directoryViewModel.ViewModel!.FullPath, ViewModel!.FileName);
+            result = Path.Combine(workingDirectoryView.ViewModel!.FullPath, ViewModel!.FileName);
             return true;
         }
 
