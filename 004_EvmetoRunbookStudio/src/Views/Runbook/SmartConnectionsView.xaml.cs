@@ -76,7 +76,7 @@ public partial class SmartConnectionsView
     /// </summary>
     private void SmartConnections_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     
-    => Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, view => view.Update);
+    => Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, vm => vm.Update);
 
     private void SmartConnections_OnKeyDown(object sender, KeyEventArgs e)
     {
@@ -85,12 +85,12 @@ public partial class SmartConnectionsView
         switch (e.Key)
         {
             case Key.Enter:
-                Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, view => view.Update);
+                Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, vm => vm.Update);
                 e.Handled = true;
                 break;
 
             case Key.Delete:
-                Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, view => view.Delete);
+                Observable.Return(ViewModel?.SelectedItem).InvokeCommand(ViewModel, vm => vm.Delete);
                 e.Handled = true;
                 break;
         }
