@@ -122,9 +122,9 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
     {
         // Nodes are matched on Content equality with the activity. A node that isn't found gives
         // Size.Empty.
-        var findActivity = Diagram.Items.OfType<DiagramNode>().FirstOrDefault(x => x.Content.Equals(activity));
-        return findActivity is not null
-            ? new Size(findActivity.ActualWidth, findActivity.ActualHeight)
+        var activityNode = Diagram.Items.OfType<DiagramNode>().FirstOrDefault(x => x.Content.Equals(activity));
+        return activityNode is not null
+            ? new Size(activityNode.ActualWidth, activityNode.ActualHeight)
             : Size.Empty;
     }
 
@@ -257,7 +257,7 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
         if (connection.Content is IActivityLinkViewModel link)
         {
             // Connection destination
-            if (e.NewNode?.Content is not IActivityViewModel childActivity)
+            if (e.NewNode?.Content is not IActivityViewModel connectedActivity)
             {
                 ViewModel.Remove(link);
                 return;
@@ -266,12 +266,12 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
             // Connection source
             if (e.ConnectionHandleType == DiagramConnectionHandleType.From)
             {
-                link.ParentActivityId = childActivity.Id;
+                link.ParentActivityId = connectedActivity.Id;
                 link.ParentActivityPoint = e.NewNodeConnectionPointName;
             }
             else
             {
-                link.ChildActivityId = childActivity.Id;
+                link.ChildActivityId = connectedActivity.Id;
                 link.ChildActivityPoint = e.NewNodeConnectionPointName;
             }
 
@@ -391,10 +391,10 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
             return;
         }
 
-        var command = e.Command.Name;
+        var commandName = e.Command.Name;
 
         // Commands not listed here fall through to the diagram's default handling.
-        switch (command)
+        switch (commandName)
         {
             case "Copy":
                 Observable.Return(Unit.Default).InvokeCommand(ViewModel.Copy);
@@ -476,7 +476,7 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
 
         // The child point falls back to the side opposite the start point. Any other start name
         // gives an empty string.
-        var pointName = connection.StartNodeConnectionPointName switch
+        return connection.StartNodeConnectionPointName switch
         {
             "Left" => "Right",
             "Top" => "Bottom",
@@ -484,7 +484,5 @@ public partial class GraphicalRunbookView : GraphicalRunbookViewBase, IGraphical
             "Bottom" => "Top",
             _ => string.Empty
         };
-
-        return pointName;
     }
 }
