@@ -62,8 +62,8 @@ namespace Evmeto.RunbookStudio.Views
                     break;
 
                 // Delete: delete the selected resource
-                case Key.Delete when ResourceTree.ActiveDataItem is ViewModels.IEnableDelete deleteable:
-                    deleteable.Delete.Execute().Subscribe();
+                case Key.Delete when ResourceTree.ActiveDataItem is ViewModels.IEnableDelete deletable:
+                    deletable.Delete.Execute().Subscribe();
                     break;
 
                 default:
