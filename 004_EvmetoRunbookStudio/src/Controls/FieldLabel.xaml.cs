@@ -54,31 +54,31 @@ namespace Evmeto.RunbookStudio.Controls
         private static void LabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Direct cast: these callbacks are registered only for FieldLabel, so d is always one.
-            var obj = (FieldLabel)d;
+            var fieldLabel = (FieldLabel)d;
             var value = (string)e.NewValue;
 
             // Hiding the root also hides the required marker and help icon, so a field with no
             // label shows neither.
-            obj.LayoutRoot.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
+            fieldLabel.LayoutRoot.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private static void HelpTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = (FieldLabel)d;
+            var fieldLabel = (FieldLabel)d;
             var value = (string)e.NewValue;
 
-            obj.PART_HelpText.ToolTip = value;
+            fieldLabel.PART_HelpText.ToolTip = value;
             // Both parts start Collapsed in the XAML to match the defaults, since these callbacks
             // do not run until a value changes.
-            obj.PART_HelpText.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
+            fieldLabel.PART_HelpText.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private static void IsRequiredChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = (FieldLabel)d;
+            var fieldLabel = (FieldLabel)d;
             var value = (bool)e.NewValue;
 
-            obj.PART_RequiredIndicator.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+            fieldLabel.PART_RequiredIndicator.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
