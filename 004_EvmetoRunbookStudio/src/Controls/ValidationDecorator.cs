@@ -46,18 +46,18 @@ namespace Evmeto.RunbookStudio.Controls
 
             // The Path set below replaces the path passed to the constructor, so the list binds to
             // Errors of the given result.
-            var be = new Binding("PART_ErrorMessages")
+            var binding = new Binding("PART_ErrorMessages")
             {
                 Source = validationResult,
                 Path = new PropertyPath(nameof(ValidationResult.Errors)),
                 Mode = BindingMode.OneWay,
             };
 
-            BindingOperations.SetBinding(errorOutput, ItemsControl.ItemsSourceProperty, be);
+            BindingOperations.SetBinding(errorOutput, ItemsControl.ItemsSourceProperty, binding);
         }
 
         public static readonly DependencyProperty ValidationResultProperty =
-            DependencyProperty.Register("ValidationResult", typeof(ValidationResult), typeof(ValidationDecorator), new PropertyMetadata(new ValidationResult(), new PropertyChangedCallback(ValidationChanged)));
+            DependencyProperty.Register("ValidationResult", typeof(ValidationResult), typeof(ValidationDecorator), new PropertyMetadata(new ValidationResult(), ValidationChanged));
 
 
         private static void ValidationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
