@@ -56,25 +56,25 @@ namespace Evmeto.RunbookStudio.Behaviors;
                 }
 
                 // find the next ContentPane that contains the same content
-                Queue<object?> searchStack = new(control.Panes);
+                Queue<object?> searchQueue = new(control.Panes);
 
                 // Breadth-first walk through nested split panes and tab groups. Items of any other
                 // type are dropped.
-                while (searchStack.Count != 0)
+                while (searchQueue.Count != 0)
                 {
-                    switch (searchStack.Dequeue())
+                    switch (searchQueue.Dequeue())
                     {
                         case SplitPane splitPane:
                             foreach (FrameworkElement pane in splitPane.Panes)
                             {
-                                searchStack.Enqueue(pane);
+                                searchQueue.Enqueue(pane);
                             }
 
                             break;
                         case TabGroupPane tabGroup:
                             foreach (var tab in tabGroup.Items)
                             {
-                                searchStack.Enqueue(tab);
+                                searchQueue.Enqueue(tab);
                             }
 
                             break;
