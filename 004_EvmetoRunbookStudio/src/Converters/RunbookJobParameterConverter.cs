@@ -65,8 +65,8 @@ namespace Evmeto.RunbookStudio.Converters
         {
             // JSON null becomes empty text, and a DateTime is written in round-trip "O" form.
             // Other values use ToString. This overload never fails.
-            var obj = from.FromJsonString();
-            switch (obj)
+            var value = from.FromJsonString();
+            switch (value)
             {
                 case null:
                     result = String.Empty;
@@ -75,7 +75,7 @@ namespace Evmeto.RunbookStudio.Converters
                     result = dateValue.ToString("O");
                     break;
                 default:
-                    result = obj.ToString();
+                    result = value.ToString();
                     break;
             }
 
