@@ -199,7 +199,7 @@ namespace Evmeto.RunbookStudio.Converters
 		{
 			Ensure.Any.IsNotNull(source);
 
-			var newActivityLink = new ActivityLink
+			return new ActivityLink
 			{
 				Description = source.Description,
 				ChildActivity = source.DestinationActivityEntityId,
@@ -209,8 +209,6 @@ namespace Evmeto.RunbookStudio.Converters
 				Condition = source.Condition.Convert(),
 				StrokeColor = LinkStrokeColor
 			};
-
-			return newActivityLink;
 		}
 
 		/// <summary>
@@ -330,7 +328,7 @@ namespace Evmeto.RunbookStudio.Converters
 				ExceptionsToErrors = source.ExceptionsToErrors,
 				LoopExitCondition = source.LoopExitCondition.Convert(),
 				LoopDelay = ConvertLoopDelay(source.LoopDelay),
-				Position = new Position(convertedPosition.X, convertedPosition.Y),
+				Position = convertedPosition,
 				StrokeColor = ActivityStrokeColor
 			};
 
@@ -412,7 +410,7 @@ namespace Evmeto.RunbookStudio.Converters
 				Description = source.Description,
 				IsCheckpoint = source.CheckpointAfter,
 				Name = source.Name.ToString(),
-				Position = new Position(convertedPosition.X, convertedPosition.Y),
+				Position = convertedPosition,
 				StrokeColor = ActivityStrokeColor
 			};
 
@@ -429,7 +427,7 @@ namespace Evmeto.RunbookStudio.Converters
 				IsCheckpoint = source.CheckpointAfter,
 				Name = source.Name.ToString(),
 				ExceptionsToErrors = source.ExceptionsToErrors,
-				Position = new Position(convertedPosition.X, convertedPosition.Y),
+				Position = convertedPosition,
 
 				LoopExitCondition = source.LoopExitCondition.Convert(),
 				LoopDelay = ConvertLoopDelay(source.LoopDelay),
