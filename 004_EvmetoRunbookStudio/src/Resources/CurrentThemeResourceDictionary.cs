@@ -14,11 +14,11 @@ namespace Evmeto.RunbookStudio.Resources
     {
         public CurrentThemeResourceDictionary()
         {
-            var thisLocation = Assembly.GetExecutingAssembly();
+            var thisAssembly = Assembly.GetExecutingAssembly();
             var themePath = ResolveThemePath();
             // The location string is built from this assembly's full name, so the XAML paths below
             // must exist in this same assembly.
-            var source = Infragistics.Themes.ThemeBase.BuildLocationString(thisLocation.FullName, themePath);
+            var source = Infragistics.Themes.ThemeBase.BuildLocationString(thisAssembly.FullName, themePath);
             MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(source) });
         }
 
