@@ -113,7 +113,7 @@ internal static class LocalCopyExtensions
 
     public static AutomationRunbookState GetRunbookState(this AutomationRunbookData runbook)
     {
-        // Matches on the state's string form, so any state other than these three maps to Other
+        // Matches on the state's string form, so any state other than these three maps to Unknown
         // rather than failing.
         return runbook.State.ToString() switch
         {
@@ -126,7 +126,7 @@ internal static class LocalCopyExtensions
 
     public static Shared.Models.AutomationRunbookType GetRunbookType(this AutomationRunbookData runbook)
     {
-        // Unrecognised cloud runbook kinds map to None instead of throwing.
+        // Unrecognised cloud runbook kinds map to Unknown instead of throwing.
         return runbook.RunbookType.ToString() switch
         {
             "Script" => Shared.Models.AutomationRunbookType.Script,
@@ -224,9 +224,9 @@ internal static class LocalCopyExtensions
             RunOn = jobSchedule.RunOn.EqualsIgnoreCase("Azure") ? null : jobSchedule.RunOn,
         };
 
-        foreach (KeyValuePair<string, string> fieldPair in jobSchedule.Parameters)
+        foreach (KeyValuePair<string, string> parameter in jobSchedule.Parameters)
         {
-            result.Parameters[fieldPair.Key] = fieldPair.Value;
+            result.Parameters[parameter.Key] = parameter.Value;
         }
 
         return result;
@@ -242,7 +242,7 @@ internal static class LocalCopyExtensions
         {
             Name = runbook.Name,
             Description = runbook.Description,
-            Location = (AzureLocation)runbook.Location,
+            Location = runbook.Location,
             LogActivityTrace = (int)runbook.LogActivityTrace,
             IsLogProgressEnabled = runbook.LogProgress,
             IsLogVerboseEnabled = runbook.LogVerbose,
@@ -406,7 +406,7 @@ internal static class LocalCopyExtensions
         {
             Name = runbook.Name,
             Description = runbook.Description,
-            Location = (AzureLocation)runbook.Location,
+            Location = runbook.Location,
             LogActivityTrace = (int)runbook.LogActivityTrace,
             IsLogProgressEnabled = runbook.LogProgress,
             IsLogVerboseEnabled = runbook.LogVerbose,
@@ -459,8 +459,8 @@ internal static class LocalCopyExtensions
 
     public static AutomationRunbookType GetRunbookType(this AutomationRunbook source)
     {
-        // Only these local types can be created in the cloud. PowerShellScript, PowerShell7,
-        // PowerShell72 and None throw, although GetRunbookType on AutomationRunbookData can
+        // Only these local types can be created in the cloud. Script, PowerShell7,
+        // PowerShell72 and Unknown throw, although GetRunbookType on AutomationRunbookData can
         // produce them.
         return source.RunbookType switch
         {
