@@ -12,6 +12,7 @@ using MoreLinq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -102,7 +103,7 @@ namespace Evmeto.RunbookStudio.Cloud
 
                 await DeleteRemoteAsync(entity).ConfigureAwait(false);
             }
-            catch (RequestFailedException ex) when (ex.Status == 404)
+            catch (RequestFailedException ex) when (ex.Status == (int)HttpStatusCode.NotFound)
             {
             }
             catch (Exception ex)
@@ -329,12 +330,12 @@ namespace Evmeto.RunbookStudio.Cloud
                     switch (status)
                     {
                         // A local delete that meets a remote change is not pushed. It is only
-                        // marked PendingRemoteDelete, so a later pass can decide.
+                        // marked DeletedOnPremConflict, so a later pass can decide.
                         case SyncStatus.DeletedOnPrem:
                             entity.SyncStatus = SyncStatus.DeletedOnPremConflict;
                             break;
                         // A local edit or creation that meets a remote change is marked
-                        // PendingRemoteUpdate. The cloud timestamps are recorded, and the local
+                        // UpdateConflict. The cloud timestamps are recorded, and the local
                         // content is kept.
                         case SyncStatus.CreatedOnPrem:
                         case SyncStatus.ModifiedOnPrem:
