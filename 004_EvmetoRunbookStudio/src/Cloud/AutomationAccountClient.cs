@@ -14,14 +14,14 @@ public sealed class AutomationAccountClient(AutomationAccountResource automation
 {
     private readonly AutomationAccountResource _automationResource = automationResource;
 
-    public async Task<Result<AutomationRunbookJob>> StartRunbookJobAsync(AutomationRunbook rubook, string hostName, IDictionary<string, string> parameters, CancellationToken cancellationToken = default)
+    public async Task<Result<AutomationRunbookJob>> StartRunbookJobAsync(AutomationRunbook runbook, string hostName, IDictionary<string, string> parameters, CancellationToken cancellationToken = default)
     {
         try
         {
             // A fresh GUID per call is the job name, so each start creates a new job rather than
             // updating an existing one.
             var jobId = Guid.NewGuid().ToString("D");
-            var createParams = GetCreateOrUpdateContent(rubook.Name, hostName, parameters);
+            var createParams = GetCreateOrUpdateContent(runbook.Name, hostName, parameters);
             // WaitUntil.Started returns once the service accepts the request, so the returned job
             // data reflects an early state, not completion.
             var response = await _automationResource
@@ -38,7 +38,7 @@ public sealed class AutomationAccountClient(AutomationAccountResource automation
         catch (Exception ex)
         {
             // Any exception, including cancellation, becomes a failed result.
-            return Result.Fail($"Failed to start job for runbook {rubook}. {ex.Message}");
+            return Result.Fail($"Failed to start job for runbook {runbook}. {ex.Message}");
         }
     }
 

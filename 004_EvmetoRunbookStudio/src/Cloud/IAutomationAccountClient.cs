@@ -25,11 +25,11 @@ public interface IAutomationAccountClient
     /// <summary>
     /// Issues a command to create and begin a job from a specified Runbook.
     /// </summary>
-    /// <param name="rubook">The Runbook from which to start a Job</param>
+    /// <param name="runbook">The Runbook from which to start a Job</param>
     /// <param name="hostName">Host on which to run the Job</param>
     /// <param name="parameters">Any parameters for the Runbook.</param>
     /// <param name="cancellationToken">The cancellation token.</param>
-    Task<Result<AutomationRunbookJob>> StartRunbookJobAsync(AutomationRunbook rubook, string hostName, IDictionary<string, string>? parameters,
+    Task<Result<AutomationRunbookJob>> StartRunbookJobAsync(AutomationRunbook runbook, string hostName, IDictionary<string, string>? parameters,
         CancellationToken cancellationToken = default);
 
     /// <summary>
