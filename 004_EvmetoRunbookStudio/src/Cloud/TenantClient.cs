@@ -106,10 +106,10 @@ public sealed class TenantClient : IEnableLogger
             currentItems.Clear();
         }
 
-        foreach (var remove in currentItems.Values)
+        foreach (var staleSubscription in currentItems.Values)
         {
             // this item has been removed from Azure
-            _context.Remove(remove);
+            _context.Remove(staleSubscription);
         }
 
         // This save is outside both catches, so a save failure throws to the caller.
@@ -120,7 +120,7 @@ public sealed class TenantClient : IEnableLogger
 
     private Subscription CreateFromResourceData(SubscriptionData data)
     {
-        // The state is parsed by name; a null or unrecognised state becomes Unspecified.
+        // The state is parsed by name; a null or unrecognised state becomes Unknown.
         var state = Enum.TryParse<SubscriptionState>(data.State?.ToString(), out var stateValue)
                         ? stateValue
                         : SubscriptionState.Unknown;
