@@ -15,7 +15,7 @@ public static class SubscriptionDataExtensions
     /// <param name="subscription"> The subscription to be updated. </param>
     public static void UpdateEntity(this SubscriptionData data, Subscription subscription)
     {
-        // Same state mapping as on creation: a null or unrecognised state becomes Unspecified.
+        // Same state mapping as on creation: a null or unrecognised state becomes Unknown.
         var state = Enum.TryParse<SubscriptionState>(data.State?.ToString(), out var stateValue)
                         ? stateValue
                         : SubscriptionState.Unknown;
