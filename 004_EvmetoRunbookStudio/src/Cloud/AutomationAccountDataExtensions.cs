@@ -33,7 +33,7 @@ public static class AutomationAccountDataExtensions
     public static void UpdateEntity(this AutomationAccountData source, AutomationAccount entity)
     {
         entity.Location = source.Location.DisplayName ?? string.Empty;
-        // Updated accounts are marked Cloud, while updated subscriptions are marked Synchronized.
+        // Updated accounts are marked Synchronized, as updated subscriptions are.
         // Name, resource group and creation time keep their first stored values.
         entity.SyncStatus = SyncStatus.Synchronized;
 
