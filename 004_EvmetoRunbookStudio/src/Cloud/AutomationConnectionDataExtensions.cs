@@ -17,7 +17,7 @@ public static class AutomationConnectionDataExtensions
 {
     public static AutomationConnection CreateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionData source)
     {
-        var retVal = new AutomationConnection(source.Name)
+        var entity = new AutomationConnection(source.Name)
         {
             ResourceId = source.Id.ToString(),
             ConnectionTypeName = source.ConnectionTypeName,
@@ -31,9 +31,9 @@ public static class AutomationConnectionDataExtensions
 
         // Null field values become empty strings, so the dictionary never holds null; duplicate
         // keys would throw.
-        retVal.FieldValues = source.FieldDefinitionValues.ToDictionary(kv => kv.Key, kv => kv.Value ?? string.Empty);
+        entity.FieldValues = source.FieldDefinitionValues.ToDictionary(kv => kv.Key, kv => kv.Value ?? string.Empty);
 
-        return retVal;
+        return entity;
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ public static class AutomationConnectionDataExtensions
     /// </summary>
     public static void UpdateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionData source, AutomationConnection entity, bool preserveVariableValues = false)
     {
-        // Every update clears the status message and marks the record NotStarted, so it needs
+        // Every update clears the status message and marks the record Pending, so it needs
         // syncing again.
         entity.StatusMessage = string.Empty;
         entity.ResourceId = source.Id.ToString();
