@@ -12,7 +12,7 @@ public static class AutomationConnectionTypeDataExtension
     /// </summary>
     public static AutomationConnectionType CreateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionTypeData source)
     {
-        var retVal = new AutomationConnectionType(source.Name)
+        var entity = new AutomationConnectionType(source.Name)
         {
             ResourceId = source.Id.ToString(),
             CloudCreatedOn = source.CreatedOn?.TrimMilliseconds()
@@ -20,16 +20,16 @@ public static class AutomationConnectionTypeDataExtension
 
         // Shares the update path so new and refreshed entities get identical field and status
         // values.
-        source.UpdateEntity(retVal);
+        source.UpdateEntity(entity);
 
-        return retVal;
+        return entity;
     }
 
     public static void UpdateEntity(this global::Azure.ResourceManager.Automation.AutomationConnectionTypeData source, AutomationConnectionType entity)
     {
         entity.ResourceId = source.Id.ToString();
         entity.IsGlobal = source.IsGlobal ?? false;
-        // Unlike connections, connection types are marked UpToDate straight away.
+        // Unlike connections, connection types are marked Synchronized straight away.
         entity.SyncStatus = SyncStatus.Synchronized;
         entity.Description = source.Description ?? string.Empty;
         entity.CloudLastModifiedOn = source.GetLastModifiedOn();
