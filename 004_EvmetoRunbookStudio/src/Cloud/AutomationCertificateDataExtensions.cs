@@ -28,8 +28,8 @@ public static class AutomationCertificateDataExtensions
 
     public static void UpdateEntity(this AutomationCertificateData source, AutomationCertificate entity)
     {
-        // Any earlier error message is cleared and the status set to Idle, because reaching this
-        // point means the sync succeeded.
+        // Any earlier error message is cleared and the status set to Synchronized, because
+        // reaching this point means the sync succeeded.
         entity.StatusMessage = string.Empty;
         entity.ResourceId = source.Id.ToString() ?? string.Empty;
         entity.SyncStatus = SyncStatus.Synchronized;
