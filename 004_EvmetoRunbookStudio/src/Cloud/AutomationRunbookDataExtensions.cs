@@ -73,7 +73,7 @@ namespace Evmeto.RunbookStudio.Cloud
                     {
                         TypeName = kv.Value.RunbookParameterType,
                         IsRequired = kv.Value.IsMandatory ?? false,
-                        DefaultValue = kv.Value.DefaultValue = kv.Value.DefaultValue
+                        DefaultValue = kv.Value.DefaultValue
                     }
             )
                 .ToList();
