@@ -12,7 +12,7 @@ namespace Evmeto.RunbookStudio.Cloud
         /// </summary>
         public static Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft CreateEntity(this AutomationRunbookDraft source)
         {
-            var result = new Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft()
+            return new Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft()
             {
                 CloudLastModifiedOn = source.LastModifiedOn?.TrimMilliseconds(),
                 CloudCreatedOn = source.CreatedOn?.TrimMilliseconds(),
@@ -29,7 +29,6 @@ namespace Evmeto.RunbookStudio.Cloud
                         }
                 ).ToList()
             };
-            return result;
         }
 
         public static void UpdateEntity(this AutomationRunbookDraft source, Evmeto.RunbookStudio.Models.Automation.AutomationRunbookDraft entity, bool shallow = false)
