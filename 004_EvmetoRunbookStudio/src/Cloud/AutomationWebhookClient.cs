@@ -50,7 +50,7 @@ public sealed class AutomationWebhookClient :
     {
         AutomationWebhookCreateOrUpdateContent content = entity.GetCreateOrUpdateContent();
 
-        ArmOperation<AutomationWebhookResource> resource = await _collection
+        ArmOperation<AutomationWebhookResource> operation = await _collection
             .CreateOrUpdateAsync(WaitUntil.Completed, entity.Name, content)
             .ConfigureAwait(false);
 
@@ -58,7 +58,7 @@ public sealed class AutomationWebhookClient :
         // stored record is loaded and updated instead of the passed instance.
         if (entity.Id == 0)
         {
-            resource.Value.Data.UpdateEntity(entity);
+            operation.Value.Data.UpdateEntity(entity);
             DbContext.Webhooks.Add(entity);
 
             return entity;
@@ -67,7 +67,7 @@ public sealed class AutomationWebhookClient :
         AutomationWebhook localEntity = await GetWebhookAsync(entity.Id)
             .ConfigureAwait(false);
 
-        resource.Value.Data.UpdateEntity(localEntity);
+        operation.Value.Data.UpdateEntity(localEntity);
 
         return localEntity;
     }
@@ -134,11 +134,9 @@ public sealed class AutomationWebhookClient :
 
     private async Task<AutomationWebhookResource> GetResourceAsync(string name)
     {
-        AutomationWebhookResource resource = await _collection
+        return await _collection
             .GetAsync(name)
             .ConfigureAwait(false);
-
-        return resource;
     }
 
     private async Task<AutomationWebhook> GetWebhookAsync(int id)
