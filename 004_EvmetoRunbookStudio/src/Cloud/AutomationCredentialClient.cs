@@ -101,9 +101,7 @@ namespace Evmeto.RunbookStudio.Cloud
         {
             // Pages through every remote credential in the account, which can take several calls
             // for large accounts.
-            var credentials = await _collection.GetAllAsync(cancellationToken).Select(x => x.Data).ToListAsync(cancellationToken).ConfigureAwait(false);
-
-            return credentials;
+            return await _collection.GetAllAsync(cancellationToken).Select(x => x.Data).ToListAsync(cancellationToken).ConfigureAwait(false);
         }
         #endregion GET methods
 
