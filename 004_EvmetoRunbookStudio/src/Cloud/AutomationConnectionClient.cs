@@ -36,8 +36,8 @@ public sealed class AutomationConnectionClient : AutomationEntityClient<Automati
 
     protected override async Task<AutomationConnection> CreateRemoteAsync(AutomationConnection entity)
     {
-        var type = entity.GetCreateOrUpdateContent();
-        var response = await _collection.CreateOrUpdateAsync(WaitUntil.Completed, entity.Name, type).ConfigureAwait(false);
+        var content = entity.GetCreateOrUpdateContent();
+        var response = await _collection.CreateOrUpdateAsync(WaitUntil.Completed, entity.Name, content).ConfigureAwait(false);
 
         // A zero Id marks an entity not yet stored locally, so it is added as new; any other Id is
         // loaded and updated in place.
