@@ -79,13 +79,13 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
 
         var operation = await _collection.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, entity.JobScheduleId, content)
             .ConfigureAwait(false);
-        var response = operation.Value;
+        var resource = operation.Value;
 
         // A zero Id means the entity has never been saved locally, so the remote result is written
         // into it and it is added to the context as a new row.
         if (entity.Id == 0)
         {
-            response.Data.UpdateEntity(entity);
+            resource.Data.UpdateEntity(entity);
             DbContext.JobSchedules.Add(entity);
 
             return entity;
@@ -93,11 +93,11 @@ public sealed class AutomationJobScheduleClient : AutomationEntityClient<Automat
 
         // An entity that already has a local row is looked up again by Id, and the remote values
         // go onto the tracked copy, which is returned in place of the argument.
-        var newEntity = await GetJobScheduleAsync(entity.Id).ConfigureAwait(false);
+        var localEntity = await GetJobScheduleAsync(entity.Id).ConfigureAwait(false);
 
-        response.Data.UpdateEntity(newEntity);
+        resource.Data.UpdateEntity(localEntity);
 
-        return newEntity;
+        return localEntity;
     }
 
     /// <inheritdoc /> 
