@@ -59,15 +59,15 @@ public sealed class AutomationVariableClient : AutomationEntityClient<Automation
 
         // The tracked row is loaded and overwritten with the caller's values so the context saves
         // one instance and does not track a second copy with the same key.
-        var newEntity = await GetVariableAsync(entity.Id).ConfigureAwait(false);
+        var localEntity = await GetVariableAsync(entity.Id).ConfigureAwait(false);
 
-        DbContext.Entry(newEntity).CurrentValues.SetValues(entity);
+        DbContext.Entry(localEntity).CurrentValues.SetValues(entity);
 
         // Data returned by the service is applied last, so remote values win over the caller's
         // values.
-        resource.Data.UpdateEntity(newEntity, true);
+        resource.Data.UpdateEntity(localEntity, true);
 
-        return newEntity;
+        return localEntity;
     }
 
     /// <inheritdoc />
