@@ -271,8 +271,8 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 Signature signature = new GitSignature(profile.Name!, profile.Email!, DateTimeOffset.Now).ToLibGit();
                 using (var repo = CreateRepository(repository.Path))
                 {
-                    var c = repo.Lookup<Commit>(commit.Id);
-                    var result = repo.CherryPick(c, signature);
+                    var commitToPick = repo.Lookup<Commit>(commit.Id);
+                    var result = repo.CherryPick(commitToPick, signature);
                     return result.FromLibGit();
                 }
             }
@@ -314,12 +314,10 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
                 // The name is the final segment of the destination. A destination ending in a
                 // separator gives an empty name.
-                var repo = new GitRepository(Path.GetFileName(destination), destination)
+                return new GitRepository(Path.GetFileName(destination), destination)
                 {
                     LastOpened = DateTimeOffset.Now
                 };
-
-                return repo;
             }
             catch (LibGit2SharpException exc)
             {
@@ -749,11 +747,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 using (var repo = CreateRepository(repository.Path))
                 {
-                    var b = repo.Lookup<Blob>(blobId) ?? throw TeamExceptionFactory.BlobNotFoundException(blobId);
+                    var blob = repo.Lookup<Blob>(blobId) ?? throw TeamExceptionFactory.BlobNotFoundException(blobId);
                     // The blob's bytes are decoded as UTF-8 whatever the file's actual encoding.
-                    using (var sr = new StreamReader(b.GetContentStream(), System.Text.Encoding.UTF8))
+                    using (var reader = new StreamReader(blob.GetContentStream(), System.Text.Encoding.UTF8))
                     {
-                        return sr.ReadToEnd();
+                        return reader.ReadToEnd();
                     }
                 }
             }
@@ -778,13 +776,13 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 using (var repo = CreateRepository(repository.Path))
                 {
-                    var cmt = repo.Lookup<Commit>(commit.Id) ?? throw TeamExceptionFactory.CommitNotFoundException(commit.Id);
+                    var libCommit = repo.Lookup<Commit>(commit.Id) ?? throw TeamExceptionFactory.CommitNotFoundException(commit.Id);
 
                     // Diffs against the first parent only, so a merge commit shows changes
                     // relative to the branch it was merged into. A root commit has no parent, and
                     // the null tree makes every file appear as added.
-                    var firstParent = cmt.Parents.FirstOrDefault();
-                    var changes = repo.Diff.Compare<TreeChanges>(firstParent?.Tree, cmt.Tree);
+                    var firstParent = libCommit.Parents.FirstOrDefault();
+                    var changes = repo.Diff.Compare<TreeChanges>(firstParent?.Tree, libCommit.Tree);
                     return changes.Select(x => x.FromLibGit()).ToList();
                 }
             }
@@ -1127,9 +1125,9 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                     {
                         // Walks all commits reachable from this branch's tip. This costs a full
                         // history walk per local branch.
-                        var qo = new CommitFilter { IncludeReachableFrom = branch };
+                        var filter = new CommitFilter { IncludeReachableFrom = branch };
 
-                        if (repo.Commits.QueryBy(qo).Any(x => x.Sha.EqualsIgnoreCase(commit.Id)))
+                        if (repo.Commits.QueryBy(filter).Any(x => x.Sha.EqualsIgnoreCase(commit.Id)))
                         {
                             branches.Add(branch.FromLibGit(repository));
                         }
@@ -1294,13 +1292,13 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                     var mergeBranch = repo.Branches[branch.FriendlyName] ?? throw TeamExceptionFactory.BranchNotFoundException(branch);
                     // Signature is stamped with the current local time and used for a merge commit
                     // if one is created.
-                    var user = new Signature(profile.Name!, profile.Email!, DateTimeOffset.Now);
+                    var signature = new Signature(profile.Name!, profile.Email!, DateTimeOffset.Now);
 
                     // The default strategy fast-forwards when possible and otherwise creates a
                     // merge commit or leaves conflicts for the caller.
                     var options = new MergeOptions { FastForwardStrategy = FastForwardStrategy.Default };
 
-                    var result = repo.Merge(mergeBranch, user, options);
+                    var result = repo.Merge(mergeBranch, signature, options);
 
                     // Only the status is returned. On conflicts the repository stays in the merge
                     // state for CommitMerge or a reset.
@@ -1330,13 +1328,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 // closed at once. Any failure becomes an open-repository exception.
                 using (new Repository(path))
                 {
-                    var repo = new GitRepository(Path.GetFileName(path), path)
+                    return new GitRepository(Path.GetFileName(path), path)
                     {
                         // Whenever we open a repo, we want to set the last opened time to now.
                         LastOpened = DateTimeOffset.UtcNow
                     };
-
-                    return repo;
                 }
             }
             catch (Exception exc)
@@ -1398,11 +1394,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                         }
                     };
 
-                    var user = new Signature(profile.Name!, profile.Email!, DateTimeOffset.Now);
+                    var signature = new Signature(profile.Name!, profile.Email!, DateTimeOffset.Now);
 
                     // Fetches and then merges the current branch's upstream. The merge strategy
                     // controls fast-forwarding, and the signature is used for any merge commit.
-                    var result = Commands.Pull(repo, user, options);
+                    var result = Commands.Pull(repo, signature, options);
                     return result.FromLibGit();
                 }
             }
@@ -1767,14 +1763,14 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 using (var repo = new Repository(repository.Path))
                 {
-                    var repoStatus = new StatusOptions
+                    var statusOptions = new StatusOptions
                     {
                         IncludeUntracked = true,
                         IncludeUnaltered = true,
                         RecurseUntrackedDirs = true
                     };
 
-                    return repo.RetrieveStatus(repoStatus).Select(x => x.FromLibGit()).ToList();
+                    return repo.RetrieveStatus(statusOptions).Select(x => x.FromLibGit()).ToList();
                 }
             }
             catch (LibGit2SharpException exc)
