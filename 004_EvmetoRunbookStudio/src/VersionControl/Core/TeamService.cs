@@ -187,8 +187,8 @@ public class TeamService : ReactiveObject, ITeamService
             ThrowIfActiveRepositoryIsNull();
             // The branch's RemoteName selects the remote; an unknown remote throws before any
             // credentials are looked up.
-            var branchName = Ensure.Any.IsNotNull(branch, nameof(branch)).RemoteName;
-            var remote = Remotes.Lookup(branchName).ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(branchName));
+            var remoteName = Ensure.Any.IsNotNull(branch, nameof(branch)).RemoteName;
+            var remote = Remotes.Lookup(remoteName).ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(remoteName));
             var profile = GetCredentials(remote).ValueOrDefault();
             _gitClient.ForcePush(ActiveRepository, branch, profile);
         });
@@ -412,9 +412,9 @@ public class TeamService : ReactiveObject, ITeamService
             ThrowIfActiveRepositoryIsNull();
             Ensure.Any.IsNotNull(branch, nameof(branch));
 
-            var branchName = Ensure.Any.IsNotNull(branch, nameof(branch)).RemoteName;
-            var remote = Remotes.Lookup(branchName)
-                .ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(branchName));
+            var remoteName = Ensure.Any.IsNotNull(branch, nameof(branch)).RemoteName;
+            var remote = Remotes.Lookup(remoteName)
+                .ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(remoteName));
             var profile = GetCredentials(remote).ValueOrDefault();
             _gitClient.Push(ActiveRepository, branch, profile);
         });
@@ -509,9 +509,9 @@ public class TeamService : ReactiveObject, ITeamService
     public Optional<GitHostProfile> GetCredentials(GitBranch branch)
     {
         Ensure.Any.IsNotNull(branch, nameof(branch));
-        var branchName = branch.RemoteName;
-        var remote = Remotes.Lookup(branchName)
-            .ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(branchName));
+        var remoteName = branch.RemoteName;
+        var remote = Remotes.Lookup(remoteName)
+            .ValueOrThrow(() => TeamExceptionFactory.RemoteNotFoundException(remoteName));
         return GetCredentials(remote.Url);
     }
 
@@ -527,14 +527,14 @@ public class TeamService : ReactiveObject, ITeamService
         ActiveProfile = !activeProfileName.IsNullOrEmpty() ? _profileService.Lookup(activeProfileName)
             .ValueOrDefault() : _profileService.DefaultProfile;
 
-        var activeRepository = _settings.ActiveTeamRepository;
+        var activeRepositoryPath = _settings.ActiveTeamRepository;
 
         // The saved repository is reopened only if its folder still exists; OpenRepository still
         // throws if the folder is not a Git repository.
-        if (!string.IsNullOrEmpty(activeRepository) &&
-            _fileService.DirectoryExists(activeRepository))
+        if (!string.IsNullOrEmpty(activeRepositoryPath) &&
+            _fileService.DirectoryExists(activeRepositoryPath))
         {
-            OpenRepository(activeRepository);
+            OpenRepository(activeRepositoryPath);
         }
     }
 
