@@ -161,16 +161,16 @@ public sealed class GitBranchService : GitUpdateServiceBase<GitBranch>, IGitBran
                 return;
             }
 
-            var active = Client.ListBranches(ActiveRepository);
+            var branches = Client.ListBranches(ActiveRepository);
 
             // Remove any branches discovered that no longer exists
-            var remove = cache.Items.Except(active, GitBranch.Comparer).ToList();
+            var toRemove = cache.Items.Except(branches, GitBranch.Comparer).ToList();
             // Stale entries are removed before adding, so a branch that was deleted and then
             // recreated with the same name is re-added cleanly.
-            cache.Remove(remove);
+            cache.Remove(toRemove);
 
             // Add or update branches that do exist. Don't re-add or update if the branch has not changed
-            foreach (GitBranch branch in active)
+            foreach (GitBranch branch in branches)
             {
                 // Skips symbolic remote heads such as "origin/HEAD", which only point at another
                 // branch.
