@@ -29,13 +29,13 @@ public sealed class GitChangeService : ReactiveObject, IGitChangeService, IDispo
     private readonly CancellationTokenSource _cancellationTokenSource;
     private readonly CancellationToken _cancellationToken;
 
-    private readonly ITeamService _gitService;
+    private readonly ITeamService _teamService;
     private readonly IGitClient _gitClient;
     private bool _isFullyMerged;
 
     public GitChangeService(ITeamService teamService, IGitClient client)
     {
-        _gitService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
+        _teamService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
         _gitClient = Ensure.Any.IsNotNull(client, nameof(client));
 
         _cancellationTokenSource = new CancellationTokenSource();
@@ -85,10 +85,10 @@ public sealed class GitChangeService : ReactiveObject, IGitChangeService, IDispo
     public GitProfile? Profile { get; set; }
 
     /// <inheritdoc />
-    public GitProfile? ActiveProfile => _gitService.ActiveProfile;
+    public GitProfile? ActiveProfile => _teamService.ActiveProfile;
 
     /// <inheritdoc />
-    public GitRepository? ActiveRepository => _gitService.ActiveRepository;
+    public GitRepository? ActiveRepository => _teamService.ActiveRepository;
 
     /// <inheritdoc/>
     public int ConflictedCount
@@ -220,12 +220,12 @@ public sealed class GitChangeService : ReactiveObject, IGitChangeService, IDispo
     {
         return ObservableChangeSet.Create<FileStatusEntry, string>(cache =>
         {
-            var lockTimer = new object();
+            var gate = new object();
 
             // Any change of active repository marks the state as merged and empties the cache, so
             // counts drop to zero until the next tick fills them from the new repository.
-            var reposChangedSubscription = this.WhenAnyValue(x => x._gitService.ActiveRepository)
-                .Synchronize(lockTimer)
+            var reposChangedSubscription = this.WhenAnyValue(x => x._teamService.ActiveRepository)
+                .Synchronize(gate)
                 .Do(_ =>
                 {
                     IsFullyMerged = true;
@@ -235,7 +235,7 @@ public sealed class GitChangeService : ReactiveObject, IGitChangeService, IDispo
 
             var refreshTimerSubscription = Observable
                 .Interval(TimeSpan.FromSeconds(1), scheduler)
-                .Synchronize(lockTimer)
+                .Synchronize(gate)
                 .Subscribe(_ =>
                 {
                     // Ticks are skipped once Dispose has cancelled the token, so a tick that is
