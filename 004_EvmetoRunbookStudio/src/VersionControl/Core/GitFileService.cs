@@ -42,7 +42,7 @@ public sealed class GitFileService : GitUpdateServiceBase<GitFileSystemInfo>, IG
                 return;
             }
 
-            var files = ListFileSysteminfo(path);
+            var files = ListFileSystemInfo(path);
 
             // One Edit call publishes removals and additions as a single change set, so
             // subscribers never see a half-refreshed list.
@@ -69,7 +69,7 @@ public sealed class GitFileService : GitUpdateServiceBase<GitFileSystemInfo>, IG
     /// Walks the tree depth-first with an explicit stack instead of recursion, so deep folder trees
     /// cannot overflow the call stack.
     /// </summary>
-    private static ICollection<GitFileSystemInfo> ListFileSysteminfo(string path)
+    private static ICollection<GitFileSystemInfo> ListFileSystemInfo(string path)
     {
         var info = new List<GitFileSystemInfo>();
         var stack = new Stack<DirectoryInfo>();
