@@ -20,7 +20,7 @@ public sealed class GitCommitDetails
         _changes = changes.ToList();
     }
 
-    public IEnumerable<GitChangeEntry> Added => GetChangesofKind(GitChangeKind.Added);
+    public IEnumerable<GitChangeEntry> Added => GetChangesOfKind(GitChangeKind.Added);
 
     public int ChangeCount => _changes.Count;
 
@@ -32,25 +32,25 @@ public sealed class GitCommitDetails
 
     public DateTimeOffset CommittedOn => _commit.CommittedOn;
 
-    public IEnumerable<GitChangeEntry> Conflicted => GetChangesofKind(GitChangeKind.Conflicted);
+    public IEnumerable<GitChangeEntry> Conflicted => GetChangesOfKind(GitChangeKind.Conflicted);
 
-    public IEnumerable<GitChangeEntry> Copied => GetChangesofKind(GitChangeKind.Copied);
+    public IEnumerable<GitChangeEntry> Copied => GetChangesOfKind(GitChangeKind.Copied);
 
-    public IEnumerable<GitChangeEntry> Deleted => GetChangesofKind(GitChangeKind.Deleted);
+    public IEnumerable<GitChangeEntry> Deleted => GetChangesOfKind(GitChangeKind.Deleted);
 
-    public IEnumerable<GitChangeEntry> Modified => GetChangesofKind(GitChangeKind.Modified);
+    public IEnumerable<GitChangeEntry> Modified => GetChangesOfKind(GitChangeKind.Modified);
 
-    public IEnumerable<GitChangeEntry> Renamed => GetChangesofKind(GitChangeKind.Renamed);
+    public IEnumerable<GitChangeEntry> Renamed => GetChangesOfKind(GitChangeKind.Renamed);
 
     public string ShortMessage => _commit.ShortMessage;
 
-    public IEnumerable<GitChangeEntry> TypeChanged => GetChangesofKind(GitChangeKind.TypeChanged);
+    public IEnumerable<GitChangeEntry> TypeChanged => GetChangesOfKind(GitChangeKind.TypeChanged);
 
     /// <summary>
     /// This is re-evaluated on each enumeration; an entry with a kind not listed here appears only
     /// in Changes.
     /// </summary>
-    private IEnumerable<GitChangeEntry> GetChangesofKind(GitChangeKind kind)
+    private IEnumerable<GitChangeEntry> GetChangesOfKind(GitChangeKind kind)
     {
         return _changes.Where(x => x.Status == kind);
     }
