@@ -49,8 +49,8 @@ internal static class ArrangementHelper
             return;
         }
 
-        var leftActivity = activities.MinItem(x => x.Position.Y);
-        var midPoint = leftActivity.Position.X + (leftActivity.Size.Width / 2);
+        var topActivity = activities.MinItem(x => x.Position.Y);
+        var midPoint = topActivity.Position.X + (topActivity.Size.Width / 2);
 
         foreach (var activity in activities)
         {
@@ -86,11 +86,11 @@ internal static class ArrangementHelper
 
         // Each shape keeps its vertical middle at the average of all middles. For example, middles
         // at 100 and 200 both move to 150.
-        var ave = activities.Average(x => x.Position.Y + (x.Size.Height / 2));
+        var averageMiddle = activities.Average(x => x.Position.Y + (x.Size.Height / 2));
 
         foreach (var activity in activities)
         {
-            activity.Position = new Point(activity.Position.X, ave - (activity.Size.Height / 2));
+            activity.Position = new Point(activity.Position.X, averageMiddle - (activity.Size.Height / 2));
         }
     }
 
