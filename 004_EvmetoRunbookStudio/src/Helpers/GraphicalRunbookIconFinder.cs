@@ -70,7 +70,7 @@ internal class GraphicalRunbookIconFinder(IDiscoveryService discoveryService, IF
     {
         Ensure.Any.IsNotNull(activity, nameof(activity));
 
-        return ((IRunbookElementViewModel)activity).Runbook.RunbookType switch
+        return activity.Runbook.RunbookType switch
         {
             Shared.Models.AutomationRunbookType.GraphPowerShellWorkflow or Shared.Models.AutomationRunbookType.Graph or Shared.Models.AutomationRunbookType.PowerShellWorkflow => new Uri(Icons.PowerShellWorkflow.Icon32, UriKind.Relative),
             _ => new Uri(Icons.PowerShell.Icon32, UriKind.Relative),
