@@ -85,11 +85,11 @@ internal sealed class PowerShellConditionGenerator
             return $"(Get-AutomationVariable -Name '{dataSource.VariableName?.Replace("'", "''")}')";
         }
 
-        public override string Visit(RetryDataDataSource dataDataSource)
+        public override string Visit(RetryDataDataSource dataSource)
         {
             // Any retry data type not listed yields an empty string, which a group then drops from
             // its joined parts.
-            return dataDataSource.RetryDataType switch
+            return dataSource.RetryDataType switch
             {
                 RetryDataType.NumberOfAttempts => "$RetryData.NumberOfAttempts",
                 RetryDataType.TotalDuration => "$RetryData.TotalDuration",

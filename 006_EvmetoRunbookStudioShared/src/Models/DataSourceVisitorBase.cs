@@ -59,7 +59,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
         /// <summary>
         /// No-op by default, like the other overloads.
         /// </summary>
-        public virtual void Visit(RetryDataDataSource dataDataSource)
+        public virtual void Visit(RetryDataDataSource dataSource)
         {
         }
 

@@ -69,7 +69,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
         /// <summary>
         /// Returns default(T) unless overridden.
         /// </summary>
-        public virtual T Visit(RetryDataDataSource dataDataSource)
+        public virtual T Visit(RetryDataDataSource dataSource)
         {
             return default(T);
         }

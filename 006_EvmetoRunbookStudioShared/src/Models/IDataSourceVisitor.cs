@@ -17,6 +17,6 @@ namespace Evmeto.RunbookStudio.Shared.Models
         void Visit(PowerShellExpressionDataSource dataSource);
         void Visit(VariableAssetDataSource dataSource);
         void Visit(NullDataSource dataSource);
-        void Visit(RetryDataDataSource dataDataSource);
+        void Visit(RetryDataDataSource dataSource);
     }
 }

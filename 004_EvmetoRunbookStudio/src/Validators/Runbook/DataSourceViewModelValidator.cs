@@ -152,7 +152,7 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
             /// <summary>
             /// Retry data needs no configuration and always passes.
             /// </summary>
-            public Optional<ValidationFailure> Visit(RetryDataDataSource dataDataSource)
+            public Optional<ValidationFailure> Visit(RetryDataDataSource dataSource)
             {
                 return Optional<ValidationFailure>.None;
             }
