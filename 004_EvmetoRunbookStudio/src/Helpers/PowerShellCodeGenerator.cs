@@ -241,10 +241,10 @@ namespace Evmeto.RunbookStudio.Helpers
                         return;
                     }
 
-                    var formatterValue = GetPowerShellFormatter().Format(dataSource.TypeName, value, CultureInfo.InvariantCulture);
+                    var formattedValue = GetPowerShellFormatter().Format(dataSource.TypeName, value, CultureInfo.InvariantCulture);
                     // Constants are formatted with the invariant culture, so numbers and dates
                     // look the same on every machine.
-                    _writer.Write(" -" + _parameter.Id + " " + formatterValue);
+                    _writer.Write(" -" + _parameter.Id + " " + formattedValue);
                 }
 
                 public override void Visit(CredentialAssetDataSource dataSource)
