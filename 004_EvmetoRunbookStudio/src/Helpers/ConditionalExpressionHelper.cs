@@ -92,8 +92,8 @@ internal static class ConditionalExpressionHelper
                 return false;
             }
 
-            var activityName = parameterData.ParameterName ?? string.Empty;
-            if (!activityName.Equals(_oldName, StringComparison.Ordinal))
+            var parameterName = parameterData.ParameterName ?? string.Empty;
+            if (!parameterName.Equals(_oldName, StringComparison.Ordinal))
             {
                 return false;
             }
@@ -140,13 +140,11 @@ internal static class ConditionalExpressionHelper
         // stay consistent.
         var newTextCondition = PowerShellConditionGenerator.Generate(newGraphicalCondition);
 
-        var newConditional = new ConditionalExpression
+        return new ConditionalExpression
         {
             IsEnabled = condition.IsEnabled,
             Expression = newTextCondition,
             GraphicalCondition = newGraphicalCondition,
         };
-
-        return newConditional;
     }
 }
