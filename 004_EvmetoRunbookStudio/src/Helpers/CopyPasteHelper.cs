@@ -162,7 +162,7 @@ public sealed class CopyPasteHelper : ReactiveObject, IDisposable
 
     private static void UpdateActivities(IGraphicalRunbook destination, IEnumerable<Activity> activities)
     {
-        foreach (var activity in activities.Select(x => x).OfType<ParameterizedActivity>())
+        foreach (var activity in activities.OfType<ParameterizedActivity>())
         {
             UpdateActivityParameters(destination, activity);
         }
