@@ -37,7 +37,7 @@ public static class WindowPlacement
             // from the stored text, and stored flags are cleared.
             placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
             placement.flags = 0;
-            placement.showCmd = placement.showCmd == 2 ? 1 : placement.showCmd;
+            placement.showCmd = placement.showCmd == SafeNativeMethods.SW_SHOWMINIMIZED ? SafeNativeMethods.SW_SHOWNORMAL : placement.showCmd;
 
             SafeNativeMethods.SetWindowPlacement(windowHandle, ref placement);
         }
@@ -47,6 +47,6 @@ public static class WindowPlacement
         }
     }
 
-    public static void SetPlacement(this Window window, string placementXml) =>
-        SetPlacement(new WindowInteropHelper(window).Handle, placementXml);
+    public static void SetPlacement(this Window window, string placementText) =>
+        SetPlacement(new WindowInteropHelper(window).Handle, placementText);
 }
