@@ -23,8 +23,8 @@ namespace Evmeto.RunbookStudio.Helpers
             var extendedStyle = SafeNativeMethods.GetWindowLong(hwnd, SafeNativeMethods.GWL_EXSTYLE);
             // Adding WS_EX_DLGMODALFRAME gives a dialog frame that draws no icon. A return value
             // of 0 is treated as failure, so nothing further is changed.
-            var setWindowLong = SafeNativeMethods.SetWindowLong(hwnd, SafeNativeMethods.GWL_EXSTYLE, extendedStyle | SafeNativeMethods.WS_EX_DLGMODALFRAME);
-            if (setWindowLong == 0)
+            var previousExtendedStyle = SafeNativeMethods.SetWindowLong(hwnd, SafeNativeMethods.GWL_EXSTYLE, extendedStyle | SafeNativeMethods.WS_EX_DLGMODALFRAME);
+            if (previousExtendedStyle == 0)
             {
                 return false;
             }
