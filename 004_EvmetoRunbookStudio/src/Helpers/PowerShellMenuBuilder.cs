@@ -163,9 +163,9 @@ public sealed class PowerShellMenuBuilder : IDisposable
     /// </summary>
     private static string FormatSingleQuoteString(string value)
     {
-        var paramString = value.Replace("'", "''");
+        var escapedValue = value.Replace("'", "''");
 
-        return $"'{paramString}'";
+        return $"'{escapedValue}'";
     }
 
     private Activity? GetParentActivity()
