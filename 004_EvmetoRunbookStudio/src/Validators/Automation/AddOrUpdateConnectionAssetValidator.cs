@@ -65,7 +65,7 @@ namespace Evmeto.RunbookStudio.Validators.Automation
             RuleFor(x => x.Description)
                 .Must(x => x.Length <= MaxDescriptionLength)
                 .When(x => x.Description.IsNotNullOrEmpty())
-                .WithMessage("Description must not exceed 512 characters.");
+                .WithMessage($"Description must not exceed {MaxDescriptionLength} characters.");
 
             // Each connection field is validated separately with its own rules.
             RuleForEach(x => x.ConnectionFields)
