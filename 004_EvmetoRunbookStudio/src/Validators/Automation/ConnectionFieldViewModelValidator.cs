@@ -31,6 +31,6 @@ public class ConnectionFieldViewModelValidator : AbstractValidator<ConnectionFie
     {
         // An unresolvable type name falls back to string instead of failing the lookup.
         var type = System.Type.GetType(viewModel.TypeName, false) ?? typeof(string);
-        return ((object)viewModel.Value).CanChangeTypeTo(type);
+        return viewModel.Value.CanChangeTypeTo(type);
     }
 }
