@@ -66,12 +66,12 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
         {
             // Names are grouped upper-cased with the invariant culture, so "Step" and "STEP"
             // clash; one failure is raised per clashing name, not per step.
-            foreach (var activity in activities
+            foreach (var sameNameGroup in activities
                 .Where(x => x.IsEnabled && x.Name.IsNotNullOrEmpty())
                 .GroupBy(x => x.Name.ToUpperInvariant())
                 .Where(x => x.Count() != 1))
             {
-                var activityWithDuplicateName = activity.First();
+                var activityWithDuplicateName = sameNameGroup.First();
                 var errorMessage = $"The runbook contains two or more activities named '{activityWithDuplicateName.Name}'." +
                                    " Note: activity names are case-insensitive";
 
