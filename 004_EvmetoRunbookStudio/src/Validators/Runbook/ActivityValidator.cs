@@ -30,7 +30,7 @@ public sealed class ActivityValidator : AbstractValidator<Activity>
 
         // Each When guard ensures the "as" cast in its rule set never yields null, which is why
         // the nullable warnings below are suppressed.
-        When(x => x is InvokeRunbookActivity, OnInvokeRunbookActivityActivity);
+        When(x => x is InvokeRunbookActivity, OnInvokeRunbookActivity);
         When(x => x is JunctionActivity, OnJunctionActivity);
         When(x => x is WorkflowScriptActivity, OnCodeActivity);
         When(x => x is CommandActivity, OnCommandActivity);
@@ -47,7 +47,7 @@ public sealed class ActivityValidator : AbstractValidator<Activity>
         RuleFor(x => x as CommandActivity).SetValidator(_commandActivityValidator);
     }
 
-    private void OnInvokeRunbookActivityActivity()
+    private void OnInvokeRunbookActivity()
     {
 #pragma warning disable CS8603 // Possible null reference return.
         RuleFor(x => x as InvokeRunbookActivity).SetValidator(_invokeRunbookActivityValidator);
