@@ -54,15 +54,15 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
 
         private void OnParameterizedActivity(Activity activity, ValidationContext<Activity> context)
         {
-            if (activity is not ParameterizedActivity pa)
+            if (activity is not ParameterizedActivity parameterizedActivity)
             {
                 return;
             }
 
             // Entries with no parameter definition are skipped, as in the per-activity validator.
-            foreach ((string key, IDataSource dataSource) in pa.Parameters)
+            foreach ((string key, IDataSource dataSource) in parameterizedActivity.Parameters)
             {
-                if (!pa.TryGetParameter(key, out var parameter))
+                if (!parameterizedActivity.TryGetParameter(key, out var parameter))
                 {
                     continue;
                 }
