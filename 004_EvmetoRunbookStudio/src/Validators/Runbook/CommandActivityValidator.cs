@@ -38,9 +38,9 @@ public class CommandActivityValidator : ParameterizedActivityValidator<CommandAc
         var requiredParameters = parameterSet.Parameters.Where(x => x.IsRequired);
         return requiredParameters.All(x =>
         {
-            activity.Parameters.TryGetValue(x.Id, out var param);
+            activity.Parameters.TryGetValue(x.Id, out var dataSource);
             // A missing entry and a NullDataSource both count as unconfigured.
-            return param is not null && param is not NullDataSource;
+            return dataSource is not null && dataSource is not NullDataSource;
         });
     }
 }
