@@ -30,8 +30,7 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
             // A type name that cannot be resolved falls back to string, so such fields accept any
             // value that converts to string.
             Type dataType = Type.GetType(viewModel.TypeName, throwOnError: false) ?? typeof(string);
-            bool isValid = viewModel.Value.CanChangeTypeTo(dataType);
-            return isValid;
+            return viewModel.Value.CanChangeTypeTo(dataType);
         }
     }
 }
