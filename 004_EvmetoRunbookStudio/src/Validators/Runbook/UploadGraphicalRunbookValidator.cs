@@ -22,12 +22,12 @@ namespace Evmeto.RunbookStudio.Validators.Runbook
             // are reported with these ones.
             Include(new GraphicalRunbookValidator());
 
-            RunbookAssetDependencyValidator RunbookAssetDependencyValidator = new RunbookAssetDependencyValidator(azureService);
+            var assetDependencyValidator = new RunbookAssetDependencyValidator(azureService);
 
             // Each activity is checked against its referenced resources, and one validator
             // instance is shared by all of them.
             RuleForEach(x => x.Activities)
-                .SetValidator(RunbookAssetDependencyValidator);
+                .SetValidator(assetDependencyValidator);
         }
     }
 }
