@@ -61,12 +61,12 @@ public class OnPremRunbookConverter
     /// </summary>
     public IEnumerable<IActivity> GetRootActivities()
     {
-        var childActivities = _azureRunbook.Links
+        var childActivityIds = _azureRunbook.Links
             .Select(x => x.DestinationActivityEntityId)
             .ToHashSet();
 
         return _azureRunbook.Activities
-            .Where(activity => !childActivities.Contains(activity.EntityId));
+            .Where(activity => !childActivityIds.Contains(activity.EntityId));
     }
 
     private void AddMetadataComment()
@@ -174,11 +174,11 @@ public class OnPremRunbookConverter
 
     private void ConvertInputParameters()
     {
-        var activityParameters = _sourceRunbook
+        var runbookParameters = _sourceRunbook
             .Parameters
             .Select(Convert);
 
-        foreach(var parameter in activityParameters)
+        foreach(var parameter in runbookParameters)
         {
             _azureRunbook.AddParameter(parameter);
         }
