@@ -54,10 +54,10 @@ public sealed class OnPremDataSourceConverter
 
         public override IValueDescriptor Visit(CertificateAssetDataSource dataSource)
         {
-            var certificate = dataSource.CertificateName;
-            if (!StringExtensions.IsNullOrEmpty(certificate))
+            var certificateName = dataSource.CertificateName;
+            if (!StringExtensions.IsNullOrEmpty(certificateName))
             {
-                return new AutomationCertificateValueDescriptor(certificate);
+                return new AutomationCertificateValueDescriptor(certificateName);
             }
 
             return null;
@@ -65,10 +65,10 @@ public sealed class OnPremDataSourceConverter
 
         public override IValueDescriptor Visit(ConnectionAssetDataSource dataSource)
         {
-            var connection = dataSource.ConnectionName;
-            if (!StringExtensions.IsNullOrEmpty(connection))
+            var connectionName = dataSource.ConnectionName;
+            if (!StringExtensions.IsNullOrEmpty(connectionName))
             {
-                return new AutomationConnectionValueDescriptor(connection);
+                return new AutomationConnectionValueDescriptor(connectionName);
             }
 
             return null;
@@ -86,9 +86,8 @@ public sealed class OnPremDataSourceConverter
 
             // Dates skip type conversion and are marked UTC without shifting the clock value. For
             // example, 10:00 of unspecified kind stays 10:00, now tagged UTC.
-            if (value is DateTime)
+            if (value is DateTime dateTime)
             {
-                var dateTime = (DateTime)value;
                 value = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
                 return new ConstantValueDescriptor(value);
             }
@@ -110,10 +109,10 @@ public sealed class OnPremDataSourceConverter
 
         public override IValueDescriptor Visit(CredentialAssetDataSource dataSource)
         {
-            var credential = dataSource.CredentialName;
-            if (!StringExtensions.IsNullOrEmpty(credential))
+            var credentialName = dataSource.CredentialName;
+            if (!StringExtensions.IsNullOrEmpty(credentialName))
             {
-                return new AutomationCredentialValueDescriptor(credential);
+                return new AutomationCredentialValueDescriptor(credentialName);
             }
 
             return null;
@@ -131,10 +130,10 @@ public sealed class OnPremDataSourceConverter
 
         public override IValueDescriptor Visit(RunbookParameterDataSource dataSource)
         {
-            var parameter = dataSource.ParameterName;
-            if (!StringExtensions.IsNullOrEmpty(parameter))
+            var parameterName = dataSource.ParameterName;
+            if (!StringExtensions.IsNullOrEmpty(parameterName))
             {
-                return new RunbookParameterValueDescriptor(parameter);
+                return new RunbookParameterValueDescriptor(parameterName);
             }
 
             return null;
@@ -153,10 +152,10 @@ public sealed class OnPremDataSourceConverter
 
         public override IValueDescriptor Visit(VariableAssetDataSource dataSource)
         {
-            var variable = dataSource.VariableName;
-            if (!StringExtensions.IsNullOrEmpty(variable))
+            var variableName = dataSource.VariableName;
+            if (!StringExtensions.IsNullOrEmpty(variableName))
             {
-                return new AutomationVariableValueDescriptor(variable);
+                return new AutomationVariableValueDescriptor(variableName);
             }
 
             return null;
