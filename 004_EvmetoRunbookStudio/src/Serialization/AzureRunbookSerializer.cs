@@ -34,16 +34,16 @@ public sealed class AzureRunbookSerializer : RunbookSerializerBase
         try
         {
             var runbookContainer = DeserializeRunbookContainer(content);
-            var result = DeserializeRunbookDefinition(runbookContainer.RunbookDefinition);
+            var azureRunbook = DeserializeRunbookDefinition(runbookContainer.RunbookDefinition);
 
             // An embedded local runbook takes precedence over converting the cloud graph, so the
             // cloud runbook type and stroke colours are not applied to it.
-            if (TryDeserializeSmartRunbookComment(result, out var smartRunbook) == true && smartRunbook is not null)
+            if (TryDeserializeSmartRunbookComment(azureRunbook, out var smartRunbook) && smartRunbook is not null)
             {
                 return smartRunbook;
             }
 
-            var graphicalRunbook = new AzureRunbookConverter(result, _discoveryService)
+            var graphicalRunbook = new AzureRunbookConverter(azureRunbook, _discoveryService)
             {
                 ActivityStrokeColor = _options.ActivityStrokeColor,
                 LinkStrokeColor = _options.LinkStrokeColor
