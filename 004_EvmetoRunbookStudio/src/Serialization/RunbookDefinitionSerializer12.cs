@@ -54,7 +54,7 @@ namespace Evmeto.RunbookStudio.Serialization
             var activityLookup = runbook.Activities.ToDictionary(x => x.Id, x => x);
             var parameterLookup = runbook.Parameters.ToDictionary(x => x.Id, x => x);
             // Only parameterized steps carry data sources. Other step kinds are left untouched.
-            foreach (var activity in runbook.Activities.Where(x => x is ParameterizedActivity).Cast<ParameterizedActivity>())
+            foreach (var activity in runbook.Activities.OfType<ParameterizedActivity>())
             {
                 foreach (var dataSource in activity.Parameters.Values)
                 {
