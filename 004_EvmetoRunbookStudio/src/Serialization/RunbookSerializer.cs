@@ -50,7 +50,7 @@ namespace Evmeto.RunbookStudio.Serialization
             Ensure.String.IsNotNull(content, nameof(content));
             Ensure.String.IsNotNullOrEmpty(filePath, nameof(filePath));
 
-            var serializer = GetSerialzerFromPath(filePath);
+            var serializer = GetSerializerFromPath(filePath);
             return serializer.Deserialize(content);
         }
 
@@ -59,7 +59,7 @@ namespace Evmeto.RunbookStudio.Serialization
             Ensure.String.IsNotNull(content, nameof(content));
             Ensure.String.IsNotNullOrEmpty(filePath, nameof(filePath));
 
-            var serializer = GetSerialzerFromPath(filePath);
+            var serializer = GetSerializerFromPath(filePath);
             return await serializer.DeserializeAsync(content).ConfigureAwait(false);
         }
 
@@ -75,7 +75,7 @@ namespace Evmeto.RunbookStudio.Serialization
                 throw new InvalidRunbookException("The file contains merge conflicts that must be resolved before you can open the runbook.");
             }
 
-            var serializer = GetSerialzerFromPath(filePath);
+            var serializer = GetSerializerFromPath(filePath);
 
             return serializer.Deserialize(content);
         }
@@ -129,11 +129,11 @@ namespace Evmeto.RunbookStudio.Serialization
 
             // The extension decides the output format, so the same runbook written to a .ps1 path
             // and a .graphrunbook path produces different text.
-            var serializer = GetSerialzerFromPath(filePath, force);
+            var serializer = GetSerializerFromPath(filePath, force);
             
-            var json = serializer.Serialize(runbook);
+            var content = serializer.Serialize(runbook);
 
-            _fileService.WriteAllText(filePath, json);
+            _fileService.WriteAllText(filePath, content);
         }
 
         public async Task SerializeToFileAsync(IRunbook runbook, string filePath, bool force = false)
@@ -271,7 +271,7 @@ namespace Evmeto.RunbookStudio.Serialization
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="force">Force deserialization with invalid file format</param>
-        private RunbookSerializerBase GetSerialzerFromPath(string filePath, bool force = false)
+        private RunbookSerializerBase GetSerializerFromPath(string filePath, bool force = false)
         {
             // Path.GetExtension returns an empty string for paths without an extension, which is
             // rejected here.
