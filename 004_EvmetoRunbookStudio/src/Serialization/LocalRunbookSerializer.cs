@@ -27,7 +27,7 @@ public sealed class LocalRunbookSerializer : RunbookSerializerBase
         try
         {
             var container = DeserializeRunbookContainer(content);
-            var serializer = CreateRunbookDefinitionDeserializer(container.SchemaVersion);
+            var deserializer = CreateRunbookDefinitionDeserializer(container.SchemaVersion);
 
             var data = container.RunbookDefinition;
 
@@ -35,15 +35,15 @@ public sealed class LocalRunbookSerializer : RunbookSerializerBase
 
             if (container.RunbookType.IsGraphical())
             {
-                var graphicalRunbook = serializer.DeserializeGraphicalRunbook(data)!;
+                var graphicalRunbook = deserializer.DeserializeGraphicalRunbook(data)!;
                 // Numeric constant values can come back as the wrong numeric type after JSON
                 // parsing and are coerced to the parameter's declared type.
-                CleanupConstantValueDateSource(graphicalRunbook);
+                CleanupConstantValueDataSource(graphicalRunbook);
 
                 return graphicalRunbook;
             }
 
-            return serializer.DeserializeScriptedRunbook(data)!;
+            return deserializer.DeserializeScriptedRunbook(data)!;
         }
         catch (JsonException exception)
         {
@@ -72,7 +72,7 @@ public sealed class LocalRunbookSerializer : RunbookSerializerBase
         }
     }
 
-    private static void CleanupConstantValueDateSource(IGraphicalRunbook graphicalRunbook)
+    private static void CleanupConstantValueDataSource(IGraphicalRunbook graphicalRunbook)
     {
         var parameterizedActivities = graphicalRunbook.Activities.OfType<ParameterizedActivity>();
         foreach (var activity in parameterizedActivities)
