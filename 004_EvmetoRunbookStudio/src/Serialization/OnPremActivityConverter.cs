@@ -170,22 +170,20 @@ namespace Evmeto.RunbookStudio.Serialization
             {
                 Ensure.Any.IsNotNull(activity, nameof(activity));
                 var position = GetPosition(activity.Position);
-                var model = new JunctionActivity(activity.Name, activity.Id)
+                return new JunctionActivity(activity.Name, activity.Id)
                 {
                     CheckpointAfter = activity.IsCheckpoint,
                     Description = activity.Description,
                     PositionX = (int)position.X,
                     PositionY = (int)position.Y
                 };
-
-                return model;
             }
 
             public Activity Visit(Shared.Models.InlineScriptActivity activity)
             {
                 Ensure.Any.IsNotNull(activity, nameof(activity));
                 var position = GetPosition(activity.Position);
-                var model = new InlineScriptActivity(activity.Name, activity.Id)
+                return new InlineScriptActivity(activity.Name, activity.Id)
                 {
                     Description = activity.Description,
                     CustomParameters = activity.CustomParameters,
@@ -196,8 +194,6 @@ namespace Evmeto.RunbookStudio.Serialization
                     PositionX = (int)position.X,
                     PositionY = (int)position.Y
                 };
-
-                return model;
             }
 
             /// <summary>
@@ -230,24 +226,20 @@ namespace Evmeto.RunbookStudio.Serialization
 
             private static CommandActivityType Convert(Shared.Models.CommandActivityType value)
             {
-                var model = new CommandActivityType()
+                return new CommandActivityType()
                 {
                     CommandName = value.CommandName,
                     ModuleName = value.IsOrchestratorAssetManagementActivity() ? string.Empty : value.ModuleName,
                     InputParameterSets = value.ParameterSets.Select(Convert).ToList()
                 };
-
-                return model;
             }
 
             private static ConditionalExpression Convert(Shared.Models.ConditionalExpression value)
             {
-                var model = new ConditionalExpression(value.Expression)
+                return new ConditionalExpression(value.Expression)
                 {
                     Mode = value.IsEnabled ? ConditionMode.Pass : ConditionMode.Fail
                 };
-
-                return model;
             }
 
             private static InvokeRunbookActivityType Convert(Shared.Models.InvokeRunbookActivityType value)
@@ -270,26 +262,22 @@ namespace Evmeto.RunbookStudio.Serialization
 
             private static ParameterSet Convert(Shared.Models.ParameterSet parameterSet)
             {
-                var model = new ParameterSet()
+                return new ParameterSet()
                 {
                     Name = parameterSet.Name,
                     Parameters = parameterSet.Parameters.Where(x => !x.IsCommonParameter()).Select(Convert).ToList()
                 };
-
-                return model;
             }
 
             private static Parameter Convert(Shared.Models.Parameter parameter)
             {
-                var model = new Parameter(parameter.Id)
+                return new Parameter(parameter.Id)
                 {
                     DefaultValue = parameter.DefaultValue,
                     Description = parameter.Description,
                     Optional = !parameter.IsRequired,
                     TypeName = parameter.TypeName
                 };
-
-                return model;
             }
 
             private static readonly Matrix PositionMatrix = CreatePositionMatrix();
