@@ -104,8 +104,8 @@ namespace Evmeto.RunbookStudio.Serialization
 
             // DistinctBy runs before ToDictionary because ToDictionary throws on a repeated key.
             // For example, activity filter ids [a, a, b] become keys {a, b}.
-            var filterValues = value.Filters.DistinctBy(x => x.Id).ToDictionary(x => x.Id, a => true);
-            foreach (var filter in value.Design.Filters.Where(x => filterValues.ContainsKey(x.Id)))
+            var activityFilterIds = value.Filters.DistinctBy(x => x.Id).ToDictionary(x => x.Id, a => true);
+            foreach (var filter in value.Design.Filters.Where(x => activityFilterIds.ContainsKey(x.Id)))
             {
                 writer.WriteStartObject();
 
