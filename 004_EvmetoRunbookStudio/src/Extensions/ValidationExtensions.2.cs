@@ -101,7 +101,7 @@ public static class ValidationExtensions
     {
         ArgumentNullException.ThrowIfNull(validationResult);
 
-        return string.Join(Environment.NewLine, validationResult.GetErrors(propertyName).Select(x => x));
+        return string.Join(Environment.NewLine, validationResult.GetErrors(propertyName));
     }
 
     public static string FirstErrorMessagesOrDefault(this ValidationResult validationResult)
