@@ -77,11 +77,11 @@ namespace Evmeto.RunbookStudio.Extensions
             }
         }
 
-        public static bool TryCast<TElement>(this DependencyObject dObj, out TElement element) where TElement : UIElement
+        public static bool TryCast<TElement>(this DependencyObject dependencyObject, out TElement element) where TElement : UIElement
         {
-            if (dObj is TElement)
+            if (dependencyObject is TElement typedElement)
             {
-                element = (TElement)dObj;
+                element = typedElement;
                 return true;
             }
 
