@@ -18,29 +18,29 @@ namespace Evmeto.RunbookStudio.Extensions
             // the element's bounds.
             frameworkElement.ClipToBounds = true;
             Rect bounds = VisualTreeHelper.GetDescendantBounds(frameworkElement);
-            var DPISCALE = 3;
+            var dpiScale = 3;
 
             double actualWidth = frameworkElement.RenderSize.Width;
             double actualHeight = frameworkElement.RenderSize.Height;
 
-            double xLoc = bounds.X;
-            double x = xLoc + actualWidth;
-            double yLoc = bounds.Y;
-            double y = yLoc + actualHeight;
+            double left = bounds.X;
+            double right = left + actualWidth;
+            double top = bounds.Y;
+            double bottom = top + actualHeight;
 
-            int pixelWidth = (int)(Math.Round(x, MidpointRounding.AwayFromZero) * DPISCALE);
-            int pixelHeight = (int)(Math.Round(y, MidpointRounding.AwayFromZero) * DPISCALE);
+            int pixelWidth = (int)(Math.Round(right, MidpointRounding.AwayFromZero) * dpiScale);
+            int pixelHeight = (int)(Math.Round(bottom, MidpointRounding.AwayFromZero) * dpiScale);
 
-            var rtb = new RenderTargetBitmap(pixelWidth, pixelHeight, 96 * DPISCALE, 96 * DPISCALE, PixelFormats.Pbgra32);
+            var bitmap = new RenderTargetBitmap(pixelWidth, pixelHeight, 96 * dpiScale, 96 * dpiScale, PixelFormats.Pbgra32);
 
-            var dv = new DrawingVisual();
-            using (var ctx = dv.RenderOpen())
+            var drawingVisual = new DrawingVisual();
+            using (var drawingContext = drawingVisual.RenderOpen())
             {
-                var vb = new VisualBrush(frameworkElement);
-                ctx.DrawRectangle(vb, null, new Rect(new Point(xLoc, yLoc), new Point(x, y)));
+                var brush = new VisualBrush(frameworkElement);
+                drawingContext.DrawRectangle(brush, null, new Rect(new Point(left, top), new Point(right, bottom)));
             }
-            rtb.Render(dv);
-            return rtb;
+            bitmap.Render(drawingVisual);
+            return bitmap;
         }
     }
 }
