@@ -44,9 +44,9 @@ namespace Evmeto.RunbookStudio.Extensions
         IMenuItemBuilder WithCommandParameter(object value);
 
         /// <summary>
-        /// Applies the provided icon as an instance of <see cref="EmbeddedPackIcon"/>
+        /// Shows the icon image at the provided resource path as the menu item's icon.
         /// </summary>
-        /// <param name="path">An Embedded PackIcon value, which defines Pack, Asset, and Background.</param>
+        /// <param name="path">The path of an icon image in this assembly's resources, such as "/Images/Copy_Light_32x32.png", loaded from a pack URI.</param>
         /// <returns>The current instance</returns>
         IMenuItemBuilder WithIcon(string path);
 
