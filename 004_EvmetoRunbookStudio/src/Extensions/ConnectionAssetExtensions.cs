@@ -20,7 +20,7 @@ namespace Evmeto.RunbookStudio.Extensions
             {
                 // A type name that can't be resolved falls back to string.
                 var fieldType = Type.GetType(fieldDefinition.TypeName) ?? typeof(string);
-                if (connectionAsset.FieldValues.TryGetValue(fieldDefinition.Name, out var currentValue))
+                if (connectionAsset.FieldValues.TryGetValue(fieldDefinition.Name, out _))
                 {
                     continue;
                 }
