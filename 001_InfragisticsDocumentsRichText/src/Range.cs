@@ -149,8 +149,6 @@ namespace Infragistics.Documents.RichText
             {
 				VersionedDocumentOffset newEnd = new VersionedDocumentOffset(this.Document.CurrentVersion, value);
 
-				int oldEnd = this._end.Offset;
-
 				// Bring the stored end up to the current version first so the comparison with
 				// newEnd is between offsets of the same version. Without it a stale end with the
 				// same offset would compare unequal.
@@ -262,8 +260,6 @@ namespace Infragistics.Documents.RichText
             {
 				VersionedDocumentOffset newStart = new VersionedDocumentOffset(this.Document.CurrentVersion, value);
 				
-				int oldStart = this._start.Offset;
-
 				// Same as the End setter: translate the stored start to the current version before
 				// comparing it with newStart.
 				this.EnsureStartVersionIsCurrent(false);
