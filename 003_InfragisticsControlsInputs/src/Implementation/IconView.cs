@@ -45,7 +45,7 @@ namespace Infragistics.Controls.Inputs.Implementation
         // ### Native Controls ###
         public object NativeIcon { get { return _path; } }
         public object Path { get { return _path; } }
-        public object[] Paths { get { object[] bPaths = _paths; return bPaths; } }
+        public object[] Paths { get { return _paths; } }
         public List<Tuple<SVGNode, object>> IconElements { get { return this._iconElements; } }
         public List<Tuple<SVGNode, object>> PrimaryFillElements { get { return this._primaryFillElements; } }
         public List<Tuple<SVGNode, object>> PrimaryStrokeElements { get { return this._primaryStrokeElements; } }
@@ -163,15 +163,14 @@ namespace Infragistics.Controls.Inputs.Implementation
 
         public void UpdateDataURL(string dataURL)
         {
-            string imgDataURL = dataURL;
             try
             {
                 BitmapSource source = null;
                 // Only base64 image data addresses and absolute http or https addresses are
                 // recognised.
-                if (imgDataURL.StartsWith("data:image"))
+                if (dataURL.StartsWith("data:image"))
                 {
-                    Match match = Regex.Match(imgDataURL, @"data:image/(?<type>.+?),(?<data>.+)");
+                    Match match = Regex.Match(dataURL, @"data:image/(?<type>.+?),(?<data>.+)");
                     using (MemoryStream byteStream = new MemoryStream(Convert.FromBase64String(match.Groups["data"].Value)))
                     {
                         // OnLoad decodes the whole image before the stream is disposed at the end
@@ -181,13 +180,13 @@ namespace Infragistics.Controls.Inputs.Implementation
                                BitmapCacheOption.OnLoad);
                     }
                 }
-                else if (imgDataURL.StartsWith("http://") || imgDataURL.StartsWith("https://"))
+                else if (dataURL.StartsWith("http://") || dataURL.StartsWith("https://"))
                 {
-                    BitmapImage bimg = new BitmapImage();
-                    bimg.BeginInit();
-                    bimg.UriSource = new Uri(imgDataURL, UriKind.Absolute);
-                    bimg.EndInit();
-                    source = bimg;
+                    BitmapImage bitmapImage = new BitmapImage();
+                    bitmapImage.BeginInit();
+                    bitmapImage.UriSource = new Uri(dataURL, UriKind.Absolute);
+                    bitmapImage.EndInit();
+                    source = bitmapImage;
                 }
 
                 Image image = new Image() { Source = source };
@@ -379,22 +378,22 @@ namespace Infragistics.Controls.Inputs.Implementation
                 {
                     // Every shape-producing node type handled above is cast to the presentation
                     // node that carries stroke, opacity, transform and class data.
-                    SVGPresentationNode nd = (SVGPresentationNode)node;
+                    SVGPresentationNode presentationNode = (SVGPresentationNode)node;
 
-                    NativeUI.SetTransform(shape, nd.Transform);
+                    NativeUI.SetTransform(shape, presentationNode.Transform);
 
-                    NativeUI.SetStrokeWidth(shape, nd.StrokeThickness);
-                    shape.StrokeLineJoin = nd.StrokeLineJoin;
+                    NativeUI.SetStrokeWidth(shape, presentationNode.StrokeThickness);
+                    shape.StrokeLineJoin = presentationNode.StrokeLineJoin;
                     // A single SVG line cap applies to both ends of the stroke.
-                    shape.StrokeStartLineCap = nd.StrokeLineCap;
-                    shape.StrokeEndLineCap = nd.StrokeLineCap;
-                    shape.StrokeMiterLimit = nd.StrokeMiterLimit;
-                    shape.Opacity = nd.Opacity;
+                    shape.StrokeStartLineCap = presentationNode.StrokeLineCap;
+                    shape.StrokeEndLineCap = presentationNode.StrokeLineCap;
+                    shape.StrokeMiterLimit = presentationNode.StrokeMiterLimit;
+                    shape.Opacity = presentationNode.Opacity;
 
-                    if (nd.StrokeDashArray != null)
+                    if (presentationNode.StrokeDashArray != null)
                     {
                         DoubleCollection dashStrokes = new DoubleCollection();
-                        foreach (double s in nd.StrokeDashArray)
+                        foreach (double s in presentationNode.StrokeDashArray)
                         {
                             dashStrokes.Add(s);
                         }
@@ -405,11 +404,11 @@ namespace Infragistics.Controls.Inputs.Implementation
                     // of the generic icon elements. A shape with several themed classes is added
                     // to each matching group.
                     bool customFill = false;
-                    if (nd.Classes != null)
+                    if (presentationNode.Classes != null)
                     {
                         // Splitting on a single space means repeated spaces produce empty entries,
                         // which match no prefix and are ignored.
-                        string[] classes = nd.Classes.Split(' ');
+                        string[] classes = presentationNode.Classes.Split(' ');
                         for (int c = 0; c < classes.Length; c++)
                         {
                             // Prefix classes create one group per full class name, for example
@@ -418,11 +417,11 @@ namespace Infragistics.Controls.Inputs.Implementation
                             {
                                 if (_brushFillElements.ContainsKey(classes[c]))
                                 {
-                                    _brushFillElements[classes[c]].Add(new Tuple<SVGNode, object>(nd, shape));
+                                    _brushFillElements[classes[c]].Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 }
                                 else
                                 {
-                                    _brushFillElements[classes[c]] = new List<Tuple<SVGNode, object>>() { new Tuple<SVGNode, object>(nd, shape) };
+                                    _brushFillElements[classes[c]] = new List<Tuple<SVGNode, object>>() { new Tuple<SVGNode, object>(presentationNode, shape) };
                                 }
                                 customFill = true;
                             }
@@ -430,32 +429,32 @@ namespace Infragistics.Controls.Inputs.Implementation
                             {
                                 if (_brushStrokeElements.ContainsKey(classes[c]))
                                 {
-                                    _brushStrokeElements[classes[c]].Add(new Tuple<SVGNode, object>(nd, shape));
+                                    _brushStrokeElements[classes[c]].Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 }
                                 else
                                 {
-                                    _brushStrokeElements[classes[c]] = new List<Tuple<SVGNode, object>>() { new Tuple<SVGNode, object>(nd, shape) };
+                                    _brushStrokeElements[classes[c]] = new List<Tuple<SVGNode, object>>() { new Tuple<SVGNode, object>(presentationNode, shape) };
                                 }
                                 customFill = true;
                             }
                             else if (classes[c] == "ig-icon-primary-fill")
                             {
-                                _primaryFillElements.Add(new Tuple<SVGNode, object>(nd, shape));
+                                _primaryFillElements.Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 customFill = true;
                             }
                             else if (classes[c] == "ig-icon-primary-stroke")
                             {
-                                _primaryStrokeElements.Add(new Tuple<SVGNode, object>(nd, shape));
+                                _primaryStrokeElements.Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 customFill = true;
                             }
                             else if (classes[c] == "ig-icon-secondary-fill")
                             {
-                                _secondaryFillElements.Add(new Tuple<SVGNode, object>(nd, shape));
+                                _secondaryFillElements.Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 customFill = true;
                             }
                             else if (classes[c] == "ig-icon-secondary-stroke")
                             {
-                                _secondaryStrokeElements.Add(new Tuple<SVGNode, object>(nd, shape));
+                                _secondaryStrokeElements.Add(new Tuple<SVGNode, object>(presentationNode, shape));
                                 customFill = true;
                             }
                         }
@@ -463,7 +462,7 @@ namespace Infragistics.Controls.Inputs.Implementation
 
                     if (!customFill)
                     {
-                        _iconElements.Add(new Tuple<SVGNode, object>(nd, shape));
+                        _iconElements.Add(new Tuple<SVGNode, object>(presentationNode, shape));
                     }
                 }
             }
@@ -524,11 +523,11 @@ namespace Infragistics.Controls.Inputs.Implementation
         private Path[] _paths;
         private ContentControl _content;
 
-        private void _mouseEnter(object sender, MouseEventArgs arg1)
+        private void _mouseEnter(object sender, MouseEventArgs e)
         {
             this.Model.OnMouseEnter();
         }
-        private void _mouseLeave(object sender, MouseEventArgs arg1)
+        private void _mouseLeave(object sender, MouseEventArgs e)
         {
             this.Model.OnMouseLeave();
         }
