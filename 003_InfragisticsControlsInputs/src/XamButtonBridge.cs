@@ -59,12 +59,12 @@ namespace Infragistics.Controls.Inputs
                     return btn.Content;
 
                 case NativeUIBuiltInProperties.Density:
-                    var dens = btn.Density;
+                    var density = btn.Density;
                     // If the control reports a density outside the five mapped values, Comfortable
                     // is returned; the setter's fallback is Standard, so the two directions do not
                     // share a default.
                     NativeUIDisplayDensity nativeDensity = NativeUIDisplayDensity.Comfortable;
-                    switch (dens)
+                    switch (density)
                     {
                         case ControlDisplayDensity.Standard:
                             nativeDensity = NativeUIDisplayDensity.Standard;
@@ -204,11 +204,11 @@ namespace Infragistics.Controls.Inputs
                     break;
 
                 case NativeUIBuiltInProperties.Density:
-                    var dens = (NativeUIDisplayDensity)value;
+                    var density = (NativeUIDisplayDensity)value;
                     // Standard is used when the generic density is not one of the five mapped
                     // values.
                     ControlDisplayDensity controlDensity = ControlDisplayDensity.Standard;
-                    switch (dens)
+                    switch (density)
                     {
                         case NativeUIDisplayDensity.Standard:
                             controlDensity = ControlDisplayDensity.Standard;
@@ -235,10 +235,10 @@ namespace Infragistics.Controls.Inputs
                     break;
 
                 case NativeUIBuiltInProperties.DisplayType:
-                    var val = (NativeUIButtonDisplayType)value;
+                    var displayType = (NativeUIButtonDisplayType)value;
                     // An unmapped display type leaves the button's current style unchanged instead
                     // of resetting it.
-                    switch (val)
+                    switch (displayType)
                     {
                         case NativeUIButtonDisplayType.Fab:
                             btn.DisplayType = ButtonDisplayStyle.Fab;
