@@ -19,8 +19,8 @@ namespace Infragistics.Controls.Inputs
             // replaces the stored handler.
             if (ev == NativeUIBuiltInEvents.SelectionChanged)
             {
-                var btn = (XamButtonGroup)target;
-                btn.SelectionChanged += XamButtonGroupBridge_SelectionChanged;
+                var group = (XamButtonGroup)target;
+                group.SelectionChanged += XamButtonGroupBridge_SelectionChanged;
                 _selectionChangedHandler = (NativeUIButtonGroupSelectionChangedEventHandler)handler;
                 _selectionChangedTarget = component;
             }
@@ -36,8 +36,8 @@ namespace Infragistics.Controls.Inputs
 
             if (ev == NativeUIBuiltInEvents.SelectionChanged)
             {
-                var btn = (XamButtonGroup)target;
-                btn.SelectionChanged -= XamButtonGroupBridge_SelectionChanged;
+                var group = (XamButtonGroup)target;
+                group.SelectionChanged -= XamButtonGroupBridge_SelectionChanged;
                 _selectionChangedHandler = null;
                 _selectionChangedTarget = null;
             }
@@ -65,14 +65,14 @@ namespace Infragistics.Controls.Inputs
 
         public override object GetValue(object target, NativeUIBuiltInProperties property)
         {
-            var btn = (XamButtonGroup)target;
+            var group = (XamButtonGroup)target;
 
             switch (property)
             {
                 case NativeUIBuiltInProperties.Density:
-                    var dens = btn.Density;
+                    var density = group.Density;
                     NativeUIDisplayDensity nativeDensity = NativeUIDisplayDensity.Comfortable;
-                    switch (dens)
+                    switch (density)
                     {
                         case ControlDisplayDensity.Standard:
                             nativeDensity = NativeUIDisplayDensity.Standard;
@@ -93,13 +93,13 @@ namespace Infragistics.Controls.Inputs
                     return nativeDensity;
 
                 case NativeUIBuiltInProperties.BaseTheme:
-                    return btn.BaseTheme;
+                    return group.BaseTheme;
 
                 case NativeUIBuiltInProperties.SelectedIndices:
-                    return btn.SelectedIndices;
+                    return group.SelectedIndices;
 
                 case NativeUIBuiltInProperties.DisplayType:
-                    switch (btn.DisplayType)
+                    switch (group.DisplayType)
                     {
                         case ButtonGroupDisplayStyle.Flat:
                             return NativeUIButtonGroupDisplayType.Flat;
@@ -113,17 +113,17 @@ namespace Infragistics.Controls.Inputs
                     }
 
                 case NativeUIBuiltInProperties.IsDisabled:
-                    return btn.IsDisabled;
+                    return group.IsDisabled;
 
                 case NativeUIBuiltInProperties.HoverBackgroundColor:
-                    return btn.ItemHoverBackgroundColor;
+                    return group.ItemHoverBackgroundColor;
 
                 case NativeUIBuiltInProperties.CornerRadius:
-                    return btn.ItemCornerRadius;
+                    return group.ItemCornerRadius;
 
                 // Unknown properties return null instead of being passed to the base bridge.
                 case NativeUIBuiltInProperties.ItemBorderColor:
-                    return btn.ItemBorderColor;
+                    return group.ItemBorderColor;
             }
 
             return null;
@@ -131,14 +131,14 @@ namespace Infragistics.Controls.Inputs
 
         public override void SetValue(object target, NativeUIBuiltInProperties property, object value)
         {
-            var btn = (XamButtonGroup)target;
+            var group = (XamButtonGroup)target;
 
             switch (property)
             {
                 case NativeUIBuiltInProperties.Density:
-                    var dens = (NativeUIDisplayDensity)value;
+                    var density = (NativeUIDisplayDensity)value;
                     ControlDisplayDensity controlDensity = ControlDisplayDensity.Standard;
-                    switch (dens)
+                    switch (density)
                     {
                         case NativeUIDisplayDensity.Standard:
                             controlDensity = ControlDisplayDensity.Standard;
@@ -156,77 +156,77 @@ namespace Infragistics.Controls.Inputs
                             controlDensity = ControlDisplayDensity.Compact;
                             break;
                     }
-                    btn.Density = controlDensity;
+                    group.Density = controlDensity;
 
                     break;
 
                 case NativeUIBuiltInProperties.BaseTheme:
-                    btn.BaseTheme = (BaseControlTheme)value;
+                    group.BaseTheme = (BaseControlTheme)value;
                     break;
 
                 case NativeUIBuiltInProperties.SelectedIndices:
                     // The value must be an int[]; other index collections throw on the cast.
-                    btn.SelectedIndices = (int[])value;
+                    group.SelectedIndices = (int[])value;
                     break;
 
                 case NativeUIBuiltInProperties.DisplayType:
-                    var val = (NativeUIButtonGroupDisplayType)value;
+                    var displayType = (NativeUIButtonGroupDisplayType)value;
                     // Only Flat and Outlined are mapped; any other value leaves the current style
                     // unchanged.
-                    switch (val)
+                    switch (displayType)
                     {
                         case NativeUIButtonGroupDisplayType.Flat:
-                            btn.DisplayType = ButtonGroupDisplayStyle.Flat;
+                            group.DisplayType = ButtonGroupDisplayStyle.Flat;
                             break;
                         case NativeUIButtonGroupDisplayType.Outlined:
-                            btn.DisplayType = ButtonGroupDisplayStyle.Outlined;
+                            group.DisplayType = ButtonGroupDisplayStyle.Outlined;
                             break;
                     }
 
                     break;
 
                 case NativeUIBuiltInProperties.IsDisabled:
-                    btn.IsDisabled = (Boolean)value;
+                    group.IsDisabled = (Boolean)value;
                     break;
 
                 case NativeUIBuiltInProperties.HoverBackgroundColor:
-                    btn.ItemHoverBackgroundColor = (System.Windows.Media.Brush)value;
+                    group.ItemHoverBackgroundColor = (System.Windows.Media.Brush)value;
                     break;
 
                 case NativeUIBuiltInProperties.CornerRadius:
                     var cornerRadius = (System.Windows.CornerRadius)value;
                     // The group takes one radius for every item, so only the top-right corner of
                     // the CornerRadius is used. For example, (4, 8, 2, 2) sets 8.
-                    btn.ItemCornerRadius = cornerRadius.TopRight;
+                    group.ItemCornerRadius = cornerRadius.TopRight;
                     break;
 
                 case NativeUIBuiltInProperties.ItemBorderColor:
-                    btn.ItemBorderColor = (System.Windows.Media.Brush)value;
+                    group.ItemBorderColor = (System.Windows.Media.Brush)value;
                     break;
 
                 case NativeUIBuiltInProperties.Font:
                     var fontInfo = (Infragistics.FontInfo)value;
 
-                    btn.FontFamily = fontInfo.FontFamily;
+                    group.FontFamily = fontInfo.FontFamily;
 
                     if (fontInfo.FontSize.HasValue)
                     {
-                        btn.FontSize = fontInfo.FontSize.Value;
+                        group.FontSize = fontInfo.FontSize.Value;
                     }
 
                     if (fontInfo.FontStretch.HasValue)
                     {
-                        btn.FontStretch = fontInfo.FontStretch.Value;
+                        group.FontStretch = fontInfo.FontStretch.Value;
                     }
 
                     if (fontInfo.FontStyle.HasValue)
                     {
-                        btn.FontStyle = fontInfo.FontStyle.Value;
+                        group.FontStyle = fontInfo.FontStyle.Value;
                     }
 
                     if (fontInfo.FontWeight.HasValue)
                     {
-                        btn.FontWeight = fontInfo.FontWeight.Value;
+                        group.FontWeight = fontInfo.FontWeight.Value;
                     }
                     break;
             }
@@ -287,8 +287,8 @@ namespace Infragistics.Controls.Inputs
         /// </summary>
         public override object ExportVisualData(object target)
         {
-            var btn = (XamButtonGroup)target;
-            var visModel = btn.ExportVisualModel();
+            var group = (XamButtonGroup)target;
+            var visModel = group.ExportVisualModel();
             var rect = GetBoundingRect(target);
             visModel.Left = rect.Left;
             visModel.Top = rect.Top;
