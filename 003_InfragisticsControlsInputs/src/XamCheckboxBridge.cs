@@ -17,8 +17,8 @@ namespace Infragistics.Controls.Inputs
         {
             if (ev == NativeUIBuiltInEvents.Change)
             {
-                var btn = (XamCheckbox)target;
-                btn.Change += XamCheckboxBridge_Change;
+                var cbx = (XamCheckbox)target;
+                cbx.Change += XamCheckboxBridge_Change;
                 _changeHandler = (NativeUICheckboxChangeEventHandler)handler;
                 _changeHandlerTarget = component;
             }
@@ -74,8 +74,8 @@ namespace Infragistics.Controls.Inputs
         {
             if (ev == NativeUIBuiltInEvents.Change)
             {
-                var btn = (XamCheckbox)target;
-                btn.Change -= XamCheckboxBridge_Change;
+                var cbx = (XamCheckbox)target;
+                cbx.Change -= XamCheckboxBridge_Change;
                 _changeHandler = null;
                 _changeHandlerTarget = null;
             }
