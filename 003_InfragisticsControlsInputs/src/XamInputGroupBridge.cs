@@ -223,23 +223,23 @@ namespace Infragistics.Controls.Inputs
         {
             if (_keyDownHandler != null)
             {
-                var a = new NativeUIKeyEventArgs();
-                a.KeyCode = args.KeyCode;
-                a.DefaultPrevented = args.DefaultPrevented;
-                a.Ctrl = args.Ctrl;
-                a.Shift = args.Shift;
-                a.Alt = args.Alt;
-                a.OriginalEvent = args.OriginalEvent;
-                _keyDownHandler(this._keyDownHandlerTarget, a);
+                var nativeArgs = new NativeUIKeyEventArgs();
+                nativeArgs.KeyCode = args.KeyCode;
+                nativeArgs.DefaultPrevented = args.DefaultPrevented;
+                nativeArgs.Ctrl = args.Ctrl;
+                nativeArgs.Shift = args.Shift;
+                nativeArgs.Alt = args.Alt;
+                nativeArgs.OriginalEvent = args.OriginalEvent;
+                _keyDownHandler(this._keyDownHandlerTarget, nativeArgs);
 
                 // Propagation and default flags set by the handler are copied back onto the native
                 // event after it returns.
-                if (a.StopPropagation)
+                if (nativeArgs.StopPropagation)
                 {
                     args.StopPropagation();
                 }
 
-                if (a.PreventDefault)
+                if (nativeArgs.PreventDefault)
                 {
                     args.PreventDefault();
                 }
@@ -250,12 +250,12 @@ namespace Infragistics.Controls.Inputs
         {
             if (_suffixClickedHandler != null)
             {
-                var a = new NativeUIClickedEventArgs();
-                _suffixClickedHandler(this._suffixClickedHandlerTarget, a);
+                var nativeArgs = new NativeUIClickedEventArgs();
+                _suffixClickedHandler(this._suffixClickedHandlerTarget, nativeArgs);
 
                 // Marks the native event handled only when the handler asks; otherwise it keeps
                 // routing.
-                if (a.Handled)
+                if (nativeArgs.Handled)
                 {
                     e.Handled = true;
                 }
@@ -266,10 +266,10 @@ namespace Infragistics.Controls.Inputs
         {
             if (_changingHandler != null)
             {
-                var a = new NativeUIInputChangingEventArgs();
-                a.IsCompositionInProgress = args.IsCompositionInProgress;
-                a.Value = args.Value;
-                _changingHandler(this._changingHandlerTarget, a);
+                var nativeArgs = new NativeUIInputChangingEventArgs();
+                nativeArgs.IsCompositionInProgress = args.IsCompositionInProgress;
+                nativeArgs.Value = args.Value;
+                _changingHandler(this._changingHandlerTarget, nativeArgs);
             }
         }
 
@@ -277,10 +277,10 @@ namespace Infragistics.Controls.Inputs
         {
             if (_compositionEndHandler != null)
             {
-                var a = new NativeUIInputChangingEventArgs();
-                a.IsCompositionInProgress = args.IsCompositionInProgress;
-                a.Value = args.Value;
-                _compositionEndHandler(this._compositionEndHandlerTarget, a);
+                var nativeArgs = new NativeUIInputChangingEventArgs();
+                nativeArgs.IsCompositionInProgress = args.IsCompositionInProgress;
+                nativeArgs.Value = args.Value;
+                _compositionEndHandler(this._compositionEndHandlerTarget, nativeArgs);
             }
         }
 
