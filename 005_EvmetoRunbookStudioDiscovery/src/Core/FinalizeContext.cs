@@ -47,7 +47,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
         public IList<SmartFilter> FilterDefinitions => _source.Design.Filters;
 
         /// <inheritdoc />
-        public IDictionary<string, IDataSource> ParameterValues => ((ParameterizedActivity)_source).Parameters;
+        public IDictionary<string, IDataSource> ParameterValues => _source.Parameters;
 
         /// <inheritdoc />
         public IList<FilterValue> FilterValues => _source.Filters;
@@ -69,7 +69,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
         }
 
         /// <inheritdoc />
-        string IFinalizeContext.ActivityName => ((InvocationActivityType)CommandActivity.ActivityType).CommandName;
+        string IFinalizeContext.ActivityName => CommandActivity.ActivityType.CommandName;
         
         /// <inheritdoc />
         public bool IsParameterSet(string id)
@@ -154,7 +154,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
 
         private ICommandActivityBuilder SetParameter(string name, IDataSource value)
         {
-            ((ParameterizedActivity)CommandActivity).Parameters[name] = value;
+            CommandActivity.Parameters[name] = value;
             return this;
         }
 
@@ -174,13 +174,13 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 dataSource = new ConstantValueDataSource(formatter.Format(parameter.Id, constant.Value, CultureInfo.InvariantCulture), null);
             }
             
-            ((ParameterizedActivity)CommandActivity).Parameters[parameter.Id] = dataSource;
+            CommandActivity.Parameters[parameter.Id] = dataSource;
             return this;
         }
 
         private Exception InvalidParameterSetException(string name)
         {
-            return new InvalidOperationException($"The parameter set {name} is not valid for the {((InvocationActivityType)CommandActivity.ActivityType).CommandName} command.");
+            return new InvalidOperationException($"The parameter set {name} is not valid for the {CommandActivity.ActivityType.CommandName} command.");
         }
 
         private ParameterSet GetParameterSet(string name)
@@ -275,22 +275,22 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 // Only dynamic parameters that have a stored value go into the hashtable; the tag
                 // set through UsingTag chooses which of them are included.
                 var dynamicParameters = _parent.ParameterDefinitions.Where(x => x.IsDynamic);
-                foreach (var p in dynamicParameters)
+                foreach (var parameter in dynamicParameters)
                 {
-                    if (!_parent.ParameterValues.TryGetValue(p.Id, out var value))
+                    if (!_parent.ParameterValues.TryGetValue(parameter.Id, out var value))
                     {
                         // Parameter is not defined. Continue
                         continue; 
                     }
 
-                    if (_tag.IsNullOrEmpty() && p.Tag.IsNotNullOrEmpty())
+                    if (_tag.IsNullOrEmpty() && parameter.Tag.IsNotNullOrEmpty())
                     {
                         // Without a tag, only dynamic parameters that do not have a tag are selected.
                         continue;
                     }
 
                     // Tags are compared case-sensitively, so "Foo" and "foo" are different groups.
-                    if (_tag.IsNotNullOrEmpty() && !_tag.Equals(p.Tag, StringComparison.Ordinal))
+                    if (_tag.IsNotNullOrEmpty() && !_tag.Equals(parameter.Tag, StringComparison.Ordinal))
                     {
                         // If the parameter has a tag specified, ensure the parameter is only selected if the tag matches.
                         continue;
@@ -298,8 +298,8 @@ namespace Evmeto.RunbookStudio.Discovery.Core
 
                     // Keys are wrapped in single quotes, so an id such as "My Param" becomes "'My
                     // Param'".
-                    var key = "'" + p.Id + "'";
-                    var parameterInput = formatter.Format(p.Id, @value);
+                    var key = "'" + parameter.Id + "'";
+                    var parameterInput = formatter.Format(parameter.Id, value);
 
                     parameterValues[key] = parameterInput;
                 }
