@@ -64,11 +64,9 @@ namespace Evmeto.RunbookStudio.Discovery
         {
             try
             {
-                // The cast assumes the definition's activity type is an InvocationActivityType;
-                // any other type throws and is reported through the catch below.
                 var activityType = GetCommand(
                     ActivityDefinition.ActivityType.ModuleName,
-                    ((InvocationActivityType)ActivityDefinition.ActivityType).CommandName);
+                    ActivityDefinition.ActivityType.CommandName);
 
                 // activityType can be null when Get-Command finds nothing; CommandActivityType
                 // then receives null.
