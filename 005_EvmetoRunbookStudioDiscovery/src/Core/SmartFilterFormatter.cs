@@ -85,10 +85,8 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 
                 // The custom formatter is keyed by filter id with invariant culture; when none is
                 // supplied or it returns null, ToString is used, and a null value gives null.
-                var text = (_formatProvider.GetFormat(typeof(ICustomFormatter)) as ICustomFormatter)?.Format(_smartFilter.Id, value, CultureInfo.InvariantCulture)
+                return (_formatProvider.GetFormat(typeof(ICustomFormatter)) as ICustomFormatter)?.Format(_smartFilter.Id, value, CultureInfo.InvariantCulture)
                     ?? value?.ToString();
-
-                return text;
             }
             
             private bool TryGetOptionByDisplayName(string value, out SmartOption result)

@@ -87,10 +87,8 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 
                 // The formatter receives the parameter id so it can format values per parameter;
                 // otherwise ToString is used, and a null value gives null text.
-                var text = (_formatProvider.GetFormat(typeof(ICustomFormatter)) as ICustomFormatter)?.Format(_parameter.Id, value, CultureInfo.InvariantCulture)
+                return (_formatProvider.GetFormat(typeof(ICustomFormatter)) as ICustomFormatter)?.Format(_parameter.Id, value, CultureInfo.InvariantCulture)
                     ?? value?.ToString();
-
-                return text;
             }
 
             private bool TryGetOptionByDisplayName(string value, out SmartOption result)
