@@ -142,17 +142,17 @@ namespace Evmeto.RunbookStudio.Discovery
             {
                 // CreateDefault includes the built-in core commands, so Microsoft.PowerShell.Core
                 // commands resolve without -Module.
-                var iss = InitialSessionState.CreateDefault();
+                var sessionState = InitialSessionState.CreateDefault();
 
                 // The individual command might be coming from a different module because
                 // some modules have the same command
-                using (Runspace runspace = RunspaceFactory.CreateRunspace(iss))
+                using (Runspace runspace = RunspaceFactory.CreateRunspace(sessionState))
                 {
                     runspace.Open();
 
                     // This PowerShell instance is built from the session state and never attached
                     // to the opened runspace above.
-                    using PowerShell powerShell = PowerShell.Create(iss);
+                    using PowerShell powerShell = PowerShell.Create(sessionState);
                     powerShell.AddCommand("Get-Command")
                         .AddParameter("Name", CommandName);
 
