@@ -61,7 +61,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 IsRequired = value.IsMandatory,
                 TypeName = value.ParameterType.FullName,
                 AllowNull = value.Attributes?.Any((x) => x is System.Management.Automation.AllowNullAttribute) ?? false,
-                AllowEmptyString = value.Attributes?.Any((Attribute x) => x is System.Management.Automation.AllowEmptyStringAttribute) ?? false,
+                AllowEmptyString = value.Attributes?.Any(x => x is System.Management.Automation.AllowEmptyStringAttribute) ?? false,
                 Values = ListAllowedValues(value.ParameterType).ToList()
             };
         }

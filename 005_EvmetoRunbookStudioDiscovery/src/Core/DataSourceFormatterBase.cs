@@ -190,7 +190,7 @@ namespace Evmeto.RunbookStudio.Discovery.Core
                 return false;
             }
 
-            return value.All((char c) => char.IsLetterOrDigit(c) || c == UnderScoreChar);
+            return value.All(c => char.IsLetterOrDigit(c) || c == UnderScoreChar);
         }
 
         public static bool ContainsWhiteSpace(string value)
