@@ -53,11 +53,10 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             if (!decimal.TryParse(number, out var numericDate))
                 return null;
 
-            // Despite the name, this is seconds: 1500000000000 ms / 1000 gives 1500000000 s for
-            // FromTimestampUtc.
-            var millisecondsSinceEpoch = numericDate / 1000;
+            // 1500000000000 ms / 1000 gives 1500000000 s for FromTimestampUtc.
+            var secondsSinceEpoch = numericDate / 1000;
 
-            return ((long)millisecondsSinceEpoch).FromTimestampUtc();
+            return ((long)secondsSinceEpoch).FromTimestampUtc();
         }
 
         /// <summary>
