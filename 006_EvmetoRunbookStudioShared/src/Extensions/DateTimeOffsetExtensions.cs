@@ -24,10 +24,10 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
 
         public static DateTimeOffset TopOfTheHour(this DateTimeOffset value)
         {
-            var now = value.TimeOfDay;
+            var timeOfDay = value.TimeOfDay;
             // Example: 10:20 gives ceiling 11h minus 10:20, which is 40 minutes. Exactly 10:00
             // gives 0, so the value is returned unchanged.
-            var delta = TimeSpan.FromHours(Math.Ceiling(now.TotalHours)) - now;
+            var delta = TimeSpan.FromHours(Math.Ceiling(timeOfDay.TotalHours)) - timeOfDay;
             var secondsRemainder = delta.TotalSeconds;
 
             return value.AddSeconds(secondsRemainder);
