@@ -231,8 +231,8 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
         public static string Decompress(this string value)
         {
             // Throws FormatException if the input is not valid Base64. This reverses Compress.
-            var decode = Convert.FromBase64String(value).Decompress();
-            return Encoding.UTF8.GetString(decode);
+            var bytes = Convert.FromBase64String(value).Decompress();
+            return Encoding.UTF8.GetString(bytes);
         }
 
         /// <title>EnsureEndsWith</title>
@@ -444,8 +444,8 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
 
             encoding = encoding ?? Encoding.UTF8;
 
-            byte[] encodedDataAsBytes = Convert.FromBase64String(encodedValue);
-            return encoding.GetString(encodedDataAsBytes);
+            byte[] decodedBytes = Convert.FromBase64String(encodedValue);
+            return encoding.GetString(decodedBytes);
         }
 
         /// <title>GetBackingFieldName</title>
@@ -718,10 +718,9 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
         /// </returns>
         public static bool IsNumeric(this string value)
         {
-            float test;
             // Uses the current culture, so "1,5" may parse on one machine and not on another. Null
             // gives false.
-            return float.TryParse(value, out test);
+            return float.TryParse(value, out _);
         }
 
         /// <title>IsRunbookStudioRunbookPath</title>
@@ -896,10 +895,10 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             {
                 throw new ArgumentNullException("value");
             }
-            string retVal = value.Replace("'", "''");
+            string escaped = value.Replace("'", "''");
             // Only whitespace triggers quoting, but quotes are always doubled, so "it's" comes
             // back as "it''s" with no surrounding quotes.
-            return !retVal.ContainsWhiteSpace() ? retVal : "'" + retVal + "'";
+            return !escaped.ContainsWhiteSpace() ? escaped : "'" + escaped + "'";
         }
 
         /// <title>ToTitleCase</title>
@@ -995,8 +994,7 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
         /// </example>
         public static string EscapeUnderscores(this string value)
         {
-            value = value?.Replace("_", "__");
-            return value;
+            return value?.Replace("_", "__");
         }
 
         /// <summary>
@@ -1056,7 +1054,7 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
 
             StringBuilder output = new StringBuilder();
             int index = 0;
-            int retVal;
+            int chunkLength;
 
             while (value.Length > index)
             {
@@ -1067,13 +1065,13 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
 
                 // When a whole window of maxLength fits, the chunk is cut at the last new line in
                 // that window; the final partial chunk takes everything that is left.
-                retVal = (index + maxLength) <= value.Length ? value.Substring(index, maxLength).LastIndexOf(Environment.NewLine, StringComparison.OrdinalIgnoreCase) : value.Length - index;
+                chunkLength = (index + maxLength) <= value.Length ? value.Substring(index, maxLength).LastIndexOf(Environment.NewLine, StringComparison.OrdinalIgnoreCase) : value.Length - index;
                 // No new line in the window means a hard cut at maxLength.
-                retVal = retVal == -1 ? maxLength : retVal;
-                // If a window starts with a new line, LastIndexOf can return 0, so retVal is 0 and
-                // index never advances.
-                output.Append(value.Substring(index, retVal).Trim());
-                index += retVal;
+                chunkLength = chunkLength == -1 ? maxLength : chunkLength;
+                // If a window starts with a new line, LastIndexOf can return 0, so chunkLength is 0
+                // and index never advances.
+                output.Append(value.Substring(index, chunkLength).Trim());
+                index += chunkLength;
             }
 
             return output.ToString();
