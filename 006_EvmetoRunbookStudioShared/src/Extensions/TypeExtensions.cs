@@ -125,10 +125,10 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             {
                 throw new ArgumentNullException("type");
             }
-            string retVal;
-            if (Aliases.TryGetValue(type, out retVal))
+            string alias;
+            if (Aliases.TryGetValue(type, out alias))
             {
-                return retVal;
+                return alias;
             }
             return type.Name;
         }
@@ -485,11 +485,11 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
 
 
             // Try to find a type to resolve this name from any loaded assembly.
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 // Without an assembly qualifier, the name must be namespace-qualified to match
                 // here. The first loaded assembly that defines it wins.
-                type = a.GetType(typeName, false);
+                type = assembly.GetType(typeName, false);
                 if (type != null)
                 {
                     return type;
