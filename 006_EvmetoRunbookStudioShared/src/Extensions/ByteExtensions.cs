@@ -24,11 +24,11 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             {
                 // The DeflateStream must be disposed before ToArray so the final compressed block
                 // is flushed into output.
-                using (var dstream = new DeflateStream(output, CompressionLevel.Optimal))
+                using (var deflateStream = new DeflateStream(output, CompressionLevel.Optimal))
                 {
                     // Produces raw deflate data with no header, so Decompress must also use
                     // DeflateStream. Null data throws.
-                    dstream.Write(data, 0, data.Length);
+                    deflateStream.Write(data, 0, data.Length);
                 }
 
                 return output.ToArray();
