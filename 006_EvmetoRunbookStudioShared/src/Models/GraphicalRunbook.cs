@@ -352,8 +352,8 @@ namespace Evmeto.RunbookStudio.Shared.Models
         {
             // Links whose parent id matches no activity just add unused entries; every activity
             // that is not a parent counts as a leaf.
-            var parentNodes = Links.Select(x => x.ParentActivity).Distinct().ToList();
-            return Activities.Where(x => !parentNodes.Contains(x.Id));
+            var parentIds = Links.Select(x => x.ParentActivity).Distinct().ToList();
+            return Activities.Where(x => !parentIds.Contains(x.Id));
         }
 
         /// <summary>
@@ -688,13 +688,13 @@ namespace Evmeto.RunbookStudio.Shared.Models
             {
                 foreach (KeyValuePair<string, IDataSource> kvp in parameterized.Parameters)
                 {
-                    if (kvp.Value is RunbookParameterDataSource runbookParamaterDataSource)
+                    if (kvp.Value is RunbookParameterDataSource runbookParameterDataSource)
                     {
                         // Names are matched here with the current culture, while the delete path
                         // and GetParameter ignore case.
-                        if (runbookParamaterDataSource.ParameterName.Equals(oldName, System.StringComparison.CurrentCulture))
+                        if (runbookParameterDataSource.ParameterName.Equals(oldName, System.StringComparison.CurrentCulture))
                         {
-                            runbookParamaterDataSource.ParameterName = newName;
+                            runbookParameterDataSource.ParameterName = newName;
                         }
                     }
                 }
@@ -705,11 +705,11 @@ namespace Evmeto.RunbookStudio.Shared.Models
                 {
                     foreach (FilterValue filter in smart.Filters)
                     {
-                        if (filter.DataSource is RunbookParameterDataSource runbookParamaterDataSource)
+                        if (filter.DataSource is RunbookParameterDataSource runbookParameterDataSource)
                         {
-                            if (runbookParamaterDataSource.ParameterName.Equals(oldName, System.StringComparison.CurrentCulture))
+                            if (runbookParameterDataSource.ParameterName.Equals(oldName, System.StringComparison.CurrentCulture))
                             {
-                                runbookParamaterDataSource.ParameterName = newName;
+                                runbookParameterDataSource.ParameterName = newName;
                             }
                         }
                     }
@@ -731,14 +731,14 @@ namespace Evmeto.RunbookStudio.Shared.Models
                     {
                         IDataSource dataSource = kvp.Value;
 
-                        if (dataSource is RunbookParameterDataSource runbookParamaterDataSource)
+                        if (dataSource is RunbookParameterDataSource runbookParameterDataSource)
                         {
-                            if (!Parameters.Any(x => x.Name.EqualsIgnoreCase(runbookParamaterDataSource.ParameterName)))
+                            if (!Parameters.Any(x => x.Name.EqualsIgnoreCase(runbookParameterDataSource.ParameterName)))
                             {
                                 // The parameter name is cleared rather than the data source
                                 // replaced, so the activity keeps a parameter data source that
                                 // names nothing.
-                                runbookParamaterDataSource.ParameterName = string.Empty;
+                                runbookParameterDataSource.ParameterName = string.Empty;
                             }
                         }
                     }
@@ -751,9 +751,9 @@ namespace Evmeto.RunbookStudio.Shared.Models
         /// </summary>
         private void UpdateActivityOutputDataSources(string oldName, string newName)
         {
-            foreach (Activity a in Activities)
+            foreach (Activity activity in Activities)
             {
-                if (a is ParameterizedActivity parameterized)
+                if (activity is ParameterizedActivity parameterized)
                 {
                     foreach (var kvp in parameterized.Parameters.ToList())
                     {
@@ -778,9 +778,9 @@ namespace Evmeto.RunbookStudio.Shared.Models
         /// </summary>
         private void UpdateActivityOutputDataSources()
         {
-            foreach (Activity a in Activities)
+            foreach (Activity activity in Activities)
             {
-                if (a is ParameterizedActivity parameterized)
+                if (activity is ParameterizedActivity parameterized)
                 {
                     foreach (var kvp in parameterized.Parameters.ToList())
                     {
