@@ -74,18 +74,18 @@ namespace Evmeto.RunbookStudio.Shared.Models
         /// <summary>
         /// False when the activity is not in a runbook; the check itself is done by the runbook.
         /// </summary>
-        public bool HasPipelineFrom(Activity ancestors)
+        public bool HasPipelineFrom(Activity ancestor)
         {
-            return Runbook?.HasPiplelineFrom(ancestors, this)
+            return Runbook?.HasPiplelineFrom(ancestor, this)
                    ?? false;
         }
 
         /// <summary>
         /// False when the activity is not in a runbook; the check itself is done by the runbook.
         /// </summary>
-        public bool HasSequenceFrom(Activity ancestors)
+        public bool HasSequenceFrom(Activity ancestor)
         {
-            return Runbook?.HasSequenceFrom(ancestors, this)
+            return Runbook?.HasSequenceFrom(ancestor, this)
                    ?? false;
         }
 
