@@ -38,9 +38,9 @@ namespace Evmeto.RunbookStudio.Shared.Models
                 return true;
             }
 
-            TypeCode t = Type.GetTypeCode(type);
+            TypeCode typeCode = Type.GetTypeCode(type);
 
-            switch (t)
+            switch (typeCode)
             {
                 case TypeCode.SByte:
                 case TypeCode.Int16:
