@@ -39,7 +39,7 @@ namespace Evmeto.RunbookStudio.Shared.Models
 
         public bool Equals(SmartOption other)
         {
-            if ((object) other == null)
+            if (other is null)
                 return false;
 
             if (ReferenceEquals(this, other))
