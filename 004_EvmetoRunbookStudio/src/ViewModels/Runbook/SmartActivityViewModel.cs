@@ -108,7 +108,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
     public string ConnectionTypeName =>
         Model.ActivityType.ModuleName;
     public override string Name =>
-        ((InvocationActivityType)Model.ActivityType).CommandName;
+        Model.ActivityType.CommandName;
 
     public override IRunbookStudioScreen CreateTaskScreen() =>
         _viewModelFactory.CreateTaskViewModel(this);
@@ -238,10 +238,10 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
         {
             // Null activity names are treated as empty on both sides, so a source with no activity
             // name matches an empty old name.
-            if (filterValue.DataSource is ActivityOutputDataSource parameter
-                && (parameter.ActivityName ?? string.Empty).Equals(oldName ?? string.Empty, StringComparison.CurrentCulture))
+            if (filterValue.DataSource is ActivityOutputDataSource outputDataSource
+                && (outputDataSource.ActivityName ?? string.Empty).Equals(oldName ?? string.Empty, StringComparison.CurrentCulture))
             {
-                parameter.ActivityName = newName ?? string.Empty;
+                outputDataSource.ActivityName = newName ?? string.Empty;
             }
         }
     }
@@ -290,7 +290,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
                 return design;
             }
 
-            PowerShellCommand command = await _discoveryService.GetCommandAsync(Model.ActivityType.ModuleName, ((InvocationActivityType)Model.ActivityType).CommandName);
+            PowerShellCommand command = await _discoveryService.GetCommandAsync(Model.ActivityType.ModuleName, Model.ActivityType.CommandName);
             design.OutputTypes.Add(command.OutputTypes);
             return design;
         }
@@ -313,7 +313,7 @@ public sealed class SmartActivityViewModel : ParameterizedActivityViewModelBase,
 
     public override void AddToFavorites()
     {
-        _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, ((InvocationActivityType)Model.ActivityType).CommandName);
+        _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, Model.ActivityType.CommandName);
     }
 
     public override LinkType GetDefaultLinkType()
