@@ -1,7 +1,6 @@
 namespace Evmeto.RunbookStudio.Cloud;
 
 using System.Globalization;
-using global::Azure.Core;
 using global::Azure.ResourceManager.Automation;
 using global::Azure.ResourceManager.Automation.Models;
 using global::Azure.ResourceManager.Resources;

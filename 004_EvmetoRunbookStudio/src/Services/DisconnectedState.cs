@@ -4,7 +4,6 @@ using Azure.ResourceManager;
 using Azure.ResourceManager.Automation;
 using EnsureThat;
 using FluentResults;
-using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Automation;

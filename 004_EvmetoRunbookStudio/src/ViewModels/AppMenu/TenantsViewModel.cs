@@ -11,7 +11,6 @@ using DynamicData;
 using DynamicData.Binding;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Models.Automation;
 using Evmeto.RunbookStudio.Services;
 using ReactiveUI;
 
