@@ -22,17 +22,17 @@ namespace Evmeto.RunbookStudio.Converters
             // TypeChanged stands alone, with OrangeRed.
             switch (from)
             {
-                case GitFileStatus.DeletedFromIndex:
+                case GitFileStatus.NewInIndex:
                 case GitFileStatus.NewInWorkdir:
                     result = Brushes.Green;
                     return true;
 
-                case GitFileStatus.ModifiedInIndex:
+                case GitFileStatus.DeletedFromIndex:
                 case GitFileStatus.DeletedFromWorkdir:
                     result = Brushes.Red;
                     return true;
 
-                case GitFileStatus.NewInIndex:
+                case GitFileStatus.ModifiedInIndex:
                 case GitFileStatus.ModifiedInWorkdir:
                     result = Brushes.Orange;
                     return true;

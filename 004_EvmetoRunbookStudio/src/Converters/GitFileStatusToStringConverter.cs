@@ -37,17 +37,17 @@ namespace Evmeto.RunbookStudio.Converters
         {
             switch (from)
             {
-                case GitFileStatus.DeletedFromIndex:
+                case GitFileStatus.NewInIndex:
                 case GitFileStatus.NewInWorkdir:
                     result = "&#xE109;";
                     return true;
 
-                case GitFileStatus.ModifiedInIndex:
+                case GitFileStatus.DeletedFromIndex:
                 case GitFileStatus.DeletedFromWorkdir:
                     result = "&#xE108;";
                     return true;
 
-                case GitFileStatus.NewInIndex:
+                case GitFileStatus.ModifiedInIndex:
                 case GitFileStatus.ModifiedInWorkdir:
                     result = "&#xE104;";
                     return true;
