@@ -57,11 +57,11 @@ public static class SmartConnectionMappingExtensions
         };
 
         // Handle backwards compatibility with the old field ID format
-        foreach (KeyValuePair<string, SmartConnectionValueDto> kv in dto.FieldValuesOldFormat.Where(kv => !model.Values.ContainsKey(kv.Key)))
+        foreach (KeyValuePair<string, SmartConnectionValueDto> kv in dto.FieldValuesOldFormat.Where(kv => !model.Values.ContainsKey(kv.Value.Name)))
         {
-            // A null old-format value becomes an empty string. Keys are added only when no
-            // new-format entry already has them.
-            model.Values[kv.Key] = kv.Value.Value ?? string.Empty;
+            // A null old-format value becomes an empty string. Each value is stored under its
+            // plain field name, only when no new-format entry already has it.
+            model.Values[kv.Value.Name] = kv.Value.Value ?? string.Empty;
         }
 
         return model;

@@ -2,9 +2,11 @@ using System.IO;
 using System.Net;
 using System.Reactive.Linq;
 using System.Security;
+using System.Text;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Shared.Exceptions;
+using Evmeto.RunbookStudio.Shared.Extensions;
 using Evmeto.RunbookStudio.Tests.Documents;
 using Evmeto.RunbookStudio.Tests.VersionControl;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
@@ -80,6 +82,19 @@ public class SmartConnectionSerializerTests
         new SmartConnectionSerializer().Export(file, Password("Export-2026"), []);
 
         Assert.Empty(new SmartConnectionSerializer().Import(file, Password("Export-2026")));
+    }
+
+    [Fact]
+    public void Import_OfTheOldFieldFormat_KeepsThePlainFieldNames()
+    {
+        var file = NewFile();
+        const string json = """{"Connections":[{"Name":"Service desk","Module":"ServiceDesk","Values":{"ServiceDesk.Server":{"Name":"Server","Value":"sd01"}}}]}""";
+        new FileService().CreateSecureZipFile(Encoding.UTF8.GetBytes(json.ToBase64String()), "RunbookStudio-SmartConnections", file, Password("Export-2026"));
+
+        var imported = new SmartConnectionSerializer().Import(file, Password("Export-2026")).Single();
+
+        Assert.Equal("sd01", imported.Values["Server"]);
+        Assert.Single(imported.Values);
     }
 
     private static string NewFile() => Path.Combine(Directory.CreateTempSubdirectory().FullName, "connections.zip");
