@@ -51,12 +51,12 @@ public class PowerShellFormatProvider : IFormatProvider
                 case decimal resultDecimal:
                     // The D suffix makes PowerShell read the number as decimal, e.g. 1.5 becomes
                     // 1.5D.
-                    return $"{resultDecimal:G}D";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultDecimal:G}D");
                 case double resultDouble:
                     // "R" keeps enough digits for the value to parse back to the same double.
-                    return $"{resultDouble:R}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultDouble:R}");
                 case float resultFloat:
-                    return $"{resultFloat:R}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultFloat:R}");
                 case byte resultByte:
                     return $"{resultByte:G}";
                 case sbyte resultSbyte:
@@ -115,13 +115,13 @@ public class PowerShellFormatProvider : IFormatProvider
                     return TryParse(arg, out bool resultBool) ? (resultBool ? TrueString : FalseString) : arg;
 
                 case @"System.Single":
-                    return TryParse(arg, out float resultFloat) ? $"{resultFloat:R}" : arg;
+                    return TryParse(arg, out float resultFloat) ? string.Create(CultureInfo.InvariantCulture, $"{resultFloat:R}") : arg;
 
                 case @"System.Double":
-                    return TryParse(arg, out double resultDouble) ? $"{resultDouble:R}" : arg;
+                    return TryParse(arg, out double resultDouble) ? string.Create(CultureInfo.InvariantCulture, $"{resultDouble:R}") : arg;
 
                 case @"System.Decimal":
-                    return TryParse(arg, out decimal resultDecimal) ? $"{resultDecimal:G}D" : arg;
+                    return TryParse(arg, out decimal resultDecimal) ? string.Create(CultureInfo.InvariantCulture, $"{resultDecimal:G}D") : arg;
 
                 case @"System.Byte":
                     return TryParse(arg, out byte resultByte) ? $"{resultByte:G}" : arg;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Windows;
@@ -82,6 +83,36 @@ public class GraphicalRunbookEditTests
         var code = new PowerShellCodeGenerator(studio.Discovery).GenerateCode(RestartService());
 
         Assert.Equal(Header + Environment.NewLine + "Restart-Service -Name $ActivityOutput['Get status'].Status -ComputerName $Server -Force", code);
+    }
+
+    [Fact]
+    public void CommandCode_WritesFractionsWithAPoint_UnderACultureThatUsesAComma()
+    {
+        var studio = Studio.Start();
+        var set = new ParameterSet("Default")
+        {
+            Parameters =
+            {
+                new Parameter("Seconds") { TypeName = typeof(double).FullName! },
+                new Parameter("Limit") { TypeName = typeof(decimal).FullName! },
+            },
+        };
+        var activity = new CommandActivity(new CommandActivityType("Microsoft.PowerShell.Utility", "Start-Sleep", [set])) { ParameterSet = "Default" };
+        activity.Parameters["Seconds"] = new ConstantValueDataSource(1.5);
+        activity.Parameters["Limit"] = new ConstantValueDataSource("2.5", typeof(decimal).FullName);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
+        try
+        {
+            var code = new PowerShellCodeGenerator(studio.Discovery).GenerateCode(activity);
+
+            Assert.Equal(Header + Environment.NewLine + "Start-Sleep -Limit 2.5D -Seconds 1.5", code);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
