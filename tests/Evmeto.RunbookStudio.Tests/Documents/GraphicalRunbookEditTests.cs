@@ -116,6 +116,20 @@ public class GraphicalRunbookEditTests
     }
 
     [Fact]
+    public void ExitCondition_OnTheActivitysOwnOutput_GetsADesignerForIt()
+    {
+        var runbook = NewGraphicalRunbook(Studio.Start());
+        runbook.AddNewActivity(new WorkflowScriptActivity { Name = "Get status" });
+        var condition = new GraphicalComparisonCondition(new ActivityOutputDataSource("Get status") { Path = "Status" }, ConditionOperator.EqualTo, new ConstantValueDataSource("Failed"));
+
+        var builder = Locator.Current.GetService<IViewModelFactory>()!.ExitConditionBuilderViewModel(runbook.Activities.Single(), condition);
+
+        var comparison = Assert.IsType<ComparisonConditionViewModel>(Assert.IsType<ConditionGroupViewModel>(builder.RetryCondition).Conditions.Single());
+        var output = Assert.IsType<ActivityOutputDataSourceViewModel>(Assert.IsType<ComparisonConditionOperandViewModel>(comparison.LeftOperand).DataSourceEditor);
+        Assert.Equal("Get status", output.SelectedActivity.Name);
+    }
+
+    [Fact]
     public void Paste_OfALinkWhoseOtherEndWasNotCopied_AddsNothingTheDesignerDoesNotShow()
     {
         var runbook = NewGraphicalRunbook(Studio.Start());

@@ -120,7 +120,7 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
 
             // A comparison with no left operand is edited starting from an empty data source.
             var dataSource = condition.LeftOperand ?? new NullDataSource();
-            var factory = new LeftOperandFactory(_viewModelFactory);
+            var factory = new LeftOperandFactory(_activity, _viewModelFactory);
             return _viewModelFactory.ComparisonConditionOperandViewModel(dataSource, factory);
         }
 
@@ -138,10 +138,12 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
 
     private class LeftOperandFactory : IDataSourceViewModelFactory
     {
+        private readonly Activity _activity;
         private readonly IViewModelFactory _viewModelFactory;
 
-        public LeftOperandFactory(IViewModelFactory viewModelFactory)
+        public LeftOperandFactory(Activity activity, IViewModelFactory viewModelFactory)
         {
+            _activity = EnsureArg.IsNotNull(activity);
             _viewModelFactory = EnsureArg.IsNotNull(viewModelFactory);
         }
 
@@ -158,6 +160,9 @@ public sealed class ExitConditionBuilderViewModel : ReactiveObject, IDialogViewM
         {
             return dataSource switch
                    {
+                       // The output of this activity, listed first, or of one before it.
+                       ActivityOutputDataSource activityOutput =>
+                           _viewModelFactory.ActivityOutputDataSourceViewModel(activityOutput, _activity, _activity.FindAncestors().StartWith(_activity)),
                        RetryDataDataSource retryData => _viewModelFactory.RetryDataDataSourceViewModel(retryData),
                        _ => _viewModelFactory.NullDataSourceViewModel()
                    };
