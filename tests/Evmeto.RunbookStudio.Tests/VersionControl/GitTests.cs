@@ -204,6 +204,20 @@ public class GitTests
         Assert.Equal("Copy-Item", team.GetBlobContentText(conflict.Theirs!.Id));
     }
 
+    [Fact]
+    public async Task Remotes_InTheShortSshForm_AreListed()
+    {
+        var (team, _) = Create();
+        var path = NewRepository(team);
+        using (var repo = new LibGit2Sharp.Repository(path))
+        {
+            repo.Network.Remotes.Add("origin", "git@example.com:ops/runbooks.git");
+        }
+
+        await Until(() => team.Remotes.Lookup("origin").HasValue);
+        Assert.Equal("example.com", team.Remotes.Lookup("origin").Value.Url!.Host);
+    }
+
     /// <summary>
     /// The team service as the bootstrapper builds it, with a default author profile.
     /// </summary>

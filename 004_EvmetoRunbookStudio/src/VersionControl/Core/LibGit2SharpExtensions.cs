@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EnsureThat;
 using Evmeto.RunbookStudio.Models.Team;
 using LibGit2Sharp;
@@ -325,8 +326,14 @@ public static class LibGit2SharpExtensions
 
         return new GitRemote(repository, source.Name)
         {
-            Url = new Uri(source.Url),
-            PushUrl = new Uri(source.PushUrl)
+            Url = ToUri(source.Url),
+            PushUrl = ToUri(source.PushUrl)
         };
     }
+
+    /// <summary>
+    /// A remote in the short SSH form, user@host:path, is read as ssh://user@host/path.
+    /// </summary>
+    private static Uri ToUri(string url) =>
+        Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri : new Uri(Regex.Replace(url, "^([^:/]+):", "ssh://$1/"));
 }
