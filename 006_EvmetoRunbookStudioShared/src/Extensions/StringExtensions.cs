@@ -806,15 +806,15 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
                 throw new ArgumentNullException("source");
             }
 
-            // Returns the second non-empty segment. "refs/heads/main" gives "heads" and
-            // "origin/feature/x" gives "feature". Input with no '/' comes back unchanged.
+            // Drops the first non-empty segment, the remote's name: "origin/feature/x" gives
+            // "feature/x". Input with no '/' comes back unchanged.
             string[] splits = source.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             if (splits.Length <= 1)
             {
                 return source;
             }
 
-            return splits[1];
+            return string.Join("/", splits, 1, splits.Length - 1);
         }
 
         /// <summary>

@@ -218,6 +218,25 @@ public class GitTests
         Assert.Equal("example.com", team.Remotes.Lookup("origin").Value.Url!.Host);
     }
 
+    [Fact]
+    public async Task RemoteBranch_WithASlashInItsName_IsDeletedFromTheRemote()
+    {
+        var (team, _) = Create();
+        var path = NewRepository(team);
+        var remote = LibGit2Sharp.Repository.Init(Directory.CreateTempSubdirectory().FullName, isBare: true);
+        using (var repo = new LibGit2Sharp.Repository(path))
+        {
+            repo.Network.Push(repo.Network.Remotes.Add("origin", remote), "HEAD:refs/heads/ops/cleanup");
+            LibGit2Sharp.Commands.Fetch(repo, "origin", [], null, null);
+        }
+        await Until(() => team.Branches["origin/ops/cleanup"] != null);
+
+        team.Branches.Delete(team.Branches["origin/ops/cleanup"]);
+
+        using var bare = new LibGit2Sharp.Repository(remote);
+        Assert.Null(bare.Branches["ops/cleanup"]);
+    }
+
     /// <summary>
     /// The team service as the bootstrapper builds it, with a default author profile.
     /// </summary>
