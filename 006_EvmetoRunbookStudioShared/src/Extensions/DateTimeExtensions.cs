@@ -31,9 +31,8 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
         
         public static TimeSpan TimeUntilMidnight(this DateTime value)
         {
-            // Uses the current local time, not value. The argument is ignored. Example: at 18:00
-            // the result is 6 hours.
-            return TimeSpan.FromMilliseconds(86400000d - DateTime.Now.TimeOfDay.TotalMilliseconds);
+            // Counts from the value's time of day. Example: at 18:00 the result is 6 hours.
+            return TimeSpan.FromMilliseconds(86400000d - value.TimeOfDay.TotalMilliseconds);
         }
 
         public static bool IsAzureDateTimeVariable(this string value)
