@@ -60,23 +60,23 @@ public class PowerShellFormatProvider : IFormatProvider
                 case byte resultByte:
                     return $"{resultByte:G}";
                 case sbyte resultSbyte:
-                    return $"{resultSbyte:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultSbyte:G}");
                 case short resultShort:
-                    return $"{resultShort:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultShort:G}");
                 case int resultInt:
-                    return $"{resultInt:G}";                
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultInt:G}");                
                 // A long declared as a 16- or 32-bit type is written without the L suffix; any
                 // other long gets L, e.g. 5 becomes 5L.
                 case long resultLong when @"System.UInt16".Equals(format, StringComparison.Ordinal):
-                    return $"{resultLong:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}");
                 case long resultLong when @"System.Int16".Equals(format, StringComparison.Ordinal):
-                    return $"{resultLong:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}");
                 case long resultLong when @"System.UInt32".Equals(format, StringComparison.Ordinal):
-                    return $"{resultLong:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}");
                 case long resultLong when @"System.Int32".Equals(format, StringComparison.Ordinal):
-                    return $"{resultLong:G}";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}");
                 case long resultLong:
-                    return $"{resultLong:G}L";
+                    return string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}L");
                 case ushort resultUshort:
                     return $"{resultUshort:G}";
                 case uint resultUint:
@@ -127,16 +127,16 @@ public class PowerShellFormatProvider : IFormatProvider
                     return TryParse(arg, out byte resultByte) ? $"{resultByte:G}" : arg;
 
                 case @"System.SByte":
-                    return TryParse(arg, out sbyte resultSbyte) ? $"{resultSbyte:G}" : arg;
+                    return TryParse(arg, out sbyte resultSbyte) ? string.Create(CultureInfo.InvariantCulture, $"{resultSbyte:G}") : arg;
 
                 case @"System.Int16":
-                    return TryParse(arg, out short resultShort) ? $"{resultShort:G}" : arg;
+                    return TryParse(arg, out short resultShort) ? string.Create(CultureInfo.InvariantCulture, $"{resultShort:G}") : arg;
 
                 case @"System.Int32":
-                    return TryParse(arg, out int resultInt) ? $"{resultInt:G}" : arg;
+                    return TryParse(arg, out int resultInt) ? string.Create(CultureInfo.InvariantCulture, $"{resultInt:G}") : arg;
 
                 case @"System.Int64":
-                    return TryParse(arg, out long resultLong) ? $"{resultLong:G}L" : arg;
+                    return TryParse(arg, out long resultLong) ? string.Create(CultureInfo.InvariantCulture, $"{resultLong:G}L") : arg;
 
                 case @"System.UInt16":
                     return TryParse(arg, out ushort resultUshort) ? $"{resultUshort:G}" : arg;

@@ -86,7 +86,7 @@ public class GraphicalRunbookEditTests
     }
 
     [Fact]
-    public void CommandCode_WritesFractionsWithAPoint_UnderACultureThatUsesAComma()
+    public void CommandCode_WritesNumbersAsPowerShellReadsThem_UnderACultureWithADecimalCommaAndAMinusSign()
     {
         var studio = Studio.Start();
         var set = new ParameterSet("Default")
@@ -95,19 +95,21 @@ public class GraphicalRunbookEditTests
             {
                 new Parameter("Seconds") { TypeName = typeof(double).FullName! },
                 new Parameter("Limit") { TypeName = typeof(decimal).FullName! },
+                new Parameter("Count") { TypeName = typeof(int).FullName! },
             },
         };
         var activity = new CommandActivity(new CommandActivityType("Microsoft.PowerShell.Utility", "Start-Sleep", [set])) { ParameterSet = "Default" };
         activity.Parameters["Seconds"] = new ConstantValueDataSource(1.5);
         activity.Parameters["Limit"] = new ConstantValueDataSource("2.5", typeof(decimal).FullName);
+        activity.Parameters["Count"] = new ConstantValueDataSource(-5);
         var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
 
         try
         {
             var code = new PowerShellCodeGenerator(studio.Discovery).GenerateCode(activity);
 
-            Assert.Equal(Header + Environment.NewLine + "Start-Sleep -Limit 2.5D -Seconds 1.5", code);
+            Assert.Equal(Header + Environment.NewLine + "Start-Sleep -Count -5 -Limit 2.5D -Seconds 1.5", code);
         }
         finally
         {
