@@ -637,13 +637,17 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
                 throw new ArgumentNullException("value");
             }
 
-            // No timeout is set, so the catch only applies when the AppDomain sets a default match
-            // timeout. An invalid pattern still throws ArgumentException.
+            // No timeout is set, so the timeout catch only applies when the AppDomain sets a default
+            // match timeout. An invalid pattern, such as a search typed halfway, matches nothing.
             try
             {
                 return Regex.IsMatch(value, pattern, regexOptions);
             }
             catch (RegexMatchTimeoutException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
             {
                 return false;
             }
@@ -1010,7 +1014,7 @@ namespace Evmeto.RunbookStudio.Shared.Extensions
             {
                 RegexOptions regexOptions = matchCase ? RegexOptions.None : RegexOptions.IgnoreCase;
                 if (wholeWord)
-                    return value.IsMatch(@"\b" + searchText + @"\b", regexOptions);
+                    return value.IsMatch(@"\b(?:" + searchText + @")\b", regexOptions);
 
                 return value.IsMatch(searchText, regexOptions);
             }

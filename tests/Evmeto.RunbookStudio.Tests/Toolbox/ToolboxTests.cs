@@ -50,6 +50,13 @@ public class ToolboxTests
         favourites.Search("restart", TextSearchOptions.None);
 
         Assert.Equal("Restart-Service", Assert.Single(favourites.Children).Name);
+
+        // A whole word from either side of a pattern's |, and a pattern typed halfway, which
+        // matches nothing.
+        favourites.Search("Process|Start", TextSearchOptions.UseRegex | TextSearchOptions.MatchWholeWord);
+        Assert.Equal("Get-Process", Assert.Single(favourites.Children).Name);
+        favourites.Search("Restart-(", TextSearchOptions.UseRegex);
+        Assert.Empty(favourites.Children);
     }
 
     [Fact]
