@@ -104,8 +104,7 @@ public class SmartConnectionSerializer
             return ms.ToArray();
         }
 
-        // An archive without the expected entry returns no bytes; decoding that empty data then
-        // decides what Import returns or throws.
-        return [];
+        // An archive without the expected entry is not an export, and Import reports it.
+        throw new InvalidDataException("The file is not a smart connection export.");
     }
 }

@@ -57,6 +57,15 @@ public class SmartConnectionSerializerTests
     }
 
     [Fact]
+    public void Import_OfAZipThatHoldsNoExport_IsRefused()
+    {
+        var file = NewFile();
+        new FileService().CreateSecureZipFile(Encoding.UTF8.GetBytes("Get-Process"), "Restart.ps1", file, Password("Export-2026"));
+
+        Assert.Throws<RunbookStudioSerializationException>(() => new SmartConnectionSerializer().Import(file, Password("Export-2026")));
+    }
+
+    [Fact]
     public async Task ImportDialog_WithAWrongPassword_ShowsTheError()
     {
         var file = NewFile();
